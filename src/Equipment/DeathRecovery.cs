@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
 using Jotunn;
-using RunasDeYggdrasil.Belt;
-using RunasDeYggdrasil.Core;
 
 namespace RunasDeYggdrasil.Equipment;
 

@@ -64,10 +64,10 @@ namespace RunasDeYggdrasil.Items
             reason = null;
             ChiselKind kind = ModItems.KindOf(chisel);
             if (chisel == null || target == null || !inventory.ContainsItem(chisel)
-                || kind == ChiselKind.None) return 0;
+                || kind == ChiselKind.Nenhum) return 0;
 
             SocketGroup group = ItemClassifier.Classify(target);
-            if (group == SocketGroup.None)
+            if (group == SocketGroup.Excluido)
             {
                 reason = Text.Texts.T("runas_msg_excluded");
                 return 0;

@@ -16,7 +16,6 @@ using System.Linq;
 using HarmonyLib;
 using Jotunn.Entities;
 using Jotunn.Managers;
-using RunasDeYggdrasil.Combate;
 using RunasDeYggdrasil.Runes;
 using RunasDeYggdrasil.Text;
 using UnityEngine;
@@ -413,13 +412,13 @@ namespace RunasDeYggdrasil.Items
                 return false;
             var type = item.m_shared.m_itemType;
             // Only these four item types are looked up as weapons. Everything else is
-            // WeaponKind.Nenhuma, which keeps shields, armor and tools out of Hugin's any-weapon
+            // WeaponKind.None, which keeps shields, armor and tools out of Hugin's any-weapon
             // rule.
             bool melee = type == ItemDrop.ItemData.ItemType.OneHandedWeapon
                 || type == ItemDrop.ItemData.ItemType.TwoHandedWeapon
                 || type == ItemDrop.ItemData.ItemType.TwoHandedWeaponLeft
                 || type == ItemDrop.ItemData.ItemType.Bow;
-            var weapon = melee ? WeaponKinds.Of(item) : WeaponKind.Nenhuma;
+            var weapon = melee ? WeaponKinds.Of(item) : WeaponKind.None;
             switch (kind)
             {
                 case EnhancementKind.Volund:
@@ -435,7 +434,7 @@ namespace RunasDeYggdrasil.Items
                     return weapon == WeaponKind.CajadoElemental || weapon == WeaponKind.CajadoSangue;
                 case EnhancementKind.Hugin:
                     // A pickaxe passes only when its item type is one of the four above.
-                    return weapon != WeaponKind.Nenhuma
+                    return weapon != WeaponKind.None
                         // picaretas também
                         || (melee && item.m_shared.m_skillType == Skills.SkillType.Pickaxes);
                 case EnhancementKind.Yggdrasil:

@@ -62,7 +62,7 @@ internal static class RuneInsertion
     {
         InsertPreview pv = new InsertPreview();
         // Unsupported items and socketless items report the same "full" reason.
-        if (ItemClassifier.Classify(item) == ItemClassifier.Kind.None
+        if (ItemClassifier.Classify(item) == SocketGroup.Excluido
             || SocketData.GetSocketCount(item) == 0)
         {
             pv.Reason = Texts.T("runas_ui_full");

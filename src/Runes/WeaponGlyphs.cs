@@ -328,7 +328,7 @@ namespace RunasDeYggdrasil.Runes
             // rune gives (0.9, 0.81, 0.81).
             float hue = 0.6f;
             float saturation = 0.08f;
-            if (rune != null && rune.Element != Element.None)
+            if (rune != null && rune.Element != RuneElement.None)
             {
                 Color.RGBToHSV(rune.Color, out hue, out saturation, out _);
                 saturation = 0.1f;

@@ -950,7 +950,7 @@ namespace RunasDeYggdrasil.UI
         {
             RunasDeYggdrasil.Sockets.SocketGroup group = RunasDeYggdrasil.Sockets.ItemClassifier.Classify(item);
             // Items the classifier places in no group show no socket block.
-            if (group == RunasDeYggdrasil.Sockets.SocketGroup.None) return false;
+            if (group == RunasDeYggdrasil.Sockets.SocketGroup.Excluido) return false;
             int max = RunasDeYggdrasil.Sockets.ItemClassifier.MaxSockets(group, item);
             int count = RunasDeYggdrasil.Sockets.SocketData.GetSocketCount(item);
 

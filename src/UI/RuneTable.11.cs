@@ -156,8 +156,8 @@ namespace RunasDeYggdrasil.UI
 
         private static bool CombineRune(Player player, RuneDefinition rune, RuneTier tier)
         {
-            // Type3 has no next tier, so it cannot be merged.
-            if ((int)tier >= (int)RuneTier.Type3) return false;
+            // Superior has no next tier, so it cannot be merged.
+            if ((int)tier >= (int)RuneTier.Superior) return false;
             string token = "$" + rune.NameToken(tier);
             // Items match on the shared name token with the "$" prefix. CombineCount runes of one
             // tier become one rune of the next.

@@ -353,7 +353,7 @@ internal static partial class RuneTable
         // Items that have no sockets yet show the maximum their group allows, as outline-only
         // diamonds. A group of None gives 0, which returns before both the diamonds and the
         // engrave hint, so such a card shows neither.
-        if (!seal) { Sockets.SocketGroup group = Sockets.ItemClassifier.Classify(item); cap = group == Sockets.SocketGroup.None ? 0 : Sockets.ItemClassifier.MaxSockets(group, item); }
+        if (!seal) { Sockets.SocketGroup group = Sockets.ItemClassifier.Classify(item); cap = group == Sockets.SocketGroup.Excluido ? 0 : Sockets.ItemClassifier.MaxSockets(group, item); }
         if (cap <= 0) { return; }
 
         RectTransform bloco = new GameObject("Espacos", typeof(RectTransform)).transform as RectTransform;

@@ -121,7 +121,7 @@ namespace RunasDeYggdrasil.UI
             }
             // The mod's own rune, enhancement and Eitr items are turned away even if they would
             // pass the checks below.
-            if (ModItems.KindOf(item) != WordKind.None || Enhancements.KindOf(item) != null || Enhancements.IsEitr(item)) return false;
+            if (ModItems.KindOf(item) != ChiselKind.Nenhum || Enhancements.KindOf(item) != null || Enhancements.IsEitr(item)) return false;
             return CanHoldRunes(item) || Enhancements.CanEnhance(item);
         }
 
