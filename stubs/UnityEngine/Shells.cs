@@ -7,49 +7,10 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public sealed partial class Sprite : Object
-    {
-    }
-    public partial class Texture : Object
-    {
-    }
-    public sealed partial class Texture2D : Texture
-    {
-    }
-    public partial class RenderTexture : Texture
-    {
-    }
-    public sealed partial class Mesh : Object
-    {
-    }
-    public partial class Material : Object
-    {
-    }
-    public sealed partial class Shader : Object
-    {
-    }
     public sealed partial class AudioClip : Object
     {
     }
     public partial class AssetBundle : Object
-    {
-    }
-    public partial class Renderer : Component
-    {
-    }
-    public partial class MeshRenderer : Renderer
-    {
-    }
-    public partial class SkinnedMeshRenderer : Renderer
-    {
-    }
-    public sealed partial class SpriteRenderer : Renderer
-    {
-    }
-    public sealed partial class LineRenderer : Renderer
-    {
-    }
-    public sealed partial class MeshFilter : Component
     {
     }
     public sealed partial class Camera : Behaviour
@@ -76,10 +37,6 @@ namespace UnityEngine
     public sealed partial class CanvasGroup : Behaviour
     {
     }
-    public sealed partial class GraphicsBuffer : IDisposable { public void Dispose() { } }
-    public partial struct BoneWeight
-    {
-    }
     public sealed partial class GUIStyle
     {
     }
@@ -92,43 +49,16 @@ namespace UnityEngine
     public sealed partial class ParticleSystemRenderer : Renderer
     {
     }
-    public sealed partial class TrailRenderer : Renderer
-    {
-    }
-    [Serializable] public partial class Gradient
-    {
-    }
-    [Serializable] public partial struct GradientAlphaKey
-    {
-    }
-    [Serializable] public partial struct GradientColorKey
-    {
-    }
-    [Serializable] public partial class AnimationCurve
-    {
-    }
-    [Serializable] public partial struct Keyframe
-    {
-    }
     [Serializable] public partial class RectOffset
     {
     }
     public partial struct RaycastHit
     {
     }
-    public partial class LODGroup : Component
-    {
-    }
-    public sealed partial class MaterialPropertyBlock
-    {
-    }
     public sealed partial class CapsuleCollider : Collider
     {
     }
     public partial class Joint : Component
-    {
-    }
-    public static partial class ImageConversion
     {
     }
     public static partial class GUI
@@ -149,9 +79,6 @@ namespace UnityEngine
     public static partial class SystemInfo
     {
     }
-    public static partial class Graphics
-    {
-    }
     public static partial class PlayerPrefs
     {
     }
@@ -159,18 +86,6 @@ namespace UnityEngine
     {
     }
     public static partial class RectTransformUtility
-    {
-    }
-    public enum MeshTopology
-    {
-    }
-    public enum TextureFormat
-    {
-    }
-    public enum TextureWrapMode
-    {
-    }
-    public enum FilterMode
     {
     }
     public enum LightType
@@ -185,25 +100,10 @@ namespace UnityEngine
     public enum FontStyle
     {
     }
-    public enum SpriteMeshType
-    {
-    }
-    public enum RenderTextureFormat
-    {
-    }
-    public enum RenderTextureReadWrite
-    {
-    }
     public enum CameraClearFlags
     {
     }
     public enum RenderMode
-    {
-    }
-    public enum LineAlignment
-    {
-    }
-    public enum LineTextureMode
     {
     }
     public enum AudioRolloffMode
@@ -225,34 +125,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum VertexAttributeFormat
-    {
-    }
-    public enum VertexAttribute
-    {
-    }
     public enum GraphicsDeviceType
-    {
-    }
-    public enum ShadowCastingMode
-    {
-    }
-    public enum BlendMode
-    {
-    }
-    public enum CullMode
-    {
-    }
-    public enum CompareFunction
-    {
-    }
-    public enum ShaderPropertyType
-    {
-    }
-    public enum IndexFormat
-    {
-    }
-    public partial struct SubMeshDescriptor
     {
     }
 }

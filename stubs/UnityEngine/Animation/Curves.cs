@@ -1,0 +1,178 @@
+// Stand-in for Unity's Gradient, GradientColorKey, GradientAlphaKey, AnimationCurve and Keyframe: keys are kept and
+// evaluated as Unity does (colours blended between keys, curves as Hermite splines through their keyframes).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum GradientMode { Blend = 0, Fixed = 1 }
+
+    [Serializable]
+    public partial struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+
+        public GradientColorKey(Color col, float time)
+        {
+            color = col;
+            this.time = time;
+        }
+    }
+
+    [Serializable]
+    public partial struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+
+        public GradientAlphaKey(float alpha, float time)
+        {
+            this.alpha = alpha;
+            this.time = time;
+        }
+    }
+
+    /// <summary>Colour and alpha keys over 0..1; white and opaque until keys are set.</summary>
+    [Serializable]
+    public partial class Gradient
+    {
+        private GradientColorKey[] m_colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+        private GradientAlphaKey[] m_alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+
+        public GradientMode mode { get; set; }
+
+        public GradientColorKey[] colorKeys
+        {
+            get => (GradientColorKey[])m_colorKeys.Clone();
+            set => SetKeys(value, m_alphaKeys);
+        }
+
+        public GradientAlphaKey[] alphaKeys
+        {
+            get => (GradientAlphaKey[])m_alphaKeys.Clone();
+            set => SetKeys(m_colorKeys, value);
+        }
+
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+        {
+            if (colorKeys != null)
+            {
+                m_colorKeys = (GradientColorKey[])colorKeys.Clone();
+                Array.Sort(m_colorKeys, (a, b) => a.time.CompareTo(b.time));
+            }
+            if (alphaKeys != null)
+            {
+                m_alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
+                Array.Sort(m_alphaKeys, (a, b) => a.time.CompareTo(b.time));
+            }
+        }
+
+        public Color Evaluate(float time)
+        {
+            Color c = Blend(m_colorKeys.Length, i => m_colorKeys[i].time, i => m_colorKeys[i].color, time, Color.white);
+            c.a = Blend(m_alphaKeys.Length, i => m_alphaKeys[i].time, i => new Color(0f, 0f, 0f, m_alphaKeys[i].alpha), time, Color.white).a;
+            return c;
+        }
+
+        private Color Blend(int count, Func<int, float> timeOf, Func<int, Color> valueOf, float t, Color none)
+        {
+            if (count == 0) return none;
+            if (t <= timeOf(0)) return valueOf(0);
+            for (int i = 1; i < count; i++)
+            {
+                if (t > timeOf(i)) continue;
+                if (mode == GradientMode.Fixed) return valueOf(i);
+                float span = timeOf(i) - timeOf(i - 1);
+                float f = span <= 0f ? 1f : (t - timeOf(i - 1)) / span;
+                Color a = valueOf(i - 1), b = valueOf(i);
+                return a + (b - a) * f;
+            }
+            return valueOf(count - 1);
+        }
+    }
+
+    [Serializable]
+    public partial struct Keyframe
+    {
+        public float time;
+        public float value;
+        public float inTangent;
+        public float outTangent;
+
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time;
+            this.value = value;
+            this.inTangent = inTangent;
+            this.outTangent = outTangent;
+        }
+    }
+
+    /// <summary>A curve through keyframes, evaluated as a Hermite spline using each key's tangents; flat outside its keys.</summary>
+    [Serializable]
+    public partial class AnimationCurve
+    {
+        private List<Keyframe> m_keys = new List<Keyframe>();
+
+        public AnimationCurve(params Keyframe[] keys)
+        {
+            if (keys != null) m_keys.AddRange(keys);
+            m_keys.Sort((a, b) => a.time.CompareTo(b.time));
+        }
+
+        public AnimationCurve() { }
+
+        public Keyframe[] keys
+        {
+            get => m_keys.ToArray();
+            set
+            {
+                m_keys = new List<Keyframe>(value ?? Array.Empty<Keyframe>());
+                m_keys.Sort((a, b) => a.time.CompareTo(b.time));
+            }
+        }
+
+        public int length => m_keys.Count;
+
+        public Keyframe this[int index] => m_keys[index];
+
+        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+
+        public int AddKey(Keyframe key)
+        {
+            if (m_keys.Exists(k => k.time == key.time)) return -1;
+            int i = m_keys.FindIndex(k => k.time > key.time);
+            if (i < 0) i = m_keys.Count;
+            m_keys.Insert(i, key);
+            return i;
+        }
+
+        /// <summary>A straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
+        }
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
+
+        public float Evaluate(float time)
+        {
+            if (m_keys.Count == 0) return 0f;
+            if (time <= m_keys[0].time) return m_keys[0].value;
+            Keyframe last = m_keys[m_keys.Count - 1];
+            if (time >= last.time) return last.value;
+            int i = m_keys.FindIndex(k => k.time >= time);
+            Keyframe a = m_keys[i - 1], b = m_keys[i];
+            float dt = b.time - a.time;
+            if (dt <= 0f) return b.value;
+            float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
+            return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * dt * a.outTangent
+                + (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * dt * b.inTangent;
+        }
+    }
+}
