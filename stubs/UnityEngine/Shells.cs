@@ -7,148 +7,16 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public sealed partial class AudioClip : Object
-    {
-    }
-    public partial class AssetBundle : Object
-    {
-    }
-    public sealed partial class Camera : Behaviour
-    {
-    }
-    public sealed partial class Light : Behaviour
-    {
-    }
-    public partial class Animator : Behaviour
-    {
-    }
-    public sealed partial class AudioSource : Behaviour
-    {
-    }
-    public partial class Collider : Component
-    {
-    }
-    public partial class BoxCollider : Collider
-    {
-    }
-    public partial class Rigidbody : Component
-    {
-    }
     public sealed partial class CanvasGroup : Behaviour
-    {
-    }
-    public sealed partial class GUIStyle
     {
     }
     public sealed partial class Canvas : Behaviour
     {
     }
-    public sealed partial class ParticleSystem : Component
-    {
-    }
-    public sealed partial class ParticleSystemRenderer : Renderer
-    {
-    }
     [Serializable] public partial class RectOffset
     {
     }
-    public partial struct RaycastHit
-    {
-    }
-    public sealed partial class CapsuleCollider : Collider
-    {
-    }
-    public partial class Joint : Component
-    {
-    }
-    public static partial class GUI
-    {
-    }
-    public static partial class GUILayout
-    {
-    }
-    public static partial class Physics
-    {
-    }
-    public partial struct LayerMask
-    {
-    }
-    public static partial class ColorUtility
-    {
-    }
-    public static partial class SystemInfo
-    {
-    }
-    public static partial class PlayerPrefs
-    {
-    }
-    public static partial class RenderSettings
-    {
-    }
     public static partial class RectTransformUtility
-    {
-    }
-    public enum LightType
-    {
-    }
-    public enum LightShadows
-    {
-    }
-    public enum TextAnchor
-    {
-    }
-    public enum FontStyle
-    {
-    }
-    public enum CameraClearFlags
-    {
-    }
-    public enum RenderMode
-    {
-    }
-    public enum AudioRolloffMode
-    {
-    }
-    public enum ParticleSystemStopBehavior
-    {
-    }
-    public enum ParticleSystemShapeType
-    {
-    }
-    public enum ParticleSystemSimulationSpace
-    {
-    }
-    public enum ParticleSystemRenderMode
-    {
-    }
-}
-
-namespace UnityEngine.Rendering
-{
-    public enum GraphicsDeviceType
-    {
-    }
-}
-
-namespace UnityEngine.Audio
-{
-    public partial class AudioMixerGroup : Object
-    {
-    }
-    public partial class AudioMixer : Object
-    {
-    }
-}
-
-namespace UnityEngine.PostProcessing
-{
-    public partial class ColorGradingModel
-    {
-        [Serializable] public partial struct Settings
-        {
-        }
-    }
-    public partial class PostProcessingBehaviour : MonoBehaviour
     {
     }
 }
@@ -293,26 +161,6 @@ namespace TMPro
     {
     }
     public static partial class ShaderUtilities
-    {
-    }
-}
-
-namespace MagicaCloth2
-{
-    public partial class MagicaCloth : MonoBehaviour
-    {
-    }
-    public abstract partial class ColliderComponent : MonoBehaviour
-    {
-    }
-    public partial class MagicaCapsuleCollider : ColliderComponent
-    {
-    }
-}
-
-namespace UnityEngine.TextCore.LowLevel
-{
-    public enum GlyphRenderMode
     {
     }
 }

@@ -1,0 +1,85 @@
+// Stand-in for Unity's Animator: it keeps its parameters (triggers, bools, floats, integers) and speed; with no
+// animation controller here it never changes state, so its state info stays empty.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    /// <summary>What an animator layer is playing: nothing here (no state, no length).</summary>
+    public struct AnimatorStateInfo
+    {
+        internal int m_FullPath;
+        internal int m_Name;
+        internal float m_NormalizedTime;
+        internal float m_Length;
+        internal int m_Tag;
+        internal bool m_Loop;
+
+        public int fullPathHash => m_FullPath;
+        public int shortNameHash => m_Name;
+        public float normalizedTime => m_NormalizedTime;
+        public float length => m_Length;
+        public int tagHash => m_Tag;
+        public bool loop => m_Loop;
+        public bool IsName(string name) => Animator.StringToHash(name) == m_FullPath || Animator.StringToHash(name) == m_Name;
+        public bool IsTag(string tag) => Animator.StringToHash(tag) == m_Tag;
+    }
+
+    public partial class Animator : Behaviour
+    {
+        [Serializable]
+        internal sealed class Parameters
+        {
+            public Dictionary<int, float> Floats = new Dictionary<int, float>();
+            public Dictionary<int, int> Ints = new Dictionary<int, int>();
+            public Dictionary<int, bool> Bools = new Dictionary<int, bool>();
+            public HashSet<int> Triggers = new HashSet<int>();
+        }
+
+        private float m_Speed = 1f;
+        [NonSerialized] private Parameters m_params = new Parameters();
+
+        /// <summary>The hash Unity gives names: the CRC-32 of the UTF-8 text.</summary>
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+            }
+            return (int)(crc ^ 0xFFFFFFFFu);
+        }
+
+        public float speed { get => m_Speed; set => m_Speed = value; }
+
+        // A trigger stays set until reset: no state machine consumes it here.
+        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+        public void SetTrigger(int id) => m_params.Triggers.Add(id);
+        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
+        public void ResetTrigger(int id) => m_params.Triggers.Remove(id);
+
+        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
+        public void SetBool(int id, bool value) => m_params.Bools[id] = value;
+        public bool GetBool(string name) => GetBool(StringToHash(name));
+        public bool GetBool(int id) => m_params.Bools.TryGetValue(id, out bool b) ? b : m_params.Triggers.Contains(id);
+
+        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
+        public void SetFloat(int id, float value) => m_params.Floats[id] = value;
+        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => m_params.Floats.TryGetValue(id, out float f) ? f : 0f;
+
+        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
+        public void SetInteger(int id, int value) => m_params.Ints[id] = value;
+        public int GetInteger(string name) => GetInteger(StringToHash(name));
+        public int GetInteger(int id) => m_params.Ints.TryGetValue(id, out int i) ? i : 0;
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;
+
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
+
+        /// <summary>Never: there are no transitions without a controller.</summary>
+        public bool IsInTransition(int layerIndex) => false;
+    }
+}
