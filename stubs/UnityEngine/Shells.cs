@@ -179,9 +179,6 @@ namespace UnityEngine
     public enum LightShadows
     {
     }
-    public enum TextAnchor
-    {
-    }
     public enum FontStyle
     {
     }
@@ -195,9 +192,6 @@ namespace UnityEngine
     {
     }
     public enum CameraClearFlags
-    {
-    }
-    public enum RenderMode
     {
     }
     public enum LineAlignment
@@ -404,19 +398,7 @@ namespace TMPro
     public partial class TMP_InputField : Selectable
     {
     }
-    public enum TextAlignmentOptions
-    {
-    }
     public partial class TextMeshPro : TMP_Text
-    {
-    }
-    public enum TextWrappingModes
-    {
-    }
-    public enum TextOverflowModes
-    {
-    }
-    [Flags] public enum FontStyles
     {
     }
     public static partial class ShaderUtilities
@@ -433,13 +415,6 @@ namespace MagicaCloth2
     {
     }
     public partial class MagicaCapsuleCollider : ColliderComponent
-    {
-    }
-}
-
-namespace UnityEngine.TextCore.LowLevel
-{
-    public enum GlyphRenderMode
     {
     }
 }

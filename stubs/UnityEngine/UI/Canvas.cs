@@ -1,0 +1,171 @@
+// Stand-in for Unity's Canvas and CanvasGroup: the root of a UI tree (render mode, sorting, scale) and group alpha/raycast/interactable flags.
+using System;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    public sealed partial class Canvas : Behaviour
+    {
+        [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
+        [SerializeField] private Camera m_Camera;
+        [SerializeField] private float m_ScaleFactor = 1f;
+        [SerializeField] private int m_SortingOrder;
+        [SerializeField] private bool m_OverrideSorting;
+
+        public RenderMode renderMode
+        {
+            get => m_RenderMode;
+            set { m_RenderMode = value; Drive(); }
+        }
+
+        public Camera worldCamera
+        {
+            get => m_Camera;
+            set => m_Camera = value;
+        }
+
+        public float scaleFactor
+        {
+            get => m_ScaleFactor;
+            set { m_ScaleFactor = value > 0f ? value : 1f; Drive(); }
+        }
+
+        public int sortingOrder
+        {
+            get => m_SortingOrder;
+            set => m_SortingOrder = value;
+        }
+
+        /// <summary>Only a nested canvas uses it: with it, the canvas sorts by its own order instead of its parent's.</summary>
+        public bool overrideSorting
+        {
+            get => m_OverrideSorting;
+            set => m_OverrideSorting = value;
+        }
+
+        public bool isRootCanvas => ParentCanvas(this) == null;
+
+        /// <summary>The outermost enabled canvas above (or at) this one.</summary>
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Canvas c = ParentCanvas(this); c != null; c = ParentCanvas(c)) root = c;
+                return root;
+            }
+        }
+
+        /// <summary>The camera that sees this canvas's events and drawing: none for an overlay canvas.</summary>
+        internal Camera EventCamera
+        {
+            get
+            {
+                Canvas root = rootCanvas;
+                return root.m_RenderMode == RenderMode.ScreenSpaceOverlay ? null : root.m_Camera;
+            }
+        }
+
+        /// <summary>The sorting order this canvas draws with: its own when it is a root or overrides, else its parent's.</summary>
+        internal int EffectiveSortingOrder
+        {
+            get
+            {
+                for (Canvas c = this; c != null; c = ParentCanvas(c))
+                    if (c.m_OverrideSorting || ParentCanvas(c) == null) return c.m_SortingOrder;
+                return m_SortingOrder;
+            }
+        }
+
+        private void OnEnable() => Drive();
+
+        /// <summary>The nearest enabled canvas strictly above this one.</summary>
+        private static Canvas ParentCanvas(Canvas c)
+        {
+            for (Transform t = c.transform?.parent; t != null; t = t.parent)
+            {
+                Canvas p = t.GetComponent<Canvas>();
+                if (p != null && p.enabled) return p;
+            }
+            return null;
+        }
+
+        /// <summary>The enabled canvas on this object or the nearest one above it.</summary>
+        internal static Canvas Of(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                Canvas c = t.GetComponent<Canvas>();
+                if (c != null && c.enabled) return c;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A root screen-space canvas covers the screen, as Unity drives it: its rectangle is the screen divided by the
+        /// scale factor, scaled back up by it and centred on the screen, so its world space is screen pixels.
+        /// </summary>
+        internal void Drive()
+        {
+            if (m_RenderMode == RenderMode.WorldSpace || !isRootCanvas) return;
+            // A canvas needs a RectTransform; Unity turns the Transform into one when the component is added.
+            var rt = transform as RectTransform ?? (RectTransform)gameObject.AddComponentShell(typeof(RectTransform));
+            float s = m_ScaleFactor;
+            rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0.5f, 0.5f);
+            rt.sizeDelta = new Vector2(Screen.width / s, Screen.height / s);
+            rt.localRotation = Quaternion.identity;
+            rt.localScale = new Vector3(s, s, s);
+            rt.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+        }
+    }
+
+    public sealed partial class CanvasGroup : Behaviour
+    {
+        [SerializeField] private float m_Alpha = 1f;
+        [SerializeField] private bool m_Interactable = true;
+        [SerializeField] private bool m_BlocksRaycasts = true;
+        [SerializeField] private bool m_IgnoreParentGroups;
+
+        public float alpha
+        {
+            get => m_Alpha;
+            set => m_Alpha = Mathf.Clamp01(value);
+        }
+
+        public bool interactable
+        {
+            get => m_Interactable;
+            set => m_Interactable = value;
+        }
+
+        public bool blocksRaycasts
+        {
+            get => m_BlocksRaycasts;
+            set => m_BlocksRaycasts = value;
+        }
+
+        public bool ignoreParentGroups
+        {
+            get => m_IgnoreParentGroups;
+            set => m_IgnoreParentGroups = value;
+        }
+
+        /// <summary>Whether every enabled group from this object up (to one that ignores its parents) passes the test.</summary>
+        internal static bool AllAllow(Transform t, Func<CanvasGroup, bool> test)
+        {
+            for (; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled) continue;
+                    if (!test(g)) return false;
+                    if (g.m_IgnoreParentGroups) stop = true;
+                }
+                if (stop) return true;
+            }
+            return true;
+        }
+    }
+}
