@@ -37,6 +37,13 @@ namespace UnityEngine.UI
         /// <summary>The canvas this graphic is drawn on: the nearest enabled one above it.</summary>
         public Canvas canvas => Canvas.Of(transform);
 
+        /// <summary>A graphic lives on a RectTransform: a plain Transform is turned into one, as Unity does.</summary>
+        protected override void Awake()
+        {
+            base.Awake();
+            _ = OwnRect;
+        }
+
         protected override void OnEnable()
         {
             base.OnEnable();

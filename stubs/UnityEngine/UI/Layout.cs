@@ -1,5 +1,4 @@
-// Stand-in for Unity's auto layout (LayoutElement, layout groups, ContentSizeFitter, AspectRatioFitter, LayoutRebuilder):
-// children are stacked or put in a grid with padding and spacing, sized from their minimum, preferred and flexible sizes.
+// Stand-in for Unity's auto layout (LayoutElement, layout groups, ContentSizeFitter, AspectRatioFitter, LayoutRebuilder): plain stacking and grids.
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine.EventSystems;

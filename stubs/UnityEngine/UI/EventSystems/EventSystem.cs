@@ -1,5 +1,4 @@
-// Stand-in for Unity's EventSystem, input module and graphic raycaster: the host delivers pointer events through it,
-// and it hands them to the handler interfaces of the object under the pointer (or the nearest parent that has them).
+// Stand-in for Unity's EventSystem, input module and graphic raycaster: the host's pointer events go to the handlers of the object under the pointer.
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -22,17 +21,7 @@ namespace UnityEngine.EventSystems
         private const float MultiClickTime = 0.3f;
 
         /// <summary>The enabled event system (the first one enabled); null until the host creates one.</summary>
-        public static EventSystem current
-        {
-            get => s_Systems.Count > 0 ? s_Systems[0] : null;
-            set
-            {
-                if (value == null || !s_Systems.Remove(value)) return;
-                s_Systems.Insert(0, value);
-            }
-        }
-
-        public GameObject currentSelectedGameObject => s_Selected;
+        public static EventSystem current => s_Systems.Count > 0 ? s_Systems[0] : null;
 
         protected override void OnEnable()
         {
@@ -49,8 +38,6 @@ namespace UnityEngine.EventSystems
         /// <summary>Whether the pointer is over a UI object (the one the host last moved it onto).</summary>
         public bool IsPointerOverGameObject() => s_Hovered != null && s_Hovered.activeInHierarchy;
 
-        public void SetSelectedGameObject(GameObject selected) => SetSelected(selected);
-
         // ---- selection (Selectable.Select, input fields) ----
 
         internal static GameObject SelectedObject => s_Selected != null ? s_Selected : null;
@@ -58,7 +45,7 @@ namespace UnityEngine.EventSystems
         /// <summary>Selects an object: the previously selected selectable is told it lost the selection, the new one that it has it.</summary>
         internal static void SetSelected(GameObject go)
         {
-            if (go == null) go = null;
+            if (go == null) go = null; // a destroyed object counts as none
             if (s_Selected == go) return;
             GameObject old = s_Selected;
             s_Selected = go;

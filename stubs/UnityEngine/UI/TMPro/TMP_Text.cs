@@ -1,5 +1,4 @@
-// Stand-in for TextMeshPro's TMP_Text, TextMeshProUGUI and TextMeshPro: a text with its font and options, and sizes
-// estimated from its visible characters (nothing is rendered).
+// Stand-in for TextMeshPro's TMP_Text, TextMeshProUGUI and TextMeshPro: text, font and options, with sizes estimated from the visible characters.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
