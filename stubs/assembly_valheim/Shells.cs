@@ -186,9 +186,6 @@ public partial class SE_Wet : SE_Stats
 public partial class SE_Rested : SE_Stats
 {
 }
-public partial class Minimap : MonoBehaviour
-{
-}
 public partial interface Interactable
 {
 }
@@ -203,9 +200,6 @@ public partial class EnemyHud : MonoBehaviour
     public partial class HudData
     {
     }
-}
-public static partial class ZInput
-{
 }
 public partial class ZDO
 {
@@ -231,22 +225,10 @@ public partial class MessageHud : MonoBehaviour
 public partial class ObjectDB : MonoBehaviour
 {
 }
-public partial class Localization
-{
-}
 public partial class ZRoutedRpc
 {
 }
 public static partial class Utils
-{
-}
-public partial class Terminal : MonoBehaviour
-{
-}
-public partial class Console : Terminal
-{
-}
-public partial class Chat : Terminal
 {
 }
 public partial class ZoneSystem : MonoBehaviour
@@ -274,12 +256,6 @@ public partial class TextInput : MonoBehaviour
 {
 }
 public partial class Menu : MonoBehaviour
-{
-}
-public partial class AudioMan : MonoBehaviour
-{
-}
-public partial class CameraEffects : MonoBehaviour
 {
 }
 public static partial class ZLog
@@ -319,12 +295,6 @@ public partial class ZSyncTransform : MonoBehaviour
 {
 }
 public partial class Trader : MonoBehaviour
-{
-}
-public partial class ServerJoinData
-{
-}
-public partial class ServerJoinDataDedicated : ServerJoinData
 {
 }
 public partial class EffectArea : MonoBehaviour
