@@ -70,7 +70,14 @@ namespace RunasDeYggdrasil
             AltarExtensions.Register();
             SealedVault.Register();
             VanillaMaterials.Register();
+            CommandManager.Instance.AddConsoleCommand(new RunasCommand());
             CommandManager.Instance.AddConsoleCommand(new BagPointsCommand());
+            CommandManager.Instance.AddConsoleCommand(new ArmorChestCommand());
+            CommandManager.Instance.AddConsoleCommand(new DumpArmorsCommand());
+            CommandManager.Instance.AddConsoleCommand(new DumpBodyCommand());
+            CommandManager.Instance.AddConsoleCommand(new DumpMaterialsCommand());
+            CommandManager.Instance.AddConsoleCommand(new ReleaseSlotsCommand());
+            CommandManager.Instance.AddConsoleCommand(new global::RunasDeYggdrasil.Base.WorkbenchAreasCommand());
 
             // Runs after every registration above. It applies each [HarmonyPatch] class in this
             // assembly, including the nested patches of BuildMenuRestyle and CraftingDescription.

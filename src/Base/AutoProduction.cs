@@ -123,7 +123,7 @@ internal static class AutoProduction
             int takeNow = Mathf.Min(has, amount - got);
             inv.RemoveItem(itemName, takeNow);
             got += takeNow;
-            FlyingItem.Play(prefab, c.transform.position + Vector3.up * 0.6f, target);
+            FlyingItem.Play(prefab, c.transform.position + Vector3.up * 0.6f, target, null);
             ChestFx.Send(c);
         }
         return got;

@@ -305,6 +305,257 @@ namespace RunasDeYggdrasil.Equipment
             return go;
         }
 
+        /// <summary>Ajusta à armadura vestida: afasta as costas da bolsa, ancora no corpo os pontos da alça (um a cada Espaco),
+        /// sobe por cima da armadura onde a curva a atravessaria e monta a tabela dos pontos. Devolve um resumo para o registro.</summary>
+        public string Apply(Transform root, VisEquipment vis, bool fem, Ajuste adjust)
+        {
+            Rows.Clear();
+            Controls.Clear();
+            ReadBody(vis.m_bodyModel);
+            List<Tri> tris = _bodyData != null ? ArmorTriangles(root, vis) : new List<Tri>();
+            float folga = Folga;
+            GameObject chestItem = vis.m_currentChestItemHash == 0 ? null : ObjectDB.instance?.GetItemPrefab(vis.m_currentChestItemHash);
+            if (chestItem != null && Rentes.TryGetValue(chestItem.name, out Rente rente))
+            {
+                tris = tris.Where(t => !t.Chest || t.Island >= rente.MinIlha).ToList();
+                folga = rente.Folga;
+            }
+
+            // Repouso na raiz, já com o formato feminino: ApplyShape zerou os blend shapes, e o delta entra nos vértices.
+            int count = _baseM.Length;
+            var pos = new Vector3[count];
+            for (int i = 0; i < count; i++) pos[i] = _toRoot.MultiplyPoint3x4(fem ? _baseM[i] + _deltaF[i] : _baseM[i]);
+            var refPos = new Vector3[_m.StrapVerts];
+            Vector3[] Centers()
+            {
+                // Every measured point has a mesh vertex (Create checked it); seam copies share its position.
+                for (int i = 0; i < count; i++)
+                    if (_map[i] >= 0 && _map[i] < refPos.Length) refPos[_map[i]] = pos[i];
+                var c = new Vector3[_sections];
+                for (int s = 0; s < _sections; s++)
+                {
+                    for (int j = 0; j < 6; j++) c[s] += refPos[s * 6 + j];
+                    c[s] /= 6f;
+                }
+                return c;
+            }
+            Vector3[] A = Centers();
+
+            // As costas da bolsa saem da armadura. b vai da bolsa para o eixo do corpo, na horizontal: a raiz fica sob o personagem.
+            Quaternion rot = Quaternion.identity;
+            Vector3 pivot = Vector3.zero, move = Vector3.zero;
+            float giro = 0f, saida = 0f;
+            Vector3 center = Vector3.zero;
+            int bagVerts = 0;
+            for (int i = 0; i < count; i++)
+                if (_map[i] < 0) { center += pos[i]; bagVerts++; }
+            Vector3 b = bagVerts > 0 ? -new Vector3(center.x, 0f, center.z) / bagVerts : Vector3.zero;
+            if (tris.Count > 0 && b.sqrMagnitude > 1e-6f)
+                FitBag(pos, tris, b.normalized, A[_first - 1], A[_last + 1], ref rot, ref pivot, ref move, out giro, out saida);
+            for (int i = 0; i < count; i++)
+            {
+                pos[i] = rot * (pos[i] - pivot) + pivot + move;
+                _meshPos[i] = _fromRoot.MultiplyPoint3x4(pos[i]);
+                if (i < _normals.Length && i < _meshNrm.Length) _meshNrm[i] = _fromRoot.MultiplyVector(rot * _normals[i]).normalized;
+            }
+            // The renderer skins the bag from these; UpdateStrap moves the strap's rigid ends with the same positions.
+            _mesh.vertices = _meshPos;
+            if (_meshNrm.Length == count) _mesh.normals = _meshNrm;
+            _mesh.RecalculateBounds();
+            A = Centers();
+
+            // Referencial de cada seção no repouso: T ao longo da trajetória, W na largura da alça (o par de pontos da seção
+            // mais afastado, sem a parte ao longo de T), N = T × W. Os pontos medidos guardam o afastamento nesse referencial.
+            _T0 = new Vector3[_sections];
+            _N0 = new Vector3[_sections];
+            _W0 = new Vector3[_sections];
+            _u = new float[_sections];
+            for (int s = 0; s < _sections; s++)
+            {
+                if (s > 0) _u[s] = _u[s - 1] + (A[s] - A[s - 1]).magnitude;
+                Vector3 t = (A[Mathf.Min(s + 1, _sections - 1)] - A[Mathf.Max(s - 1, 0)]).normalized;
+                Vector3 w = Vector3.zero;
+                for (int j = 0; j < 6; j++)
+                    for (int k = j + 1; k < 6; k++)
+                    {
+                        Vector3 d = refPos[s * 6 + k] - refPos[s * 6 + j];
+                        d -= t * Vector3.Dot(d, t);
+                        if (d.sqrMagnitude > w.sqrMagnitude) w = d;
+                    }
+                w = w.sqrMagnitude > 1e-12f ? w.normalized : Vector3.Cross(t, Vector3.up).normalized;
+                // One orientation along the whole strap, so the frames can be blended from section to section.
+                if (s > 0 && Vector3.Dot(w, _W0[s - 1]) < 0f) w = -w;
+                _T0[s] = t;
+                _W0[s] = w;
+                _N0[s] = Vector3.Cross(t, w);
+                for (int j = 0; j < 6; j++)
+                {
+                    int sv = s * 6 + j;
+                    Vector3 d = refPos[sv] - A[s];
+                    _pa[sv] = Vector3.Dot(d, w);
+                    _pe[sv] = Vector3.Dot(d, _N0[s]);
+                    _pg[sv] = Vector3.Dot(d, t);
+                }
+            }
+            _beyondF = A[_first - 2];
+            _beyondB = A[_last + 2];
+            RingFront = A[_first - 1];
+            RingBack = A[_last + 1];
+
+            Matrix4x4 bodyToRoot = _bodyData != null ? root.worldToLocalMatrix * _body.transform.localToWorldMatrix : Matrix4x4.identity;
+            // O ponto do corpo mais perto e a normal do triângulo dele, na pose de repouso.
+            bool Anchor(Vector3 p, out int tri, out Vector3 bary, out Vector3 on, out Vector3 n)
+            {
+                n = Vector3.up;
+                if (!ClosestTri(bodyToRoot, p, out tri, out bary, out on)) return false;
+                int[] bt = _bodyData.Tris;
+                n = Frame(bodyToRoot.MultiplyPoint3x4(_bodyData.Verts[bt[tri]]), bodyToRoot.MultiplyPoint3x4(_bodyData.Verts[bt[tri + 1]]),
+                    bodyToRoot.MultiplyPoint3x4(_bodyData.Verts[bt[tri + 2]])).GetColumn(2);
+                return true;
+            }
+
+            // Os pontos: um a cada Espaco ao longo da alça livre, mais as duas pontas do trecho do ombro (Frac 0). Antes do
+            // ombro é a frente (F), o ombro (O), depois dele a traseira (T).
+            int flat0 = -1, flat1 = -1;
+            for (int s = _first; s <= _last; s++)
+                if (_m.Frac[s] <= 0f)
+                {
+                    if (flat0 < 0) flat0 = s;
+                    flat1 = s;
+                }
+            char GroupOf(int s) => flat0 < 0 ? (s <= (_first + _last) / 2 ? 'F' : 'T') : s < flat0 ? 'F' : s <= flat1 ? 'O' : 'T';
+            var picks = new List<int>();
+            float lastU = _u[_first - 1];
+            for (int s = _first; s <= _last; s++)
+            {
+                bool corner = s == flat0 || s == flat1;
+                bool due = _u[s] - lastU >= Espaco && _u[_last + 1] - _u[s] >= MinExtra;
+                if (!corner && !due) continue;
+                // A regular point just before a shoulder corner gives way to the corner.
+                if (corner && picks.Count > 0 && picks[^1] != flat0 && _u[s] - _u[picks[^1]] < MinExtra) picks.RemoveAt(picks.Count - 1);
+                picks.Add(s);
+                lastU = _u[s];
+            }
+            int top = picks.Count > 0 ? picks.OrderByDescending(s => A[s].y).First() : -1;
+            foreach (int s in picks)
+            {
+                char g = GroupOf(s);
+                int index = Rows.Count(r => r.Group == g);
+                List<(float um, bool ig)> saved = adjust?.Group(g);
+                bool has = saved != null && index < saved.Count;
+                // Só os pontos encostados no corpo se ancoram; os outros seguem a curva entre os vizinhos.
+                int tri = -1;
+                Vector3 bary = Vector3.zero, on = A[s], n = _N0[s];
+                bool anchored = _bodyData != null && Anchor(A[s], out tri, out bary, out on, out n)
+                    && (A[s] - on).magnitude <= (g == 'O' ? ContatoOmbro : Contato);
+                // Auto: a alça a Folga por cima da armadura, ou da pele sem armadura.
+                float auto = anchored
+                    ? Mathf.Max(0f, Outer(AllHits(tris, on - n * MeioTopo, n, MeioTopo + Contato), MeioTopo + Contato) - MeioTopo) + folga
+                    : 0f;
+                var row = new PointRow
+                {
+                    Label = g.ToString() + (index + 1),
+                    Group = g,
+                    Index = index,
+                    Section = s,
+                    Auto = Mathf.Round(auto * 1000f) / 10f,
+                    Pos = A[s],
+                };
+                row.Value = has ? saved[index].um : row.Auto;
+                row.Ignore = has && saved[index].ig;
+                Rows.Add(row);
+                if (!anchored || row.Ignore) continue;
+                Controls.Add(new Ctrl
+                {
+                    Section = s,
+                    Kind = s == top ? "topo" : g == 'O' ? "O2" : "quadril",
+                    O = row.Value / 100f,
+                    Tri = tri,
+                    Bary = bary,
+                    // The base is the body point itself, so in the triangle's frame it has no offset and the normal is z.
+                    OffLocal = Vector3.zero,
+                    NLocal = Vector3.forward,
+                    BindBase = on,
+                    BindN = n,
+                });
+            }
+            // As argolas: a seção fixa logo antes e logo depois do trecho livre, presas à bolsa.
+            Ctrl Ring(int s) => new Ctrl { Section = s, Kind = "argola", Pos = A[s], Nrm = _N0[s], BindBase = A[s], BindN = _N0[s] };
+            Controls.Insert(0, Ring(_first - 1));
+            Controls.Add(Ring(_last + 1));
+            void Straights()
+            {
+                // Between two shoulder points the strap runs straight: the flattened part.
+                for (int i = 0; i < Controls.Count; i++)
+                    Controls[i].StraightNext = i + 1 < Controls.Count && _m.Frac[Controls[i].Section] <= 0f && _m.Frac[Controls[i + 1].Section] <= 0f;
+            }
+            Straights();
+            Tighten(Controls);
+
+            // Onde a curva esticada atravessa uma peça da armadura, um ponto extra a faz passar por cima, o mais fundo primeiro.
+            int extras = 0;
+            while (extras < MaxExtras && _bodyData != null && tris.Count > 0)
+            {
+                Vector3[] q = CurveBind(Controls, A, _N0);
+                float need = 0f;
+                Ctrl add = null;
+                for (int s = _first; s <= _last; s++)
+                {
+                    // Near a control the curve is that control's; an extra there would crowd it.
+                    if (Controls.Any(c => Mathf.Abs(_u[c.Section] - _u[s]) < MinExtra)) continue;
+                    if (!Anchor(q[s], out int tri, out Vector3 bary, out Vector3 on, out Vector3 n) || (q[s] - on).magnitude > Contato) continue;
+                    float h = Vector3.Dot(q[s] - on, n);
+                    foreach ((float enter, float leave) in Forbidden(AllHits(tris, on - n * MeioTopo, n, MeioTopo + Contato)))
+                    {
+                        float lo = enter - MeioTopo - Margem;
+                        float hi = leave - MeioTopo + Margem;
+                        if (h <= lo || h >= hi || hi - h <= need) continue;
+                        need = hi - h;
+                        add = new Ctrl
+                        {
+                            Section = s,
+                            Kind = "extra",
+                            O = leave - MeioTopo + folga,
+                            Tri = tri,
+                            Bary = bary,
+                            OffLocal = Vector3.zero,
+                            NLocal = Vector3.forward,
+                            BindBase = on,
+                            BindN = n,
+                        };
+                    }
+                }
+                if (add == null) break;
+                // The back ring has the last section, so the index is always found.
+                Controls.Insert(Controls.FindIndex(c => c.Section > add.Section), add);
+                Straights();
+                Tighten(Controls);
+                extras++;
+            }
+
+            // O plano do ombro no repouso: passa pelas bases dos pontos do trecho achatado; a normal é a largura da alça ali.
+            List<Ctrl> flat = Controls.Where((c, i) => i > 0 && i < Controls.Count - 1 && _m.Frac[c.Section] <= 0f).ToList();
+            if (flat.Count > 0)
+            {
+                Vector3 guess = flat.Aggregate(Vector3.zero, (acc, c) => acc + _W0[c.Section]);
+                _planeBind = FitPlane(flat.Select(c => c.BindBase).ToList(), guess.sqrMagnitude > 1e-8f ? guess.normalized : Vector3.right);
+            }
+            Vector3[] curve = CurveBind(Controls, A, _N0);
+            foreach (PointRow r in Rows) r.Pos = curve[r.Section];
+            foreach (Ctrl c in Controls)
+            {
+                c.Pos = c.Kind == "argola" ? c.BindBase : c.BindBase + c.BindN * c.H;
+                c.Nrm = c.BindN;
+            }
+
+            Table = "Pontos da alça (cm acima do corpo; auto = armadura + folga):\n" + string.Join("\n", Rows.Select(r =>
+                r.Label + ": " + r.Value.ToString("0.0", CultureInfo.InvariantCulture) + " (auto " + r.Auto.ToString("0.0", CultureInfo.InvariantCulture) + ")" +
+                (r.Ignore ? ", ignorado" : "")));
+            if (_bodyData == null) return "corpo ilegível, alça sem ajuste ao corpo";
+            return $"{Controls.Count - 2} pontos no corpo, {extras} extras, {Rows.Count(r => r.Ignore)} ignorados; " +
+                $"bolsa {saida * 100f:0.0} cm para fora, giro {giro * Mathf.Rad2Deg:0.0}°";
+        }
+
         /// <summary>Estica a alça entre os pontos de controle: cada um sobe até a reta dos vizinhos, nunca abaixo do seu afastamento mínimo.</summary>
         private static void Tighten(List<Ctrl> ctrl)
         {

@@ -320,8 +320,8 @@ namespace RunasDeYggdrasil.Equipment
         }
 
         /// <summary>A text in the mod's fonts, without raycasts.</summary>
-        internal static TMP_Text NewText(RectTransform parent, string text, float size, Color color,
-            TextAlignmentOptions align, string fontFile = Font)
+        internal static TMP_Text NewText(Transform parent, string text, float size, Color color,
+            TextAlignmentOptions align = TextAlignmentOptions.TopLeft, string fontFile = Font)
         {
             var label = ModFonts.NewText(parent, ModFonts.Get(fontFile, null));
             label.fontSize = size;

@@ -234,7 +234,7 @@ namespace RunasDeYggdrasil.UI
         internal const float WeightIcon = 24f, WeightFont = 16f;
         private const float WeightMargin = 14f, WeightCenterY = 19f, WeightFontSize = 12f;
 
-        internal static TMP_Text WeightBadge(InventoryGui gui, RectTransform frame, TMP_Text text)
+        internal static TMP_Text WeightBadge(InventoryGui gui, RectTransform frame, TMP_Text text = null)
         {
             var holder = new GameObject("RdY_Peso", typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter));
             var hRt = holder.transform as RectTransform;

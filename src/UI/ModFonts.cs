@@ -29,13 +29,13 @@ internal static class ModFonts
     private static readonly Dictionary<string, TMP_FontAsset> Cache = new();
 
     /// <summary>Returns the bundled font, or <paramref name="fallback"/> if it cannot be loaded.</summary>
-    public static TMP_FontAsset Get(string file, TMP_FontAsset fallback)
+    public static TMP_FontAsset Get(string file, TMP_FontAsset fallback = null)
     {
         // A failed load is cached as null too, so it is not retried. The fallback passed on the
         // first call is the one that stays attached.
         if (Cache.TryGetValue(file, out TMP_FontAsset font))
         {
-            return font;
+            return font ?? fallback;
         }
 
         TMP_FontAsset made = null;
@@ -66,7 +66,7 @@ internal static class ModFonts
         }
 
         Cache[file] = made;
-        return made;
+        return made ?? fallback;
     }
 
     /// <summary>

@@ -182,7 +182,7 @@ namespace RunasDeYggdrasil.UI
             return field;
         }
 
-        private static RectTransform Button(RectTransform parent, string text, System.Action onClick)
+        internal static RectTransform Button(RectTransform parent, string text, System.Action onClick)
         {
             var go = new GameObject("Botao", typeof(RectTransform), typeof(Image), typeof(Button));
             var rt = (RectTransform)go.transform;
@@ -222,14 +222,14 @@ namespace RunasDeYggdrasil.UI
             return rt;
         }
 
-        private static void Fill(RectTransform rt)
+        internal static void Fill(RectTransform rt)
         {
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.one;
             rt.offsetMin = rt.offsetMax = Vector2.zero;
         }
 
-        private static void Place(RectTransform rt, Vector2 min, Vector2 max, Vector2 offMin, Vector2 offMax)
+        internal static void Place(RectTransform rt, Vector2 min, Vector2 max, Vector2 offMin, Vector2 offMax)
         {
             rt.anchorMin = min;
             rt.anchorMax = max;
