@@ -55,8 +55,8 @@ namespace RunasDeYggdrasil.Text
         }
 
         /// <summary>
-        /// The localization refuses empty texts, and the runeword table keeps a missing name as
-        /// null and a missing quote as "": those tokens are left out.
+        /// The localization may refuse an empty text, and the runeword table keeps a missing name
+        /// as null and a missing quote as "": those tokens are left out.
         /// </summary>
         private static Dictionary<string, string> Filled(Dictionary<string, string> texts) =>
             texts.Where(kv => !string.IsNullOrEmpty(kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
