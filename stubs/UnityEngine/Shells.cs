@@ -145,19 +145,7 @@ namespace TMPro
     public partial class TMP_InputField : Selectable
     {
     }
-    public enum TextAlignmentOptions
-    {
-    }
     public partial class TextMeshPro : TMP_Text
-    {
-    }
-    public enum TextWrappingModes
-    {
-    }
-    public enum TextOverflowModes
-    {
-    }
-    [Flags] public enum FontStyles
     {
     }
     public static partial class ShaderUtilities

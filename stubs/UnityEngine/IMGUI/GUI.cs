@@ -1,4 +1,4 @@
-// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUILayoutOption, FontStyle, TextAnchor):
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUILayoutOption, FontStyle):
 // nothing is drawn, but every label, button, text field, toggle and window an OnGUI pass asks for is recorded for the
 // host (GUI.Drawn), and the host can click a button or toggle (GUI.Click) or type into a text field (GUI.Type).
 using System;
@@ -7,8 +7,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-
-    public enum TextAnchor { UpperLeft = 0, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     /// <summary>How a GUI element's text looks.</summary>
     public sealed partial class GUIStyle

@@ -12,9 +12,6 @@ namespace UnityEngine
 
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
 
-    /// <summary>How a canvas is placed (on the screen, in front of a camera, or in the world).</summary>
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     public sealed partial class Camera : Behaviour
     {
         private float m_FieldOfView = 60f;
