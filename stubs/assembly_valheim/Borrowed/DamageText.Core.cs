@@ -1,0 +1,36 @@
+// Stand-in for the game's damage numbers, only the part the character classes call (ApplyDamage, Heal): the
+// text kinds and the list of numbers shown. The GUI owner's DamageText replaces this file.
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class DamageText : MonoBehaviour
+{
+    public enum TextType
+    {
+        Normal,
+        Resistant,
+        Weak,
+        Immune,
+        Heal,
+        TooHard,
+        Blocked,
+        Bonus
+    }
+
+    public static DamageText m_instance;
+
+    public static DamageText instance => m_instance;
+
+    /// <summary>Every text shown ("Normal: 12").</summary>
+    public List<string> m_shownTexts = new List<string>();
+
+    public void Awake()
+    {
+        m_instance = this;
+    }
+
+    public void ShowText(TextType type, Vector3 pos, float dmg, bool player = false)
+    {
+        m_shownTexts.Add(type + ": " + Mathf.CeilToInt(dmg));
+    }
+}

@@ -1,0 +1,40 @@
+// Stand-in for the game's network manager: this process is the whole world, so it is the server (settable)
+// and every peer id is its own.
+using UnityEngine;
+
+public partial class ZNet : MonoBehaviour
+{
+    public static ZNet instance;
+
+    /// <summary>Whether this process is the server; the host may set it before starting the world.</summary>
+    public bool m_isServer = true;
+
+    /// <summary>Whether this process is a server without a local player.</summary>
+    public bool m_isDedicated;
+
+    /// <summary>Seconds of world time at the start of this run (added to the frame clock).</summary>
+    public double m_netTime;
+
+    /// <summary>The network's start: the routed RPCs exist from here on.</summary>
+    public void Awake()
+    {
+        instance = this;
+        if (ZRoutedRpc.instance == null) new ZRoutedRpc();
+    }
+
+    public void OnDestroy()
+    {
+        if (instance == this) instance = null;
+    }
+
+    public bool IsServer() => m_isServer;
+
+    public bool IsDedicated() => m_isDedicated;
+
+    public long GetUID() => ZDOMan.GetSessionID();
+
+    /// <summary>Whether the local player may use admin commands: here the player is the host.</summary>
+    public bool LocalPlayerIsAdminOrHost() => m_isServer;
+
+    public double GetTimeSeconds() => m_netTime + Time.time;
+}

@@ -1,0 +1,72 @@
+// Stand-in for small game components the mod finds on prefabs: the sound player (ZSFX), the ring drawn on the
+// ground (CircleProjector), the position sync (ZSyncTransform), the animation sync (ZSyncAnimation), the
+// trader's stock (Trader), the item burner (Incinerator), and the interfaces of things that can be looked at,
+// used or placed.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class ZSFX : MonoBehaviour
+{
+    /// <summary>The random volume range of the sound.</summary>
+    public float m_minVol = 1f;
+    public float m_maxVol = 1f;
+}
+
+public partial class CircleProjector : MonoBehaviour
+{
+    public float m_radius = 5f;
+}
+
+/// <summary>Keeps a networked object's place in its ZDO; here every object lives in this process.</summary>
+public partial class ZSyncTransform : MonoBehaviour
+{
+}
+
+/// <summary>The character's animation state shared over the network; there is no animation here, so it keeps the triggers set.</summary>
+public partial class ZSyncAnimation : MonoBehaviour
+{
+    [NonSerialized] public List<string> m_triggers = new List<string>();
+
+    public void SetTrigger(string name)
+    {
+        m_triggers.Add(name);
+    }
+}
+
+public partial class Trader : MonoBehaviour
+{
+    [Serializable]
+    public partial class TradeItem
+    {
+        public ItemDrop m_prefab;
+        public int m_stack = 1;
+        public int m_price = 100;
+    }
+
+    public List<TradeItem> m_items = new List<TradeItem>();
+}
+
+/// <summary>A piece that destroys what is put into its chest.</summary>
+public partial class Incinerator : MonoBehaviour
+{
+}
+
+public partial interface Interactable
+{
+    bool Interact(Humanoid user, bool hold, bool alt);
+
+    bool UseItem(Humanoid user, ItemDrop.ItemData item);
+}
+
+public partial interface Hoverable
+{
+    string GetHoverText();
+
+    string GetHoverName();
+}
+
+public partial interface IPlaced
+{
+    void OnPlaced();
+}
