@@ -1,9 +1,10 @@
 // Stand-in for the game's item data (ItemDrop.ItemData): one stack of an item with its quality, durability,
 // grid cell and custom data, the item kind's shared data (SharedData), and the figures computed from them
 // (weight, durability, damage, armour, block power, value, tooltip).
-using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Text;
+using System;
 using UnityEngine;
 
 public partial class ItemDrop
@@ -111,6 +112,7 @@ public partial class ItemDrop
         }
 
         /// <summary>Weight of <paramref name="stack"/> items (the whole stack when -1).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetWeight(int stack = -1)
         {
             return m_shared.m_weight * (stack < 0 ? m_stack : stack);
@@ -122,6 +124,7 @@ public partial class ItemDrop
 
         public float GetMaxDurability() => GetMaxDurability(m_quality);
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetMaxDurability(int quality)
         {
             return m_shared.m_maxDurability + Mathf.Max(0, quality - 1) * m_shared.m_durabilityPerLevel;
@@ -136,6 +139,7 @@ public partial class ItemDrop
         public HitData.DamageTypes GetDamage() => GetDamage(m_quality, m_worldLevel);
 
         /// <summary>The weapon's damage at a quality: base damage plus the per-level damage for each level above 1.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public HitData.DamageTypes GetDamage(int quality, float worldLevel)
         {
             HitData.DamageTypes damage = m_shared.m_damages;
@@ -145,6 +149,7 @@ public partial class ItemDrop
 
         public float GetArmor() => GetArmor(m_quality, m_worldLevel);
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetArmor(int quality, float worldLevel)
         {
             return m_shared.m_armor + Mathf.Max(0, quality - 1) * m_shared.m_armorPerLevel;
@@ -152,6 +157,7 @@ public partial class ItemDrop
 
         public float GetBaseBlockPower() => GetBaseBlockPower(m_quality);
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetBaseBlockPower(int quality)
         {
             return m_shared.m_blockPower + Mathf.Max(0, quality - 1) * m_shared.m_blockPowerPerLevel;
@@ -160,6 +166,7 @@ public partial class ItemDrop
         public float GetBlockPower(float skillFactor) => GetBlockPower(m_quality, skillFactor);
 
         /// <summary>Base block power, raised by up to half again by the blocking skill (0..1).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetBlockPower(int quality, float skillFactor)
         {
             float power = GetBaseBlockPower(quality);
@@ -167,6 +174,7 @@ public partial class ItemDrop
         }
 
         /// <summary>The block power shown in the tooltip: at the local player's blocking skill.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetBlockPowerTooltip(int quality)
         {
             Player player = Player.m_localPlayer;
@@ -180,6 +188,7 @@ public partial class ItemDrop
         }
 
         /// <summary>Seconds a reloading weapon needs to load (0 for weapons that do not reload).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetWeaponLoadingTime()
         {
             Attack attack = m_shared.m_attack;
@@ -240,6 +249,7 @@ public partial class ItemDrop
         /// The item's tooltip, line by line from its own fields: description, then the figures its kind has
         /// (quality, durability, weight, value, food, damage, armour, block).
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetTooltip(ItemData item, int qualityLevel, bool crafting, float worldLevel, int stackOverride = -1, bool showWeight = true)
         {
             SharedData s = item.m_shared;

@@ -1,6 +1,7 @@
 // Stand-in for the game's item on the ground (ItemDrop): the item it carries, the live list of drops,
 // dropping an item into the world, picking it up by interaction, and its hover text.
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
@@ -37,6 +38,7 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
         if (m_nview != null && m_nview.IsValid()) s_instances.Add(this);
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start()
     {
         if (m_itemData.m_durability <= 0f && m_itemData.m_shared.m_useDurability && m_itemData.m_shared.m_maxDurability > 0f)
@@ -55,6 +57,7 @@ public partial class ItemDrop : MonoBehaviour, Hoverable, Interactable
 
     public string GetHoverName() => m_itemData.m_shared.m_name;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText()
     {
         string text = m_itemData.m_shared.m_name;

@@ -1,6 +1,7 @@
 // Stand-in for the game's networked scene: the prefab list (by name and by name hash), the live objects by
 // ZDO, CreateObject and Destroy.
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class ZNetScene : MonoBehaviour
@@ -16,6 +17,7 @@ public partial class ZNetScene : MonoBehaviour
     public Dictionary<ZDO, ZNetView> m_instances = new Dictionary<ZDO, ZNetView>();
 
     /// <summary>The game's start: indexes every prefab by its name hash.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake()
     {
         instance = this;

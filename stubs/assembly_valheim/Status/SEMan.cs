@@ -1,6 +1,7 @@
 // Stand-in for the game's status effect manager (SEMan): the effects on one character, added (from a template or
 // by name hash through ObjectDB), found, removed and updated; and the Modify* sums over them.
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class SEMan
@@ -115,6 +116,7 @@ public partial class SEMan
         foreach (StatusEffect se in m_statusEffects) se.ModifyStaminaRegen(ref staminaMultiplier);
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ModifyEitrRegen(ref float eitrMultiplier)
     {
         foreach (StatusEffect se in m_statusEffects) se.ModifyEitrRegen(ref eitrMultiplier);
@@ -125,21 +127,25 @@ public partial class SEMan
         foreach (StatusEffect se in m_statusEffects) se.ModifyAttack(skill, ref hitData);
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ModifyRunStaminaDrain(float baseDrain, ref float drain, Vector3 dir)
     {
         foreach (StatusEffect se in m_statusEffects) se.ModifyRunStaminaDrain(baseDrain, ref drain, dir);
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ModifyJumpStaminaUsage(float baseStaminaUse, ref float staminaUse)
     {
         foreach (StatusEffect se in m_statusEffects) se.ModifyJumpStaminaUsage(baseStaminaUse, ref staminaUse);
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ModifyFallDamage(float baseDamage, ref float damage)
     {
         foreach (StatusEffect se in m_statusEffects) se.ModifyFallDamage(baseDamage, ref damage);
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ModifyWalkVelocity(ref Vector3 vel)
     {
         foreach (StatusEffect se in m_statusEffects) se.ModifyWalkVelocity(ref vel);

@@ -1,6 +1,7 @@
 // Stand-in for the game's stat-changing status effects: SE_Stats (regen, stamina use, speed, carry weight,
 // skill level, damage and resistances), SE_Wet (wet while in rain), SE_Rested (comfort level from nearby pieces).
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 
@@ -95,6 +96,7 @@ public partial class SE_Stats : StatusEffect
 public partial class SE_Wet : SE_Stats
 {
     /// <summary>Rain keeps the character wet: the clock restarts while it falls on them.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public override void UpdateStatusEffect(float dt)
     {
         base.UpdateStatusEffect(dt);
@@ -123,6 +125,7 @@ public partial class SE_Rested : SE_Stats
     /// Comfort at a place: 1, plus 1 under a roof, plus the comfort of each piece within reach (pieces of one
     /// comfort group count once, by their best).
     /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public static int CalculateComfortLevel(bool inShelter, Vector3 position)
     {
         int comfort = 1 + (inShelter ? 1 : 0);
