@@ -1,6 +1,6 @@
 // Type shells for the game stand-in, to be filled from the callers in src/.
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public partial class InventoryGui : MonoBehaviour

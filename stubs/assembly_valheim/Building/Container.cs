@@ -1,8 +1,8 @@
 // Stand-in for the game's chest (Container), grave (TombStone) and cart (Vagon, only as the owner of a chest):
 // the chest's inventory kept in its ZDO, its default loot, being in use, opening, stacking into it, and taking
 // everything out of a grave.
-using System.Runtime.CompilerServices;
 using System;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class Container : MonoBehaviour, Hoverable, Interactable

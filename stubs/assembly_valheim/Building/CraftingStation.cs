@@ -1,9 +1,9 @@
 // Stand-in for the game's crafting station (CraftingStation) and its upgrades (StationExtension): the
 // station's level from the extensions near it, its build range, the list of stations for in-range lookups by
 // name and distance, its area marker, and using it (the crafting window opens at it).
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class CraftingStation : MonoBehaviour, Hoverable, Interactable

@@ -1,7 +1,7 @@
 // Stand-in for the game's fire (Fireplace): fuel kept in its ZDO and burnt over time, refilled from the
 // player's inventory, warm (a heat area) while it burns.
-using System.Runtime.CompilerServices;
 using System;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class Fireplace : MonoBehaviour, Hoverable, Interactable

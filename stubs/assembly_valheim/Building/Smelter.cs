@@ -1,8 +1,8 @@
 // Stand-in for the game's smelter and kiln (Smelter): ore queued and fuel kept in its ZDO, the switches to add
 // ore and fuel from the player, and the step that turns ore into its product over time while fuel lasts.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class Smelter : MonoBehaviour

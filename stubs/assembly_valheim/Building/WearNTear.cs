@@ -1,7 +1,7 @@
 // Stand-in for the game's piece health (WearNTear): health, damage by hits, repair, support, and destruction
 // (with its effects and the piece's resources, unless the drop is blocked).
-using System.Runtime.CompilerServices;
 using System;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class WearNTear : MonoBehaviour

@@ -1,7 +1,7 @@
 // Stand-in for the game's creature minds: BaseAI (what it sees and hears, whether it is alerted, who is an enemy)
 // and MonsterAI (finds an enemy, walks to it in a straight line and attacks with its weapon when in reach).
-using System.Runtime.CompilerServices;
 using System;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class BaseAI : MonoBehaviour

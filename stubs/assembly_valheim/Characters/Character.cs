@@ -1,8 +1,8 @@
 // Stand-in for the game's living thing (Character): health and level, faction, status effects, damage
 // (resistances, armour, stagger, push), healing, death with its drops, simple movement and falling.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class Character : MonoBehaviour

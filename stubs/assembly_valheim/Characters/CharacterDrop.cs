@@ -1,8 +1,8 @@
 // Stand-in for the game's loot: a creature's drops (CharacterDrop: each drop's chance and amount, more with the
 // creature's level, rolled and spawned when it dies) and a chest's loot table (DropTable: weighted picks).
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class CharacterDrop : MonoBehaviour

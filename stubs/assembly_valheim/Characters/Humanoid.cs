@@ -1,9 +1,9 @@
 // Stand-in for the game's character with hands and gear (Humanoid): its inventory, the equipment slots
 // (hands, chest, legs, helmet, shoulder, utility, trinket, ammo), equipping and unequipping, using, dropping
 // and picking up items, attacking with the current weapon and blocking.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class Humanoid : Character

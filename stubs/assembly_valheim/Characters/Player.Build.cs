@@ -1,9 +1,9 @@
 // Stand-in for the game's player, building and crafting part: the build menu (piece table), the placement
 // ghost and its status, placing, removing and repairing pieces, and the requirements and resources of pieces
 // and recipes.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class Player

@@ -1,10 +1,10 @@
 // Stand-in for the game's player (Player): the local player, its foods, health/stamina/eitr and their regen,
 // carry weight, equipment modifiers, skills, weather effects, controls, hotbar, messages, death and grave.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System;
 using UnityEngine;
 
 public partial class Player : Humanoid

@@ -1,7 +1,7 @@
 // Stand-in for the game's skills (Skills): a character's skill levels (0..100) by skill type, raised by use,
 // read with the bonuses of status effects.
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public partial class Skills : MonoBehaviour

@@ -2,9 +2,9 @@
 // objects made for them (a copy of the item's "attach" child, or a plain object named after the item, under the
 // visual), the body model and its index; and the animation events holder (CharacterAnimEvent), which moves a
 // humanoid's attack along.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class VisEquipment : MonoBehaviour

@@ -1,8 +1,8 @@
 // Stand-in for the game's attack (Attack): what a weapon's attack costs and does, its timing (the hit lands a
 // moment after it starts, as the swing would), melee hits on the characters in front, projectiles in bursts,
 // and weapons consumed by throwing.
-using System.Runtime.CompilerServices;
 using System;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 [Serializable]

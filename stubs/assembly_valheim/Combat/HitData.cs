@@ -1,8 +1,8 @@
 // Stand-in for the game's hit (HitData): the damage of each type (DamageTypes), push, stagger, backstab, where
 // and from whom, the skill behind it, and resistances (DamageType, DamageModifier, DamageModPair).
+using System;
 using System.Collections.Generic;
 using System.Text;
-using System;
 using UnityEngine;
 
 public partial class HitData

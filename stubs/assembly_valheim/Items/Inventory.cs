@@ -1,9 +1,9 @@
 // Stand-in for the game's inventory (Inventory): a grid of item stacks that adds (stacking up to the item's
 // max stack, into a given cell or the first free one, top-first or bottom-first), removes, counts, finds free
 // cells and stack room, moves between inventories, weighs, tells of changes and saves to a package.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class Inventory

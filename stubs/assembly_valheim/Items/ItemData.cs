@@ -1,10 +1,10 @@
 // Stand-in for the game's item data (ItemDrop.ItemData): one stack of an item with its quality, durability,
 // grid cell and custom data, the item kind's shared data (SharedData), and the figures computed from them
 // (weight, durability, damage, armour, block power, value, tooltip).
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System;
 using UnityEngine;
 
 public partial class ItemDrop

@@ -1,8 +1,8 @@
 // Stand-in for the game's networked object data: ZDOID (who made it, which one), ZDO (values kept by name hash:
 // ints, floats, strings, bools, vectors, byte arrays…), ZDOMan (every ZDO of this process) and ZDOVars (the
 // name hashes the game itself uses).
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]

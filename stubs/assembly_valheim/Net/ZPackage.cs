@@ -1,8 +1,8 @@
 // Stand-in for the game's network package: a byte buffer written and read in order (ints, floats, strings,
 // vectors, ids, byte arrays, nested packages).
+using System;
 using System.IO;
 using System.Text;
-using System;
 using UnityEngine;
 
 public partial class ZPackage

@@ -1,7 +1,7 @@
 // Stand-in for the game's routed RPCs: handlers registered by name; a call addressed to everybody (0) or to this
 // process (the server, the only peer) runs the handler here at once, with a fresh copy of any package.
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public partial class ZRoutedRpc

@@ -2,8 +2,8 @@
 // ground (CircleProjector), the position sync (ZSyncTransform), the animation sync (ZSyncAnimation), the
 // trader's stock (Trader), the item burner (Incinerator), and the interfaces of things that can be looked at,
 // used or placed.
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public partial class ZSFX : MonoBehaviour

@@ -1,9 +1,9 @@
 // Stand-in for the game's world state: biomes (Heightmap.Biome, WorldGenerator: a settable default and settable
 // round regions), weather (EnvMan: settable cold, freezing, wet, night), zones (ZoneSystem: ground height and
 // global keys), wards (PrivateArea), effect areas (EffectArea) and the game's own settings and start (Game).
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 
 public partial class Heightmap : MonoBehaviour
