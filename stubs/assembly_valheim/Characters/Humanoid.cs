@@ -289,7 +289,7 @@ public partial class Humanoid : Character
         return true;
     }
 
-    private static bool IsTwoHandedLeft(ItemDrop.ItemData item)
+    public static bool IsTwoHandedLeft(ItemDrop.ItemData item)
     {
         ItemDrop.ItemData.ItemType t = item.m_shared.m_itemType;
         return t == ItemDrop.ItemData.ItemType.Bow || t == ItemDrop.ItemData.ItemType.TwoHandedWeaponLeft;
@@ -344,7 +344,7 @@ public partial class Humanoid : Character
         visEq.SetTrinketItem(Hash(m_trinketItem));
     }
 
-    private static int Hash(ItemDrop.ItemData item)
+    public static int Hash(ItemDrop.ItemData item)
     {
         return item != null && item.m_dropPrefab != null ? item.m_dropPrefab.name.GetStableHashCode() : 0;
     }
@@ -470,7 +470,7 @@ public partial class Humanoid : Character
         return true;
     }
 
-    private bool HasItemOfTypeEquipped(ItemDrop.ItemData item)
+    public bool HasItemOfTypeEquipped(ItemDrop.ItemData item)
     {
         foreach (ItemDrop.ItemData e in GetEquipment())
             if (e.m_shared.m_itemType == item.m_shared.m_itemType) return true;

@@ -128,7 +128,7 @@ public partial class VisEquipment : MonoBehaviour
         return true;
     }
 
-    private void SetOne(int wanted, ref int current, ref GameObject instance)
+    public void SetOne(int wanted, ref int current, ref GameObject instance)
     {
         if (wanted == current) return;
         if (instance != null) Destroy(instance);
@@ -136,7 +136,7 @@ public partial class VisEquipment : MonoBehaviour
         current = wanted;
     }
 
-    private void SetMany(int wanted, ref int current, List<GameObject> instances)
+    public void SetMany(int wanted, ref int current, List<GameObject> instances)
     {
         if (wanted == current) return;
         foreach (GameObject go in instances)

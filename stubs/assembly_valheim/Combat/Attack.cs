@@ -225,7 +225,7 @@ public partial class Attack
         return hit;
     }
 
-    private float DamageFromMissingHealth()
+    public float DamageFromMissingHealth()
     {
         if (m_character == null) return 1f;
         float missing = m_character.GetMaxHealth() - m_character.GetHealth();

@@ -147,7 +147,7 @@ public partial class HitData
             return sb.ToString();
         }
 
-        private static void Line(StringBuilder sb, string token, float value)
+        public static void Line(StringBuilder sb, string token, float value)
         {
             if (value == 0f) return;
             if (sb.Length > 0) sb.Append('\n');

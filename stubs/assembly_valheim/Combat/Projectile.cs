@@ -87,7 +87,7 @@ public partial class Projectile : MonoBehaviour
         Remove();
     }
 
-    private Character CharacterAt(Vector3 point)
+    public Character CharacterAt(Vector3 point)
     {
         Character best = null;
         float bestDistance = 1.5f;
@@ -104,7 +104,7 @@ public partial class Projectile : MonoBehaviour
         return best;
     }
 
-    private void Remove()
+    public void Remove()
     {
         if (ZNetScene.instance != null && GetComponent<ZNetView>() != null) ZNetScene.instance.Destroy(gameObject);
         else Destroy(gameObject);

@@ -137,8 +137,8 @@ public partial class Inventory
     // ---- adding ----
 
     /// <summary>
-    /// Adds the stack: onto stacks of the same item first, the rest (this very item object) into the first free
-    /// cell. False, with nothing added, when it does not fit.
+    /// Adds the stack: onto stacks of the same item first, the rest (this very item object, split into stacks of
+    /// the item's max) into the first free cells. False, with nothing added, when it does not fit.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool AddItem(ItemDrop.ItemData item)
@@ -155,6 +155,16 @@ public partial class Inventory
                 other.m_stack += move;
                 item.m_stack -= move;
             }
+        }
+        int max = Mathf.Max(1, item.m_shared.m_maxStackSize);
+        while (item.m_stack > max)
+        {
+            // A stack larger than the item's max takes more cells.
+            ItemDrop.ItemData part = item.Clone();
+            part.m_stack = max;
+            part.m_gridPos = FindEmptySlot(TopFirst(item));
+            item.m_stack -= max;
+            m_inventory.Add(part);
         }
         if (item.m_stack > 0)
         {

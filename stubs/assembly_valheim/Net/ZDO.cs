@@ -10,8 +10,8 @@ public partial struct ZDOID : IEquatable<ZDOID>
 {
     public static readonly ZDOID None = new ZDOID(0L, 0u);
 
-    private long m_userID;
-    private uint m_id;
+    public long m_userID;
+    public uint m_id;
 
     public ZDOID(long userID, uint id)
     {
@@ -35,10 +35,10 @@ public partial struct ZDOID : IEquatable<ZDOID>
 public partial class ZDO
 {
     public ZDOID m_uid;
-    private readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
-    private long m_owner;
-    private int m_prefab;
-    private Vector3 m_position;
+    public readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
+    public long m_owner;
+    public int m_prefab;
+    public Vector3 m_position;
 
     public ZDO(ZDOID uid)
     {
@@ -58,7 +58,7 @@ public partial class ZDO
 
     // ---- values by name hash ----
 
-    private T Get<T>(int hash, T defaultValue)
+    public T Get<T>(int hash, T defaultValue)
     {
         return m_values.TryGetValue(hash, out object value) && value is T typed ? typed : defaultValue;
     }
@@ -106,10 +106,10 @@ public partial class ZDOMan
 {
     public static ZDOMan instance;
 
-    private readonly Dictionary<ZDOID, ZDO> m_objectsByID = new Dictionary<ZDOID, ZDO>();
-    private uint m_nextUid = 1u;
+    public readonly Dictionary<ZDOID, ZDO> m_objectsByID = new Dictionary<ZDOID, ZDO>();
+    public uint m_nextUid = 1u;
 
-    private static readonly long s_sessionID = NewSessionID();
+    public static readonly long s_sessionID = NewSessionID();
 
     public ZDOMan()
     {
@@ -119,7 +119,7 @@ public partial class ZDOMan
     /// <summary>The id of this process among peers (never 0, which means "nobody" or "everybody").</summary>
     public static long GetSessionID() => s_sessionID;
 
-    private static long NewSessionID()
+    public static long NewSessionID()
     {
         long id = new System.Random().Next(1, int.MaxValue);
         return id;

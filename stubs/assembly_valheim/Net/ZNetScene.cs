@@ -29,7 +29,7 @@ public partial class ZNetScene : MonoBehaviour
         if (instance == this) instance = null;
     }
 
-    private void AddNamed(GameObject prefab)
+    public void AddNamed(GameObject prefab)
     {
         if (prefab != null) m_namedPrefabs[prefab.name.GetStableHashCode()] = prefab;
     }
@@ -45,7 +45,7 @@ public partial class ZNetScene : MonoBehaviour
         return null;
     }
 
-    private GameObject Remember(int hash, GameObject prefab)
+    public GameObject Remember(int hash, GameObject prefab)
     {
         m_namedPrefabs[hash] = prefab;
         return prefab;

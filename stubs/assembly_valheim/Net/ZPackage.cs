@@ -7,9 +7,9 @@ using UnityEngine;
 
 public partial class ZPackage
 {
-    private MemoryStream m_stream = new MemoryStream();
-    private BinaryWriter m_writer;
-    private BinaryReader m_reader;
+    public MemoryStream m_stream = new MemoryStream();
+    public BinaryWriter m_writer;
+    public BinaryReader m_reader;
 
     public ZPackage()
     {

@@ -10,7 +10,7 @@ public partial class ZRoutedRpc
 
     public static ZRoutedRpc instance;
 
-    private readonly Dictionary<int, Delegate> m_functions = new Dictionary<int, Delegate>();
+    public readonly Dictionary<int, Delegate> m_functions = new Dictionary<int, Delegate>();
 
     public ZRoutedRpc()
     {
@@ -25,7 +25,7 @@ public partial class ZRoutedRpc
 
     public void Register<T, U, V>(string name, Action<long, T, U, V> f) => Add(name, f);
 
-    private void Add(string name, Delegate f)
+    public void Add(string name, Delegate f)
     {
         int hash = name.GetStableHashCode();
         if (m_functions.ContainsKey(hash))

@@ -72,7 +72,7 @@ public partial class SE_Stats : StatusEffect
         return sb.ToString();
     }
 
-    private static void Percent(StringBuilder sb, string token, float fraction)
+    public static void Percent(StringBuilder sb, string token, float fraction)
     {
         if (Mathf.Approximately(fraction, 0f)) return;
         sb.Append(token + ": <color=orange>" + (fraction * 100f).ToString("+0;-0") + "%</color>\n");
