@@ -42,17 +42,11 @@ public partial class DamageText : MonoBehaviour
 public partial class SkillsDialog : MonoBehaviour
 {
 }
-public partial class Minimap : MonoBehaviour
-{
-}
 public partial class EnemyHud : MonoBehaviour
 {
     public partial class HudData
     {
     }
-}
-public static partial class ZInput
-{
 }
 public partial class PlayerController : MonoBehaviour
 {
@@ -66,18 +60,6 @@ public partial class GameCamera : MonoBehaviour
 public partial class MessageHud : MonoBehaviour
 {
 }
-public partial class Localization
-{
-}
-public partial class Terminal : MonoBehaviour
-{
-}
-public partial class Console : Terminal
-{
-}
-public partial class Chat : Terminal
-{
-}
 public static partial class ZCursor
 {
 }
@@ -85,12 +67,6 @@ public partial class TextInput : MonoBehaviour
 {
 }
 public partial class Menu : MonoBehaviour
-{
-}
-public partial class AudioMan : MonoBehaviour
-{
-}
-public partial class CameraEffects : MonoBehaviour
 {
 }
 public partial class StoreGui : MonoBehaviour
@@ -103,12 +79,6 @@ public partial class BuildUiTagButton : MonoBehaviour
 {
 }
 public partial class BuildUiPieceButton : MonoBehaviour
-{
-}
-public partial class ServerJoinData
-{
-}
-public partial class ServerJoinDataDedicated : ServerJoinData
 {
 }
 public partial class UIInputHandler : MonoBehaviour
