@@ -49,6 +49,9 @@ public partial class Player : Humanoid
     public float m_jumpStaminaUsage = 10f;
     public string m_playerName = "Player";
 
+    /// <summary>How near an item on the ground must be for the player to pick it up by walking by.</summary>
+    public float m_autoPickupRange = 2f;
+
     /// <summary>The grave left on death (a plain one is made when none is set).</summary>
     public GameObject m_tombstone;
 
@@ -134,7 +137,20 @@ public partial class Player : Humanoid
         UpdateStats(dt);
         UpdateEnvStatusEffects(dt);
         UpdateModifiers();
-        if (this == m_localPlayer && InPlaceMode()) UpdatePlacementGhost(false);
+        if (this != m_localPlayer) return;
+        AutoPickup();
+        if (InPlaceMode()) UpdatePlacementGhost(false);
+    }
+
+    /// <summary>Picks up the items near the player that are picked up by walking by (after they have lain a moment).</summary>
+    public void AutoPickup()
+    {
+        foreach (ItemDrop drop in ItemDrop.s_instances.ToArray())
+        {
+            if (drop == null || !drop.m_autoPickup || Time.time - drop.m_spawnTime < 0.5f) continue;
+            if (Vector3.Distance(drop.transform.position, transform.position) > m_autoPickupRange) continue;
+            if (m_inventory.CanAddItem(drop.m_itemData)) Pickup(drop.gameObject, true, true);
+        }
     }
 
     /// <summary>Whether the player takes input now (alive, not teleporting).</summary>

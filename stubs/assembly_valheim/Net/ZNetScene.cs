@@ -16,12 +16,15 @@ public partial class ZNetScene : MonoBehaviour
     [System.NonSerialized]
     public Dictionary<ZDO, ZNetView> m_instances = new Dictionary<ZDO, ZNetView>();
 
-    /// <summary>The game's start: indexes every prefab by its name hash.</summary>
+    /// <summary>The game's start: indexes every prefab by its name hash and knows the networked objects already made.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake()
     {
         instance = this;
         foreach (GameObject prefab in m_prefabs) AddNamed(prefab);
+        // Networked objects made before the scene are its objects too.
+        foreach (ZNetView view in FindObjectsOfType<ZNetView>(true))
+            if (view.m_zdo != null) m_instances[view.m_zdo] = view;
     }
 
     public void OnDestroy()
