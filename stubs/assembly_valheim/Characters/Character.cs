@@ -115,7 +115,7 @@ public partial class Character : MonoBehaviour
         Vector3 pos = transform.position;
         if (m_moveDir.sqrMagnitude > 0.0001f && !IsStaggering())
         {
-            float baseSpeed = m_run ? m_runSpeed : m_speed;
+            float baseSpeed = (m_run ? m_runSpeed : m_speed) * GetSpeedFactor();
             float speed = baseSpeed;
             m_seman.ModifySpeed(baseSpeed, ref speed, this, m_moveDir);
             Vector3 vel = m_moveDir.normalized * speed;
@@ -359,6 +359,9 @@ public partial class Character : MonoBehaviour
     }
 
     public virtual float GetMass() => 50f;
+
+    /// <summary>What the character's gear does to its speed (1: nothing).</summary>
+    public virtual float GetSpeedFactor() => 1f;
 
     /// <summary>Death: health 0, the death effects, the death callbacks (drops), then what the kind does on death.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]

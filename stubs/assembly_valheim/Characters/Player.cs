@@ -69,7 +69,6 @@ public partial class Player : Humanoid
     [NonSerialized] public float m_maxEitr;
     [NonSerialized] public float m_staminaRegenTimer;
     [NonSerialized] public float m_eitrRegenTimer;
-    [NonSerialized] public float m_equipmentMovementModifier;
     [NonSerialized] public float[] m_equipmentModifierValues = new float[s_equipmentModifierSourceFields.Length];
     [NonSerialized] public HashSet<string> m_knownMaterial = new HashSet<string>();
     [NonSerialized] public bool m_teleporting;
@@ -113,11 +112,12 @@ public partial class Player : Humanoid
         if (m_localPlayer == this) m_localPlayer = null;
     }
 
-    /// <summary>The game's "player spawned" moment: this becomes the local player.</summary>
+    /// <summary>The game's "player spawned" moment: this becomes the local player; items outside the grid fall, the gear is set up.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnSpawned()
     {
         m_localPlayer = this;
+        DropInvalidItems();
         SetupEquipment();
     }
 
@@ -318,7 +318,8 @@ public partial class Player : Humanoid
     }
 
     /// <summary>
-    /// Foods run down and end; every ten seconds their regen heals; max health, stamina and eitr follow the foods.
+    /// Foods run down (giving less as they do) and end; every ten seconds their regen heals; max health, stamina
+    /// and eitr follow the foods.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateFood(float dt, bool forceUpdate)
@@ -426,11 +427,12 @@ public partial class Player : Humanoid
         foreach (ItemDrop.ItemData item in GetEquipment())
             for (int i = 0; i < m_equipmentModifierValues.Length; i++)
                 m_equipmentModifierValues[i] += (float)s_equipmentModifierSourceFields[i].GetValue(item.m_shared);
-        m_equipmentMovementModifier = m_equipmentModifierValues[0];
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetEquipmentMovementModifier() => m_equipmentModifierValues[0];
+
+    public override float GetSpeedFactor() => Mathf.Max(0f, 1f + GetEquipmentMovementModifier());
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float GetEquipmentEitrRegenModifier()

@@ -271,12 +271,10 @@ public partial class Attack
             Projectile projectile = go.GetComponent<Projectile>() ?? go.AddComponent<Projectile>();
             HitData hit = MakeHit(origin, dir);
             hit.m_ranged = true;
+            // A thrown weapon lands where its projectile hits.
+            projectile.m_spawnItem = m_consumeItem && m_weapon != null ? m_weapon.Clone() : null;
             projectile.Setup(m_character, dir * speed, -1f, hit, m_weapon, null);
-            if (m_consumeItem && m_weapon != null)
-            {
-                projectile.m_spawnItem = m_weapon.Clone();
-                ConsumeItem();
-            }
+            if (m_consumeItem) ConsumeItem();
         }
         if (m_character is Player player) player.RaiseSkill(m_weapon != null ? m_weapon.m_shared.m_skillType : Skills.SkillType.None);
     }
