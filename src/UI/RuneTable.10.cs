@@ -217,8 +217,8 @@ namespace RunasDeYggdrasil.UI
             // A broken enhancement needs one item, RestoreEitr Eitr and RestoreMaterial of the
             // selected biome material per operation. The count is the smallest of these three
             // limits.
-            int eitr = Enhancements.EitrIn((Player)null) / Enhancements.RestoreEitr;
-            int material = Enhancements.MaterialIn((Player)null, _restoreTier)
+            int eitr = Enhancements.EitrIn((Inventory)null) / Enhancements.RestoreEitr;
+            int material = Enhancements.MaterialIn((Inventory)null, _restoreTier)
                            / Enhancements.RestoreMaterial;
             return Mathf.Max(0, Mathf.Min(want, Mathf.Min(have, Mathf.Min(eitr, material))));
         }
@@ -402,9 +402,9 @@ namespace RunasDeYggdrasil.UI
                     Have(p));
                 Cost(Enhancements.MaterialIcon(_restoreTier),
                     Enhancements.MaterialName(_restoreTier), sets * Enhancements.RestoreMaterial,
-                    Enhancements.MaterialIn((Player)null, _restoreTier));
+                    Enhancements.MaterialIn((Inventory)null, _restoreTier));
                 Cost(EitrIcon(), Texts("runas_item_eitr_volatil"),
-                    sets * Enhancements.RestoreEitr, Enhancements.EitrIn((Player)null));
+                    sets * Enhancements.RestoreEitr, Enhancements.EitrIn((Inventory)null));
             }
             else
             {
@@ -483,7 +483,7 @@ namespace RunasDeYggdrasil.UI
         /// This is true when at least one restore's worth of the material is held.
         /// </summary>
         private static bool MaterialEnough(int biome) =>
-            Enhancements.MaterialIn((Player)null, biome) >= Enhancements.RestoreMaterial;
+            Enhancements.MaterialIn((Inventory)null, biome) >= Enhancements.RestoreMaterial;
 
         private static List<int> KnownMaterials()
         {

@@ -128,13 +128,13 @@ namespace RunasDeYggdrasil.UI
             int done = 0;
             for (int i = 0; i < amount && player != null; i++)
             {
-                bool ok = p.Type == Craft.Restore ? Enhancements.Restore(player, p.Kind, tier)
+                bool ok = p.Type == Craft.Worn ? Enhancements.Restore(player, p.Kind, tier)
                     : p.Type == Craft.Upgrade ? Enhancements.Combine(player, p.Kind, p.Tier)
                     : CombineRune(player, p.Rune, p.RuneTier);
                 if (!ok) break;
                 done++;
-                AltarFx.AtAltar(p.Type == Craft.Restore
-                    ? AltarFx.Action.RestoreEquipment : AltarFx.Action.CombineEquipment, _station);
+                AltarFx.AtAltar(p.Type == Craft.Worn
+                    ? AltarFx.Action.Restore : AltarFx.Action.Combine, _station);
                 RefreshRestore();
                 // Realtime wait, so time scale does not change the interval between steps.
                 if (i + 1 < amount) yield return new WaitForSecondsRealtime(EnhanceInterval);
@@ -145,7 +145,7 @@ namespace RunasDeYggdrasil.UI
             {
                 // The message names the result: the chosen tier for a restore, and the next tier
                 // for an upgrade or a rune merge.
-                string n = p.Type == Craft.Restore ? Texts(Enhancements.NameToken(p.Kind, tier))
+                string n = p.Type == Craft.Worn ? Texts(Enhancements.NameToken(p.Kind, tier))
                     : p.Type == Craft.Upgrade ? Texts(Enhancements.NameToken(p.Kind, p.Tier + 1))
                     : p.Rune.DisplayName + " " + Texts("runas_tier_" + (RuneTier)((int)p.RuneTier + 1));
                 MessageHud.instance?.ShowMessage(MessageHud.MessageType.Center,
@@ -437,7 +437,7 @@ namespace RunasDeYggdrasil.UI
                 return pop;
             }
 
-            public void Play(bool show, Action done)
+            public void Play(bool show, Action done = null)
             {
                 _show = show;
                 _done = done;

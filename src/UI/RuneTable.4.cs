@@ -92,7 +92,7 @@ internal static partial class RuneTable
 
         // Opens the chisel directly only on the runes tab, for an item with zero sockets that
         // CanHoldRunes accepts. This runs after the install view is shown and the item selected.
-        if (_itemTab == ItemTab.Runas && Sockets.SocketData.GetSocketCount(item) == 0 && CanHoldRunes(item)) { OpenChisel(item); }
+        if (_itemTab == ItemTab.Runes && Sockets.SocketData.GetSocketCount(item) == 0 && CanHoldRunes(item)) { OpenChisel(item); }
     }
 
     // =========== LISTA COMO GRADE — só o que dá pra instalar, separado em setores ===========
@@ -195,14 +195,14 @@ internal static partial class RuneTable
         ["runas_mesa_cat_other"] = "Outros"
     };
 
-    private static void CategoryHeader(string key, string label, bool open, bool sub,
-        RectTransform parent = null, Action refresh = null)
+    private static void CategoryHeader(string key, string label, bool open, bool sub = false,
+        RectTransform content = null, Action rebuild = null)
     {
         GameObject go = new GameObject("Categoria", typeof(RectTransform), typeof(Image), typeof(Button), typeof(LayoutElement), typeof(HorizontalLayoutGroup));
         RectTransform rt = go.transform as RectTransform;
-        // Callers may place a header elsewhere and pass their own refresh; by default it goes into
+        // Callers may place a header elsewhere and pass their own rebuild; by default it goes into
         // the item list and rebuilds it.
-        rt.SetParent(parent != null ? parent : _listGrid, false);
+        rt.SetParent(content != null ? content : _listGrid, false);
         go.GetComponent<LayoutElement>().minHeight = sub ? 26f : 34f;
         go.GetComponent<Image>().color = new Color(0, 0, 0, 0); // clicável sem pintar
         HorizontalLayoutGroup h = go.GetComponent<HorizontalLayoutGroup>();
@@ -250,7 +250,7 @@ internal static partial class RuneTable
             // whole list is then rebuilt, since headers read the open state only when they are
             // built.
             if (!CollapsedCats.Remove(key)) { CollapsedCats.Add(key); }
-            (refresh ?? RefreshList)();
+            (rebuild ?? RefreshList)();
         });
     }
 

@@ -285,11 +285,11 @@ namespace RunasDeYggdrasil.UI
         private static void ShowTab(AltarTab tab)
         {
             CloseList(); CloseConfirm(); CloseChisel();
-            if (tab == AltarTab.Runes)
+            if (tab == AltarTab.Items)
             {
                 // Clicking the items tab while it is already active goes back from the install
                 // view to the list.
-                if (_tab == AltarTab.Runes) { if (_installView.gameObject.activeSelf) ShowList(); }
+                if (_tab == AltarTab.Items) { if (_installView.gameObject.activeSelf) ShowList(); }
                 else
                 {
                     _tab = tab; HideTabViews();
@@ -306,7 +306,7 @@ namespace RunasDeYggdrasil.UI
             }
             // When leaving the items tab, remember the open item so that coming back can resume
             // it.
-            if (_tab == AltarTab.Runes) _resumeItem = _installView.gameObject.activeSelf ? _item : null;
+            if (_tab == AltarTab.Items) _resumeItem = _installView.gameObject.activeSelf ? _item : null;
             _tab = tab; ForgetPlacement(); ClearPreview(); SetPreviewActive(false);
             _installView.gameObject.SetActive(false); _listView.gameObject.SetActive(false); HideTabViews();
             _extractView.gameObject.SetActive(tab == AltarTab.Extraction);

@@ -77,7 +77,7 @@ internal static partial class RuneTable
         iconRect.anchoredPosition = new Vector2(8f, 0f);
         iconRect.sizeDelta = new Vector2(44f, 44f);
         var iconImage = iconObj.GetComponent<Image>();
-        iconImage.sprite = Enhancements.IconOf(kind, shiny: false, pick.Tier);
+        iconImage.sprite = Enhancements.IconOf(kind, worn: false, pick.Tier);
         iconImage.preserveAspect = true;
         iconImage.raycastTarget = false;
 

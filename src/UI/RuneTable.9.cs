@@ -247,7 +247,7 @@ namespace RunasDeYggdrasil.UI
         /// <summary>
         /// A GridLayoutGroup for the workshop cards.
         /// </summary>
-        private static RectTransform WorkGrid(RectTransform parent, Vector2 cell, int indent, bool singleRow)
+        private static RectTransform WorkGrid(RectTransform parent, Vector2 cell, int indent = 22, bool singleRow = false)
         {
             GameObject grid = new GameObject("Grade", typeof(RectTransform), typeof(GridLayoutGroup));
             RectTransform gridT = (RectTransform)grid.transform;
