@@ -165,6 +165,232 @@ namespace RunasDeYggdrasil.UI
             Enhancements.Give(player, rune.PrefabName((RuneTier)((int)tier + 1)), 1);
             return true;
         }
+        #region Chisel
+        // O cinzel no altar: um item sem espaços ganha os seus aqui, com um cinzel do inventário,
+        // sem precisar armá-lo na janela do inventário.
+
+
+        /// <summary>
+        /// Opens over the window with a card per chisel, the chances of each and how many the
+        /// player holds. The last chisel picked stays picked while the player still has one.
+        /// </summary>
+        private static void OpenChisel(ItemDrop.ItemData item)
+        {
+            if (item == null || _installing) return;
+            CloseConfirm();
+            CloseChisel();
+            _carving = item;
+
+            var go = new GameObject("RdY_Cinzel", typeof(RectTransform), typeof(Image));
+            _chisel = (RectTransform)go.transform;
+            _chisel.SetParent(_window, false);
+            Stretch(_chisel);
+            go.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.5f); // dims the window behind it
+
+            var boxGo = new GameObject("Caixa", typeof(RectTransform), typeof(Image));
+            var box = (RectTransform)boxGo.transform;
+            box.SetParent(_chisel, false);
+            box.anchorMin = box.anchorMax = new Vector2(0.5f, 0.5f);
+            box.sizeDelta = new Vector2(600f, 350f);
+            var image = boxGo.GetComponent<Image>();
+            image.sprite = EquipmentPanel.RoundedSprite();
+            image.type = Image.Type.Sliced;
+            image.color = ItemTooltip.Background;
+            ItemTooltip.AddCorners(box);
+            Pop.Add(go, box).Play(true);
+
+            var title = EquipmentPanel.NewText(box, Texts("runas_mesa_chisel_title", NameOf(item)), 22f, Gold,
+                TextAlignmentOptions.Center, "Alegreya.ttf");
+            Place(title.rectTransform, new Vector2(0f, 1f), new Vector2(1f, 1f),
+                new Vector2(Margin, -54f), new Vector2(-Margin, -18f));
+            title.textWrappingMode = TextWrappingModes.NoWrap;
+            title.overflowMode = TextOverflowModes.Ellipsis;
+
+            // The glow is built first so it sits behind the icon; it stays dark until the carving.
+            var glow = Dot(box, 150f, new Color(Gold.r, Gold.g, Gold.b, 0f), GlowSprite());
+            var glowRect = glow.rectTransform;
+            glowRect.anchorMin = glowRect.anchorMax = new Vector2(0.5f, 1f);
+            glowRect.anchoredPosition = new Vector2(0f, -96f);
+            var icon = Dot(box, 64f, Color.white, item.GetIcon());
+            icon.preserveAspect = true;
+            var iconRect = icon.rectTransform;
+            iconRect.anchorMin = iconRect.anchorMax = new Vector2(0.5f, 1f);
+            iconRect.anchoredPosition = new Vector2(0f, -96f);
+
+            var inventory = Player.m_localPlayer?.GetInventory();
+            ChiselCards.Add(ChiselCardFor(box, ChiselKind.Entalhador, ModItems.ChiselPrefab, "runas_item_cinzel", -260f, item, inventory));
+            ChiselCards.Add(ChiselCardFor(box, ChiselKind.Dvalin, ModItems.DvalinPrefab, "runas_item_dvalin", 10f, item, inventory));
+            if (!ChiselCards.Any(c => c.Kind == _chiselPick && c.Available))
+                _chiselPick = ChiselCards.FirstOrDefault(c => c.Available)?.Kind ?? ChiselKind.Entalhador;
+
+            _chiselMessage = EquipmentPanel.NewText(box, "", 14f, Muted, TextAlignmentOptions.Center, "Roboto.ttf");
+            Place(_chiselMessage.rectTransform, Vector2.zero, new Vector2(1f, 0f),
+                new Vector2(Margin, 70f), new Vector2(-Margin, 112f));
+            _chiselMessage.textWrappingMode = TextWrappingModes.Normal;
+
+            var no = SmallButton(box, CloseChisel, out TMP_Text noLabel);
+            noLabel.text = Texts("runas_ui_no");
+            Place((RectTransform)no.transform, new Vector2(0.5f, 0f), new Vector2(0.5f, 0f),
+                new Vector2(-200f, 24f), new Vector2(-12f, 62f));
+            var yes = SmallButton(box, Carve, out TMP_Text yesLabel);
+            yesLabel.text = Texts("runas_mesa_carve");
+            Place((RectTransform)yes.transform, new Vector2(0.5f, 0f), new Vector2(0.5f, 0f),
+                new Vector2(12f, 24f), new Vector2(200f, 62f));
+            _acceptGroup = yes.gameObject.AddComponent<CanvasGroup>();
+
+            // The glow waits switched off; Carve turns it on once the sockets are in.
+            var carveGlow = glow.gameObject.AddComponent<CarveGlow>();
+            carveGlow.enabled = false;
+            carveGlow.Glow = glow;
+            carveGlow.Icon = iconRect;
+            PaintChisel();
+        }
+
+        /// <summary>One chisel: its icon and name, the sockets it can carve into this item and
+        /// how many the player has. <paramref name="x"/> is the card's left edge from the centre.</summary>
+        private static ChiselCard ChiselCardFor(RectTransform box, ChiselKind kind, string prefab, string nameToken,
+            float x, ItemDrop.ItemData target, Inventory inventory)
+        {
+            int have = inventory == null ? 0
+                : inventory.GetAllItems().Where(i => ModItems.KindOf(i) == kind).Sum(i => i.m_stack);
+            int max = Sockets.ItemClassifier.MaxSockets(Sockets.ItemClassifier.Classify(target), target);
+            int min = ChiselUse.MinimumFor(kind, max);
+
+            var go = new GameObject("Cinzel", typeof(RectTransform), typeof(Image), typeof(Button), typeof(CanvasGroup));
+            var rt = (RectTransform)go.transform;
+            rt.SetParent(box, false);
+            Place(rt, new Vector2(0.5f, 0f), new Vector2(0.5f, 0f), new Vector2(x, 120f), new Vector2(x + 250f, 212f));
+            var back = go.GetComponent<Image>();
+            back.sprite = EquipmentPanel.RoundedSprite();
+            back.type = Image.Type.Sliced;
+            back.pixelsPerUnitMultiplier = 2f;
+            back.color = new Color(1f, 1f, 1f, 0.04f);
+            var border = Outline(rt, new Color(1f, 1f, 1f, 0.12f));
+
+            var icon = Dot(rt, 56f, Color.white, PrefabItem(prefab)?.GetIcon());
+            icon.preserveAspect = true;
+            icon.rectTransform.anchorMin = icon.rectTransform.anchorMax = icon.rectTransform.pivot = new Vector2(0f, 0.5f);
+            icon.rectTransform.anchoredPosition = new Vector2(8f, 0f);
+
+            var name = EquipmentPanel.NewText(rt, Texts(nameToken), 17f, Color.white,
+                TextAlignmentOptions.MidlineLeft, "Alegreya.ttf");
+            Place(name.rectTransform, new Vector2(0f, 0.5f), new Vector2(1f, 1f), new Vector2(72f, 0f), new Vector2(-50f, -6f));
+            name.textWrappingMode = TextWrappingModes.NoWrap;
+            name.overflowMode = TextOverflowModes.Ellipsis;
+
+            var count = EquipmentPanel.NewText(rt, Texts("runas_mesa_count", have), 14f, have > 0 ? Gold : Muted,
+                TextAlignmentOptions.MidlineRight, "Roboto.ttf");
+            Place(count.rectTransform, new Vector2(1f, 0.5f), new Vector2(1f, 1f), new Vector2(-50f, 0f), new Vector2(-10f, -6f));
+
+            // Dvalin's floor can reach the item's cap, which leaves a single count.
+            var range = EquipmentPanel.NewText(rt, min == max ? SocketsText(max) : Texts("runas_mesa_chisel_range", min, max),
+                13f, new Color(0.78f, 0.78f, 0.82f), TextAlignmentOptions.TopLeft, "Roboto.ttf");
+            Place(range.rectTransform, Vector2.zero, new Vector2(1f, 0.5f), new Vector2(72f, 4f), new Vector2(-10f, 0f));
+
+            var button = go.GetComponent<Button>();
+            button.transition = Selectable.Transition.None;
+            button.onClick.AddListener(() =>
+            {
+                // The pick is frozen once the carving has happened.
+                if (_carved != null) return;
+                _chiselPick = kind;
+                PaintChisel();
+            });
+            return new ChiselCard { Kind = kind, Group = go.GetComponent<CanvasGroup>(), Border = border, Available = have > 0 };
+        }
+
+        // Gold border on the picked card, chisels the player lacks dimmed, and Carve only for one held.
+        private static void PaintChisel()
+        {
+            var picked = ChiselCards.FirstOrDefault(c => c.Kind == _chiselPick);
+            bool ready = picked != null && picked.Available && _carved == null;
+            foreach (var card in ChiselCards)
+            {
+                card.Border.color = card.Kind == _chiselPick ? Gold : new Color(1f, 1f, 1f, 0.12f);
+                card.Group.alpha = card.Available ? 1f : 0.5f;
+            }
+            _acceptGroup.alpha = ready ? 1f : 0.45f;
+            _acceptGroup.interactable = ready;
+            if (_carved == null)
+                _chiselMessage.text = Texts(picked != null && picked.Available ? "runas_mesa_chisel_pick" : "runas_mesa_chisel_none");
+        }
+
+        /// <summary>
+        /// Spends the picked chisel through <see cref="ChiselUse.Carve"/>, the same rule as in the
+        /// inventory. On success the item glows for a moment, then the view shows its sockets.
+        /// </summary>
+        private static void Carve()
+        {
+            if (_carving == null || _carved != null) return;
+            var inventory = Player.m_localPlayer?.GetInventory();
+            var chisel = inventory?.GetAllItems().FirstOrDefault(i => ModItems.KindOf(i) == _chiselPick);
+            if (chisel == null)
+            {
+                _chiselMessage.text = Texts("runas_mesa_chisel_none");
+                return;
+            }
+
+            int rolled = ChiselUse.Carve(inventory, _carving, chisel, out string reason);
+            // A refusal keeps the chisel, and the overlay stays open with the reason.
+            if (rolled <= 0)
+            {
+                if (reason != null) _chiselMessage.text = "<color=" + RedHex + ">" + reason + "</color>";
+                return;
+            }
+
+            _carved = _carving;
+            AltarFx.AtAltar(AltarFx.Action.Carve, _station);
+            string name = NameOf(_carved);
+            string message = rolled == 1 ? Texts("runas_msg_done_one", name) : Texts("runas_msg_done", name, rolled);
+            MessageHud.instance?.ShowMessage(MessageHud.MessageType.Center, message);
+            _chiselMessage.text = "<color=#" + ColorUtility.ToHtmlStringRGB(Gold) + ">" + message + "</color>";
+            PaintChisel();
+
+            var glow = _chisel.GetComponentInChildren<CarveGlow>(true);
+            glow.Done = FinishCarve;
+            glow.enabled = true;
+        }
+
+        // Depois do brilho: fecha o cinzel e mostra o item com os espaços novos.
+        private static void FinishCarve()
+        {
+            var item = _carved;
+            CloseChisel();
+            if (item != null && _installView != null && _installView.gameObject.activeSelf) RefreshItems(item);
+            else RefreshList();
+        }
+
+        private static void CloseChisel()
+        {
+            ChiselCards.Clear();
+            _carving = _carved = null;
+            _acceptGroup = null;
+            _chiselMessage = null;
+            if (_chisel == null) return;
+            UnityEngine.Object.Destroy(_chisel.gameObject);
+            _chisel = null;
+        }
+
+        /// <summary>
+        /// Escape during the glow skips to its end, so the view still shows the new sockets;
+        /// otherwise it closes the chisel like Cancel.
+        /// </summary>
+        private static void EscapeChisel()
+        {
+            if (_carved != null) FinishCarve();
+            else CloseChisel();
+        }
+
+        #endregion
+
+        // Fecha a lista aberta de um Dropdown; sem lista aberta, nada a fazer.
+        private static void CloseList()
+        {
+            if (_listRoot == null) return;
+            UnityEngine.Object.Destroy(_listRoot.gameObject);
+            _listRoot = null;
+        }
+
         private sealed partial class Dropdown
         {
             private readonly RectTransform _button;

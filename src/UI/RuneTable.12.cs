@@ -337,7 +337,7 @@ internal static partial class RuneTable
                 }
             }
 
-            // Sem posição escolhida, a câmera desliza a cada quadro.
+            // Sem posição escolhida, a pedra desliza até a mira a cada quadro.
             if (_placement == null)
                 Glide(Time.unscaledDeltaTime);
         }

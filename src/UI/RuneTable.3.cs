@@ -597,6 +597,63 @@ namespace RunasDeYggdrasil.UI
             rt.anchorMin = min; rt.anchorMax = max;
             rt.offsetMin = offMin; rt.offsetMax = offMax;
         }
+
+        /// <summary>A view that fills the whole window. Each tab and the list are one of these,
+        /// and their parts place themselves inside it.</summary>
+        private static RectTransform Layer(string name)
+        {
+            var rt = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
+            rt.SetParent(_window, false);
+            Stretch(rt);
+            return rt;
+        }
+
+        /// <summary>A column heading, its top-left corner at <paramref name="pos"/>. It is 26 high,
+        /// so the lists under it start 30 below the top.</summary>
+        private static void Label(RectTransform parent, string text, Vector2 pos, float width)
+        {
+            var label = EquipmentPanel.NewText(parent, text, 19f, Gold, TextAlignmentOptions.MidlineLeft, "Alegreya.ttf");
+            var rt = label.rectTransform;
+            rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0f, 1f);
+            rt.anchoredPosition = pos;
+            rt.sizeDelta = new Vector2(width, 26f);
+            label.textWrappingMode = TextWrappingModes.NoWrap;
+        }
+
+        /// <summary>
+        /// A rounded dark button with a thin gold border that lights on hover. The caller sets the
+        /// text and size of <paramref name="label"/> and places the button.
+        /// </summary>
+        /// <remarks>
+        /// The label is a stretched child, so a caller may move its offsets. The border sits in a
+        /// <see cref="HoverBorder"/>, which <see cref="PaintButton"/> greys out when disabled.
+        /// </remarks>
+        private static Button SmallButton(RectTransform parent, Action onClick, out TMP_Text label)
+        {
+            var go = new GameObject("Botao", typeof(RectTransform), typeof(Image), typeof(Button));
+            var rt = (RectTransform)go.transform;
+            rt.SetParent(parent, false);
+            var back = go.GetComponent<Image>();
+            back.sprite = EquipmentPanel.RoundedSprite();
+            back.type = Image.Type.Sliced;
+            back.pixelsPerUnitMultiplier = 2f;
+            back.color = Dark;
+
+            var border = Outline(rt, new Color(Gold.r, Gold.g, Gold.b, 0.55f));
+            var hover = go.AddComponent<HoverBorder>();
+            hover.Border = border;
+            hover.Normal = border.color;
+
+            label = EquipmentPanel.NewText(rt, "", 16f, Gold, TextAlignmentOptions.Center, "Alegreya.ttf");
+            Stretch(label.rectTransform);
+            label.textWrappingMode = TextWrappingModes.NoWrap;
+
+            var button = go.GetComponent<Button>();
+            // The hover border and PaintButton do all the colouring.
+            button.transition = Selectable.Transition.None;
+            button.onClick.AddListener(() => onClick?.Invoke());
+            return button;
+        }
         #endregion
     }
 }

@@ -195,6 +195,34 @@ internal static partial class RuneTable
         ["runas_mesa_cat_other"] = "Outros"
     };
 
+    /// <summary>
+    /// Texts of the list, its cards and the chisel opened from them. Same keys in ListTextsPt;
+    /// the _n buttons take the batch size as {0}.
+    /// </summary>
+    public static Dictionary<string, string> ListTextsEn() => new Dictionary<string, string>()
+    {
+        ["runas_mesa_all_items"] = "All items",   ["runas_mesa_pick_item"] = "Choose an item",
+        ["runas_mesa_no_items"] = "Nothing in your inventory can go on the altar: it takes weapons, shields, armor and accessories.",
+        ["runas_mesa_card_engrave"] = "carve with a chisel",
+        ["runas_res_button_n"] = "Restore ×{0}",   ["runas_res_upgrade_n"] = "Combine ×{0}",
+        ["runas_mesa_chisel_title"] = "Carve sockets into {0}",
+        ["runas_mesa_chisel_pick"] = "Choose the chisel. It is spent on the carving, whatever the roll.",
+        ["runas_mesa_chisel_range"] = "{0} to {1} sockets",
+        ["runas_mesa_chisel_none"] = "You have no such chisel in your inventory."
+    };
+
+    public static Dictionary<string, string> ListTextsPt() => new Dictionary<string, string>()
+    {
+        ["runas_mesa_all_items"] = "Todos os itens",   ["runas_mesa_pick_item"] = "Escolha um item",
+        ["runas_mesa_no_items"] = "Nada no seu inventário pode ir ao altar: ele aceita armas, escudos, armaduras e acessórios.",
+        ["runas_mesa_card_engrave"] = "entalhe com um cinzel",
+        ["runas_res_button_n"] = "Restaurar ×{0}",   ["runas_res_upgrade_n"] = "Combinar ×{0}",
+        ["runas_mesa_chisel_title"] = "Entalhar espaços em {0}",
+        ["runas_mesa_chisel_pick"] = "Escolha o cinzel. Ele se gasta no entalhe, seja qual for o sorteio.",
+        ["runas_mesa_chisel_range"] = "{0} a {1} espaços",
+        ["runas_mesa_chisel_none"] = "Você não tem esse cinzel no inventário."
+    };
+
     private static void CategoryHeader(string key, string label, bool open, bool sub = false,
         RectTransform content = null, Action rebuild = null)
     {
@@ -343,6 +371,82 @@ internal static partial class RuneTable
         Button button = btnGo.GetComponent<Button>();
         button.transition = Selectable.Transition.None; // quem pinta é o HoverBorder
         button.onClick.AddListener(() => Choose(item));
+    }
+
+    // cinza das casas do inventário do jogo, lido uma vez do slot dele; sem o slot, um cinza próximo
+    private static Color SlotGray()
+    {
+        if (_slotGray.HasValue) { return _slotGray.Value; }
+        GameObject slot = InventoryGui.instance != null && InventoryGui.instance.m_playerGrid != null ? InventoryGui.instance.m_playerGrid.m_elementPrefab : null;
+        Image art = slot != null ? slot.GetComponent<Image>() : null;
+        // Only the game's own colour is cached, so a card built before the inventory exists does
+        // not fix the fallback for good.
+        if (art == null) { return new Color(0.2f, 0.2f, 0.22f, 0.85f); }
+        _slotGray = art.color;
+        return _slotGray.Value;
+    }
+
+    // degradê branco da esquerda pra direita: a cor vem do Image, forte atrás do ícone e sumindo no nome
+    private static Sprite CardGradient()
+    {
+        if (_cardGradient != null) { return _cardGradient; }
+        Texture2D texture = new Texture2D(64, 4, TextureFormat.RGBA32, false);
+        for (int x = 0; x < 64; x++)
+        {
+            // Alpha falls from 0.55 at the left edge to 0.05 at the right, eased so most of the
+            // colour stays behind the icon.
+            float t = (x + 0.5f) / 64f;
+            float alpha = 0.05f + 0.5f * (1f - t) * (1f - t);
+            for (int y = 0; y < 4; y++) { texture.SetPixel(x, y, new Color(1f, 1f, 1f, alpha)); }
+        }
+        texture.wrapMode = TextureWrapMode.Clamp;
+        texture.Apply();
+        _cardGradient = Sprite.Create(texture, new Rect(0, 0, 64, 4), new Vector2(0.5f, 0.5f), 100f);
+        return _cardGradient;
+    }
+
+    // selo de equipado: quadradinho dourado com o visto, na linha do nome, x a partir da esquerda dele
+    private static void EquippedBadge(RectTransform nameRect, float x)
+    {
+        GameObject go = new GameObject("Equipado", typeof(RectTransform), typeof(Image));
+        RectTransform rt = go.transform as RectTransform;
+        rt.SetParent(nameRect, false);
+        // The name is bottom-aligned, so the badge sits on its bottom edge, raised 3px to the
+        // middle of the text line.
+        rt.pivot = rt.anchorMax = rt.anchorMin = new Vector2(0f, 0f);
+        rt.anchoredPosition = new Vector2(x, 3f);
+        rt.sizeDelta = new Vector2(BadgeSize, BadgeSize);
+        Image back = go.GetComponent<Image>();
+        back.sprite = RunasDeYggdrasil.Equipment.EquipmentPanel.RoundedSprite();
+        back.type = Image.Type.Sliced;
+        back.pixelsPerUnitMultiplier = 3f;
+        back.color = Gold;
+        back.raycastTarget = false;
+
+        GameObject markGo = new GameObject("Marca", typeof(RectTransform), typeof(Image));
+        RectTransform mark = markGo.transform as RectTransform;
+        mark.SetParent(rt, false);
+        Stretch(mark, 2f);
+        Image tick = markGo.GetComponent<Image>();
+        tick.sprite = IconPainter.Check();
+        tick.color = Dark;
+        tick.raycastTarget = false;
+    }
+
+    // borda fina num filho esticado, por cima do fundo; quem pinta no hover é o HoverBorder
+    private static Image Outline(RectTransform parent, Color color)
+    {
+        GameObject go = new GameObject("Borda", typeof(RectTransform), typeof(Image));
+        RectTransform rt = go.transform as RectTransform;
+        rt.SetParent(parent, false);
+        Stretch(rt, 0f);
+        Image border = go.GetComponent<Image>();
+        border.sprite = InventoryButtons.OutlineSprite(2.5f);
+        border.type = Image.Type.Sliced;
+        border.pixelsPerUnitMultiplier = 2f;
+        border.color = color;
+        border.raycastTarget = false;
+        return border;
     }
 
     // compartimentos de gravação — losangos abaixo do nome

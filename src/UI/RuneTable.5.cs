@@ -72,6 +72,147 @@ namespace RunasDeYggdrasil.UI
             _engrave = null;
         }
 
+        // A mira com o tamanho e o giro de agora: o "para cima" da runa gira em volta da normal.
+        static RunePlacement Final(RunePlacement p) => new RunePlacement
+        {
+            Pos = p.Pos,
+            Normal = p.Normal,
+            Up = Quaternion.AngleAxis(_rotation, p.Normal) * p.Up,
+            Size = _size
+        };
+
+        // Enquanto uma pedra cai ou a gravacao corre, a previa nao aceita clique, mira, zoom nem giro.
+        static bool Busy => _installing || (_engrave != null && _engrave.Moving);
+
+        // A pedra que segue o mouse faz as vezes do cursor sobre o item.
+        static bool CursorHidden => _overPreview && _placement == null && _pending != null && !Busy;
+
+        // Ponto da tela -> raio da camera da previa, pela imagem que mostra a textura dela.
+        static bool RayAt(RectTransform image, Vector2 screen, Camera uiCamera, out Ray ray)
+        {
+            ray = default;
+            if (_camera == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(image, screen, uiCamera, out var local)) return false;
+            var rect = image.rect;
+            // The image is kept square like the texture (EnvelopeParent), so its rect maps
+            // straight onto the camera's viewport.
+            var viewport = new Vector3((local.x - rect.xMin) / rect.width, (local.y - rect.yMin) / rect.height, 0f);
+            if (viewport.x < 0 || viewport.x > 1f || viewport.y < 0 || viewport.y > 1f) return false;
+            ray = _camera.ViewportPointToRay(viewport);
+            return true;
+        }
+
+        // O raio no espaco do modelo, onde estao a superficie e as posicoes das runas.
+        static Ray ModelRay(Ray ray)
+        {
+            var t = _model.transform;
+            var origin = t.InverseTransformPoint(ray.origin);
+            return new Ray(origin, t.InverseTransformPoint(ray.origin + ray.direction) - origin);
+        }
+
+        /// <summary>
+        /// Where a rune would sit under the ray: the faces under the whole stone settle its place
+        /// and a ring DirSpread times wider its facing, so it does not wobble over every small
+        /// facet. It stands upright as the camera sees it, and the rotation turns it from there.
+        /// </summary>
+        static bool AimAt(Ray ray, out RunePlacement aim)
+        {
+            aim = default;
+            var local = ModelRay(ray);
+            if (!_surface.Raycast(local, out var point, out var normal, out var facing)) return false;
+            var radius = WeaponGlyphs.StoneRadius(_model, _size);
+            _surface.Settle(point, normal, local.direction, facing, radius, radius * DirSpread, out var pos, out var dir);
+            aim = new RunePlacement
+            {
+                Pos = pos,
+                Normal = dir,
+                Up = _model.transform.InverseTransformDirection(_camera.transform.up),
+                Size = _size
+            };
+            return true;
+        }
+
+        // A pedra conta como uma esfera do tamanho dela em volta do centro.
+        static bool Hits(GameObject stone, float size, Ray ray)
+        {
+            if (stone == null || _model == null) return false;
+            var local = ModelRay(ray);
+            // The stone is a child of the model, so its local position is in the ray's space.
+            var center = stone.transform.localPosition;
+            var along = Vector3.Dot(center - local.origin, local.direction);
+            return along > 0f && (local.GetPoint(along) - center).magnitude <= WeaponGlyphs.StoneRadius(_model, size);
+        }
+
+        static bool OnPlacedStone(Ray ray) => Hits(_pending, _size, ray);
+
+        // A ultima posta na fila ganha quando o raio passa por mais de uma pedra.
+        static QueuedRune QueuedStoneAt(Ray ray) =>
+            RuneQueue.LastOrDefault(q => Hits(q.Stone, q.Placement?.Size ?? _size, ray));
+
+        // Sem posicao fixa, a mira segue o mouse; fora do item a pedra some e o cursor volta.
+        static void Follow(RectTransform image, Vector2 screen, Camera uiCamera)
+        {
+            if (_model == null || _surface == null || _runeKey == null) return;
+            if (!RayAt(image, screen, uiCamera, out var ray) || !AimAt(ray, out var aim))
+            {
+                if (_hover == null) return;
+                _hover = _hoverTarget = null;
+                UpdatePending();
+                return;
+            }
+            _hoverTarget = aim;
+            // The first hit shows the stone at once; from then on Glide eases it along.
+            if (_hover != null) return;
+            _hover = aim;
+            UpdatePending();
+        }
+
+        // A pedra desliza ate a mira em vez de saltar de faceta em faceta.
+        static void Glide(float dt)
+        {
+            if (_hover == null || _hoverTarget == null) return;
+            bool Near(RunePlacement a, RunePlacement b) => (a.Pos - b.Pos).sqrMagnitude < 1e-8f
+                && Vector3.Dot(a.Normal, b.Normal) > 0.99999f && Vector3.Dot(a.Up, b.Up) > 0.99999f;
+            var from = _hover.Value;
+            var to = _hoverTarget.Value;
+            if (Near(from, to)) return;
+            // Exponential ease, the same at any frame rate: each GlideTime closes about 63% of
+            // the gap.
+            var k = 1f - Mathf.Exp(-dt / GlideTime);
+            var next = new RunePlacement
+            {
+                Pos = Vector3.Lerp(from.Pos, to.Pos, k),
+                Normal = Vector3.Lerp(from.Normal, to.Normal, k).normalized,
+                Up = Vector3.Lerp(from.Up, to.Up, k).normalized,
+                Size = to.Size
+            };
+            // Close enough counts as arrived, so the stone comes to rest.
+            _hover = Near(next, to) ? to : next;
+            UpdatePending();
+        }
+
+        // Clique esquerdo: fixa a runa onde o raio toca o item, com a batida da gravacao.
+        static void ClickAt(RectTransform image, Vector2 screen, Camera uiCamera)
+        {
+            if (Busy || _model == null || _surface == null || _runeKey == null) return;
+            if (!RayAt(image, screen, uiCamera, out var ray)) return;
+            // A click on the stone already set leaves it where it is; anywhere else moves it.
+            if (_placement != null && OnPlacedStone(ray)) return;
+            if (!AimAt(ray, out var aim))
+            {
+                _status.text = Texts("runas_mesa_miss");
+                return;
+            }
+            _placement = _hover = _hoverTarget = aim;
+            UpdatePending();
+            // The strike's stone is the pending one, so UpdatePending keeps its rest in step
+            // when the size or rotation changes later.
+            if (_pending != null) _engrave = Engrave.Play(_pending, WeaponGlyphs.StoneRadius(_model, _size) * 2.2f);
+            _hoverDirty = true;
+            RefreshRunes();
+            RefreshStats();
+            UpdateStatus();
+        }
+
         static void Sparks(Vector3 position, Vector3 normal, float stoneWidth)
         {
             if (_model == null) return;

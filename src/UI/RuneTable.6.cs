@@ -231,6 +231,29 @@ namespace RunasDeYggdrasil.UI
             return _diamondGlow;
         }
 
+        /// <summary>A soft round glow, white so the user tints it, drawn once and reused. The sparks
+        /// take its texture and the chisel's carving glows with it.</summary>
+        private static Sprite GlowSprite()
+        {
+            if (_glow != null) return _glow;
+            Texture2D texture = new Texture2D(64, 64, TextureFormat.RGBA32, false);
+            for (int y = 0; y < 64; y++)
+            {
+                for (int x = 0; x < 64; x++)
+                {
+                    // The same falloff as DiamondGlow, but by distance from the centre, so the
+                    // glow is round: 16 px out gives 0.5, drawn as 0.25.
+                    float distance = Vector2.Distance(new Vector2(x + 0.5f, y + 0.5f), new Vector2(32f, 32f));
+                    float alpha = Mathf.Clamp01(1f - distance / 32f);
+                    texture.SetPixel(x, y, new Color(1, 1, 1, alpha * alpha));
+                }
+            }
+            texture.wrapMode = TextureWrapMode.Clamp;
+            texture.Apply();
+            _glow = Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 64);
+            return _glow;
+        }
+
         private static Image Dot(RectTransform parent, float size, Color color, Sprite sprite)
         {
             GameObject dotObject = new GameObject("Ponto", typeof(RectTransform), typeof(Image));
@@ -401,6 +424,22 @@ namespace RunasDeYggdrasil.UI
                     break;
             }
             return sections;
+        }
+
+        /// <summary>
+        /// Adds a heading and its prefabs to the sections of a tab. With <paramref name="joinPrevious"/>
+        /// the prefabs go under the section before instead: the Deep North's trophies share the
+        /// Ashlands heading, as the Deep North shares the Ashlands tier for materials and drops.
+        /// </summary>
+        private static void AddSection(string title, IEnumerable<string> prefabs, bool joinPrevious,
+            List<KeyValuePair<string, List<string>>> sections)
+        {
+            if (joinPrevious && sections.Count > 0)
+            {
+                sections[sections.Count - 1].Value.AddRange(prefabs);
+                return;
+            }
+            sections.Add(new KeyValuePair<string, List<string>>(title, prefabs.ToList()));
         }
 
         private static ItemDrop.ItemData PrefabItem(string prefab) =>

@@ -579,5 +579,116 @@ namespace RunasDeYggdrasil.UI
                 RefreshList();
             });
         }
+
+        // O botao "?" ao lado do fechar: abre e fecha a ajuda da aba aberta.
+        private static void BuildHelpButton()
+        {
+            InventoryButtons.SquareButton help = InventoryButtons.CreateButton(_window, null,
+                () => Texts("runas_help_tip"), () => { if (_help != null) CloseHelp(); else OpenHelp(); },
+                () => _help != null);
+
+            // One button and an 8-px gap to the left of the close button.
+            help.Rect.anchorMin = help.Rect.anchorMax = help.Rect.pivot = new Vector2(1f, 1f);
+            help.Rect.anchoredPosition = new Vector2(-28f - InventoryButtons.ButtonSize - 8f, -24f);
+            help.IconText = EquipmentPanel.NewText(help.Inner, "?", InventoryButtons.ButtonSize * 0.5f, Gold,
+                TextAlignmentOptions.Center, "Roboto-Bold.ttf");
+            Stretch(help.IconText.rectTransform, 0f);
+            help.IconText.textWrappingMode = TextWrappingModes.NoWrap;
+        }
+
+        /// <summary>
+        /// A panel down the window's right side, under the buttons, that explains the view in
+        /// front: the list, the item sub-tab in use, or the workshop tab. The keys come last.
+        /// </summary>
+        private static void OpenHelp()
+        {
+            CloseHelp();
+            GameObject go = new GameObject("RdY_Ajuda", typeof(RectTransform), typeof(Image));
+
+            _help = (RectTransform)go.transform;
+            _help.SetParent(_window, false);
+            Place(_help, new Vector2(1f, 0f), new Vector2(1f, 1f),
+                new Vector2(-Margin - HelpWidth, Margin), new Vector2(-Margin, -32f - InventoryButtons.ButtonSize));
+
+            Image art = go.GetComponent<Image>();
+
+            art.sprite = EquipmentPanel.RoundedSprite();
+            art.type = Image.Type.Sliced;
+            art.color = ItemTooltip.Background;
+            ItemTooltip.AddCorners(_help);
+            Pop.Add(go, _help).Play(true);
+
+            RectTransform list = ScrollList(_help, new Vector2(6f, 6f), new Vector2(-6f, -6f), 6f);
+
+            PanelText(list, Texts("runas_help_title"), 20f, Gold, "Alegreya.ttf");
+
+            // The help follows what is on screen when it opens; it is not rebuilt on a tab change.
+            if (_tab != AltarTab.Items) HelpSection(list, TabToken(_tab), "runas_help_" + _tab);
+            else if (_installView == null || !_installView.gameObject.activeSelf) HelpSection(list, "runas_mesa_tab_items", "runas_help_Items");
+            else if (_itemTab == ItemTab.Enhance) HelpSection(list, "runas_mesa_tab_enhance", "runas_help_Enhance");
+            else
+            {
+                HelpSection(list, "runas_mesa_tab_runes", "runas_help_Runes");
+                HelpSection(list, "runas_help_preview_title", "runas_help_preview");
+            }
+            HelpSection(list, "runas_help_keys_title", "runas_help_keys");
+        }
+
+        // The title tokens are those of the top tabs, in the same order as AltarTab.
+        private static string TabToken(AltarTab tab) => new[] { "runas_mesa_tab_items", "runas_mesa_tab_extract",
+            "runas_mesa_tab_restore", "runas_mesa_tab_reforge", "runas_mesa_tab_storage" }[(int)tab];
+
+        private static void HelpSection(RectTransform list, string titleToken, string bodyToken)
+        {
+            Spacer(list, 4f);
+            PanelText(list, Texts(titleToken), 16f, Gold, "Alegreya.ttf");
+            PanelText(list, Texts(bodyToken), 14f, HelpGray, "Roboto.ttf").lineSpacing = 4f;
+        }
+
+        private static void CloseHelp()
+        {
+            if (_help == null) return;
+            UnityEngine.Object.Destroy(_help.gameObject);
+            _help = null;
+        }
+
+        /// <summary>
+        /// Keep the keys of this table and HelpTextsPt the same. The runas_help_&lt;tab&gt; keys
+        /// are built from the AltarTab and ItemTab names, so renaming one of them means renaming
+        /// its text here too.
+        /// </summary>
+        public static Dictionary<string, string> HelpTextsEn() => new Dictionary<string, string>
+        {
+            ["runas_help_tip"] = "Help",
+            ["runas_help_title"] = "How the altar works",
+            ["runas_help_Items"] = "Every item in your inventory the altar can work on, by kind. Click a heading to fold it. Items with a free socket come first, then those still without sockets. Click an item to work on it: one without sockets opens the chisel.",
+            ["runas_help_Runes"] = "The runes on the right come from your inventory, bag, base chests and the Vault. Choose one, place it on the item and choose another to queue the first; right-click takes a rune back out. Engrave Runes asks before engraving: runes can never be removed.",
+            ["runas_help_preview_title"] = "The item",
+            ["runas_help_preview"] = "Move the rune over the item and click to set it in place; right-click a stone to take it off. Drag to turn the item, drag with the middle button to move it, and use the wheel to zoom. Shift + wheel changes the rune's size, Ctrl + wheel turns it. The cube in the corner jumps to a view. Double-click a value to type it.",
+            ["runas_help_Enhance"] = "Click an enhancement to queue one level and right-click to take it out. An item takes up to +5. Each level costs Volatile Eitr, more for every level the item already has.",
+            ["runas_help_Extraction"] = "Click a trophy to add it and right-click to take one out; Shift moves the whole stack, except boss trophies. Extract turns the chosen trophies into Volatile Eitr.",
+            ["runas_help_Restoration"] = "A worn item comes back with Volatile Eitr and a material of your choice; the material's biome sets its strength. Equal enhancement items and Lesser or Common runes combine into one of the next level. Hold Shift to make up to 5 at once.",
+            ["runas_help_Reforge"] = "Rerolls the number of sockets of a carved item with no runes. It is paid in Volatile Eitr or in refined Eitr, which leans the roll toward more sockets.",
+            ["runas_help_Storage"] = "The Vault keeps trophies, runes and materials for the altar, which spends from it directly. Click a card to take one out (Shift: a stack, Ctrl: all); right-click to store one (Shift: all). Store all takes the tab's items from your inventory and bag.",
+            ["runas_help_keys_title"] = "Keys",
+            ["runas_help_keys"] = "Esc closes the innermost window first, then goes back to the list, then closes the altar."
+        };
+
+        public static Dictionary<string, string> HelpTextsPt() => new Dictionary<string, string>
+        {
+            ["runas_help_tip"] = "Ajuda",
+            ["runas_help_title"] = "Como o altar funciona",
+            ["runas_help_Items"] = "Todos os itens do inventário com que o altar trabalha, por tipo. Clique num título para recolhê-lo. Vêm primeiro os itens com espaço livre, depois os ainda sem espaços. Clique num item para trabalhar nele: um sem espaços abre o cinzel.",
+            ["runas_help_Runes"] = "As runas à direita vêm do inventário, da bolsa, dos baús da base e do Cofre. Escolha uma, posicione-a no item e escolha outra para pôr a primeira na fila; o botão direito tira uma runa. Gravar runas pergunta antes de gravar: runas nunca podem ser removidas.",
+            ["runas_help_preview_title"] = "O item",
+            ["runas_help_preview"] = "Passe a runa sobre o item e clique para fixá-la; o botão direito numa pedra a tira. Arraste para girar o item, arraste com o botão do meio para movê-lo e use a roda para aproximar. Shift + roda muda o tamanho da runa, Ctrl + roda a gira. O cubo no canto salta para uma vista. Clique duas vezes num valor para digitá-lo.",
+            ["runas_help_Enhance"] = "Clique num aprimoramento para pôr um nível na fila e use o botão direito para tirá-lo. Um item vai até +5. Cada nível custa Eitr Volátil, mais a cada nível que o item já tem.",
+            ["runas_help_Extraction"] = "Clique num troféu para somá-lo e use o botão direito para tirar um; Shift move a pilha toda, menos troféus de chefes. Extrair transforma os troféus escolhidos em Eitr Volátil.",
+            ["runas_help_Restoration"] = "Um item desgastado volta com Eitr Volátil e um material à sua escolha; o bioma do material define a força dele. Itens de aprimoramento iguais e runas Menores ou Comuns se combinam em um do nível seguinte. Segure Shift para fazer até 5 de uma vez.",
+            ["runas_help_Reforge"] = "Sorteia de novo o número de espaços de um item entalhado e sem runas. Paga-se com Eitr Volátil ou com Eitr Refinado, que puxa o sorteio para mais espaços.",
+            ["runas_help_Storage"] = "O Cofre guarda troféus, runas e materiais para o altar, que gasta direto dele. Clique num card para tirar um (Shift: uma pilha, Ctrl: tudo); o botão direito guarda um (Shift: todos). Guardar tudo leva os itens da aba do inventário e da bolsa.",
+            ["runas_help_keys_title"] = "Teclas",
+            ["runas_help_keys"] = "Esc fecha primeiro a janela mais de dentro, depois volta à lista e por fim fecha o altar."
+        };
     }
 }
