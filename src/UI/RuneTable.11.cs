@@ -165,10 +165,10 @@ namespace RunasDeYggdrasil.UI
             Enhancements.Give(player, rune.PrefabName((RuneTier)((int)tier + 1)), 1);
             return true;
         }
+
         #region Chisel
         // O cinzel no altar: um item sem espaços ganha os seus aqui, com um cinzel do inventário,
         // sem precisar armá-lo na janela do inventário.
-
 
         /// <summary>
         /// Opens over the window with a card per chisel, the chances of each and how many the
