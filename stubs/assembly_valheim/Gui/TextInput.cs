@@ -1,0 +1,55 @@
+// Stands in for the game's TextInput: the dialog that asks the player for a line of text (sign text, pin name).
+using System;
+using UnityEngine;
+
+public partial class TextInput : MonoBehaviour
+{
+    private static TextInput m_instance;
+
+    public static TextInput instance => m_instance;
+
+    public GameObject m_panel;
+
+    /// <summary>What to do with the text when the player accepts it.</summary>
+    public Action<string> m_onAccept;
+
+    public string m_topic = "";
+
+    public void Awake()
+    {
+        m_instance = this;
+        if (m_panel == null)
+        {
+            m_panel = GuiBuild.Rect("TextInputPanel", transform).gameObject;
+            m_panel.SetActive(false);
+        }
+    }
+
+    public void OnDestroy()
+    {
+        if (m_instance == this) m_instance = null;
+    }
+
+    public static bool IsVisible() => m_instance != null && m_instance.m_panel != null && m_instance.m_panel.activeSelf;
+
+    public void RequestText(string topic, Action<string> onAccept)
+    {
+        m_topic = topic ?? "";
+        m_onAccept = onAccept;
+        m_panel.SetActive(true);
+    }
+
+    /// <summary>The player accepts the text: it goes to the requester and the dialog closes.</summary>
+    public void Accept(string text)
+    {
+        Action<string> accept = m_onAccept;
+        Hide();
+        accept?.Invoke(text);
+    }
+
+    public void Hide()
+    {
+        m_onAccept = null;
+        m_panel.SetActive(false);
+    }
+}
