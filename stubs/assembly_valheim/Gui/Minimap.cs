@@ -48,14 +48,15 @@ public partial class Minimap : MonoBehaviour
         if (mode != MapMode.Large) m_nameInputActive = false;
     }
 
-    /// <summary>Marks every cell within the radius of the point as explored; true when any was new.</summary>
+    /// <summary>Marks the point's cell and every cell whose centre is within the radius as explored; true when any was new.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Explore(Vector3 p, float radius)
     {
         int reach = Mathf.CeilToInt(radius / m_pixelSize);
         int cx = Mathf.FloorToInt(p.x / m_pixelSize);
         int cy = Mathf.FloorToInt(p.z / m_pixelSize);
-        bool any = false;
+        // The cell the point is in is always seen, however small the radius.
+        bool any = m_explored.Add((cx, cy));
         for (int y = cy - reach; y <= cy + reach; y++)
         {
             for (int x = cx - reach; x <= cx + reach; x++)
