@@ -72,11 +72,12 @@ public static class GuiBuild
         return image;
     }
 
+    /// <summary>A text, localized as it is set (as the game's prefabs localize their labels when they load).</summary>
     public static TMP_Text Text(string name, Transform parent, string text, float size)
     {
         RectTransform rt = Rect(name, parent);
         var t = rt.gameObject.AddComponent<TextMeshProUGUI>();
-        t.text = text;
+        t.text = Localization.instance.Localize(text);
         t.fontSize = size;
         t.color = Color.white;
         return t;

@@ -183,7 +183,7 @@ public partial class InventoryGui
         Player player = Player.m_localPlayer;
         if (player == null) return;
         CraftingStation station = player.GetCurrentCraftingStation();
-        m_craftingStationName.text = station != null ? Localization.instance.Localize(station.m_name) : "$hud_crafting";
+        m_craftingStationName.text = Localization.instance.Localize(station != null ? station.m_name : "$hud_crafting");
         var recipes = new List<Recipe>();
         player.GetAvailableRecipes(ref recipes);
         UpdateRecipeList(recipes);
