@@ -104,7 +104,6 @@ namespace UnityEngine
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_gameObject = this;
-            c.name = name;
             m_components.Add(c);
             return c;
         }

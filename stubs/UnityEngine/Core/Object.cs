@@ -26,10 +26,15 @@ namespace UnityEngine
             s_live.Add(this);
         }
 
+        /// <summary>A component's name is its GameObject's.</summary>
         public string name
         {
-            get => m_name;
-            set => m_name = value ?? "";
+            get => this is Component c && !(c.m_gameObject is null) ? c.m_gameObject.name : m_name;
+            set
+            {
+                if (this is Component c && !(c.m_gameObject is null)) c.m_gameObject.name = value;
+                else m_name = value ?? "";
+            }
         }
 
         public HideFlags hideFlags { get; set; }

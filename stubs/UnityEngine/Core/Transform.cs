@@ -80,7 +80,7 @@ namespace UnityEngine
         /// <summary>Turns this Transform into a RectTransform in place (AddComponent&lt;RectTransform&gt;).</summary>
         internal RectTransform ReplaceWithRect()
         {
-            var rt = new RectTransform { m_gameObject = m_gameObject, m_awoken = m_awoken, name = name };
+            var rt = new RectTransform { m_gameObject = m_gameObject, m_awoken = m_awoken };
             rt.m_localRotation = m_localRotation;
             rt.m_localScale = m_localScale;
             rt.m_parent = m_parent;
