@@ -9,6 +9,7 @@ namespace UnityEngine
     {
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private Camera m_Camera;
+        [SerializeField] private float m_PlaneDistance = 100f;
         [SerializeField] private float m_ScaleFactor = 1f;
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private bool m_OverrideSorting;
@@ -22,7 +23,14 @@ namespace UnityEngine
         public Camera worldCamera
         {
             get => m_Camera;
-            set => m_Camera = value;
+            set { m_Camera = value; Drive(); }
+        }
+
+        /// <summary>How far in front of its camera a screen-space camera canvas stands.</summary>
+        public float planeDistance
+        {
+            get => m_PlaneDistance;
+            set { m_PlaneDistance = value; Drive(); }
         }
 
         public float scaleFactor
@@ -104,7 +112,9 @@ namespace UnityEngine
 
         /// <summary>
         /// A root screen-space canvas covers the screen, as Unity drives it: its rectangle is the screen divided by the
-        /// scale factor, scaled back up by it and centred on the screen, so its world space is screen pixels.
+        /// scale factor. An overlay canvas (or a camera canvas without a camera) is scaled back up by it and centred on
+        /// the screen, so its world space is screen pixels; a camera canvas stands planeDistance in front of its camera,
+        /// turned as it is, and scaled to fill its view there.
         /// </summary>
         internal void Drive()
         {
@@ -114,9 +124,20 @@ namespace UnityEngine
             float s = m_ScaleFactor;
             rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0.5f, 0.5f);
             rt.sizeDelta = new Vector2(Screen.width / s, Screen.height / s);
-            rt.localRotation = Quaternion.identity;
-            rt.localScale = new Vector3(s, s, s);
-            rt.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+            Camera cam = m_RenderMode == RenderMode.ScreenSpaceCamera ? m_Camera : null;
+            if (cam == null)
+            {
+                rt.rotation = Quaternion.identity;
+                rt.localScale = new Vector3(s, s, s);
+                rt.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+                return;
+            }
+            Transform ct = cam.transform;
+            float viewHeight = 2f * m_PlaneDistance * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float scale = viewHeight / (cam.pixelHeight / s);
+            rt.rotation = ct.rotation;
+            rt.localScale = new Vector3(scale, scale, scale);
+            rt.position = ct.position + ct.forward * m_PlaneDistance;
         }
     }
 

@@ -369,9 +369,29 @@ namespace UnityEngine.UI
                 best = Mathf.Max(best, kind == 0 ? min : kind == 1 ? preferred : flexible);
             }
             if (kind == 1)
+            {
                 foreach (TMP_Text t in rt.GetComponents<TMP_Text>())
                     if (t.isActiveAndEnabled) best = Mathf.Max(best, axis == 0 ? t.preferredWidth : t.preferredHeight);
+                foreach (Image i in rt.GetComponents<Image>())
+                    if (i.isActiveAndEnabled) best = Mathf.Max(best, NativeSize(i, axis));
+                foreach (RawImage r in rt.GetComponents<RawImage>())
+                    if (r.isActiveAndEnabled && r.texture != null) best = Mathf.Max(best, axis == 0 ? r.texture.width : r.texture.height);
+            }
             return best;
+        }
+
+        /// <summary>
+        /// An image's own size: its sprite's pixels at the canvas's 100 pixels per unit (a sliced or tiled image asks
+        /// only for its borders).
+        /// </summary>
+        private static float NativeSize(Image image, int axis)
+        {
+            Sprite s = image.sprite;
+            if (s == null) return 0f;
+            float pixelsPerUnit = s.pixelsPerUnit / 100f * image.pixelsPerUnitMultiplier;
+            if (image.type == Image.Type.Sliced || image.type == Image.Type.Tiled)
+                return (axis == 0 ? s.border.x + s.border.z : s.border.y + s.border.w) / pixelsPerUnit;
+            return s.rect.size[axis] / pixelsPerUnit;
         }
 
         /// <summary>Puts a child at a distance from its parent's left (x) or top (y) edge, with a size, anchored at the top-left.</summary>

@@ -41,14 +41,14 @@ namespace UnityEngine
         /// <summary>The ray through a screen point: straight into the screen with no camera, else the camera's.</summary>
         public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
         {
-            if (cam != null) return CameraMaths.ScreenPointToRay(cam, screenPos);
+            if (cam != null) return cam.ScreenPointToRay(screenPos);
             return new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
         }
 
         /// <summary>Where a world point shows on the screen: the point itself with no camera, else the camera's projection.</summary>
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
-            if (cam != null) return CameraMaths.WorldToScreenPoint(cam, worldPoint);
+            if (cam != null) return cam.WorldToScreenPoint(worldPoint);
             return new Vector2(worldPoint.x, worldPoint.y);
         }
     }

@@ -24,6 +24,7 @@ namespace TMPro
             if (string.IsNullOrEmpty(fontFilePath) || !IsFontFile(fontFilePath)) return null;
             var asset = CreateInstance<TMP_FontAsset>();
             asset.name = Path.GetFileNameWithoutExtension(fontFilePath);
+            asset.material = new Material(Shader.Find("TextMeshPro/Distance Field")) { name = asset.name + " Material" };
             return asset;
         }
 
