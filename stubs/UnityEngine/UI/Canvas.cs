@@ -52,7 +52,7 @@ namespace UnityEngine
             set => m_OverrideSorting = value;
         }
 
-        public bool isRootCanvas => ParentCanvas(this) == null;
+        private bool IsRoot => ParentCanvas(this) == null;
 
         /// <summary>The outermost enabled canvas above (or at) this one.</summary>
         public Canvas rootCanvas
@@ -118,7 +118,7 @@ namespace UnityEngine
         /// </summary>
         internal void Drive()
         {
-            if (m_RenderMode == RenderMode.WorldSpace || !isRootCanvas) return;
+            if (m_RenderMode == RenderMode.WorldSpace || !IsRoot) return;
             // A canvas needs a RectTransform; Unity turns the Transform into one when the component is added.
             var rt = transform as RectTransform ?? (RectTransform)gameObject.AddComponentShell(typeof(RectTransform));
             float s = m_ScaleFactor;
@@ -146,7 +146,6 @@ namespace UnityEngine
         [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private bool m_BlocksRaycasts = true;
-        [SerializeField] private bool m_IgnoreParentGroups;
 
         public float alpha
         {
@@ -166,26 +165,12 @@ namespace UnityEngine
             set => m_BlocksRaycasts = value;
         }
 
-        public bool ignoreParentGroups
-        {
-            get => m_IgnoreParentGroups;
-            set => m_IgnoreParentGroups = value;
-        }
-
-        /// <summary>Whether every enabled group from this object up (to one that ignores its parents) passes the test.</summary>
+        /// <summary>Whether every enabled group on this object and above it passes the test.</summary>
         internal static bool AllAllow(Transform t, Func<CanvasGroup, bool> test)
         {
             for (; t != null; t = t.parent)
-            {
-                bool stop = false;
                 foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                {
-                    if (!g.enabled) continue;
-                    if (!test(g)) return false;
-                    if (g.m_IgnoreParentGroups) stop = true;
-                }
-                if (stop) return true;
-            }
+                    if (g.enabled && !test(g)) return false;
             return true;
         }
     }

@@ -33,13 +33,6 @@ namespace UnityEngine.UI
             set => SetNormalized(1, value);
         }
 
-        /// <summary>0 shows the left of the content, 1 the right.</summary>
-        public float horizontalNormalizedPosition
-        {
-            get => GetNormalized(0);
-            set => SetNormalized(0, value);
-        }
-
         /// <summary>The wheel moves the content by scrollDelta times scrollSensitivity (up shows what is above).</summary>
         public virtual void OnScroll(PointerEventData data)
         {

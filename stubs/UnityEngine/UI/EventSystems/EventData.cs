@@ -20,10 +20,6 @@ namespace UnityEngine.EventSystems
         public Vector2 scrollDelta { get; set; }
         public int clickCount { get; set; }
         public bool dragging { get; set; }
-        /// <summary>The object the pointer is over.</summary>
-        public GameObject pointerEnter { get; set; }
-        /// <summary>The object that took the press.</summary>
-        public GameObject pointerPress { get; set; }
         /// <summary>The camera of the canvas the press happened on (null for an overlay canvas).</summary>
         public Camera pressEventCamera { get; set; }
     }

@@ -133,7 +133,6 @@ namespace UnityEngine.EventSystems
             s_Pressed.Remove(button);
             if (pressed == null || !pressed) return;
             PointerEventData data = NewData(target, button);
-            data.pointerPress = pressed;
             Execute<IPointerUpHandler>(pressed, data, (h, d) => h.OnPointerUp(d));
 
             GameObject clickHandler = Handler<IPointerClickHandler>(target);
@@ -195,7 +194,6 @@ namespace UnityEngine.EventSystems
             {
                 button = button,
                 position = Input.mousePosition,
-                pointerEnter = s_Hovered,
                 pressEventCamera = canvas != null ? canvas.EventCamera : null,
             };
         }
@@ -210,15 +208,11 @@ namespace UnityEngine.EventSystems
 
             s_Hovered = null;
             for (Transform t = old != null ? old.transform : null; t != null && t != common; t = t.parent)
-            {
-                data.pointerEnter = t.gameObject;
                 Execute<IPointerExitHandler>(t.gameObject, data, (h, d) => h.OnPointerExit(d));
-            }
             s_Hovered = target;
             if (target == null) return;
             Canvas canvas = Canvas.Of(target.transform);
             data.pressEventCamera = canvas != null ? canvas.EventCamera : null;
-            data.pointerEnter = target;
             var chain = new List<Transform>();
             for (Transform t = target.transform; t != null && t != common; t = t.parent) chain.Add(t);
             foreach (Transform t in chain)

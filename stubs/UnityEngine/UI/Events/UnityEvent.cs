@@ -28,8 +28,6 @@ namespace UnityEngine.Events
 
         public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
 
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
-
         /// <summary>Host: a listener saved with the object, as the editor would add it (called on the target by name).</summary>
         public void AddPersistentListener(Object target, string methodName)
         {
