@@ -20,6 +20,8 @@ namespace UnityEngine.EventSystems
         public Vector2 scrollDelta { get; set; }
         public int clickCount { get; set; }
         public bool dragging { get; set; }
+        /// <summary>The object the pointer is over (during exit events, the one it is leaving).</summary>
+        public GameObject pointerEnter { get; set; }
         /// <summary>The camera of the canvas the press happened on (null for an overlay canvas).</summary>
         public Camera pressEventCamera { get; set; }
     }

@@ -194,6 +194,7 @@ namespace UnityEngine.EventSystems
             {
                 button = button,
                 position = Input.mousePosition,
+                pointerEnter = s_Hovered,
                 pressEventCamera = canvas != null ? canvas.EventCamera : null,
             };
         }
@@ -204,7 +205,7 @@ namespace UnityEngine.EventSystems
             GameObject old = s_Hovered != null ? s_Hovered : null;
             if (old == target) return;
             Transform common = CommonParent(old != null ? old.transform : null, target != null ? target.transform : null);
-            var data = new PointerEventData(current) { position = position };
+            var data = new PointerEventData(current) { position = position, pointerEnter = old };
 
             s_Hovered = null;
             for (Transform t = old != null ? old.transform : null; t != null && t != common; t = t.parent)
@@ -213,6 +214,7 @@ namespace UnityEngine.EventSystems
             if (target == null) return;
             Canvas canvas = Canvas.Of(target.transform);
             data.pressEventCamera = canvas != null ? canvas.EventCamera : null;
+            data.pointerEnter = target;
             var chain = new List<Transform>();
             for (Transform t = target.transform; t != null && t != common; t = t.parent) chain.Add(t);
             foreach (Transform t in chain)
