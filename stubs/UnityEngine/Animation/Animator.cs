@@ -10,20 +10,10 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_FullPath;
-        internal int m_Name;
-        internal float m_NormalizedTime;
         internal float m_Length;
-        internal int m_Tag;
-        internal bool m_Loop;
 
         public int fullPathHash => m_FullPath;
-        public int shortNameHash => m_Name;
-        public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
-        public int tagHash => m_Tag;
-        public bool loop => m_Loop;
-        public bool IsName(string name) => Animator.StringToHash(name) == m_FullPath || Animator.StringToHash(name) == m_Name;
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == m_Tag;
     }
 
     public partial class Animator : Behaviour

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum GradientMode { Blend = 0, Fixed = 1 }
-
     [Serializable]
     public partial struct GradientColorKey
     {
@@ -39,8 +37,6 @@ namespace UnityEngine
     {
         private GradientColorKey[] m_colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         private GradientAlphaKey[] m_alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public GradientMode mode { get; set; }
 
         public GradientColorKey[] colorKeys
         {
@@ -82,7 +78,6 @@ namespace UnityEngine
             for (int i = 1; i < count; i++)
             {
                 if (t > timeOf(i)) continue;
-                if (mode == GradientMode.Fixed) return valueOf(i);
                 float span = timeOf(i) - timeOf(i - 1);
                 float f = span <= 0f ? 1f : (t - timeOf(i - 1)) / span;
                 Color a = valueOf(i - 1), b = valueOf(i);
@@ -139,17 +134,6 @@ namespace UnityEngine
 
         public Keyframe this[int index] => m_keys[index];
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            if (m_keys.Exists(k => k.time == key.time)) return -1;
-            int i = m_keys.FindIndex(k => k.time > key.time);
-            if (i < 0) i = m_keys.Count;
-            m_keys.Insert(i, key);
-            return i;
-        }
-
         /// <summary>A straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
@@ -157,8 +141,6 @@ namespace UnityEngine
             float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
         }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
 
         public float Evaluate(float time)
         {

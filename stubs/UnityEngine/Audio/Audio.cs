@@ -78,15 +78,6 @@ namespace UnityEngine
                 data[i] = start + i < m_data.Length && start + i >= 0 ? m_data[start + i] : 0f;
             return true;
         }
-
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            if (data == null || m_stream) return false;
-            int start = offsetSamples * m_channels;
-            for (int i = 0; i < data.Length && start + i < m_data.Length; i++)
-                if (start + i >= 0) m_data[start + i] = data[i];
-            return true;
-        }
     }
 
     public sealed partial class AudioSource : Behaviour
@@ -101,7 +92,6 @@ namespace UnityEngine
         private float m_MaxDistance = 500f;
         private AudioRolloffMode m_RolloffMode = AudioRolloffMode.Logarithmic;
         private AudioMixerGroup m_OutputAudioMixerGroup;
-        private bool m_Mute;
         [NonSerialized] private bool m_playing;
         [NonSerialized] private float m_startedAt;
         [NonSerialized] private float m_oneShotsUntil = float.MinValue;
@@ -116,24 +106,12 @@ namespace UnityEngine
         public float maxDistance { get => m_MaxDistance; set => m_MaxDistance = Mathf.Max(m_MinDistance, value); }
         public AudioRolloffMode rolloffMode { get => m_RolloffMode; set => m_RolloffMode = value; }
         public AudioMixerGroup outputAudioMixerGroup { get => m_OutputAudioMixerGroup; set => m_OutputAudioMixerGroup = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
 
         private float ClipSeconds => m_Clip == null ? 0f : m_Clip.length / Mathf.Max(0.01f, Mathf.Abs(m_Pitch));
 
         /// <summary>True while the clip would still be sounding (for ever when looping), one-shots included.</summary>
         public bool isPlaying =>
             (m_playing && m_Clip != null && (m_Loop || Time.time < m_startedAt + ClipSeconds)) || Time.time < m_oneShotsUntil;
-
-        /// <summary>Seconds into the clip.</summary>
-        public float time
-        {
-            get
-            {
-                if (!m_playing || m_Clip == null) return 0f;
-                float t = (Time.time - m_startedAt) * Mathf.Abs(m_Pitch);
-                return m_Loop && m_Clip.length > 0f ? t % m_Clip.length : Mathf.Min(t, m_Clip.length);
-            }
-        }
 
         public void Play()
         {
@@ -203,6 +181,5 @@ namespace UnityEngine.Audio
             name = slash >= 0 ? path.Substring(slash + 1) : path;
         }
 
-        public AudioMixer audioMixer => m_mixer;
     }
 }

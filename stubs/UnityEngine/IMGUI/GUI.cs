@@ -20,27 +20,18 @@ namespace UnityEngine
             fontSize = other.fontSize;
             fontStyle = other.fontStyle;
             alignment = other.alignment;
-            wordWrap = other.wordWrap;
-            richText = other.richText;
         }
 
         public string name { get; set; } = "";
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool wordWrap { get; set; }
-        public bool richText { get; set; } = true;
     }
 
     /// <summary>The styles GUI elements use by default.</summary>
     public sealed class GUISkin
     {
-        public GUIStyle label { get; set; } = new GUIStyle { name = "label", wordWrap = true };
-        public GUIStyle button { get; set; } = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter };
-        public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
-        public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
-        public GUIStyle window { get; set; } = new GUIStyle { name = "window", alignment = TextAnchor.UpperCenter };
-        public GUIStyle box { get; set; } = new GUIStyle { name = "box", alignment = TextAnchor.UpperCenter };
+        public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
     }
 
     /// <summary>A size rule for a GUILayout element (kept; nothing is laid out).</summary>
@@ -60,7 +51,7 @@ namespace UnityEngine
     {
         public delegate void WindowFunction(int id);
 
-        /// <summary>One thing an OnGUI pass drew: its kind ("label", "button", "toggle", "textfield", "box", "window"),
+        /// <summary>One thing an OnGUI pass drew: its kind ("label", "button", "toggle", "textfield", "window"),
         /// its text, where (explicit rects only; layout elements have none), the window it is in, its value (a toggle's
         /// "on"/"off", a text field's text) and the GUI colour it was drawn with.</summary>
         public readonly struct Drawing
@@ -92,8 +83,6 @@ namespace UnityEngine
         private static readonly List<(string Current, string Typed, int Frame)> s_typing = new List<(string, string, int)>();
 
         public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
         public static GUISkin skin { get; set; } = new GUISkin();
@@ -195,21 +184,8 @@ namespace UnityEngine
         public static void Label(Rect position, string text) => Record("label", text, position);
         public static void Label(Rect position, string text, GUIStyle style) => Record("label", text, position);
 
-        public static void Box(Rect position, string text) => Record("box", text, position);
-
-        public static bool Button(Rect position, string text) => RunButton(text, position);
-        public static bool Button(Rect position, string text, GUIStyle style) => RunButton(text, position);
-
-        public static bool Toggle(Rect position, bool value, string text) => RunToggle(value, text, position);
-
-        public static string TextField(Rect position, string text) => RunTextField(text, position);
-
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => RunWindow(id, clientRect, func, text);
-
         /// <summary>Lets the player drag the window; no one drags here.</summary>
         public static void DragWindow() { }
-
-        public static void DragWindow(Rect position) { }
     }
 
     /// <summary>GUI elements placed one after another; recorded without places.</summary>
@@ -217,9 +193,7 @@ namespace UnityEngine
     {
         public static GUILayoutOption Width(float width) => new GUILayoutOption("width", width);
         public static GUILayoutOption Height(float height) => new GUILayoutOption("height", height);
-        public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption("minWidth", minWidth);
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption("expandWidth", expand);
-        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption("expandHeight", expand);
 
         public static void Label(string text, params GUILayoutOption[] options) => GUI.Record("label", text, Rect.zero);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Record("label", text, Rect.zero);
@@ -237,14 +211,9 @@ namespace UnityEngine
         // Groups only arrange their contents; nothing to record.
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
-        public static void BeginVertical(params GUILayoutOption[] options) { }
-        public static void EndVertical() { }
 
         /// <summary>The scroll position stays where the caller has it: nobody scrolls here.</summary>
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
-
-        public static void Space(float pixels) { }
-        public static void FlexibleSpace() { }
     }
 }

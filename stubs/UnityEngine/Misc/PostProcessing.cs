@@ -22,8 +22,6 @@ namespace UnityEngine.PostProcessing
         {
             public float postExposure;
             public float temperature;
-            public float tint;
-            public float hueShift;
             public float saturation;
             public float contrast;
         }

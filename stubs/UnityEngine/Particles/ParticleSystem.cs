@@ -73,8 +73,6 @@ namespace UnityEngine
             public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
             public float curveMultiplier { get => m_CurveMultiplier; set => m_CurveMultiplier = value; }
             public AnimationCurve curve { get => m_CurveMax; set => m_CurveMax = value; }
-            public AnimationCurve curveMin { get => m_CurveMin; set => m_CurveMin = value; }
-            public AnimationCurve curveMax { get => m_CurveMax; set => m_CurveMax = value; }
 
             /// <summary>The value at a point of a particle's life (0..1), <paramref name="lerpFactor"/> between the two bounds.</summary>
             public float Evaluate(float time, float lerpFactor = 1f)
@@ -153,8 +151,6 @@ namespace UnityEngine
             public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
             public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
             public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
-            public Gradient gradientMin { get => m_GradientMin; set => m_GradientMin = value; }
-            public Gradient gradientMax { get => m_GradientMax; set => m_GradientMax = value; }
 
             public Color Evaluate(float time, float lerpFactor = 1f)
             {
@@ -178,9 +174,6 @@ namespace UnityEngine
         {
             private float m_Time;
             private MinMaxCurve m_Count;
-            private int m_CycleCount;
-            private float m_RepeatInterval;
-            private float m_Probability;
 
             public Burst(float _time, short _count) : this(_time, new MinMaxCurve(_count)) { }
 
@@ -190,18 +183,10 @@ namespace UnityEngine
             {
                 m_Time = _time;
                 m_Count = _count;
-                m_CycleCount = 1;
-                m_RepeatInterval = 0.01f;
-                m_Probability = 1f;
             }
 
             public float time { get => m_Time; set => m_Time = value; }
             public MinMaxCurve count { get => m_Count; set => m_Count = value; }
-            public short minCount { get => (short)m_Count.constantMin; set => m_Count.constantMin = value; }
-            public short maxCount { get => (short)m_Count.constantMax; set => m_Count.constantMax = value; }
-            public int cycleCount { get => m_CycleCount; set => m_CycleCount = value; }
-            public float repeatInterval { get => m_RepeatInterval; set => m_RepeatInterval = value; }
-            public float probability { get => m_Probability; set => m_Probability = value; }
         }
 
         // ---- what the modules keep ----
@@ -213,7 +198,6 @@ namespace UnityEngine
             public bool Loop = true;
             public bool PlayOnAwake = true;
             public bool UseUnscaledTime;
-            public MinMaxCurve StartDelay = 0f;
             public MinMaxCurve StartLifetime = 5f;
             public MinMaxCurve StartSpeed = 5f;
             public MinMaxCurve StartSize = 1f;
@@ -221,7 +205,6 @@ namespace UnityEngine
             public MinMaxGradient StartColor = Color.white;
             public MinMaxCurve GravityModifier = 0f;
             public ParticleSystemSimulationSpace SimulationSpace = ParticleSystemSimulationSpace.Local;
-            public float SimulationSpeed = 1f;
             public int MaxParticles = 1000;
         }
 
@@ -242,8 +225,6 @@ namespace UnityEngine
             public float Radius = 1f;
             public float RadiusThickness = 1f;
             public float Angle = 25f;
-            public float Arc = 360f;
-            public Vector3 Position = Vector3.zero;
             public Vector3 Rotation = Vector3.zero;
             public Vector3 Scale = Vector3.one;
         }
@@ -269,7 +250,6 @@ namespace UnityEngine
         private SizeOverLifetimeData m_SizeOverLifetime = new SizeOverLifetimeData();
 
         [NonSerialized] private bool m_playing;
-        [NonSerialized] private bool m_paused;
         [NonSerialized] private float m_startedAt;
         [NonSerialized] private float m_emitUntil;
         [NonSerialized] private float m_liveUntil;
@@ -292,7 +272,6 @@ namespace UnityEngine
             public bool loop { get => D.Loop; set => D.Loop = value; }
             public bool playOnAwake { get => D.PlayOnAwake; set => D.PlayOnAwake = value; }
             public bool useUnscaledTime { get => D.UseUnscaledTime; set => D.UseUnscaledTime = value; }
-            public MinMaxCurve startDelay { get => D.StartDelay; set => D.StartDelay = value; }
             public MinMaxCurve startLifetime { get => D.StartLifetime; set => D.StartLifetime = value; }
             public MinMaxCurve startSpeed { get => D.StartSpeed; set => D.StartSpeed = value; }
             public MinMaxCurve startSize { get => D.StartSize; set => D.StartSize = value; }
@@ -300,7 +279,6 @@ namespace UnityEngine
             public MinMaxGradient startColor { get => D.StartColor; set => D.StartColor = value; }
             public MinMaxCurve gravityModifier { get => D.GravityModifier; set => D.GravityModifier = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => D.SimulationSpace; set => D.SimulationSpace = value; }
-            public float simulationSpeed { get => D.SimulationSpeed; set => D.SimulationSpeed = value; }
             public int maxParticles { get => D.MaxParticles; set => D.MaxParticles = Math.Max(0, value); }
         }
 
@@ -313,16 +291,8 @@ namespace UnityEngine
             public bool enabled { get => D.Enabled; set => D.Enabled = value; }
             public MinMaxCurve rateOverTime { get => D.RateOverTime; set => D.RateOverTime = value; }
             public MinMaxCurve rateOverDistance { get => D.RateOverDistance; set => D.RateOverDistance = value; }
-            public int burstCount => D.Bursts.Length;
 
             public void SetBursts(Burst[] bursts) => D.Bursts = bursts == null ? Array.Empty<Burst>() : (Burst[])bursts.Clone();
-
-            public int GetBursts(Burst[] bursts)
-            {
-                int n = Math.Min(bursts.Length, D.Bursts.Length);
-                Array.Copy(D.Bursts, bursts, n);
-                return n;
-            }
         }
 
         public struct ShapeModule
@@ -336,8 +306,6 @@ namespace UnityEngine
             public float radius { get => D.Radius; set => D.Radius = Mathf.Max(0f, value); }
             public float radiusThickness { get => D.RadiusThickness; set => D.RadiusThickness = Mathf.Clamp01(value); }
             public float angle { get => D.Angle; set => D.Angle = Mathf.Clamp(value, 0f, 90f); }
-            public float arc { get => D.Arc; set => D.Arc = Mathf.Clamp(value, 0f, 360f); }
-            public Vector3 position { get => D.Position; set => D.Position = value; }
             public Vector3 rotation { get => D.Rotation; set => D.Rotation = value; }
             public Vector3 scale { get => D.Scale; set => D.Scale = value; }
         }
@@ -368,19 +336,9 @@ namespace UnityEngine
 
         /// <summary>Playing from Play until its particles would be gone: for ever when looping, otherwise the cycle's length
         /// plus the longest particle life after it.</summary>
-        public bool isPlaying => m_playing && !m_paused && Now < m_liveUntil;
+        public bool isPlaying => m_playing && Now < m_liveUntil;
 
         public bool isEmitting => isPlaying && Now < m_emitUntil;
-
-        public bool isPaused => m_paused;
-
-        public bool isStopped => !isPlaying && !m_paused;
-
-        /// <summary>Seconds into the current cycle.</summary>
-        public float time => m_playing ? (Now - m_startedAt) % Mathf.Max(0.05f, m_Main.Duration) : 0f;
-
-        /// <summary>Always 0: no particle is simulated here.</summary>
-        public int particleCount => 0;
 
         public void Play() => Play(true);
 
@@ -391,16 +349,9 @@ namespace UnityEngine
 
         private void StartPlaying()
         {
-            if (m_paused && m_playing)
-            {
-                m_paused = false;
-                return;
-            }
             m_playing = true;
-            m_paused = false;
             m_startedAt = Now;
-            float delay = m_Main.StartDelay.Max;
-            m_emitUntil = m_Main.Loop ? float.MaxValue : m_startedAt + delay + m_Main.Duration;
+            m_emitUntil = m_Main.Loop ? float.MaxValue : m_startedAt + m_Main.Duration;
             m_liveUntil = m_Main.Loop ? float.MaxValue : m_emitUntil + m_Main.StartLifetime.Max;
         }
 
@@ -415,7 +366,6 @@ namespace UnityEngine
             {
                 if (!ps.m_playing) continue;
                 float now = ps.Now;
-                ps.m_paused = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
                 {
                     ps.m_playing = false;
@@ -424,18 +374,6 @@ namespace UnityEngine
                 ps.m_emitUntil = Mathf.Min(ps.m_emitUntil, now);
                 ps.m_liveUntil = Mathf.Min(ps.m_liveUntil, now + ps.m_Main.StartLifetime.Max);
             }
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Family(withChildren))
-                if (ps.m_playing) ps.m_paused = true;
-        }
-
-        public void Clear(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Family(withChildren))
-                if (ps.m_playing && !ps.m_Main.Loop) ps.m_liveUntil = Mathf.Min(ps.m_liveUntil, ps.m_emitUntil);
         }
 
         private IEnumerable<ParticleSystem> Family(bool withChildren) =>

@@ -15,8 +15,6 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
 
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
-
         /// <summary>The world-space box around the collider's shape (empty when disabled, as in Unity).</summary>
         public Bounds bounds => m_Enabled && gameObject.activeInHierarchy ? Renderer.Carry(LocalShape(), transform.localToWorldMatrix) : new Bounds(Vector3.zero, Vector3.zero);
 
@@ -70,10 +68,8 @@ namespace UnityEngine
     public partial class MeshCollider : Collider
     {
         private Mesh m_Mesh;
-        private bool m_Convex;
 
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public bool convex { get => m_Convex; set => m_Convex = value; }
 
         internal override Bounds LocalShape() => m_Mesh != null ? m_Mesh.bounds : base.LocalShape();
     }
@@ -84,7 +80,6 @@ namespace UnityEngine
         private bool m_IsKinematic;
         private bool m_UseGravity = true;
         private Vector3 m_LinearVelocity;
-        private Vector3 m_AngularVelocity;
 
         public float mass { get => m_Mass; set => m_Mass = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
@@ -92,20 +87,13 @@ namespace UnityEngine
 
         /// <summary>Kept as set; no simulation moves the body by it.</summary>
         public Vector3 linearVelocity { get => m_LinearVelocity; set => m_LinearVelocity = value; }
-        public Vector3 angularVelocity { get => m_AngularVelocity; set => m_AngularVelocity = value; }
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
     }
 
     public partial class Joint : Component
     {
-        private Rigidbody m_ConnectedBody;
-
-        public Rigidbody connectedBody { get => m_ConnectedBody; set => m_ConnectedBody = value; }
     }
 
     public partial struct RaycastHit
@@ -120,7 +108,6 @@ namespace UnityEngine
         public float distance { get => m_Distance; set => m_Distance = value; }
         public Collider collider => m_Collider;
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
     }
 
     /// <summary>Queries against a physics world that is empty here: nothing is ever hit.</summary>
@@ -154,17 +141,8 @@ namespace UnityEngine
             return false;
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<RaycastHit>();
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<RaycastHit>();
-
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<Collider>();
-
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
 
         /// <summary>Remembers that the two colliders should not collide (there are no collisions here anyway).</summary>
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)

@@ -108,14 +108,12 @@ namespace UnityEngine
         private Color m_Color = Color.white;
         private float m_Intensity = 1f;
         private float m_Range = 10f;
-        private float m_SpotAngle = 30f;
         private LightShadows m_Shadows = LightShadows.None;
 
         public LightType type { get => m_Type; set => m_Type = value; }
         public Color color { get => m_Color; set => m_Color = value; }
         public float intensity { get => m_Intensity; set => m_Intensity = Mathf.Max(0f, value); }
         public float range { get => m_Range; set => m_Range = value; }
-        public float spotAngle { get => m_SpotAngle; set => m_SpotAngle = value; }
         public LightShadows shadows { get => m_Shadows; set => m_Shadows = value; }
     }
 

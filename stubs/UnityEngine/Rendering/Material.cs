@@ -54,17 +54,11 @@ namespace UnityEngine
         /// <summary>Geometry (2000) for every shader here.</summary>
         public int renderQueue => 2000;
 
-        public bool isSupported => true;
-
         public int GetPropertyCount() => m_properties.Count;
 
         public string GetPropertyName(int propertyIndex) => Property(propertyIndex).Name;
 
-        public int GetPropertyNameId(int propertyIndex) => PropertyToID(Property(propertyIndex).Name);
-
         public ShaderPropertyType GetPropertyType(int propertyIndex) => Property(propertyIndex).Type;
-
-        public int FindPropertyIndex(string propertyName) => m_properties.FindIndex(p => p.Name == propertyName);
 
         private (string Name, ShaderPropertyType Type) Property(int index)
         {
@@ -86,20 +80,16 @@ namespace UnityEngine
     {
         public Dictionary<string, Color> Colors = new Dictionary<string, Color>();
         public Dictionary<string, float> Floats = new Dictionary<string, float>();
-        public Dictionary<string, Vector4> Vectors = new Dictionary<string, Vector4>();
         public Dictionary<string, Texture> Textures = new Dictionary<string, Texture>();
         public Dictionary<string, Vector2> Scales = new Dictionary<string, Vector2>();
         public Dictionary<string, Vector2> Offsets = new Dictionary<string, Vector2>();
 
-        public bool IsEmpty => Colors.Count + Floats.Count + Vectors.Count + Textures.Count == 0;
-
-        public bool Has(string name) => Colors.ContainsKey(name) || Floats.ContainsKey(name) || Vectors.ContainsKey(name) || Textures.ContainsKey(name);
+        public bool Has(string name) => Colors.ContainsKey(name) || Floats.ContainsKey(name) || Textures.ContainsKey(name);
 
         public PropertySheet Copy() => new PropertySheet
         {
             Colors = new Dictionary<string, Color>(Colors),
             Floats = new Dictionary<string, float>(Floats),
-            Vectors = new Dictionary<string, Vector4>(Vectors),
             Textures = new Dictionary<string, Texture>(Textures),
             Scales = new Dictionary<string, Vector2>(Scales),
             Offsets = new Dictionary<string, Vector2>(Offsets)
@@ -109,7 +99,6 @@ namespace UnityEngine
         {
             Colors.Clear();
             Floats.Clear();
-            Vectors.Clear();
             Textures.Clear();
             Scales.Clear();
             Offsets.Clear();
@@ -178,18 +167,6 @@ namespace UnityEngine
             set => SetTexture("_MainTex", value);
         }
 
-        public Vector2 mainTextureScale
-        {
-            get => GetTextureScale("_MainTex");
-            set => SetTextureScale("_MainTex", value);
-        }
-
-        public Vector2 mainTextureOffset
-        {
-            get => GetTextureOffset("_MainTex");
-            set => SetTextureOffset("_MainTex", value);
-        }
-
         // ---- keywords ----
 
         public string[] shaderKeywords
@@ -234,7 +211,6 @@ namespace UnityEngine
         public Color GetColor(string name)
         {
             if (m_sheet.Colors.TryGetValue(name, out Color c)) return c;
-            if (m_sheet.Vectors.TryGetValue(name, out Vector4 v)) return v;
             return name == "_Color" ? Color.white : Color.clear;
         }
 
@@ -260,23 +236,6 @@ namespace UnityEngine
         public int GetInt(string name) => (int)GetFloat(name);
 
         public int GetInt(int nameID) => (int)GetFloat(nameID);
-
-        public void SetVector(string name, Vector4 value)
-        {
-            m_sheet.Vectors[name] = value;
-            Learn(name, ShaderPropertyType.Vector);
-        }
-
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOfID(nameID), value);
-
-        public Vector4 GetVector(string name)
-        {
-            if (m_sheet.Vectors.TryGetValue(name, out Vector4 v)) return v;
-            if (m_sheet.Colors.TryGetValue(name, out Color c)) return c;
-            return Vector4.zero;
-        }
-
-        public Vector4 GetVector(int nameID) => GetVector(Shader.NameOfID(nameID));
 
         public void SetTexture(string name, Texture value)
         {
@@ -309,20 +268,12 @@ namespace UnityEngine
                 if (!names.Contains(n)) names.Add(n);
             return names.ToArray();
         }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            if (mat is null) throw new ArgumentNullException(nameof(mat));
-            m_sheet = mat.m_sheet.Copy();
-        }
     }
 
     /// <summary>Per-renderer property values laid over its materials' (kept by the renderer; nothing is drawn).</summary>
     public sealed partial class MaterialPropertyBlock
     {
         internal PropertySheet m_sheet = new PropertySheet();
-
-        public bool isEmpty => m_sheet.IsEmpty;
 
         public void Clear() => m_sheet.Clear();
 
@@ -335,19 +286,6 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOfID(nameID), value);
         public float GetFloat(string name) => m_sheet.Floats.TryGetValue(name, out float f) ? f : 0f;
         public float GetFloat(int nameID) => GetFloat(Shader.NameOfID(nameID));
-
-        public void SetVector(string name, Vector4 value) => m_sheet.Vectors[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOfID(nameID), value);
-        public Vector4 GetVector(string name) => m_sheet.Vectors.TryGetValue(name, out Vector4 v) ? v : Vector4.zero;
-        public Vector4 GetVector(int nameID) => GetVector(Shader.NameOfID(nameID));
-
-        public void SetTexture(string name, Texture value) => m_sheet.Textures[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOfID(nameID), value);
-        public Texture GetTexture(string name) => m_sheet.Textures.TryGetValue(name, out Texture t) ? t : null;
-        public Texture GetTexture(int nameID) => GetTexture(Shader.NameOfID(nameID));
-
-        public bool HasProperty(string name) => m_sheet.Has(name);
-        public bool HasProperty(int nameID) => HasProperty(Shader.NameOfID(nameID));
     }
 }
 

@@ -237,28 +237,6 @@ namespace UnityEngine
             for (int i = 0; i < index; i++) start += m_subMeshes[i].Indices.Length;
             SubMesh s = m_subMeshes[index];
             var d = new SubMeshDescriptor(start, s.Indices.Length, s.Topology) { baseVertex = s.BaseVertex };
-            if (s.Indices.Length > 0)
-            {
-                int first = int.MaxValue, last = int.MinValue;
-                foreach (int i in s.Indices)
-                {
-                    first = Math.Min(first, i + s.BaseVertex);
-                    last = Math.Max(last, i + s.BaseVertex);
-                }
-                d.firstVertex = first;
-                d.vertexCount = last - first + 1;
-                var b = new Bounds();
-                bool any = false;
-                foreach (int i in s.Indices)
-                {
-                    int v = i + s.BaseVertex;
-                    if (v < 0 || v >= m_vertices.Length) continue;
-                    if (!any) b = new Bounds(m_vertices[v], Vector3.zero);
-                    else b.Encapsulate(m_vertices[v]);
-                    any = true;
-                }
-                d.bounds = b;
-            }
             return d;
         }
 
@@ -274,11 +252,7 @@ namespace UnityEngine
 
         public int GetBlendShapeIndex(string blendShapeName) => m_blendShapes.FindIndex(s => s.Name == blendShapeName);
 
-        public string GetBlendShapeName(int shapeIndex) => Shape(shapeIndex).Name;
-
         public int GetBlendShapeFrameCount(int shapeIndex) => Shape(shapeIndex).Frames.Count;
-
-        public float GetBlendShapeFrameWeight(int shapeIndex, int frameIndex) => Frame(shapeIndex, frameIndex).Weight;
 
         public void GetBlendShapeFrameVertices(int shapeIndex, int frameIndex, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
         {
@@ -403,8 +377,6 @@ namespace UnityEngine
 
         public int GetVertexAttributeStream(VertexAttribute attr) => FindAttribute(attr, out _) ? 0 : -1;
 
-        public int vertexBufferCount => m_vertices.Length > 0 ? 1 : 0;
-
         public int GetVertexBufferStride(int stream)
         {
             Layout(out int stride);
@@ -481,9 +453,6 @@ namespace UnityEngine
 
         private byte[] m_data;
 
-        public GraphicsBuffer(Target target, int count, int stride)
-            : this(target, count, stride, new byte[Math.Max(0, count) * Math.Max(0, stride)]) { }
-
         internal GraphicsBuffer(Target target, int count, int stride, byte[] data)
         {
             this.target = target;
@@ -496,8 +465,6 @@ namespace UnityEngine
         public int count { get; }
         public int stride { get; }
 
-        public bool IsValid() => m_data != null;
-
         /// <summary>Copies the buffer's bytes into <paramref name="data"/> (an array of any plain element type).</summary>
         public void GetData(Array data)
         {
@@ -506,16 +473,6 @@ namespace UnityEngine
             int bytes = Math.Min(Buffer.ByteLength(data), m_data.Length);
             Buffer.BlockCopy(m_data, 0, data, 0, bytes);
         }
-
-        public void SetData(Array data)
-        {
-            if (m_data == null) throw new ObjectDisposedException(nameof(GraphicsBuffer));
-            if (data == null) throw new ArgumentNullException(nameof(data));
-            int bytes = Math.Min(Buffer.ByteLength(data), m_data.Length);
-            Buffer.BlockCopy(data, 0, m_data, 0, bytes);
-        }
-
-        public void Release() => m_data = null;
 
         public void Dispose() => m_data = null;
     }
@@ -546,17 +503,11 @@ namespace UnityEngine.Rendering
             this.indexCount = indexCount;
             this.topology = topology;
             baseVertex = 0;
-            firstVertex = 0;
-            vertexCount = 0;
-            bounds = default;
         }
 
         public int indexStart { get; set; }
         public int indexCount { get; set; }
         public MeshTopology topology { get; set; }
         public int baseVertex { get; set; }
-        public int firstVertex { get; set; }
-        public int vertexCount { get; set; }
-        public Bounds bounds { get; set; }
     }
 }

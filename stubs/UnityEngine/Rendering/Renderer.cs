@@ -28,9 +28,6 @@ namespace UnityEngine
             set => m_Enabled = value;
         }
 
-        /// <summary>Never: no camera draws anything here.</summary>
-        public bool isVisible => false;
-
         public ShadowCastingMode shadowCastingMode
         {
             get => m_CastShadows;
@@ -121,8 +118,6 @@ namespace UnityEngine
             if (dest == null) throw new ArgumentNullException(nameof(dest));
             dest.m_sheet = m_block != null ? m_block.m_sheet.Copy() : new PropertySheet();
         }
-
-        public bool HasPropertyBlock() => m_block != null && !m_block.isEmpty;
 
         /// <summary>The world-space box around what this renderer would draw.</summary>
         public Bounds bounds => WorldBounds();
@@ -339,7 +334,6 @@ namespace UnityEngine
         private LineAlignment m_Alignment = LineAlignment.View;
         private LineTextureMode m_TextureMode = LineTextureMode.Stretch;
         private int m_NumCapVertices;
-        private int m_NumCornerVertices;
 
         public int positionCount
         {
@@ -357,25 +351,6 @@ namespace UnityEngine
             m_Positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index)
-        {
-            if (index < 0 || index >= m_Positions.Length) throw new ArgumentOutOfRangeException(nameof(index), "LineRenderer.GetPosition index out of bounds!");
-            return m_Positions[index];
-        }
-
-        public void SetPositions(Vector3[] positions)
-        {
-            if (positions == null) return;
-            for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i];
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
-
         public bool useWorldSpace { get => m_UseWorldSpace; set => m_UseWorldSpace = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public float widthMultiplier { get => m_WidthMultiplier; set => m_WidthMultiplier = value; }
@@ -384,7 +359,6 @@ namespace UnityEngine
         public LineAlignment alignment { get => m_Alignment; set => m_Alignment = value; }
         public LineTextureMode textureMode { get => m_TextureMode; set => m_TextureMode = value; }
         public int numCapVertices { get => m_NumCapVertices; set => m_NumCapVertices = Math.Max(0, value); }
-        public int numCornerVertices { get => m_NumCornerVertices; set => m_NumCornerVertices = Math.Max(0, value); }
 
         internal override Bounds WorldBounds()
         {
@@ -402,7 +376,6 @@ namespace UnityEngine
         private float m_Time = 5f;
         private float m_MinVertexDistance = 0.1f;
         private bool m_Emitting = true;
-        private bool m_Autodestruct;
         private float m_WidthMultiplier = 1f;
         private AnimationCurve m_WidthCurve = new AnimationCurve(new Keyframe(0f, 1f));
         private Gradient m_ColorGradient = new Gradient();
@@ -414,7 +387,6 @@ namespace UnityEngine
         public float time { get => m_Time; set => m_Time = value; }
         public float minVertexDistance { get => m_MinVertexDistance; set => m_MinVertexDistance = value; }
         public bool emitting { get => m_Emitting; set => m_Emitting = value; }
-        public bool autodestruct { get => m_Autodestruct; set => m_Autodestruct = value; }
         public float widthMultiplier { get => m_WidthMultiplier; set => m_WidthMultiplier = value; }
         public AnimationCurve widthCurve { get => m_WidthCurve; set => m_WidthCurve = value ?? new AnimationCurve(new Keyframe(0f, 1f)); }
         public Gradient colorGradient { get => m_ColorGradient; set => m_ColorGradient = value ?? new Gradient(); }
@@ -451,8 +423,6 @@ namespace UnityEngine
         }
 
         private List<Level> m_LODs = new List<Level>();
-
-        public int lodCount => m_LODs.Count;
 
         public LOD[] GetLODs()
         {

@@ -57,8 +57,6 @@ namespace UnityEngine
         /// <summary>Where the sprite sits in its texture (the whole rect: sprites are not packed here).</summary>
         public Rect textureRect => m_rect;
 
-        public Vector2 textureRectOffset => Vector2.zero;
-
         /// <summary>The pivot in pixels from the rect's lower-left corner.</summary>
         public Vector2 pivot => m_pivot;
 
@@ -66,8 +64,6 @@ namespace UnityEngine
 
         /// <summary>Left, bottom, right, top border in pixels (for sliced drawing).</summary>
         public Vector4 border => m_border;
-
-        public bool packed => false;
 
         /// <summary>The sprite's extent in world units around its pivot.</summary>
         public Bounds bounds

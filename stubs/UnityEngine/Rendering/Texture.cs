@@ -38,7 +38,6 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
 
         /// <summary>Whether scripts may read the pixels (false after Apply(makeNoLongerReadable: true)).</summary>
         public virtual bool isReadable => true;
@@ -99,7 +98,6 @@ namespace UnityEngine
     public sealed partial class Texture2D : Texture
     {
         private TextureFormat m_format;
-        private bool m_mipChain;
         private bool m_readable = true;
 
         private Texture2D() { }
@@ -112,13 +110,10 @@ namespace UnityEngine
         {
             Allocate(width, height);
             m_format = textureFormat;
-            m_mipChain = mipChain;
-            // A new texture is not cleared: Unity's starts out grey-ish; here it starts transparent black.
+            // The pixels start transparent black; mipmaps are not kept (nothing samples them).
         }
 
         public TextureFormat format => m_format;
-
-        public int mipmapCount => m_mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
 
         public override bool isReadable => m_readable;
 
@@ -275,20 +270,6 @@ namespace UnityEngine
             if (makeNoLongerReadable) m_readable = false;
         }
 
-        public bool Reinitialize(int width, int height)
-        {
-            Allocate(width, height);
-            return true;
-        }
-
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            Allocate(width, height);
-            m_format = format;
-            m_mipChain = hasMipMap;
-            return true;
-        }
-
         internal void SetAll(int w, int h, Color[] pixels)
         {
             Allocate(w, h);
@@ -305,7 +286,6 @@ namespace UnityEngine
 
         private int m_depth;
         private RenderTextureFormat m_format;
-        [NonSerialized] private bool m_created;
         [NonSerialized] private bool m_pooled;
 
         private RenderTexture() { }
@@ -337,16 +317,6 @@ namespace UnityEngine
             set => m_format = value;
         }
 
-        public bool Create()
-        {
-            m_created = true;
-            return true;
-        }
-
-        public bool IsCreated() => m_created;
-
-        public void Release() => m_created = false;
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
             RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
         {
@@ -361,7 +331,6 @@ namespace UnityEngine
                 rt = new RenderTexture(width, height, depthBuffer, format) { name = "TempBuffer " + width + "x" + height };
             }
             rt.m_pooled = false;
-            rt.m_created = true;
             return rt;
         }
 
