@@ -69,11 +69,7 @@ namespace UnityEngine
         public Vector3[] vertices
         {
             get => (Vector3[])m_vertices.Clone();
-            set
-            {
-                m_vertices = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone();
-                RecalculateBounds();
-            }
+            set => m_vertices = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone();
         }
 
         public Vector3[] normals
@@ -180,7 +176,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Every triangle of every triangle submesh; setting it leaves one submesh.</summary>
+        /// <summary>Every triangle of every triangle submesh; setting it leaves one submesh and recalculates the bounds.</summary>
         public int[] triangles
         {
             get
@@ -194,6 +190,7 @@ namespace UnityEngine
             {
                 m_subMeshes.Clear();
                 m_subMeshes.Add(new SubMesh { Indices = value == null ? Array.Empty<int>() : (int[])value.Clone() });
+                RecalculateBounds();
             }
         }
 
