@@ -290,6 +290,30 @@ public partial class Inventory
         return added;
     }
 
+    /// <summary>
+    /// Moves <paramref name="amount"/> of a stack into cell (x, y) here: a whole stack into an empty cell moves as it
+    /// is; a part, or onto a stack of the same item, is taken off the source stack. False when the cell holds
+    /// another item or the amount does not fit.
+    /// </summary>
+    public bool MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item, int amount, int x, int y)
+    {
+        if (fromInventory == null || item == null || !fromInventory.ContainsItem(item)) return false;
+        amount = Mathf.Min(amount, item.m_stack);
+        ItemDrop.ItemData there = GetItemAt(x, y);
+        if (there == item) return true;
+        bool whole = there == null && amount >= item.m_stack;
+        if (!AddItem(item, amount, x, y, false)) return false;
+        if (whole)
+        {
+            if (fromInventory != this) fromInventory.m_inventory.Remove(item);
+        }
+        else if (amount >= item.m_stack) fromInventory.m_inventory.Remove(item);
+        else item.m_stack -= amount;
+        fromInventory.Changed();
+        if (fromInventory != this) Changed();
+        return true;
+    }
+
     /// <summary>Moves every stack here from another inventory; what does not fit stays there.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void MoveAll(Inventory fromInventory)
