@@ -1,5 +1,4 @@
-// Stand-in for the game's helper statics: Utils (prefab names, child search, colours, camera), the stable
-// string hash (StringExtensionMethods) and the game's log (ZLog).
+// Stand-in for the game's helper statics: Utils, StringExtensionMethods (stable string hash) and ZLog.
 using System;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
-// Stand-in for the game's damage numbers, only the part the character classes call (ApplyDamage, Heal): the
-// text kinds and the list of numbers shown. The GUI owner's DamageText replaces this file.
+// Stand-in for the game's damage numbers (DamageText), only what the character classes call; the GUI owner's file replaces it.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
-// Stand-in for the game's inventory window, only the part the world classes call (a chest or station opens it):
-// the open container. The GUI owner's InventoryGui replaces this file.
+// Stand-in for the game's inventory window (InventoryGui), only what chests and stations call; the GUI owner's file replaces it.
 using UnityEngine;
 
 public partial class InventoryGui : MonoBehaviour

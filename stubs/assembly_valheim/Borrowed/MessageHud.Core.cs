@@ -1,5 +1,4 @@
-// Stand-in for the game's message display, only the part the character classes call (Player.Message): the
-// message kinds and the list of messages shown. The GUI owner's MessageHud replaces this file.
+// Stand-in for the game's message display (MessageHud), only what Player.Message calls; the GUI owner's file replaces it.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
-// Stand-in for the game's chest (Container), grave (TombStone) and cart (Vagon, only as the owner of a chest):
-// the chest's inventory kept in its ZDO, its default loot, being in use, opening, stacking into it, and taking
-// everything out of a grave.
+// Stand-in for the game's chest (Container), grave (TombStone) and cart (Vagon): inventory kept in the ZDO, loot, use, take all.
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;

@@ -1,6 +1,4 @@
-// Stand-in for the game's crafting station (CraftingStation) and its upgrades (StationExtension): the
-// station's level from the extensions near it, its build range, the list of stations for in-range lookups by
-// name and distance, its area marker, and using it (the crafting window opens at it).
+// Stand-in for the game's crafting station (CraftingStation) and its upgrades (StationExtension): level, range, lookups, use.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,4 @@
-// Stand-in for the game's fire (Fireplace): fuel kept in its ZDO and burnt over time, refilled from the
-// player's inventory, warm (a heat area) while it burns.
+// Stand-in for the game's fire (Fireplace): fuel kept in its ZDO and burnt over time, refilled from the player, warm while burning.
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;

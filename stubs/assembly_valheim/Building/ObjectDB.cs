@@ -1,5 +1,4 @@
-// Stand-in for the game's item database (ObjectDB): the item prefabs, recipes and status effects, found by
-// name and name hash.
+// Stand-in for the game's item database (ObjectDB): item prefabs, recipes and status effects by name and hash.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
-// Stand-in for the game's buildable piece (Piece) and build menu (PieceTable): what a piece costs
-// (Requirement), its station, category, usage tags and comfort, who built it, the pieces near a point, and
-// the resources it gives back when taken down.
+// Stand-in for the game's buildable piece (Piece, Requirement) and build menu (PieceTable).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,4 @@
-// Stand-in for the game's recipe (Recipe): which item it makes and how many, at which station and level, from
-// which resources.
+// Stand-in for the game's recipe (Recipe): the item made, how many, at which station and level, from what.
 using UnityEngine;
 
 public partial class Recipe : ScriptableObject

@@ -1,5 +1,4 @@
-// Stand-in for the game's smelter and kiln (Smelter): ore queued and fuel kept in its ZDO, the switches to add
-// ore and fuel from the player, and the step that turns ore into its product over time while fuel lasts.
+// Stand-in for the game's smelter and kiln (Smelter, with its Switch buttons): ore queue and fuel in its ZDO, turned into products over time.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,4 @@
-// Stand-in for the game's piece health (WearNTear): health, damage by hits, repair, support, and destruction
-// (with its effects and the piece's resources, unless the drop is blocked).
+// Stand-in for the game's piece health (WearNTear): health, hits, repair, support, destruction with the piece's resources.
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;

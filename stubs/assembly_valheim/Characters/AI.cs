@@ -1,5 +1,4 @@
-// Stand-in for the game's creature minds: BaseAI (what it sees and hears, whether it is alerted, who is an enemy)
-// and MonsterAI (finds an enemy, walks to it in a straight line and attacks with its weapon when in reach).
+// Stand-in for the game's creature minds: BaseAI (sight, hearing, alert, enemies) and MonsterAI (chase and attack).
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;

@@ -1,5 +1,4 @@
-// Stand-in for the game's living thing (Character): health and level, faction, status effects, damage
-// (resistances, armour, stagger, push), healing, death with its drops, simple movement and falling.
+// Stand-in for the game's living thing (Character): health, level, faction, status effects, damage, healing, death, movement.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

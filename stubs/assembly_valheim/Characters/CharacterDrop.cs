@@ -1,5 +1,4 @@
-// Stand-in for the game's loot: a creature's drops (CharacterDrop: each drop's chance and amount, more with the
-// creature's level, rolled and spawned when it dies) and a chest's loot table (DropTable: weighted picks).
+// Stand-in for the game's loot: a creature's drops (CharacterDrop) and a chest's loot table (DropTable).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

@@ -1,6 +1,4 @@
-// Stand-in for the game's character with hands and gear (Humanoid): its inventory, the equipment slots
-// (hands, chest, legs, helmet, shoulder, utility, trinket, ammo), equipping and unequipping, using, dropping
-// and picking up items, attacking with the current weapon and blocking.
+// Stand-in for the game's character with hands and gear (Humanoid): inventory, equipment slots, use, drop, pickup, attack, block.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

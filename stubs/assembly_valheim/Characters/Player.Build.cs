@@ -1,6 +1,4 @@
-// Stand-in for the game's player, building and crafting part: the build menu (piece table), the placement
-// ghost and its status, placing, removing and repairing pieces, and the requirements and resources of pieces
-// and recipes.
+// Stand-in for the game's player, building and crafting part: placement, pieces, requirements and resources.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

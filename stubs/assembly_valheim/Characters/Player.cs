@@ -1,5 +1,4 @@
-// Stand-in for the game's player (Player): the local player, its foods, health/stamina/eitr and their regen,
-// carry weight, equipment modifiers, skills, weather effects, controls, hotbar, messages, death and grave.
+// Stand-in for the game's player (Player): local player, foods, stats and regen, carry weight, skills, weather, controls, death.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,5 +1,4 @@
-// Stand-in for the game's skills (Skills): a character's skill levels (0..100) by skill type, raised by use,
-// read with the bonuses of status effects.
+// Stand-in for the game's skills (Skills): skill levels by type, raised by use, read with status effect bonuses.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,4 @@
-// Stand-in for the game's worn look (VisEquipment): which item each slot shows (by item prefab name hash), the
-// objects made for them (a copy of the item's "attach" child, or a plain object named after the item, under the
-// visual), the body model and its index; and the animation events holder (CharacterAnimEvent), which moves a
-// humanoid's attack along.
+// Stand-in for the game's worn look (VisEquipment) and animation events holder (CharacterAnimEvent).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

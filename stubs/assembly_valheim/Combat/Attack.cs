@@ -1,6 +1,4 @@
-// Stand-in for the game's attack (Attack): what a weapon's attack costs and does, its timing (the hit lands a
-// moment after it starts, as the swing would), melee hits on the characters in front, projectiles in bursts,
-// and weapons consumed by throwing.
+// Stand-in for the game's attack (Attack): costs, timing, melee hits on enemies in front, projectile bursts, thrown weapons.
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;

@@ -1,5 +1,4 @@
-// Stand-in for the game's hit (HitData): the damage of each type (DamageTypes), push, stagger, backstab, where
-// and from whom, the skill behind it, and resistances (DamageType, DamageModifier, DamageModPair).
+// Stand-in for the game's hit (HitData): damage by type (DamageTypes), push, stagger, backstab, attacker, skill, resistances.
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,6 +1,4 @@
-// Stand-in for the game's projectile (Projectile): it flies with its velocity (and gravity), hits the first
-// character other than its owner that it comes near (or the ground), deals its hit, leaves its item (a thrown
-// spear) and is gone; it ends by itself after its time to live.
+// Stand-in for the game's projectile (Projectile): flies, hits the first character it nears or the ground, leaves its item.
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;

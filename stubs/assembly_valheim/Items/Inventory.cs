@@ -1,6 +1,4 @@
-// Stand-in for the game's inventory (Inventory): a grid of item stacks that adds (stacking up to the item's
-// max stack, into a given cell or the first free one, top-first or bottom-first), removes, counts, finds free
-// cells and stack room, moves between inventories, weighs, tells of changes and saves to a package.
+// Stand-in for the game's inventory (Inventory): a grid of stacks that adds, removes, counts, moves, weighs and saves.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

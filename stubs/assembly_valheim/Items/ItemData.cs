@@ -1,6 +1,4 @@
-// Stand-in for the game's item data (ItemDrop.ItemData): one stack of an item with its quality, durability,
-// grid cell and custom data, the item kind's shared data (SharedData), and the figures computed from them
-// (weight, durability, damage, armour, block power, value, tooltip).
+// Stand-in for the game's item data (ItemDrop.ItemData, SharedData): one stack of an item and the figures computed from it.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

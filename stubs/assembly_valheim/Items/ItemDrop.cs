@@ -1,5 +1,4 @@
-// Stand-in for the game's item on the ground (ItemDrop): the item it carries, the live list of drops,
-// dropping an item into the world, picking it up by interaction, and its hover text.
+// Stand-in for the game's item on the ground (ItemDrop): the item it carries, the list of drops, dropping and picking up.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;

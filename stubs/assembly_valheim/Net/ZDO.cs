@@ -1,6 +1,4 @@
-// Stand-in for the game's networked object data: ZDOID (who made it, which one), ZDO (values kept by name hash:
-// ints, floats, strings, bools, vectors, byte arrays…), ZDOMan (every ZDO of this process) and ZDOVars (the
-// name hashes the game itself uses).
+// Stand-in for the game's networked object data: ZDOID, ZDO (values by name hash), ZDOMan (every ZDO here) and ZDOVars.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

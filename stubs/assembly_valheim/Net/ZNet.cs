@@ -1,5 +1,4 @@
-// Stand-in for the game's network manager: this process is the whole world, so it is the server (settable)
-// and every peer id is its own.
+// Stand-in for the game's network manager (ZNet): this process is the server and the only peer.
 using UnityEngine;
 
 public partial class ZNet : MonoBehaviour

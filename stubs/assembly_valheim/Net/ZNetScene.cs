@@ -1,5 +1,4 @@
-// Stand-in for the game's networked scene: the prefab list (by name and by name hash), the live objects by
-// ZDO, CreateObject and Destroy.
+// Stand-in for the game's networked scene (ZNetScene): prefabs by name and hash, live objects, CreateObject, Destroy.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;

@@ -1,5 +1,4 @@
-// Stand-in for the game's network view: links a scene object to its ZDO (made in Awake unless
-// m_forceDisableInit is set, as while prefabs are being built) and answers ownership.
+// Stand-in for the game's network view (ZNetView): links a scene object to its ZDO and answers ownership.
 using UnityEngine;
 
 public partial class ZNetView : MonoBehaviour

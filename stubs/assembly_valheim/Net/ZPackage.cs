@@ -1,5 +1,4 @@
-// Stand-in for the game's network package: a byte buffer written and read in order (ints, floats, strings,
-// vectors, ids, byte arrays, nested packages).
+// Stand-in for the game's network package (ZPackage): a byte buffer written and read in order.
 using System;
 using System.IO;
 using System.Text;

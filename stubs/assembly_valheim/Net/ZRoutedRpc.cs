@@ -1,5 +1,4 @@
-// Stand-in for the game's routed RPCs: handlers registered by name; a call addressed to everybody (0) or to this
-// process (the server, the only peer) runs the handler here at once, with a fresh copy of any package.
+// Stand-in for the game's routed RPCs (ZRoutedRpc): handlers by name, run at once in this process for everybody or for itself.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
-// Stand-in for the game's status effect manager (SEMan): the effects on one character, added (from a template or
-// by name hash through ObjectDB), found, removed and updated; and the Modify* sums over them.
+// Stand-in for the game's status effect manager (SEMan): a character's effects, added, found, removed, updated and summed.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;

@@ -1,5 +1,4 @@
-// Stand-in for the game's stat-changing status effects: SE_Stats (regen, stamina use, speed, carry weight,
-// skill level, damage and resistances), SE_Wet (wet while in rain), SE_Rested (comfort level from nearby pieces).
+// Stand-in for the game's stat-changing status effects: SE_Stats, SE_Wet (wet while it rains) and SE_Rested (comfort from pieces nearby).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;

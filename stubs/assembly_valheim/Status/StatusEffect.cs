@@ -1,5 +1,4 @@
-// Stand-in for the game's status effect (StatusEffect): a named effect with a time to live on a character; the
-// Modify* hooks let an effect change the character's figures while it lasts.
+// Stand-in for the game's status effect (StatusEffect): a named, timed effect on a character with Modify* hooks.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
-// Stand-in for the game's effect list (EffectList): the prefabs of an effect (sounds, particles), made at a
-// place when the effect plays; with no renderer or sound here they are plain objects that go after a while.
+// Stand-in for the game's effect list (EffectList): effect prefabs made at a place when the effect plays, gone after a while.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,4 @@
-// Stand-in for small game components the mod finds on prefabs: the sound player (ZSFX), the ring drawn on the
-// ground (CircleProjector), the position sync (ZSyncTransform), the animation sync (ZSyncAnimation), the
-// trader's stock (Trader), the item burner (Incinerator), and the interfaces of things that can be looked at,
-// used or placed.
+// Stand-in for small game parts: ZSFX, CircleProjector, ZSyncTransform, ZSyncAnimation, Trader, Incinerator and the Interactable, Hoverable and IPlaced interfaces.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,4 @@
-// Stand-in for the game's world state: biomes (Heightmap.Biome, WorldGenerator: a settable default and settable
-// round regions), weather (EnvMan: settable cold, freezing, wet, night), zones (ZoneSystem: ground height and
-// global keys), wards (PrivateArea), effect areas (EffectArea) and the game's own settings and start (Game).
+// Stand-in for the game's world state: biomes, weather, ground and global keys, wards, effect areas, game settings and start.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
