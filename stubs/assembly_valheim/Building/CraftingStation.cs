@@ -30,9 +30,10 @@ public partial class CraftingStation : MonoBehaviour, Hoverable, Interactable
     public void Awake()
     {
         m_nview = GetComponent<ZNetView>();
+        if ((m_nview == null || m_nview.IsValid()) && !m_allStations.Contains(this)) m_allStations.Add(this);
     }
 
-    /// <summary>The station joins the world's list and hides its marker.</summary>
+    /// <summary>The station is in the world's list (from Awake on) and hides its marker.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start()
     {

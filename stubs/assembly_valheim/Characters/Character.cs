@@ -75,8 +75,11 @@ public partial class Character : MonoBehaviour
         m_maxHealth = m_health * m_level;
         if (m_currentHealth < 0f) m_currentHealth = m_maxHealth;
         m_maxAirAltitude = transform.position.y;
-        s_characters.Add(this);
+        if (IsInWorld()) s_characters.Add(this);
     }
+
+    /// <summary>Whether this is an object of the world: it has no network view, or one with a ZDO (a prefab being built has none).</summary>
+    public bool IsInWorld() => m_nview == null || m_nview.IsValid();
 
     public virtual void OnDestroy()
     {

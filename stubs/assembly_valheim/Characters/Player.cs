@@ -93,7 +93,7 @@ public partial class Player : Humanoid
         m_playerID = ZDOMan.GetSessionID();
         m_inventory.m_name = "$inventory_player";
         m_inventory.m_onChanged += OnPlayerInventoryChanged;
-        s_players.Add(this);
+        if (IsInWorld()) s_players.Add(this);
         float hp, stamina, eitr;
         GetTotalFoodValue(out hp, out stamina, out eitr);
         m_maxHealth = hp;

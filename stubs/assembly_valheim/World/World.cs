@@ -198,6 +198,8 @@ public partial class EffectArea : MonoBehaviour
 
     public void OnEnable()
     {
+        ZNetView view = GetComponentInParent<ZNetView>();
+        if (view != null && !view.IsValid()) return;
         if (!s_allAreas.Contains(this)) s_allAreas.Add(this);
     }
 
