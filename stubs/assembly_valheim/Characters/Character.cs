@@ -363,7 +363,8 @@ public partial class Character : MonoBehaviour
         m_pushForce += dir.normalized * (pushForce / GetMass());
     }
 
-    public virtual float GetMass() => 50f;
+    /// <summary>The body's mass (50 without a body).</summary>
+    public float GetMass() => m_body != null ? m_body.mass : 50f;
 
     /// <summary>What the character's gear does to its speed (1: nothing).</summary>
     public virtual float GetSpeedFactor() => 1f;

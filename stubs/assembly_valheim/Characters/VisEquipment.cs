@@ -187,11 +187,19 @@ public partial class CharacterAnimEvent : MonoBehaviour
         CustomFixedUpdate(Time.deltaTime);
     }
 
-    /// <summary>Moves the current attack of the humanoid along (the swing's events come from here).</summary>
+    /// <summary>
+    /// Moves the humanoid's current attack along at the animator's speed (the swing's events come from here); out of
+    /// an attack the animator plays at normal speed.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void CustomFixedUpdate(float dt)
     {
-        if (m_character is Humanoid humanoid && humanoid.m_currentAttack != null && !humanoid.IsDead())
-            humanoid.m_currentAttack.Update(dt);
+        if (!(m_character is Humanoid humanoid) || humanoid.IsDead()) return;
+        if (humanoid.m_currentAttack == null)
+        {
+            if (m_animator != null) m_animator.speed = 1f;
+            return;
+        }
+        humanoid.m_currentAttack.Update(dt * (m_animator != null ? m_animator.speed : 1f));
     }
 }

@@ -20,14 +20,21 @@ public partial class ZSyncTransform : MonoBehaviour
 {
 }
 
-/// <summary>The character's animation state shared over the network; there is no animation here, so it keeps the triggers set.</summary>
+/// <summary>The character's animation state shared over the network: triggers go to its animator and are kept in order.</summary>
 public partial class ZSyncAnimation : MonoBehaviour
 {
+    [NonSerialized] public Animator m_animator;
     [NonSerialized] public List<string> m_triggers = new List<string>();
+
+    public void Awake()
+    {
+        m_animator = GetComponentInChildren<Animator>();
+    }
 
     public void SetTrigger(string name)
     {
         m_triggers.Add(name);
+        if (m_animator != null) m_animator.SetTrigger(name);
     }
 }
 
