@@ -59,8 +59,6 @@ public partial class CraftingStation : MonoBehaviour, Hoverable, Interactable
         return 1 + kinds.Count;
     }
 
-    public bool InUseDistance(Humanoid human) => Vector3.Distance(human.transform.position, transform.position) < m_useDistance;
-
     /// <summary>Shows the ring of the build range for a moment.</summary>
     public void ShowAreaMarker()
     {

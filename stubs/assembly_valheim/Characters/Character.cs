@@ -32,7 +32,6 @@ public partial class Character : MonoBehaviour
     /// <summary>Health of a one-star character (each level adds as much again).</summary>
     public float m_health = 10f;
 
-    public float m_walkSpeed = 1.6f;
     public float m_speed = 4f;
     public float m_runSpeed = 7f;
     public float m_jumpForce = 8f;
@@ -246,10 +245,6 @@ public partial class Character : MonoBehaviour
         m_lookDir = dir.normalized;
         transform.rotation = Quaternion.LookRotation(m_lookDir);
     }
-
-    public void SetMoveDir(Vector3 dir) => m_moveDir = dir;
-
-    public void SetRun(bool run) => m_run = run;
 
     // ---- health ----
 

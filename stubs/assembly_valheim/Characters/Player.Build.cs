@@ -22,9 +22,6 @@ public partial class Player
         ExtensionMissingStation
     }
 
-    /// <summary>How far in front of the player the ghost stands.</summary>
-    public float m_maxPlaceDistance = 5f;
-
     [NonSerialized] public PieceTable m_buildPieces;
     [NonSerialized] public GameObject m_placementGhost;
     [NonSerialized] public PlacementStatus m_placementStatus = PlacementStatus.Invalid;

@@ -401,8 +401,6 @@ public partial class Player : Humanoid
         m_staminaRegenTimer = m_staminaRegenDelay;
     }
 
-    public void AddStamina(float v) => m_stamina = Mathf.Clamp(m_stamina + v, 0f, m_maxStamina);
-
     public float GetEitr() => m_eitr;
     public float GetMaxEitr() => m_maxEitr;
     public bool HaveEitr(float amount = 0f) => m_eitr > amount;
@@ -480,8 +478,6 @@ public partial class Player : Humanoid
         m_seman.ModifyMaxCarryWeight(m_maxCarryWeight, ref limit);
         return limit;
     }
-
-    public bool IsOverEncumbered() => m_inventory.GetTotalWeight() > GetMaxCarryWeight();
 
     // ---- skills ----
 

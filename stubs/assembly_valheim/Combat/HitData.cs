@@ -18,9 +18,7 @@ public partial class HitData
         Frost = 64,
         Lightning = 128,
         Poison = 256,
-        Spirit = 512,
-        Physical = Blunt | Slash | Pierce | Chop | Pickaxe,
-        Elemental = Fire | Frost | Lightning
+        Spirit = 512
     }
 
     public enum DamageModifier

@@ -9,7 +9,6 @@ public partial class SEMan
     public static readonly int s_statusEffectCold = "Cold".GetStableHashCode();
     public static readonly int s_statusEffectFreezing = "Freezing".GetStableHashCode();
     public static readonly int s_statusEffectRested = "Rested".GetStableHashCode();
-    public static readonly int s_statusEffectResting = "Resting".GetStableHashCode();
 
     public Character m_character;
     public ZNetView m_nview;
@@ -86,8 +85,6 @@ public partial class SEMan
             if (se != null && se.NameHash() == nameHash) return se;
         return null;
     }
-
-    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
 
     /// <summary>Advances every effect and removes those whose time is up.</summary>
     public void Update(float dt)

@@ -45,7 +45,6 @@ public partial class Trader : MonoBehaviour
     {
         public ItemDrop m_prefab;
         public int m_stack = 1;
-        public int m_price = 100;
     }
 
     public List<TradeItem> m_items = new List<TradeItem>();
