@@ -238,6 +238,9 @@ public partial class Character : MonoBehaviour
 
     public Vector3 GetLookDir() => m_lookDir;
 
+    /// <summary>The way the character walks (zero: it stands).</summary>
+    public void SetMoveDir(Vector3 dir) => m_moveDir = dir;
+
     public void SetLookDir(Vector3 dir, float transitionTime = 0f)
     {
         dir.y = 0f;
