@@ -1,6 +1,4 @@
-// Stand-in for the game's crafting station (CraftingStation) and its upgrades (StationExtension): the
-// station's level from the extensions near it, its build range, the list of stations for in-range lookups by
-// name and distance, its area marker, and using it (the crafting window opens at it).
+// Stand-in for the game's crafting station (CraftingStation) and its upgrades (StationExtension): level, range, lookups, use.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -32,9 +30,10 @@ public partial class CraftingStation : MonoBehaviour, Hoverable, Interactable
     public void Awake()
     {
         m_nview = GetComponent<ZNetView>();
+        if ((m_nview == null || m_nview.IsValid()) && !m_allStations.Contains(this)) m_allStations.Add(this);
     }
 
-    /// <summary>The station joins the world's list and hides its marker.</summary>
+    /// <summary>The station is in the world's list (from Awake on) and hides its marker.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start()
     {
@@ -59,8 +58,6 @@ public partial class CraftingStation : MonoBehaviour, Hoverable, Interactable
             if (extension != null) kinds.Add(Utils.GetPrefabName(extension.gameObject));
         return 1 + kinds.Count;
     }
-
-    public bool InUseDistance(Humanoid human) => Vector3.Distance(human.transform.position, transform.position) < m_useDistance;
 
     /// <summary>Shows the ring of the build range for a moment.</summary>
     public void ShowAreaMarker()

@@ -1,7 +1,4 @@
-// Stand-in for the game's worn look (VisEquipment): which item each slot shows (by item prefab name hash), the
-// objects made for them (a copy of the item's "attach" child, or a plain object named after the item, under the
-// visual), the body model and its index; and the animation events holder (CharacterAnimEvent), which moves a
-// humanoid's attack along.
+// Stand-in for the game's worn look (VisEquipment) and animation events holder (CharacterAnimEvent).
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -190,11 +187,19 @@ public partial class CharacterAnimEvent : MonoBehaviour
         CustomFixedUpdate(Time.deltaTime);
     }
 
-    /// <summary>Moves the current attack of the humanoid along (the swing's events come from here).</summary>
+    /// <summary>
+    /// Moves the humanoid's current attack along at the animator's speed (the swing's events come from here); out of
+    /// an attack the animator plays at normal speed.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void CustomFixedUpdate(float dt)
     {
-        if (m_character is Humanoid humanoid && humanoid.m_currentAttack != null && !humanoid.IsDead())
-            humanoid.m_currentAttack.Update(dt);
+        if (!(m_character is Humanoid humanoid) || humanoid.IsDead()) return;
+        if (humanoid.m_currentAttack == null)
+        {
+            if (m_animator != null) m_animator.speed = 1f;
+            return;
+        }
+        humanoid.m_currentAttack.Update(dt * (m_animator != null ? m_animator.speed : 1f));
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the game's hit (HitData): the damage of each type (DamageTypes), push, stagger, backstab, where
-// and from whom, the skill behind it, and resistances (DamageType, DamageModifier, DamageModPair).
+// Stand-in for the game's hit (HitData): damage by type (DamageTypes), push, stagger, backstab, attacker, skill, resistances.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -19,9 +18,7 @@ public partial class HitData
         Frost = 64,
         Lightning = 128,
         Poison = 256,
-        Spirit = 512,
-        Physical = Blunt | Slash | Pierce | Chop | Pickaxe,
-        Elemental = Fire | Frost | Lightning
+        Spirit = 512
     }
 
     public enum DamageModifier

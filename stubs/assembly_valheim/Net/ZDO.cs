@@ -1,6 +1,4 @@
-// Stand-in for the game's networked object data: ZDOID (who made it, which one), ZDO (values kept by name hash:
-// ints, floats, strings, bools, vectors, byte arrays…), ZDOMan (every ZDO of this process) and ZDOVars (the
-// name hashes the game itself uses).
+// Stand-in for the game's networked object data: ZDOID, ZDO (values by name hash), ZDOMan (every ZDO here) and ZDOVars.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -49,7 +47,6 @@ public partial class ZDO
 
     public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
-    public bool HasOwner() => m_owner != 0L;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
     public int GetPrefab() => m_prefab;
     public void SetPrefab(int prefab) => m_prefab = prefab;
