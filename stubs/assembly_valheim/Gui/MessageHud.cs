@@ -72,7 +72,7 @@ public partial class MessageHud : MonoBehaviour
     }
 
     /// <summary>Shows a message: the text is localized; it stays on screen a few seconds and is kept in m_shownMessages.</summary>
-    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null, bool silent = false)
+    public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null, bool silent = false, bool priority = false)
     {
         if (text == null) return;
         var msg = new MsgData

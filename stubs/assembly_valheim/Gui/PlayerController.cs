@@ -7,9 +7,6 @@ public partial class PlayerController : MonoBehaviour
 {
     public Player m_character;
 
-    // Whether the keys move the character now (so letting go of them stops it, and nothing else is overridden).
-    private bool m_moving;
-
     public void Awake()
     {
         if (m_character == null) m_character = GetComponent<Player>();
@@ -28,12 +25,13 @@ public partial class PlayerController : MonoBehaviour
 
     private bool IsLocal() => m_character != null && m_character == Player.m_localPlayer && !m_character.IsDead();
 
-    /// <summary>The movement keys walk the character the way it faces (sideways for left and right).</summary>
+    /// <summary>The keys drive the character through Player.SetControls, as long as both take input.</summary>
     public void FixedUpdate()
     {
         if (!IsLocal()) return;
+        bool take = TakeInput() && m_character.TakeInput();
         Vector3 dir = Vector3.zero;
-        if (TakeInput())
+        if (take)
         {
             Transform t = m_character.transform;
             if (ZInput.GetButton("Forward")) dir += t.forward;
@@ -41,28 +39,19 @@ public partial class PlayerController : MonoBehaviour
             if (ZInput.GetButton("Right")) dir += t.right;
             if (ZInput.GetButton("Left")) dir -= t.right;
         }
-        if (dir != Vector3.zero)
-        {
-            m_character.SetMoveDir(dir.normalized);
-            m_moving = true;
-        }
-        else if (m_moving)
-        {
-            m_character.SetMoveDir(Vector3.zero);
-            m_moving = false;
-        }
+        m_character.SetControls(dir.normalized,
+            take && ZInput.GetButtonDown("Attack"), take && ZInput.GetButton("Attack"),
+            take && ZInput.GetButtonDown("SecondaryAttack"), take && ZInput.GetButton("SecondaryAttack"),
+            take && ZInput.GetButtonDown("Block"), take && ZInput.GetButton("Block"),
+            take && ZInput.GetButtonDown("Jump"), take && ZInput.GetButton("Crouch"),
+            take && ZInput.GetButton("Run"), take && ZInput.GetButton("AutoRun"));
     }
 
     /// <summary>The hotbar keys use the item in that column of the inventory's first row.</summary>
     public void Update()
     {
-        if (!IsLocal() || !TakeInput()) return;
+        if (!IsLocal() || !TakeInput() || !m_character.TakeInput()) return;
         for (int i = 0; i < HotkeyBar.Slots; i++)
-        {
-            if (!ZInput.GetButtonDown("Hotbar" + (i + 1))) continue;
-            Inventory inventory = m_character.GetInventory();
-            ItemDrop.ItemData item = inventory.GetItemAt(i, 0);
-            if (item != null) m_character.UseItem(inventory, item, false);
-        }
+            if (ZInput.GetButtonDown("Hotbar" + (i + 1))) m_character.UseHotbarItem(i + 1);
     }
 }
