@@ -1,5 +1,4 @@
-// Stand-in for the game's creature minds: BaseAI (what it sees and hears, whether it is alerted, who is an enemy)
-// and MonsterAI (finds an enemy, walks to it in a straight line and attacks with its weapon when in reach).
+// Stand-in for the game's creature minds: BaseAI (sight, hearing, alert, enemies) and MonsterAI (chase and attack).
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -31,6 +30,9 @@ public partial class BaseAI : MonoBehaviour
     public virtual bool UpdateAI(float dt) => true;
 
     public bool IsAlerted() => m_alerted;
+
+    /// <summary>Whether the creature has someone to go after.</summary>
+    public virtual bool HaveTarget() => false;
 
     public void SetAlerted(bool alerted) => m_alerted = alerted;
 
@@ -82,6 +84,8 @@ public partial class MonsterAI : BaseAI
 {
     [NonSerialized] public Character m_targetCreature;
     [NonSerialized] public GameObject m_follow;
+
+    public override bool HaveTarget() => m_targetCreature != null;
 
     /// <summary>Keeps close to what it follows (a tamed creature its player).</summary>
     public void SetFollowTarget(GameObject go) => m_follow = go;

@@ -1,5 +1,4 @@
-// Stand-in for the game's living thing (Character): health and level, faction, status effects, damage
-// (resistances, armour, stagger, push), healing, death with its drops, simple movement and falling.
+// Stand-in for the game's living thing (Character): health, level, faction, status effects, damage, healing, death, movement.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -33,7 +32,6 @@ public partial class Character : MonoBehaviour
     /// <summary>Health of a one-star character (each level adds as much again).</summary>
     public float m_health = 10f;
 
-    public float m_walkSpeed = 1.6f;
     public float m_speed = 4f;
     public float m_runSpeed = 7f;
     public float m_jumpForce = 8f;
@@ -76,8 +74,11 @@ public partial class Character : MonoBehaviour
         m_maxHealth = m_health * m_level;
         if (m_currentHealth < 0f) m_currentHealth = m_maxHealth;
         m_maxAirAltitude = transform.position.y;
-        s_characters.Add(this);
+        if (IsInWorld()) s_characters.Add(this);
     }
+
+    /// <summary>Whether this is an object of the world: it has no network view, or one with a ZDO (a prefab being built has none).</summary>
+    public bool IsInWorld() => m_nview == null || m_nview.IsValid();
 
     public virtual void OnDestroy()
     {
@@ -180,6 +181,9 @@ public partial class Character : MonoBehaviour
 
     // ---- identity ----
 
+    /// <summary>The name shown over the character.</summary>
+    public string GetHoverName() => m_name;
+
     public ZDOID GetZDOID() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
 
     public SEMan GetSEMan() => m_seman;
@@ -234,6 +238,9 @@ public partial class Character : MonoBehaviour
 
     public Vector3 GetLookDir() => m_lookDir;
 
+    /// <summary>The way the character walks (zero: it stands).</summary>
+    public void SetMoveDir(Vector3 dir) => m_moveDir = dir;
+
     public void SetLookDir(Vector3 dir, float transitionTime = 0f)
     {
         dir.y = 0f;
@@ -241,10 +248,6 @@ public partial class Character : MonoBehaviour
         m_lookDir = dir.normalized;
         transform.rotation = Quaternion.LookRotation(m_lookDir);
     }
-
-    public void SetMoveDir(Vector3 dir) => m_moveDir = dir;
-
-    public void SetRun(bool run) => m_run = run;
 
     // ---- health ----
 
@@ -358,7 +361,8 @@ public partial class Character : MonoBehaviour
         m_pushForce += dir.normalized * (pushForce / GetMass());
     }
 
-    public virtual float GetMass() => 50f;
+    /// <summary>The body's mass (50 without a body).</summary>
+    public float GetMass() => m_body != null ? m_body.mass : 50f;
 
     /// <summary>What the character's gear does to its speed (1: nothing).</summary>
     public virtual float GetSpeedFactor() => 1f;

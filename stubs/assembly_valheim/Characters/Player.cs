@@ -1,5 +1,4 @@
-// Stand-in for the game's player (Player): the local player, its foods, health/stamina/eitr and their regen,
-// carry weight, equipment modifiers, skills, weather effects, controls, hotbar, messages, death and grave.
+// Stand-in for the game's player (Player): local player, foods, stats and regen, carry weight, skills, weather, controls, death.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -94,7 +93,7 @@ public partial class Player : Humanoid
         m_playerID = ZDOMan.GetSessionID();
         m_inventory.m_name = "$inventory_player";
         m_inventory.m_onChanged += OnPlayerInventoryChanged;
-        s_players.Add(this);
+        if (IsInWorld()) s_players.Add(this);
         float hp, stamina, eitr;
         GetTotalFoodValue(out hp, out stamina, out eitr);
         m_maxHealth = hp;
@@ -402,8 +401,6 @@ public partial class Player : Humanoid
         m_staminaRegenTimer = m_staminaRegenDelay;
     }
 
-    public void AddStamina(float v) => m_stamina = Mathf.Clamp(m_stamina + v, 0f, m_maxStamina);
-
     public float GetEitr() => m_eitr;
     public float GetMaxEitr() => m_maxEitr;
     public bool HaveEitr(float amount = 0f) => m_eitr > amount;
@@ -481,8 +478,6 @@ public partial class Player : Humanoid
         m_seman.ModifyMaxCarryWeight(m_maxCarryWeight, ref limit);
         return limit;
     }
-
-    public bool IsOverEncumbered() => m_inventory.GetTotalWeight() > GetMaxCarryWeight();
 
     // ---- skills ----
 

@@ -1,7 +1,4 @@
-// Stand-in for small game components the mod finds on prefabs: the sound player (ZSFX), the ring drawn on the
-// ground (CircleProjector), the position sync (ZSyncTransform), the animation sync (ZSyncAnimation), the
-// trader's stock (Trader), the item burner (Incinerator), and the interfaces of things that can be looked at,
-// used or placed.
+// Stand-in for small game parts: ZSFX, CircleProjector, ZSyncTransform, ZSyncAnimation, Trader, Incinerator and the Interactable, Hoverable and IPlaced interfaces.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,14 +20,21 @@ public partial class ZSyncTransform : MonoBehaviour
 {
 }
 
-/// <summary>The character's animation state shared over the network; there is no animation here, so it keeps the triggers set.</summary>
+/// <summary>The character's animation state shared over the network: triggers go to its animator and are kept in order.</summary>
 public partial class ZSyncAnimation : MonoBehaviour
 {
+    [NonSerialized] public Animator m_animator;
     [NonSerialized] public List<string> m_triggers = new List<string>();
+
+    public void Awake()
+    {
+        m_animator = GetComponentInChildren<Animator>();
+    }
 
     public void SetTrigger(string name)
     {
         m_triggers.Add(name);
+        if (m_animator != null) m_animator.SetTrigger(name);
     }
 }
 
@@ -41,7 +45,6 @@ public partial class Trader : MonoBehaviour
     {
         public ItemDrop m_prefab;
         public int m_stack = 1;
-        public int m_price = 100;
     }
 
     public List<TradeItem> m_items = new List<TradeItem>();
