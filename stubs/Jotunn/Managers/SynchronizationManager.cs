@@ -22,7 +22,7 @@ namespace Jotunn.Managers
         public static event EventHandler<ConfigurationSynchronizationEventArgs> OnConfigurationSynchronized;
 
         /// <summary>True when the game says the local player is admin: this process is the server, or its player is in the admin list.</summary>
-        public bool PlayerIsAdmin => ZNet.instance != null && (ZNet.instance.IsServer() || ZNet.instance.LocalPlayerIsAdminOrHost());
+        public bool PlayerIsAdmin => ZNet.instance != null && ZNet.instance.LocalPlayerIsAdminOrHost();
 
         /// <summary>
         /// Host API, a configuration sync from the server: every loaded plugin's admin-only setting
