@@ -1,20 +1,14 @@
-// The game program's stand-in: runs the engine loop and reads the console from standard input.
-using System;
-using UnityEngine;
-
+// The game program's stand-in: starts the world with the mod loaded, then reads the console from standard input.
 internal static class Program
 {
     private static void Main()
     {
-        EngineLoop.Frame();
-        string line;
-        while ((line = System.Console.ReadLine()) != null)
+        World world = World.Start();
+        foreach (string line in world.TakeOutput(allLog: true)) System.Console.WriteLine(line);
+        string input;
+        while ((input = System.Console.ReadLine()) != null && input.Trim() != "quit")
         {
-            line = line.Trim();
-            if (line.Length == 0) continue;
-            if (line == "quit") break;
-            System.Console.WriteLine("unknown command: " + line);
-            EngineLoop.Frame();
+            foreach (string line in world.Execute(input)) System.Console.WriteLine(line);
         }
     }
 }

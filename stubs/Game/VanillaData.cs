@@ -1,0 +1,139 @@
+// Stands in for the game's asset files: builds the vanilla prefabs (items, stations, pieces, creatures, piece tables)
+// named in vanilla.json, with the fields it gives.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using UnityEngine;
+
+public static class VanillaData
+{
+    /// <summary>The prefabs of each section of the file, by section name ("items", "stations", …).</summary>
+    public static Dictionary<string, List<GameObject>> Load(string path, Transform holder)
+    {
+        using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path),
+            new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
+        var sections = new Dictionary<string, List<GameObject>>();
+        var byName = new Dictionary<string, GameObject>();
+
+        // First every prefab object, so fields can name any of them; under the inactive holder nothing wakes up.
+        foreach (JsonProperty section in doc.RootElement.EnumerateObject())
+        {
+            if (section.Value.ValueKind != JsonValueKind.Object) continue;
+            var list = sections[section.Name] = new List<GameObject>();
+            foreach (JsonProperty entry in section.Value.EnumerateObject())
+            {
+                var go = new GameObject(entry.Name);
+                go.transform.SetParent(holder, false);
+                list.Add(byName[entry.Name] = go);
+            }
+        }
+
+        // Then the components, then their fields (a field may name another prefab's component).
+        var fills = new List<(object target, JsonElement json)>();
+        foreach (JsonProperty section in doc.RootElement.EnumerateObject())
+        {
+            if (section.Value.ValueKind != JsonValueKind.Object) continue;
+            foreach (JsonProperty entry in section.Value.EnumerateObject())
+            {
+                GameObject go = byName[entry.Name];
+                if (section.Name == "items")
+                {
+                    go.AddComponent<ZNetView>();
+                    ItemDrop drop = go.AddComponent<ItemDrop>();
+                    AddModel(go, entry.Value);
+                    fills.Add((drop.m_itemData.m_shared, entry.Value));
+                    continue;
+                }
+                if (section.Name != "tables") go.AddComponent<ZNetView>();
+                foreach (JsonProperty component in entry.Value.EnumerateObject())
+                {
+                    Type type = typeof(Character).Assembly.GetType(component.Name)
+                        ?? throw new InvalidDataException(entry.Name + ": no component type " + component.Name);
+                    fills.Add((go.AddComponent(type), component.Value));
+                }
+            }
+        }
+        foreach (var (target, json) in fills) Fill(target, json, byName);
+        return sections;
+    }
+
+    /// <summary>
+    /// A blank placeholder mesh where the game's item has its model: a "model" child for the item on the ground and,
+    /// for what is worn on the body, an "attach" child with a skinned mesh (what VisEquipment puts on the body).
+    /// </summary>
+    private static void AddModel(GameObject item, JsonElement json)
+    {
+        Material material = new Material(Shader.Find("Standard")) { name = item.name };
+        var model = new GameObject("model");
+        model.transform.SetParent(item.transform, false);
+        model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = item.name };
+        model.AddComponent<MeshRenderer>().sharedMaterial = material;
+
+        string type = json.TryGetProperty("itemType", out JsonElement t) ? t.GetString() : "";
+        if (type is "Chest" or "Legs" or "Shoulder" or "Helmet" or "Utility")
+        {
+            var attach = new GameObject("attach");
+            attach.transform.SetParent(item.transform, false);
+            SkinnedMeshRenderer skin = attach.AddComponent<SkinnedMeshRenderer>();
+            skin.sharedMesh = new Mesh { name = item.name };
+            skin.sharedMaterial = material;
+        }
+    }
+
+    private static readonly JsonSerializerOptions s_options = new JsonSerializerOptions
+    {
+        Converters = { new JsonStringEnumConverter() }
+    };
+
+    /// <summary>Sets each field the object names ("name" sets m_name) on the target.</summary>
+    private static void Fill(object target, JsonElement json, Dictionary<string, GameObject> byName)
+    {
+        foreach (JsonProperty p in json.EnumerateObject())
+        {
+            FieldInfo field = target.GetType().GetField("m_" + p.Name)
+                ?? throw new InvalidDataException(target.GetType().Name + " has no field m_" + p.Name);
+            field.SetValue(target, Value(p.Value, field.FieldType, byName));
+        }
+    }
+
+    /// <summary>
+    /// A value of the type: a prefab or one of its components for a name, a list or array element by element, an
+    /// object field by field, anything else as JSON reads it (enums by name).
+    /// </summary>
+    private static object Value(JsonElement json, Type type, Dictionary<string, GameObject> byName)
+    {
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            string name = json.GetString();
+            if (!byName.TryGetValue(name, out GameObject go)) throw new InvalidDataException("No prefab " + name);
+            if (type == typeof(GameObject)) return go;
+            return go.GetComponent(type) ?? throw new InvalidDataException(name + " has no " + type.Name);
+        }
+        if (json.ValueKind == JsonValueKind.Array)
+        {
+            Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+            var items = new List<object>();
+            foreach (JsonElement e in json.EnumerateArray()) items.Add(Value(e, element, byName));
+            if (type.IsArray)
+            {
+                Array array = Array.CreateInstance(element, items.Count);
+                for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
+                return array;
+            }
+            var list = (IList)Activator.CreateInstance(type);
+            foreach (object item in items) list.Add(item);
+            return list;
+        }
+        if (json.ValueKind == JsonValueKind.Object)
+        {
+            object value = Activator.CreateInstance(type);
+            Fill(value, json, byName);
+            return value;
+        }
+        return json.Deserialize(type, s_options);
+    }
+}

@@ -1,0 +1,50 @@
+// Stands in for the player at the keyboard: a line naming a console command goes to the game's console; other
+// lines are the player's verbs (a table, filled by the verbs' own file). Each line answers what it changed.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public partial class World
+{
+    /// <summary>The player's verbs by name; each gets the words after its name and tells what it did with Say.</summary>
+    public readonly Dictionary<string, Action<string[]>> Verbs = new Dictionary<string, Action<string[]>>(StringComparer.OrdinalIgnoreCase);
+
+    private readonly List<string> _said = new List<string>();
+    private int _logShown;
+
+    /// <summary>Adds a line to what the current line answers.</summary>
+    public void Say(string text) => _said.Add(text);
+
+    /// <summary>
+    /// Runs one input line, then a frame, and returns what changed: the lines the console printed, the messages shown
+    /// to the player, what the verb said, and the warnings and errors logged.
+    /// </summary>
+    public List<string> Execute(string line)
+    {
+        string[] words = (line ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length > 0)
+        {
+            if (Terminal.commands.ContainsKey(words[0])) global::Console.instance.TryRunCommand(line.Trim());
+            else if (Verbs.TryGetValue(words[0], out Action<string[]> verb)) verb(words.Skip(1).ToArray());
+            else Say("unknown command: " + words[0] + " (help lists the console commands)");
+            EngineLoop.Frame();
+        }
+        return TakeOutput();
+    }
+
+    /// <summary>What changed since the last call (see Execute); the log's info lines only with <paramref name="allLog"/>.</summary>
+    public List<string> TakeOutput(bool allLog = false)
+    {
+        var output = new List<string>();
+        output.AddRange(global::Console.instance.m_chatBuffer);
+        global::Console.instance.m_chatBuffer.Clear();
+        output.AddRange(MessageHud.instance.m_shownTexts);
+        MessageHud.instance.m_shownTexts.Clear();
+        output.AddRange(_said);
+        _said.Clear();
+        for (; _logShown < Log.Count; _logShown++)
+            if (allLog || Log[_logShown].Type != LogType.Log) output.Add(Log[_logShown].ToString());
+        return output;
+    }
+}
