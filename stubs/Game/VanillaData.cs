@@ -33,7 +33,7 @@ public static class VanillaData
         }
 
         // Then the components, then their fields (a field may name another prefab's component).
-        var fills = new List<(object target, JsonElement json)>();
+        var fills = new List<(GameObject owner, object target, JsonElement json)>();
         foreach (JsonProperty section in doc.RootElement.EnumerateObject())
         {
             if (section.Value.ValueKind != JsonValueKind.Object) continue;
@@ -45,20 +45,36 @@ public static class VanillaData
                     go.AddComponent<ZNetView>();
                     ItemDrop drop = go.AddComponent<ItemDrop>();
                     AddModel(go, entry.Value);
-                    fills.Add((drop.m_itemData.m_shared, entry.Value));
+                    fills.Add((go, drop.m_itemData.m_shared, entry.Value));
                     continue;
                 }
                 if (section.Name != "tables") go.AddComponent<ZNetView>();
-                foreach (JsonProperty component in entry.Value.EnumerateObject())
-                {
-                    Type type = typeof(Character).Assembly.GetType(component.Name)
-                        ?? throw new InvalidDataException(entry.Name + ": no component type " + component.Name);
-                    fills.Add((go.AddComponent(type), component.Value));
-                }
+                AddComponents(go, go, entry.Value, fills);
             }
         }
-        foreach (var (target, json) in fills) Fill(target, json, byName);
+        foreach (var (owner, target, json) in fills) Fill(target, json, owner, byName);
         return sections;
+    }
+
+    /// <summary>Adds the components the object names (by type), and its "children" with theirs, to fill later.</summary>
+    private static void AddComponents(GameObject owner, GameObject go, JsonElement json, List<(GameObject, object, JsonElement)> fills)
+    {
+        foreach (JsonProperty component in json.EnumerateObject())
+        {
+            if (component.Name == "children")
+            {
+                foreach (JsonProperty child in component.Value.EnumerateObject())
+                {
+                    var childGo = new GameObject(child.Name);
+                    childGo.transform.SetParent(go.transform, false);
+                    AddComponents(owner, childGo, child.Value, fills);
+                }
+                continue;
+            }
+            Type type = typeof(Character).Assembly.GetType(component.Name)
+                ?? throw new InvalidDataException(go.name + ": no component type " + component.Name);
+            fills.Add((owner, go.AddComponent(type), component.Value));
+        }
     }
 
     /// <summary>
@@ -89,27 +105,28 @@ public static class VanillaData
         Converters = { new JsonStringEnumConverter() }
     };
 
-    /// <summary>Sets each field the object names ("name" sets m_name) on the target.</summary>
-    private static void Fill(object target, JsonElement json, Dictionary<string, GameObject> byName)
+    /// <summary>Sets each field the object names ("name" sets m_name) on the target, a part of the owner prefab.</summary>
+    private static void Fill(object target, JsonElement json, GameObject owner, Dictionary<string, GameObject> byName)
     {
         foreach (JsonProperty p in json.EnumerateObject())
         {
             FieldInfo field = target.GetType().GetField("m_" + p.Name)
                 ?? throw new InvalidDataException(target.GetType().Name + " has no field m_" + p.Name);
-            field.SetValue(target, Value(p.Value, field.FieldType, byName));
+            field.SetValue(target, Value(p.Value, field.FieldType, owner, byName));
         }
     }
 
     /// <summary>
-    /// A value of the type: a prefab or one of its components for a name, a list or array element by element, an
+    /// A value of the type: for a name, a child of the owner or else a prefab (or a component of it); a list or array element by element, an
     /// object field by field, anything else as JSON reads it (enums by name).
     /// </summary>
-    private static object Value(JsonElement json, Type type, Dictionary<string, GameObject> byName)
+    private static object Value(JsonElement json, Type type, GameObject owner, Dictionary<string, GameObject> byName)
     {
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {
             string name = json.GetString();
-            if (!byName.TryGetValue(name, out GameObject go)) throw new InvalidDataException("No prefab " + name);
+            GameObject go = owner.transform.Find(name)?.gameObject;
+            if (go == null && !byName.TryGetValue(name, out go)) throw new InvalidDataException("No prefab " + name);
             if (type == typeof(GameObject)) return go;
             return go.GetComponent(type) ?? throw new InvalidDataException(name + " has no " + type.Name);
         }
@@ -117,7 +134,7 @@ public static class VanillaData
         {
             Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var items = new List<object>();
-            foreach (JsonElement e in json.EnumerateArray()) items.Add(Value(e, element, byName));
+            foreach (JsonElement e in json.EnumerateArray()) items.Add(Value(e, element, owner, byName));
             if (type.IsArray)
             {
                 Array array = Array.CreateInstance(element, items.Count);
@@ -131,7 +148,7 @@ public static class VanillaData
         if (json.ValueKind == JsonValueKind.Object)
         {
             object value = Activator.CreateInstance(type);
-            Fill(value, json, byName);
+            Fill(value, json, owner, byName);
             return value;
         }
         return json.Deserialize(type, s_options);

@@ -1,0 +1,29 @@
+// The tests' world: one per test process (the mod patches and registers global state), started in a fresh folder.
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RunasDeYggdrasil.Tests
+{
+    public sealed class WorldFixture
+    {
+        public WorldFixture()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "rdy-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            Directory.SetCurrentDirectory(Folder);
+            World = World.Start();
+            World.TakeOutput(allLog: true); // what the start printed
+        }
+
+        public string Folder { get; }
+        public World World { get; }
+    }
+
+    [CollectionDefinition("World")]
+    public sealed class WorldCollection : ICollectionFixture<WorldFixture>
+    {
+    }
+}
