@@ -141,14 +141,15 @@ public partial class World
     }
 
     /// <summary>
-    /// Step 3, the game's moments in its order: the network and the scene's prefabs (ZNetScene.Awake), the item
-    /// database (ObjectDB.Awake), the "vanilla prefabs available" moment (the mod's content goes into both and into
-    /// the piece tables), the rest of the scene and its GUI (Hud.Awake, InventoryGui.Awake…), the first frame
-    /// (Game.Start), then the local player (Player.Awake, Player.OnSpawned).
+    /// Step 3, the game's moments in its order: the network (the mod's RPCs join its routed RPCs), the scene's prefabs
+    /// (ZNetScene.Awake), the item database (ObjectDB.Awake), the "vanilla prefabs available" moment (the mod's
+    /// content goes into both and into the piece tables), the rest of the scene and its GUI (Hud.Awake,
+    /// InventoryGui.Awake…), the first frame (Game.Start), then the local player (Player.Awake, Player.OnSpawned).
     /// </summary>
     private void RaiseStartMoments()
     {
         ZNet.gameObject.SetActive(true);
+        NetworkManager.Instance.RegisterRPCs();
         Scene.gameObject.SetActive(true);
         ObjectDB.gameObject.SetActive(true);
         PrefabManager.Instance.VanillaPrefabsAvailable();
