@@ -13,4 +13,8 @@ namespace UnityEngine.UI
             set => m_ShowMaskGraphic = value;
         }
     }
+
+    public partial class RectMask2D : UIBehaviour
+    {
+    }
 }

@@ -3,6 +3,7 @@ using System;
 
 namespace UnityEngine
 {
+    [Serializable]
     public partial class RectOffset
     {
         [SerializeField] private int m_Left;

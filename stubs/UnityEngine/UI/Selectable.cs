@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [Serializable]
     public partial struct ColorBlock
     {
         public Color normalColor { get; set; }

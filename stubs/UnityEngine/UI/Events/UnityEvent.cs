@@ -81,6 +81,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [Serializable]
     public partial class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
