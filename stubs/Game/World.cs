@@ -31,7 +31,6 @@ public partial class World
     public ZNet ZNet;
     public ZNetScene Scene;
     public ObjectDB ObjectDB;
-    public Game Game;
     public GameObject PlayerPrefab;
     public Player Player;
     public GameObject Gui;
@@ -73,7 +72,7 @@ public partial class World
         Make<ZoneSystem>("_ZoneSystem");
         Make<EnvMan>("_EnvMan");
         new WorldGenerator();
-        Game = Make<Game>("_Game");
+        Make<Game>("_Game");
         Make<GameCamera>("_GameCamera");
         Make<AudioMan>("_AudioMan");
         Make<CameraEffects>("_CameraEffects");
