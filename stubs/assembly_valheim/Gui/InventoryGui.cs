@@ -57,6 +57,11 @@ public partial class InventoryGui : MonoBehaviour
         m_takeAllButton.onClick.AddListener(OnTakeAll);
         m_stackAllButton.onClick.AddListener(OnStackAll);
         AwakeCrafting();
+    }
+
+    /// <summary>The window starts closed; it is hidden here, after everything built on it at Awake.</summary>
+    public void Start()
+    {
         m_inventoryRoot.gameObject.SetActive(false);
     }
 
