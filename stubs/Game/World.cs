@@ -57,6 +57,8 @@ public partial class World
     /// <summary>Step 1: the engine loop, the server, the prefabs and item database from the data file, the GUI.</summary>
     private void Build()
     {
+        // The game runs as a client with a graphics device (nothing is drawn here), not as a headless server.
+        SystemInfo.SetGraphicsDevice(UnityEngine.Rendering.GraphicsDeviceType.Vulkan);
         EngineLoop.Frame();
         var holder = new GameObject("_VanillaPrefabs");
         holder.SetActive(false);
