@@ -614,9 +614,10 @@ namespace RunasDeYggdrasil.Items
             float bonus = 0f;
             foreach (ItemDrop.ItemData ring in EquipSlots.ActiveRings(m_character as Humanoid))
             {
-                // Each of the 24 rings registers its own effect instance, so only rings carrying
-                // this instance add to its bonus.
-                if (ring.m_shared.m_equipStatusEffect == this)
+                // Each of the 24 rings registers its own effect, so only rings carrying this
+                // effect add to its bonus. The running effect is the character's copy of it, so
+                // the two are matched by name.
+                if (ring.m_shared.m_equipStatusEffect != null && ring.m_shared.m_equipStatusEffect.name == name)
                     bonus += Rings.DamageOf(ring);
             }
             if (bonus > 0f)

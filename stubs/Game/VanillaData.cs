@@ -1,5 +1,5 @@
 // Stands in for the game's asset files: builds the vanilla prefabs (items, stations, pieces, creatures, piece tables)
-// named in vanilla.json, with the fields it gives.
+// and recipes named in vanilla.json, with the fields it gives.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,8 +11,8 @@ using UnityEngine;
 
 public static class VanillaData
 {
-    /// <summary>The prefabs of each section of the file, by section name ("items", "stations", …).</summary>
-    public static Dictionary<string, List<GameObject>> Load(string path, Transform holder)
+    /// <summary>The prefabs of each section of the file, by section name ("items", "stations", …), and the recipes.</summary>
+    public static Dictionary<string, List<GameObject>> Load(string path, Transform holder, out List<Recipe> recipes)
     {
         using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path),
             new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
@@ -22,7 +22,7 @@ public static class VanillaData
         // First every prefab object, so fields can name any of them; under the inactive holder nothing wakes up.
         foreach (JsonProperty section in doc.RootElement.EnumerateObject())
         {
-            if (section.Value.ValueKind != JsonValueKind.Object) continue;
+            if (section.Value.ValueKind != JsonValueKind.Object || section.Name == "recipes") continue;
             var list = sections[section.Name] = new List<GameObject>();
             foreach (JsonProperty entry in section.Value.EnumerateObject())
             {
@@ -36,7 +36,7 @@ public static class VanillaData
         var fills = new List<(GameObject owner, object target, JsonElement json)>();
         foreach (JsonProperty section in doc.RootElement.EnumerateObject())
         {
-            if (section.Value.ValueKind != JsonValueKind.Object) continue;
+            if (section.Value.ValueKind != JsonValueKind.Object || section.Name == "recipes") continue;
             foreach (JsonProperty entry in section.Value.EnumerateObject())
             {
                 GameObject go = byName[entry.Name];
@@ -53,6 +53,19 @@ public static class VanillaData
             }
         }
         foreach (var (owner, target, json) in fills) Fill(target, json, owner, byName);
+
+        // The recipes ("Recipe_" + the item's name), whose fields name the prefabs above.
+        recipes = new List<Recipe>();
+        if (doc.RootElement.TryGetProperty("recipes", out JsonElement recipeSection))
+        {
+            foreach (JsonProperty entry in recipeSection.EnumerateObject())
+            {
+                Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+                recipe.name = "Recipe_" + entry.Name;
+                Fill(recipe, entry.Value, holder.gameObject, byName);
+                recipes.Add(recipe);
+            }
+        }
         return sections;
     }
 

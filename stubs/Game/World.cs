@@ -62,7 +62,7 @@ public partial class World
         EngineLoop.Frame();
         var holder = new GameObject("_VanillaPrefabs");
         holder.SetActive(false);
-        Vanilla = VanillaData.Load(Path.Combine(AppContext.BaseDirectory, "vanilla.json"), holder.transform);
+        Vanilla = VanillaData.Load(Path.Combine(AppContext.BaseDirectory, "vanilla.json"), holder.transform, out List<Recipe> recipes);
         PlayerPrefab = MakePlayerPrefab(holder.transform);
 
         ZNet = Make<ZNet>("_NetworkManager");
@@ -71,6 +71,7 @@ public partial class World
         Scene.m_prefabs.Add(PlayerPrefab);
         ObjectDB = Make<ObjectDB>("_GameMain");
         ObjectDB.m_items.AddRange(Vanilla["items"]);
+        ObjectDB.m_recipes.AddRange(recipes);
         Make<ZoneSystem>("_ZoneSystem");
         Make<EnvMan>("_EnvMan");
         new WorldGenerator();

@@ -1,0 +1,266 @@
+// The mod's items in the running world: registration, carving with a chisel, belts, bags, rings, enhancements.
+using System.Collections.Generic;
+using System.Linq;
+using RunasDeYggdrasil.Items;
+using RunasDeYggdrasil.Runes;
+using RunasDeYggdrasil.Sockets;
+using RunasDeYggdrasil.Text;
+using UnityEngine;
+using Xunit;
+
+namespace RunasDeYggdrasil.Tests
+{
+    [Collection("World")]
+    public class ItemsTests
+    {
+        private readonly World _world;
+        private Player Player => _world.Player;
+        private Inventory Inventory => _world.Player.GetInventory();
+
+        public ItemsTests(WorldFixture fixture)
+        {
+            _world = fixture.World;
+            Reset();
+            _world.TakeOutput();
+        }
+
+        private readonly List<System.Action> _restore = new List<System.Action>();
+
+        /// <summary>Sets a mod option for this test; Reset puts the old value back.</summary>
+        private void Set<T>(BepInEx.Configuration.ConfigEntry<T> option, T value)
+        {
+            T old = option.Value;
+            _restore.Add(() => option.Value = old);
+            option.Value = value;
+        }
+
+        /// <summary>The player with nothing carried or worn and the inventory window closed; the options as they were.</summary>
+        private void Reset()
+        {
+            foreach (System.Action restore in _restore) restore();
+            _restore.Clear();
+            InventoryGui.instance.Hide();
+            Player.UnequipAllItems();
+            Inventory.RemoveAll();
+            Player.SetupEquipment();
+            Player.m_foods.Clear();
+            Player.UpdateFood(0f, true);
+            Player.SetMoveDir(Vector3.zero);
+            Player.transform.position = Vector3.zero;
+            WorldGenerator.instance.m_regions.Clear();
+        }
+
+        /// <summary>How far the player walks forward in a second.</summary>
+        private float WalkOneSecond()
+        {
+            Vector3 start = Player.transform.position;
+            Player.SetMoveDir(Vector3.forward);
+            EngineLoop.Run(1f);
+            Player.SetMoveDir(Vector3.zero);
+            return Vector3.Distance(start, Player.transform.position);
+        }
+
+        /// <summary>A new item of the prefab, in no inventory.</summary>
+        private static ItemDrop.ItemData Make(string prefab, int amount = 1, int quality = 1)
+        {
+            GameObject go = ObjectDB.instance.GetItemPrefab(prefab);
+            ItemDrop.ItemData item = go.GetComponent<ItemDrop>().m_itemData.Clone();
+            item.m_dropPrefab = go;
+            item.m_stack = amount;
+            item.m_quality = quality;
+            item.m_durability = item.GetMaxDurability();
+            return item;
+        }
+
+        /// <summary>An item of the prefab put into the player's inventory, as the game adds one.</summary>
+        private ItemDrop.ItemData Give(string prefab, int amount = 1, int quality = 1)
+        {
+            ItemDrop.ItemData item = Make(prefab, amount, quality);
+            Assert.True(Inventory.AddItem(item));
+            return item;
+        }
+
+        /// <summary>A message of the mod in the middle of the screen, as the output shows it.</summary>
+        private static string Center(string token, params object[] args) => "Center: " + Texts.T(token, args);
+
+        private static ItemDrop.ItemData.SharedData Shared(string prefab) =>
+            ObjectDB.instance.GetItemPrefab(prefab).GetComponent<ItemDrop>().m_itemData.m_shared;
+
+        [Fact]
+        public void ItemsAreRegisteredWithTheirTypesStacksWeightsAndRecipes()
+        {
+            void Check(string prefab, ItemDrop.ItemData.ItemType type, int stack, float weight)
+            {
+                ItemDrop.ItemData.SharedData shared = Shared(prefab);
+                Assert.True((type, stack, weight) == (shared.m_itemType, shared.m_maxStackSize, shared.m_weight),
+                    prefab + ": " + shared.m_itemType + ", " + shared.m_maxStackSize + ", " + shared.m_weight);
+                Assert.NotNull(ZNetScene.instance.GetPrefab(prefab));
+            }
+            const ItemDrop.ItemData.ItemType material = ItemDrop.ItemData.ItemType.Material;
+            const ItemDrop.ItemData.ItemType utility = ItemDrop.ItemData.ItemType.Utility;
+            Check(ModItems.ChiselPrefab, material, 20, 0.5f);
+            Check(ModItems.DvalinPrefab, material, 20, 0.5f);
+            foreach (string belt in Belts.Prefabs) Check(belt, utility, 1, 1f);
+            foreach (string bag in Bags.Prefabs) Check(bag, utility, 1, 1f);
+            for (int biome = 0; biome < Rings.Biomes; biome++)
+                for (int type = 0; type < Rings.Types; type++)
+                    Check(Rings.PrefabName(biome, type), utility, 1, 0.1f);
+            Check(Enhancements.EitrPrefab, material, 200, 0.1f);
+            foreach (EnhancementKind kind in System.Enum.GetValues<EnhancementKind>())
+            {
+                for (int tier = 0; tier <= Enhancements.MaxTier; tier++) Check(Enhancements.PrefabOf(kind, false, tier), material, 10, 0.5f);
+                Check(Enhancements.PrefabOf(kind, true), material, 1, 0.5f);
+            }
+            foreach (RuneDefinition rune in RuneCatalog.All)
+                foreach (RuneTier tier in RuneCatalog.Tiers)
+                    Check(rune.PrefabName(tier), material, 50, 0.1f);
+            Check(EitrOrb.PrefabName, material, 1, 0f);
+            Assert.False(ObjectDB.instance.GetItemPrefab(EitrOrb.PrefabName).GetComponent<ItemDrop>().m_autoPickup);
+
+            // The names the code sets.
+            Assert.Equal("$runas_item_dvalin", Shared(ModItems.DvalinPrefab).m_name);
+            Assert.Equal("$runas_belt_lox", Shared(Belts.Lox).m_name);
+            Assert.Equal("$runas_ring_3_2", Shared(Rings.PrefabName(3, 2)).m_name);
+            Assert.Equal("$runas_enh_hugin_t6", Shared(Enhancements.PrefabOf(EnhancementKind.Hugin, false, 6)).m_name);
+            Assert.Equal("$runas_enh_hugin_worn", Shared(Enhancements.PrefabOf(EnhancementKind.Hugin, true)).m_name);
+            Assert.Equal("$runas_rune_Tyr_Superior", Shared(RuneCatalog.Find("Tyr").PrefabName(RuneTier.Superior)).m_name);
+            Assert.Equal("$runas_summon_wolf", ZNetScene.instance.GetPrefab(Summons.Wolf).GetComponent<Character>().m_name);
+            Assert.Null(ZNetScene.instance.GetPrefab(Summons.Skeleton).GetComponent<CharacterDrop>());
+
+            // Belts and bags are made at their stations.
+            Recipe RecipeOf(string prefab) => ObjectDB.instance.m_recipes.Single(r => r.m_item != null && r.m_item.name == prefab);
+            Assert.Equal(("piece_workbench", 1), (RecipeOf(Belts.Leather).m_craftingStation.name, RecipeOf(Belts.Leather).m_minStationLevel));
+            Assert.Equal(("forge", 2), (RecipeOf(Belts.Mountain).m_craftingStation.name, RecipeOf(Belts.Mountain).m_minStationLevel));
+            Assert.Equal(("blackforge", 2), (RecipeOf(Belts.Ashlands).m_craftingStation.name, RecipeOf(Belts.Ashlands).m_minStationLevel));
+            foreach (string bag in Bags.Prefabs) Assert.Equal("piece_workbench", RecipeOf(bag).m_craftingStation.name);
+            Piece.Requirement hide = RecipeOf("RdY_BolsaPrado").m_resources.Single(r => r.m_resItem.name == "DeerHide");
+            Assert.Equal((6, 3), (hide.m_amount, hide.m_amountPerLevel));
+        }
+
+        [Fact]
+        public void ChiselCarvesASwordInTheOpenInventory()
+        {
+            try
+            {
+                ItemDrop.ItemData chisel = Give(ModItems.ChiselPrefab, 2);
+                ItemDrop.ItemData sword = Give("SwordIron");
+                InventoryGui.instance.Show(null);
+                EngineLoop.Frame();
+                InventoryGrid grid = InventoryGui.instance.m_playerGrid;
+
+                grid.ClickCell(chisel.m_gridPos.x, chisel.m_gridPos.y, right: true);
+                Assert.Equal(new[] { Center("runas_msg_choose") }, _world.TakeOutput());
+                grid.ClickCell(sword.m_gridPos.x, sword.m_gridPos.y);
+                int sockets = SocketData.GetSocketCount(sword);
+                int max = ItemClassifier.MaxSockets(SocketGroup.Pequeno, sword);
+                Assert.InRange(sockets, 1, max);
+                Assert.Equal(1, chisel.m_stack);
+                string done = sockets == 1 ? Center("runas_msg_done_one", "$item_sword_iron") : Center("runas_msg_done", "$item_sword_iron", sockets);
+                Assert.Equal(new[] { done }, _world.TakeOutput());
+
+                // Carved once, the sword refuses the next chisel, which is kept.
+                grid.ClickCell(chisel.m_gridPos.x, chisel.m_gridPos.y, right: true);
+                grid.ClickCell(sword.m_gridPos.x, sword.m_gridPos.y);
+                Assert.Equal(new[] { Center("runas_msg_choose"), Center("runas_msg_carved") }, _world.TakeOutput());
+                Assert.Equal(1, chisel.m_stack);
+            }
+            finally { Reset(); }
+        }
+    
+        [Fact]
+        public void EquippedBeltsGiveTheirEffects()
+        {
+            try
+            {
+                float walk = WalkOneSecond();
+                ItemDrop.ItemData leather = Give(Belts.Leather);
+                Assert.True(Player.EquipItem(leather));
+                Assert.Equal(walk * 1.05f, WalkOneSecond(), 3);
+                WorldGenerator.instance.m_regions.Add(new WorldGenerator.BiomeRegion { m_center = Player.transform.position, m_radius = 50f, m_biome = Heightmap.Biome.BlackForest });
+                Assert.Equal(walk, WalkOneSecond(), 3);
+
+                float sneak = Player.GetSkillLevel(Skills.SkillType.Sneak);
+                Assert.True(Player.EquipItem(Give(Belts.Reinforced)));
+                Assert.Equal(sneak + 15f, Player.GetSkillLevel(Skills.SkillType.Sneak));
+
+                float carry = Player.GetMaxCarryWeight();
+                float health = Player.GetMaxHealth();
+                Assert.True(Player.EquipItem(Give(Belts.Lox)));
+                EngineLoop.Run(1.1f);
+                Assert.Equal(carry + 50f, Player.GetMaxCarryWeight());
+                Assert.Equal(health + 50f, Player.GetMaxHealth());
+                Assert.Equal(sneak, Player.GetSkillLevel(Skills.SkillType.Sneak));
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
+        public void BagHoldsWhatTheFullInventoryCannotAndWeighsLess()
+        {
+            try
+            {
+                ItemDrop.ItemData bag = Give("RdY_BolsaPrado", quality: 2);
+                Assert.True(Player.EquipItem(bag));
+                Inventory storage = Equipment.BagStorage.Current(Player);
+                Assert.Equal(6, storage.GetEmptySlots());
+
+                // A full inventory: what is picked up next goes into the bag.
+                while (Inventory.GetEmptySlots() > 0) Give("Flint", 50);
+                Vector3 at = Player.transform.position + Vector3.forward;
+                ItemDrop stones = ItemDrop.DropItem(Make("Stone", 50), 50, at, Quaternion.identity);
+                Assert.True(Player.Pickup(stones.gameObject));
+                Assert.Equal(50, storage.CountItems("$item_stone"));
+                Assert.Equal(1f + 100f * 0.8f, bag.GetWeight(), 3);
+
+                // Another bag does not go into the bag.
+                ItemDrop.ItemData other = Make("RdY_BolsaFloresta");
+                Assert.False(storage.AddItem(other));
+                Assert.False(storage.ContainsItem(other));
+            }
+            finally { Reset(); }
+        }
+    
+        [Fact]
+        public void RingRollsItsPowersOnceAndRaisesItsCategory()
+        {
+            try
+            {
+                Set(Plugin.Settings.AnelChanceDoisStatus, 100f);
+                ItemDrop.ItemData warrior = Give(Rings.PrefabName(2, Rings.Melee));
+                float strength = Rings.DamageOf(warrior);
+                Assert.InRange(strength, 4f, 7f);
+                string affixes = warrior.m_customData[Rings.AffixKey];
+                Assert.Equal(2, Rings.Affixes(warrior).Count);
+                Inventory.RemoveItem(warrior);
+                Assert.True(Inventory.AddItem(warrior));
+                Assert.Equal(strength.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture), warrior.m_customData[Rings.StrengthKey]);
+                Assert.Equal(affixes, warrior.m_customData[Rings.AffixKey]);
+
+                HitData Hit(Skills.SkillType skill)
+                {
+                    var hit = new HitData { m_skill = skill };
+                    hit.m_damage.m_slash = 100f;
+                    Player.GetSEMan().ModifyAttack(skill, ref hit);
+                    return hit;
+                }
+                Assert.True(Player.EquipItem(warrior));
+                Assert.Equal(100f * (1f + strength / 100f), Hit(Skills.SkillType.Swords).m_damage.m_slash, 3);
+                Assert.Equal(100f, Hit(Skills.SkillType.Bows).m_damage.m_slash);
+
+                ItemDrop.ItemData hunter = Give(Rings.PrefabName(0, Rings.Ranged));
+                Assert.True(Player.EquipItem(hunter));
+                Assert.Equal(100f * (1f + Rings.DamageOf(hunter) / 100f), Hit(Skills.SkillType.Crossbows).m_damage.m_slash, 3);
+
+                Player.UnequipItem(warrior);
+                ItemDrop.ItemData mystic = Give(Rings.PrefabName(5, Rings.Magic));
+                Assert.True(Player.EquipItem(mystic));
+                Player.UpdateFood(0f, true);
+                Assert.Equal(Rings.EitrOf(mystic), Player.GetMaxEitr());
+                Assert.InRange(Player.GetMaxEitr(), 22f, 35f);
+                Assert.Equal(100f * (1f + Rings.DamageOf(mystic) / 100f), Hit(Skills.SkillType.BloodMagic).m_damage.m_slash, 3);
+                Assert.Equal(100f, Hit(Skills.SkillType.Swords).m_damage.m_slash);
+            }
+            finally { Reset(); }
+        }
+    }
+}
