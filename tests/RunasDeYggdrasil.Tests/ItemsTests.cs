@@ -262,5 +262,60 @@ namespace RunasDeYggdrasil.Tests
             }
             finally { Reset(); }
         }
+    
+        [Fact]
+        public void EnhancementLevelsRaiseDamageArmourAndBlockPower()
+        {
+            try
+            {
+                ItemDrop.ItemData sword = Give("SwordIron");
+                ItemDrop.ItemData chest = Give("ArmorIronChest");
+                ItemDrop.ItemData shield = Give("ShieldWood");
+                float slash = sword.GetDamage().m_slash, armor = chest.GetArmor(), block = shield.GetBaseBlockPower();
+                Give(Enhancements.EitrPrefab, 50);
+                Give(Enhancements.PrefabOf(EnhancementKind.Volund, false, 2));
+                Give(Enhancements.PrefabOf(EnhancementKind.Yggdrasil, false, 0), 2);
+
+                // Put on as the altar does: one restored item and the eitr of the level each.
+                Assert.Null(EnhancementEffects.Apply(Inventory, sword, new EnhancementPick(EnhancementKind.Volund, 2)));
+                Assert.Null(EnhancementEffects.Apply(Inventory, chest, new EnhancementPick(EnhancementKind.Yggdrasil, 0)));
+                Assert.Null(EnhancementEffects.Apply(Inventory, shield, new EnhancementPick(EnhancementKind.Yggdrasil, 0)));
+                Assert.Equal(50 - 3 * Plugin.Settings.AltarAplicarEitrPorNivel.Value, Inventory.CountItems("$runas_item_eitr_volatil"));
+
+                Assert.Equal(slash * 1.06f, sword.GetDamage().m_slash, 3);
+                Assert.Equal(armor * 1.04f, chest.GetArmor(), 3);
+                Assert.Equal(block * 1.04f, shield.GetBaseBlockPower(), 3);
+                Assert.Equal(block * 1.04f * 1.5f, shield.GetBlockPower(1f), 3);
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
+        public void EnhancementKindsAddUpOnTheirOwnDamageTypes()
+        {
+            ItemDrop.ItemData sword = Make("SwordIron");
+            sword.m_shared = new ItemDrop.ItemData.SharedData { m_itemType = ItemDrop.ItemData.ItemType.Shield };
+            sword.m_shared.m_damages.m_slash = 100f;
+            sword.m_shared.m_damages.m_fire = 100f;
+            sword.m_shared.m_armor = 100f;
+            void Levels(EnhancementKind kind, string tiers)
+            {
+                sword.m_customData[Enhancements.LevelKeyOf(kind)] = tiers.Split(',').Length.ToString();
+                sword.m_customData[Enhancements.TierKeyOf(kind)] = tiers;
+            }
+            // Völund and Brokkr add their steps (4% and 1% a tier: 4 + 7 + 5) on physical damage only.
+            Levels(EnhancementKind.Volund, "0,3");
+            Levels(EnhancementKind.Brokkr, "1");
+            Assert.Equal((116f, 100f), (sword.GetDamage().m_slash, sword.GetDamage().m_fire));
+            // Mímir on the elements; Hræsvelgr on everything, after the others.
+            Levels(EnhancementKind.Mimir, "0");
+            Levels(EnhancementKind.Hraesvelgr, "0");
+            Assert.Equal(116f * 1.04f, sword.GetDamage().m_slash, 3);
+            Assert.Equal(104f * 1.04f, sword.GetDamage().m_fire, 3);
+            // Yggdrasil raises a shield's block power, not its armour.
+            Levels(EnhancementKind.Yggdrasil, "6");
+            sword.m_shared.m_blockPower = 100f;
+            Assert.Equal((100f, 110f), (sword.GetArmor(), sword.GetBaseBlockPower()));
+        }
     }
 }
