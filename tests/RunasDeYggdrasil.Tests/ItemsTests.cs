@@ -11,43 +11,10 @@ using Xunit;
 namespace RunasDeYggdrasil.Tests
 {
     [Collection("World")]
-    public class ItemsTests
+    public class ItemsTests : ItemsTestBase
     {
-        private readonly World _world;
-        private Player Player => _world.Player;
-        private Inventory Inventory => _world.Player.GetInventory();
-
-        public ItemsTests(WorldFixture fixture)
+        public ItemsTests(WorldFixture fixture) : base(fixture)
         {
-            _world = fixture.World;
-            Reset();
-            _world.TakeOutput();
-        }
-
-        private readonly List<System.Action> _restore = new List<System.Action>();
-
-        /// <summary>Sets a mod option for this test; Reset puts the old value back.</summary>
-        private void Set<T>(BepInEx.Configuration.ConfigEntry<T> option, T value)
-        {
-            T old = option.Value;
-            _restore.Add(() => option.Value = old);
-            option.Value = value;
-        }
-
-        /// <summary>The player with nothing carried or worn and the inventory window closed; the options as they were.</summary>
-        private void Reset()
-        {
-            foreach (System.Action restore in _restore) restore();
-            _restore.Clear();
-            InventoryGui.instance.Hide();
-            Player.UnequipAllItems();
-            Inventory.RemoveAll();
-            Player.SetupEquipment();
-            Player.m_foods.Clear();
-            Player.UpdateFood(0f, true);
-            Player.SetMoveDir(Vector3.zero);
-            Player.transform.position = Vector3.zero;
-            WorldGenerator.instance.m_regions.Clear();
         }
 
         /// <summary>How far the player walks forward in a second.</summary>
@@ -59,29 +26,6 @@ namespace RunasDeYggdrasil.Tests
             Player.SetMoveDir(Vector3.zero);
             return Vector3.Distance(start, Player.transform.position);
         }
-
-        /// <summary>A new item of the prefab, in no inventory.</summary>
-        private static ItemDrop.ItemData Make(string prefab, int amount = 1, int quality = 1)
-        {
-            GameObject go = ObjectDB.instance.GetItemPrefab(prefab);
-            ItemDrop.ItemData item = go.GetComponent<ItemDrop>().m_itemData.Clone();
-            item.m_dropPrefab = go;
-            item.m_stack = amount;
-            item.m_quality = quality;
-            item.m_durability = item.GetMaxDurability();
-            return item;
-        }
-
-        /// <summary>An item of the prefab put into the player's inventory, as the game adds one.</summary>
-        private ItemDrop.ItemData Give(string prefab, int amount = 1, int quality = 1)
-        {
-            ItemDrop.ItemData item = Make(prefab, amount, quality);
-            Assert.True(Inventory.AddItem(item));
-            return item;
-        }
-
-        /// <summary>A message of the mod in the middle of the screen, as the output shows it.</summary>
-        private static string Center(string token, params object[] args) => "Center: " + Texts.T(token, args);
 
         private static ItemDrop.ItemData.SharedData Shared(string prefab) =>
             ObjectDB.instance.GetItemPrefab(prefab).GetComponent<ItemDrop>().m_itemData.m_shared;
@@ -176,7 +120,7 @@ namespace RunasDeYggdrasil.Tests
                 ItemDrop.ItemData leather = Give(Belts.Leather);
                 Assert.True(Player.EquipItem(leather));
                 Assert.Equal(walk * 1.05f, WalkOneSecond(), 3);
-                WorldGenerator.instance.m_regions.Add(new WorldGenerator.BiomeRegion { m_center = Player.transform.position, m_radius = 50f, m_biome = Heightmap.Biome.BlackForest });
+                Biome(Player.transform.position, Heightmap.Biome.BlackForest);
                 Assert.Equal(walk, WalkOneSecond(), 3);
 
                 float sneak = Player.GetSkillLevel(Skills.SkillType.Sneak);
