@@ -112,6 +112,43 @@ namespace RunasDeYggdrasil.Tests
         }
     
         [Fact]
+        public void ChiselRefusesWhatCannotBeCarvedAndARightClickCancels()
+        {
+            try
+            {
+                ItemDrop.ItemData dvalin = Give(ModItems.DvalinPrefab, 3);
+                ItemDrop.ItemData wood = Give("Wood", 10);
+                ItemDrop.ItemData sword = Give("SwordIron");
+                InventoryGui.instance.Show(null);
+                EngineLoop.Frame();
+                InventoryGrid grid = InventoryGui.instance.m_playerGrid;
+                void Click(ItemDrop.ItemData item, bool right = false) => grid.ClickCell(item.m_gridPos.x, item.m_gridPos.y, right);
+
+                Click(dvalin, right: true);
+                Click(wood);
+                Assert.Equal(new[] { Center("runas_msg_choose"), Center("runas_msg_excluded") }, _world.TakeOutput());
+
+                // A right click while armed cancels: the next left click picks the sword up, as the game does.
+                Click(dvalin, right: true);
+                Click(sword, right: true);
+                Assert.Equal(new[] { Center("runas_msg_choose"), Center("runas_msg_cancel") }, _world.TakeOutput());
+                Click(sword);
+                Assert.Same(sword, InventoryGui.instance.m_dragItem);
+                Click(sword);
+                Assert.Equal((0, 3), (SocketData.GetSocketCount(sword), dvalin.m_stack));
+
+                // Dvalin's chisel gives at least half the most the sword can take (3: an iron sword is of the Swamp).
+                Click(dvalin, right: true);
+                Click(sword);
+                Assert.InRange(SocketData.GetSocketCount(sword), 2, 3);
+                Assert.Equal(2, dvalin.m_stack);
+                Assert.Equal(2, ChiselUse.MinimumFor(ChiselKind.Dvalin, 4));
+                Assert.Equal(1, ChiselUse.MinimumFor(ChiselKind.Entalhador, 4));
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
         public void EquippedBeltsGiveTheirEffects()
         {
             try
@@ -260,6 +297,40 @@ namespace RunasDeYggdrasil.Tests
             Levels(EnhancementKind.Yggdrasil, "6");
             sword.m_shared.m_blockPower = 100f;
             Assert.Equal((100f, 110f), (sword.GetArmor(), sword.GetBaseBlockPower()));
+        }
+    
+        [Fact]
+        public void EitrOrbBesideThePlayerIsAbsorbed()
+        {
+            try
+            {
+                // With eitr of their own (a mystic ring's), the orb gives 15 of it.
+                Assert.True(Player.EquipItem(Give(Rings.PrefabName(7, Rings.Magic))));
+                Player.UpdateFood(0f, true);
+                float max = Player.GetMaxEitr();
+                GameObject orb = Spawn(EitrOrb.PrefabName, Player.transform.position + Vector3.right);
+                EngineLoop.Run(0.1f);
+                Assert.False(orb);
+                Assert.InRange(Player.GetEitr(), 15f, 15.5f); // with what came back meanwhile
+                Assert.Equal(max, Player.GetMaxEitr());
+
+                // With none, it gives an overstock of 15 (up to 50) that lasts while it is not spent.
+                Reset();
+                Assert.Equal(0f, Player.GetMaxEitr());
+                for (int i = 0; i < 4; i++)
+                {
+                    Spawn(EitrOrb.PrefabName, Player.transform.position + Vector3.right);
+                    EngineLoop.Run(1.1f);
+                }
+                Assert.Equal((50f, 50f), (Player.GetEitr(), Player.GetMaxEitr()));
+                GameObject fifth = Spawn(EitrOrb.PrefabName, Player.transform.position + Vector3.right);
+                EngineLoop.Run(0.1f);
+                Assert.True(fifth);
+                Player.UseEitr(50f);
+                EngineLoop.Run(1.1f);
+                Assert.Equal(0f, Player.GetMaxEitr());
+            }
+            finally { Reset(); }
         }
     }
 }

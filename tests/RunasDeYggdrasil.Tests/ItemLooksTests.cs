@@ -1,0 +1,103 @@
+// How the mod's items look in the running world: tooltips and items lying on the ground.
+using System.Linq;
+using RunasDeYggdrasil.Items;
+using RunasDeYggdrasil.Runes;
+using RunasDeYggdrasil.Sockets;
+using RunasDeYggdrasil.Text;
+using UnityEngine;
+using Xunit;
+
+namespace RunasDeYggdrasil.Tests
+{
+    [Collection("World")]
+    public class ItemLooksTests : ItemsTestBase
+    {
+        public ItemLooksTests(WorldFixture fixture) : base(fixture)
+        {
+        }
+
+        /// <summary>Strikes a rune of the mod into the item, as the altar does.</summary>
+        private RunewordDefinition Strike(ItemDrop.ItemData item, string rune, RuneTier tier)
+        {
+            ItemDrop.ItemData runeItem = Give(RuneCatalog.Find(rune).PrefabName(tier));
+            Assert.True(RuneInsertion.Insert(Inventory, item, runeItem, null, out RunewordDefinition completed));
+            return completed;
+        }
+
+        /// <summary>The player drops the item; the drop after its first frame.</summary>
+        private ItemDrop DropOnGround(ItemDrop.ItemData item)
+        {
+            Assert.True(Player.DropItem(Inventory, item, 1));
+            ItemDrop drop = ItemDrop.s_instances.Last();
+            EngineLoop.Frame();
+            return drop;
+        }
+
+        [Fact]
+        public void ItemsWithRunesShineAndAreNamedInColourOnTheGround()
+        {
+            try
+            {
+                ItemDrop.ItemData plain = Give("SwordIron");
+                SocketData.SetSocketCount(plain, 2);
+                ItemDrop drop = DropOnGround(plain);
+                Assert.Null(drop.GetComponent<LootBeam>());
+                Assert.StartsWith("$item_sword_iron\n", drop.GetHoverText());
+
+                ItemDrop.ItemData magic = Give("SwordIron");
+                SocketData.SetSocketCount(magic, 2);
+                Assert.Null(Strike(magic, "Tyr", RuneTier.Comum));
+                drop = DropOnGround(magic);
+                LootBeam beam = drop.GetComponent<LootBeam>();
+                Assert.Equal((RuneColors.Of(RuneElement.None), 2.4f), (beam.m_color, beam.m_height));
+                Assert.StartsWith("<color=#5AA2FF>$item_sword_iron</color>\n", drop.GetHoverText());
+
+                ItemDrop.ItemData word = Give("SwordIron");
+                SocketData.SetSocketCount(word, 3);
+                Strike(word, "Tyr", RuneTier.Comum);
+                RunewordDefinition skalmold = Strike(word, "Val", RuneTier.Menor);
+                Assert.Equal("Skalmold", skalmold.Id);
+                drop = DropOnGround(word);
+                beam = drop.GetComponent<LootBeam>();
+                Assert.Equal((GroundLooks.Purple, 3.5f), (beam.m_color, beam.m_height));
+                Assert.StartsWith("<color=#B65CE8>" + Texts.T(skalmold.NameToken) + "</color>\n", drop.GetHoverText());
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
+        public void GameTooltipShowsTheSocketsAndRunes()
+        {
+            try
+            {
+                // Not carved: how many sockets a chisel can give (an iron sword is of the Swamp: 1 + 2).
+                ItemDrop.ItemData sword = Give("SwordIron");
+                Assert.EndsWith("\n\n<color=#9AA6B8>" + Texts.T("runas_tt_none", Texts.T("runas_tt_range", 3)) + "</color>", sword.GetTooltip());
+
+                SocketData.SetSocketCount(sword, 3);
+                Strike(sword, "Tyr", RuneTier.Comum);
+                string tip = sword.GetTooltip();
+                RuneDefinition tyr = RuneCatalog.Find("Tyr");
+                Assert.Contains(Texts.T("runas_tt_sockets", 3, 3), tip);
+                Assert.Contains("◆ " + tyr.DisplayName + " (" + Texts.T("runas_tier_Comum") + ")</color> "
+                    + Texts.T(tyr.PropertyToken, tyr.Value(RuneTier.Comum).ToString("0.##")), tip);
+                Assert.Equal(2, tip.Split("◇").Length - 1);
+
+                Strike(sword, "Val", RuneTier.Menor);
+                tip = sword.GetTooltip();
+                Assert.Contains(Texts.T("runas_tt_word", Texts.T("runas_word_Skalmold")), tip);
+                Assert.Contains("× " + Texts.T("runas_tt_sealed"), tip);
+
+                // A loose rune: its element and tier, what it does and where it goes.
+                tip = Make(tyr.PrefabName(RuneTier.Superior)).GetTooltip();
+                Assert.Contains(Texts.T("runas_el_None") + " · " + Texts.T("runas_tier_Superior"), tip);
+                Assert.Contains(Texts.T(tyr.PropertyToken, tyr.Value(RuneTier.Superior).ToString("0.##")), tip);
+                Assert.Contains(Texts.T("runas_tt_targets", Texts.T(tyr.TargetsToken)), tip);
+
+                // Excluded items get no socket lines.
+                Assert.DoesNotContain("\n\n<color=", Make("Wood").GetTooltip());
+            }
+            finally { Reset(); }
+        }
+    }
+}
