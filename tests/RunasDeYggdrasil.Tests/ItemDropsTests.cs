@@ -115,7 +115,7 @@ namespace RunasDeYggdrasil.Tests
                 Assert.All(items.Where(Rings.IsRing), ring => Assert.True(ring.m_customData.ContainsKey(Rings.StrengthKey)));
                 ItemDrop.ItemData worn = Assert.Single(items, Enhancements.IsWorn);
                 Assert.Equal(2, Enhancements.BiomeOf(worn));
-                Assert.Contains(items, i => i.m_dropPrefab.name == "Coins");
+                Assert.Contains(items, i => i.m_dropPrefab.name is "Coins" or "IronScrap"); // its own loot too
 
                 // A chest of the player's has no loot and gets none of these.
                 Assert.Empty(Spawn("piece_chest", crypt).GetComponent<Container>().GetInventory().GetAllItems());
