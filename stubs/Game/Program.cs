@@ -6,7 +6,7 @@ internal static class Program
         World world = World.Start();
         foreach (string line in world.TakeOutput(allLog: true)) System.Console.WriteLine(line);
         string input;
-        while ((input = System.Console.ReadLine()) != null && input.Trim() != "quit")
+        while (!world.Quitting && (input = System.Console.ReadLine()) != null)
         {
             foreach (string line in world.Execute(input)) System.Console.WriteLine(line);
         }

@@ -13,8 +13,12 @@ public partial class World
     private readonly List<string> _said = new List<string>();
     private int _logShown;
 
-    /// <summary>Adds a line to what the current line answers.</summary>
-    public void Say(string text) => _said.Add(text);
+    /// <summary>Adds a line to what the current line answers (after the messages shown to the player so far).</summary>
+    public void Say(string text)
+    {
+        if (MessageHud.instance != null) _said.AddRange(MessageHud.instance.TakeShownMessages());
+        _said.Add(text);
+    }
 
     /// <summary>
     /// Runs one input line, then a frame, and returns what changed: the lines the console printed, the messages shown
@@ -26,11 +30,29 @@ public partial class World
         if (words.Length > 0)
         {
             if (Terminal.commands.ContainsKey(words[0])) global::Console.instance.TryRunCommand(line.Trim());
-            else if (Verbs.TryGetValue(words[0], out Action<string[]> verb)) verb(words.Skip(1).ToArray());
-            else Say("unknown command: " + words[0] + " (help lists the console commands)");
+            else if (Verbs.TryGetValue(words[0], out Action<string[]> verb)) Run(verb, words.Skip(1).ToArray());
+            else Say("unknown command: " + words[0] + " (help lists the console commands; verbs: " + string.Join(", ", Verbs.Keys) + ")");
             EngineLoop.Frame();
         }
         return TakeOutput();
+    }
+
+    /// <summary>Runs a verb; a verb that cannot be done, or fails, says so in one line.</summary>
+    private void Run(Action<string[]> verb, string[] args)
+    {
+        try
+        {
+            verb(args);
+        }
+        catch (VerbError e)
+        {
+            Say("error: " + e.Message);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+            Say("error: " + e.GetType().Name + ": " + e.Message);
+        }
     }
 
     /// <summary>What changed since the last call (see Execute); the log's info lines only with <paramref name="allLog"/>.</summary>

@@ -51,6 +51,7 @@ public partial class World
         world.Build();
         world.LoadPlugins(Assembly.Load(modAssembly));
         world.RaiseStartMoments();
+        world.RegisterVerbs();
         return world;
     }
 
@@ -88,8 +89,15 @@ public partial class World
         {
             var go = new GameObject(type.Name, typeof(RectTransform));
             go.transform.SetParent(Gui.transform, false);
+            GuiBuild.Stretch((RectTransform)go.transform); // the game's GUI objects fill the screen
             go.AddComponent(type);
         }
+        // The title screen, hidden until the verb menu brings it up (it wakes then, after the plugin's patches).
+        TitleScreen = new GameObject(nameof(FejdStartup), typeof(RectTransform));
+        TitleScreen.transform.SetParent(Gui.transform, false);
+        GuiBuild.Stretch((RectTransform)TitleScreen.transform);
+        TitleScreen.SetActive(false);
+        TitleScreen.AddComponent<FejdStartup>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
     }
 
@@ -116,6 +124,7 @@ public partial class World
         skin.sharedMaterial = new Material(Shader.Find("Standard")) { name = "PlayerSkin" };
         go.AddComponent<ZNetView>();
         go.AddComponent<Player>();
+        go.AddComponent<PlayerController>();
         VisEquipment vis = go.AddComponent<VisEquipment>();
         vis.m_isPlayer = true;
         vis.m_visual = visual;
@@ -156,8 +165,23 @@ public partial class World
         PrefabManager.Instance.VanillaPrefabsAvailable();
         foreach (GameObject go in _scene) go.SetActive(true);
         EngineLoop.Frame();
+        SpawnPlayer();
+        EngineLoop.Frame();
+    }
+
+    /// <summary>The local player comes into the world (Player.Awake, Player.OnSpawned), as at the start and after death.</summary>
+    private void SpawnPlayer()
+    {
         Player = Scene.CreateObject("Player", Vector3.zero, Quaternion.identity).GetComponent<Player>();
         Player.OnSpawned();
+    }
+
+    /// <summary>After death, as the game respawns: the dead player's object goes and a new player spawns.</summary>
+    public void Respawn()
+    {
+        GameObject dead = Player != null ? Player.gameObject : null;
+        SpawnPlayer();
+        if (dead != null) Scene.Destroy(dead);
         EngineLoop.Frame();
     }
 }

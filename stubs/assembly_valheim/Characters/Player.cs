@@ -126,7 +126,7 @@ public partial class Player : Humanoid
 
     public string GetPlayerName() => m_playerName;
 
-    /// <summary>Each frame: food, stats, weather, equipment modifiers, placement.</summary>
+    /// <summary>Each frame: food, stats, weather, equipment modifiers, pickup, the Use key, placement.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Update()
     {
@@ -138,6 +138,7 @@ public partial class Player : Humanoid
         UpdateModifiers();
         if (this != m_localPlayer) return;
         AutoPickup();
+        UpdateUse();
         if (InPlaceMode()) UpdatePlacementGhost(false);
     }
 

@@ -13,6 +13,9 @@ public partial class UITooltip : MonoBehaviour, IPointerEnterHandler, IPointerEx
     /// <summary>The element whose tooltip is on screen.</summary>
     public static UITooltip m_current;
 
+    /// <summary>The element under the pointer (its tooltip shows once it has something to say).</summary>
+    public static UITooltip m_hovered;
+
     /// <summary>The tooltip object used when an element has no prefab of its own.</summary>
     public static GameObject m_defaultPrefab;
 
@@ -32,6 +35,10 @@ public partial class UITooltip : MonoBehaviour, IPointerEnterHandler, IPointerEx
         {
             if (m_topic.Length == 0 && m_text.Length == 0) HideTooltip();
             else UpdateTextElements();
+        }
+        else if (m_hovered == this && m_current != this)
+        {
+            OnHoverStart(gameObject);
         }
     }
 
@@ -57,12 +64,21 @@ public partial class UITooltip : MonoBehaviour, IPointerEnterHandler, IPointerEx
         if (m_current == this) HideTooltip();
     }
 
-    public void OnPointerEnter(PointerEventData eventData) => OnHoverStart(eventData.pointerEnter);
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+        m_hovered = this;
+        OnHoverStart(eventData.pointerEnter);
+    }
 
-    public void OnPointerExit(PointerEventData eventData) => OnHoverEnd(eventData.pointerEnter);
+    public void OnPointerExit(PointerEventData eventData)
+    {
+        if (m_hovered == this) m_hovered = null;
+        OnHoverEnd(eventData.pointerEnter);
+    }
 
     public void OnDisable()
     {
+        if (m_hovered == this) m_hovered = null;
         if (m_current == this) HideTooltip();
     }
 

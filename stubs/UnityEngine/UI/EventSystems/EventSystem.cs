@@ -270,8 +270,8 @@ namespace UnityEngine.EventSystems
             return null;
         }
 
-        /// <summary>Centre of an object's rectangle on the screen (its position for a plain Transform).</summary>
-        private static Vector2 ScreenCentre(GameObject go)
+        /// <summary>Host: centre of an object's rectangle on the screen (its position for a plain Transform).</summary>
+        public static Vector2 ScreenCentre(GameObject go)
         {
             Canvas canvas = Canvas.Of(go.transform);
             canvas?.rootCanvas.Drive();
