@@ -78,7 +78,7 @@ public static class VanillaData
     }
 
     /// <summary>
-    /// A blank placeholder mesh where the game's item has its model: a "model" child for the item on the ground and,
+    /// A placeholder box where the game's item has its model: a "model" child for the item on the ground and,
     /// for what is worn on the body, an "attach" child with a skinned mesh (what VisEquipment puts on the body).
     /// </summary>
     private static void AddModel(GameObject item, JsonElement json)
@@ -86,7 +86,7 @@ public static class VanillaData
         Material material = new Material(Shader.Find("Standard")) { name = item.name };
         var model = new GameObject("model");
         model.transform.SetParent(item.transform, false);
-        model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = item.name };
+        model.AddComponent<MeshFilter>().sharedMesh = Placeholder(item.name);
         model.AddComponent<MeshRenderer>().sharedMaterial = material;
 
         string type = json.TryGetProperty("itemType", out JsonElement t) ? t.GetString() : "";
@@ -95,9 +95,19 @@ public static class VanillaData
             var attach = new GameObject("attach");
             attach.transform.SetParent(item.transform, false);
             SkinnedMeshRenderer skin = attach.AddComponent<SkinnedMeshRenderer>();
-            skin.sharedMesh = new Mesh { name = item.name };
+            skin.sharedMesh = Placeholder(item.name);
             skin.sharedMaterial = material;
         }
+    }
+
+    /// <summary>A copy of the engine's unit cube mesh under the item's name: the placeholder has a surface.</summary>
+    private static Mesh Placeholder(string name)
+    {
+        GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        Mesh mesh = UnityEngine.Object.Instantiate(cube.GetComponent<MeshFilter>().sharedMesh);
+        UnityEngine.Object.DestroyImmediate(cube);
+        mesh.name = name;
+        return mesh;
     }
 
     private static readonly JsonSerializerOptions s_options = new JsonSerializerOptions
