@@ -290,10 +290,19 @@ namespace UnityEngine
 
     public sealed partial class SpriteRenderer : Renderer
     {
+        private static Material s_DefaultMaterial;
+
         private Sprite m_Sprite;
         private Color m_Color = Color.white;
         private bool m_FlipX;
         private bool m_FlipY;
+
+        /// <summary>A new sprite renderer draws with the default sprite material, as in Unity.</summary>
+        public SpriteRenderer()
+        {
+            if (s_DefaultMaterial == null) s_DefaultMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+            sharedMaterial = s_DefaultMaterial;
+        }
 
         public Sprite sprite
         {
