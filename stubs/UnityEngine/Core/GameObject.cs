@@ -90,6 +90,9 @@ namespace UnityEngine
         {
             Component c = AddComponentShell(componentType);
             if (activeInHierarchy) c.RunAwakeAndEnable();
+            // As in the engine, a particle system comes with the renderer that draws it.
+            if (componentType == typeof(ParticleSystem) && GetComponent(typeof(ParticleSystemRenderer)) == null)
+                AddComponent(typeof(ParticleSystemRenderer));
             return c;
         }
 

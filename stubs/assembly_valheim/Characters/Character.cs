@@ -61,6 +61,7 @@ public partial class Character : MonoBehaviour
     [NonSerialized] public float m_verticalSpeed;
     [NonSerialized] public float m_maxAirAltitude;
     [NonSerialized] public bool m_onGround = true;
+    [NonSerialized] public float m_regenTimer;
 
     /// <summary>Called once when the character dies.</summary>
     [NonSerialized] public Action m_onDeath;
@@ -101,8 +102,21 @@ public partial class Character : MonoBehaviour
         m_seman.Update(dt);
         if (m_staggerTimer > 0f) m_staggerTimer -= dt;
         m_staggerDamage = Mathf.Max(0f, m_staggerDamage - m_maxHealth * 0.1f * dt);
+        if (!IsPlayer()) UpdateRegen(dt);
         UpdateCharacter(dt);
         UpdateMotion(dt);
+    }
+
+    /// <summary>A creature heals on its own: each second, 1% of its max health, as much as its status effects let it.</summary>
+    public void UpdateRegen(float dt)
+    {
+        m_regenTimer += dt;
+        if (m_regenTimer < 1f) return;
+        m_regenTimer -= 1f;
+        if (m_currentHealth >= m_maxHealth) return;
+        float multiplier = 1f;
+        m_seman.ModifyHealthRegen(ref multiplier);
+        Heal(m_maxHealth * 0.01f * multiplier, false);
     }
 
     /// <summary>What a kind of character does in each step before it moves (Humanoid: its attack).</summary>
