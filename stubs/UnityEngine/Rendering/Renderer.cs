@@ -290,10 +290,19 @@ namespace UnityEngine
 
     public sealed partial class SpriteRenderer : Renderer
     {
+        [NonSerialized] private static Material s_default;
+
         private Sprite m_Sprite;
         private Color m_Color = Color.white;
         private bool m_FlipX;
         private bool m_FlipY;
+
+        /// <summary>As in the engine, a new sprite renderer draws with the default sprite material.</summary>
+        private SpriteRenderer()
+        {
+            s_default ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+            sharedMaterial = s_default;
+        }
 
         public Sprite sprite
         {
