@@ -1,5 +1,5 @@
 // Stands in for the game's asset files: builds the vanilla prefabs (items, stations, pieces, creatures, piece tables)
-// named in vanilla.json, with the fields it gives.
+// and status effects named in vanilla.json, with the fields it gives.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,18 +11,37 @@ using UnityEngine;
 
 public static class VanillaData
 {
-    /// <summary>The prefabs of each section of the file, by section name ("items", "stations", …).</summary>
-    public static Dictionary<string, List<GameObject>> Load(string path, Transform holder)
+    /// <summary>
+    /// The prefabs of each section of the file, by section name ("items", "stations", …); the status effects of its
+    /// "effects" section (each named by its entry, of the type it names) go into <paramref name="effects"/>.
+    /// </summary>
+    public static Dictionary<string, List<GameObject>> Load(string path, Transform holder, List<StatusEffect> effects)
     {
         using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path),
             new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
         var sections = new Dictionary<string, List<GameObject>>();
         var byName = new Dictionary<string, GameObject>();
+        var effectByName = new Dictionary<string, StatusEffect>();
+        var fills = new List<(GameObject owner, object target, JsonElement json)>();
 
-        // First every prefab object, so fields can name any of them; under the inactive holder nothing wakes up.
+        // First every prefab object and status effect, so fields can name any of them; under the inactive holder nothing wakes up.
         foreach (JsonProperty section in doc.RootElement.EnumerateObject())
         {
             if (section.Value.ValueKind != JsonValueKind.Object) continue;
+            if (section.Name == "effects")
+            {
+                foreach (JsonProperty entry in section.Value.EnumerateObject())
+                foreach (JsonProperty typed in entry.Value.EnumerateObject())
+                {
+                    Type type = typeof(Character).Assembly.GetType(typed.Name)
+                        ?? throw new InvalidDataException(entry.Name + ": no status effect type " + typed.Name);
+                    var effect = (StatusEffect)ScriptableObject.CreateInstance(type);
+                    effect.name = entry.Name;
+                    effects.Add(effectByName[entry.Name] = effect);
+                    fills.Add((null, effect, typed.Value));
+                }
+                continue;
+            }
             var list = sections[section.Name] = new List<GameObject>();
             foreach (JsonProperty entry in section.Value.EnumerateObject())
             {
@@ -32,11 +51,10 @@ public static class VanillaData
             }
         }
 
-        // Then the components, then their fields (a field may name another prefab's component).
-        var fills = new List<(GameObject owner, object target, JsonElement json)>();
+        // Then the components, then their fields (a field may name another prefab's component or a status effect).
         foreach (JsonProperty section in doc.RootElement.EnumerateObject())
         {
-            if (section.Value.ValueKind != JsonValueKind.Object) continue;
+            if (section.Value.ValueKind != JsonValueKind.Object || section.Name == "effects") continue;
             foreach (JsonProperty entry in section.Value.EnumerateObject())
             {
                 GameObject go = byName[entry.Name];
@@ -52,7 +70,7 @@ public static class VanillaData
                 AddComponents(go, go, entry.Value, fills);
             }
         }
-        foreach (var (owner, target, json) in fills) Fill(target, json, owner, byName);
+        foreach (var (owner, target, json) in fills) Fill(target, json, owner, byName, effectByName);
         return sections;
     }
 
@@ -106,22 +124,27 @@ public static class VanillaData
     };
 
     /// <summary>Sets each field the object names ("name" sets m_name) on the target, a part of the owner prefab.</summary>
-    private static void Fill(object target, JsonElement json, GameObject owner, Dictionary<string, GameObject> byName)
+    private static void Fill(object target, JsonElement json, GameObject owner, Dictionary<string, GameObject> byName,
+        Dictionary<string, StatusEffect> effects)
     {
         foreach (JsonProperty p in json.EnumerateObject())
         {
             FieldInfo field = target.GetType().GetField("m_" + p.Name)
                 ?? throw new InvalidDataException(target.GetType().Name + " has no field m_" + p.Name);
-            field.SetValue(target, Value(p.Value, field.FieldType, owner, byName));
+            field.SetValue(target, Value(p.Value, field.FieldType, owner, byName, effects));
         }
     }
 
     /// <summary>
-    /// A value of the type: for a name, a child of the owner or else a prefab (or a component of it); a list or array element by element, an
-    /// object field by field, anything else as JSON reads it (enums by name).
+    /// A value of the type: for a name, a status effect of the file, or a child of the owner or else a prefab (or a
+    /// component of it); a list or array element by element, an object field by field, anything else as JSON reads
+    /// it (enums by name).
     /// </summary>
-    private static object Value(JsonElement json, Type type, GameObject owner, Dictionary<string, GameObject> byName)
+    private static object Value(JsonElement json, Type type, GameObject owner, Dictionary<string, GameObject> byName,
+        Dictionary<string, StatusEffect> effects)
     {
+        if (typeof(StatusEffect).IsAssignableFrom(type))
+            return effects.TryGetValue(json.GetString(), out StatusEffect effect) ? effect : throw new InvalidDataException("No status effect " + json.GetString());
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {
             string name = json.GetString();
@@ -134,7 +157,7 @@ public static class VanillaData
         {
             Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var items = new List<object>();
-            foreach (JsonElement e in json.EnumerateArray()) items.Add(Value(e, element, owner, byName));
+            foreach (JsonElement e in json.EnumerateArray()) items.Add(Value(e, element, owner, byName, effects));
             if (type.IsArray)
             {
                 Array array = Array.CreateInstance(element, items.Count);
@@ -148,7 +171,7 @@ public static class VanillaData
         if (json.ValueKind == JsonValueKind.Object)
         {
             object value = Activator.CreateInstance(type);
-            Fill(value, json, owner, byName);
+            Fill(value, json, owner, byName, effects);
             return value;
         }
         return json.Deserialize(type, s_options);

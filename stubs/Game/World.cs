@@ -62,7 +62,8 @@ public partial class World
         EngineLoop.Frame();
         var holder = new GameObject("_VanillaPrefabs");
         holder.SetActive(false);
-        Vanilla = VanillaData.Load(Path.Combine(AppContext.BaseDirectory, "vanilla.json"), holder.transform);
+        var effects = new List<StatusEffect>();
+        Vanilla = VanillaData.Load(Path.Combine(AppContext.BaseDirectory, "vanilla.json"), holder.transform, effects);
         PlayerPrefab = MakePlayerPrefab(holder.transform);
 
         ZNet = Make<ZNet>("_NetworkManager");
@@ -71,6 +72,7 @@ public partial class World
         Scene.m_prefabs.Add(PlayerPrefab);
         ObjectDB = Make<ObjectDB>("_GameMain");
         ObjectDB.m_items.AddRange(Vanilla["items"]);
+        ObjectDB.m_StatusEffects.AddRange(effects);
         Make<ZoneSystem>("_ZoneSystem");
         Make<EnvMan>("_EnvMan");
         new WorldGenerator();

@@ -421,7 +421,7 @@ public partial class InventoryGui
 
     /// <summary>
     /// Makes the craft that was started: the requirements are taken from the player and the item goes into the
-    /// inventory; for an upgrade, the old item is replaced by one of the next quality (keeping its variant and
+    /// inventory; for an upgrade, the old item is replaced by a new one of the next quality (keeping its variant and
     /// crafter).
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -452,12 +452,13 @@ public partial class InventoryGui
 
         if (upgrade != null)
         {
+            // The old item goes and the new one takes a free cell of the grid, like any item added.
             if (player.IsItemEquiped(upgrade)) player.UnequipItem(upgrade, true);
-            Vector2i pos = upgrade.m_gridPos;
             inventory.RemoveItem(upgrade);
-            if (!inventory.AddItem(made, made.m_stack, pos.x, pos.y) && !inventory.AddItem(made))
+            if (!inventory.AddItem(made))
             {
-                inventory.AddItem(upgrade, upgrade.m_stack, pos.x, pos.y);
+                inventory.m_inventory.Add(upgrade);
+                inventory.Changed();
                 player.Message(MessageHud.MessageType.Center, "$inventory_full");
                 return;
             }

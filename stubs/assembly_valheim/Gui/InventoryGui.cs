@@ -348,25 +348,16 @@ public partial class InventoryGui : MonoBehaviour
     }
 
     /// <summary>
-    /// Puts an amount of an item into a cell: an empty one (the item itself moves when it is the whole stack, a
-    /// part of it otherwise) or a stack of the same item. Nothing moves when it does not fit.
+    /// Puts an amount of an item into a cell: an empty one (a whole stack moving within one inventory keeps its
+    /// object, else the cell gets that amount) or a stack of the same item. Nothing moves when it does not fit.
     /// </summary>
     private static bool MoveInto(Inventory from, ItemDrop.ItemData item, int amount, Inventory to, Vector2i pos)
     {
-        ItemDrop.ItemData there = to.GetItemAt(pos.x, pos.y);
-        if (there == item) return true;
-        bool whole = amount >= item.m_stack;
-        if (from == to && there == null && whole) return to.AddItem(item, amount, pos.x, pos.y);
         if (!to.AddItem(item, amount, pos.x, pos.y)) return false;
-        if (there == null && whole)
+        if (item.m_stack <= 0)
         {
-            // The item object itself went over: it leaves the inventory it came from.
             item.m_equipped = false;
             from.RemoveItem(item);
-        }
-        else
-        {
-            from.RemoveItem(item, amount);
         }
         return true;
     }
@@ -384,12 +375,9 @@ public partial class InventoryGui : MonoBehaviour
         if (to == player.GetInventory() && player.IsItemEquiped(item)) player.UnequipItem(item, true);
         from.RemoveItem(dragged);
         to.RemoveItem(item);
-        if (!to.AddItem(dragged, dragged.m_stack, itemPos.x, itemPos.y) | !from.AddItem(item, item.m_stack, draggedPos.x, draggedPos.y))
-        {
-            // Put back anything that did not fit where it came from.
-            if (!to.ContainsItem(dragged) && !from.ContainsItem(dragged)) from.AddItem(dragged);
-            if (!from.ContainsItem(item) && !to.ContainsItem(item)) to.AddItem(item);
-        }
+        // Put back anything that did not fit where it came from.
+        if (!to.AddItem(dragged, dragged.m_stack, itemPos.x, itemPos.y)) from.AddItem(dragged);
+        if (!from.AddItem(item, item.m_stack, draggedPos.x, draggedPos.y)) to.AddItem(item);
     }
 
     /// <summary>The inventory across from the given one: the container's for the player's, the player's otherwise.</summary>

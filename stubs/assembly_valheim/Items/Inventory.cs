@@ -85,18 +85,13 @@ public partial class Inventory
         return new Vector2i(-1, -1);
     }
 
+    /// <summary>Whether there are fewer stacks than cells (every stack held counts as taking a cell).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool HaveEmptySlot() => FindEmptySlot(false).x >= 0;
+    public bool HaveEmptySlot() => m_inventory.Count < m_width * m_height;
 
-    /// <summary>Grid cells with no stack.</summary>
+    /// <summary>The cells less the stacks held (every stack counts as taking a cell).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public int GetEmptySlots()
-    {
-        int used = 0;
-        foreach (ItemDrop.ItemData item in m_inventory)
-            if (IsInGrid(item.m_gridPos)) used++;
-        return m_width * m_height - used;
-    }
+    public int GetEmptySlots() => m_width * m_height - m_inventory.Count;
 
     /// <summary>A stack of the named item with room left (quality -1: any).</summary>
     public ItemDrop.ItemData FindFreeStackItem(string name, int quality, float worldLevel)
@@ -176,27 +171,35 @@ public partial class Inventory
     }
 
     /// <summary>
-    /// Puts <paramref name="amount"/> of the item into cell (x, y): an empty cell takes the item itself (a copy
-    /// when only part of the stack goes), a stack of the same item takes what fits. False when the cell holds
-    /// another item or not everything fits.
+    /// Puts <paramref name="amount"/> of the item into cell (x, y), taking it off the given stack: a stack of the same
+    /// item there takes it, an empty cell a copy of that amount (a whole stack already here just changes cell). The
+    /// caller drops a source stack left empty. False, with nothing moved, when the cell holds another item or the
+    /// amount does not fit.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool AddItem(ItemDrop.ItemData item, int amount, int x, int y, bool raiseChanged = true)
     {
         if (item == null || amount <= 0) return false;
+        amount = Mathf.Min(amount, item.m_stack);
         ItemDrop.ItemData there = GetItemAt(x, y);
         if (there == item) return true;
         if (there != null)
         {
             if (!there.IsSameType(item) || there.m_stack + amount > there.m_shared.m_maxStackSize) return false;
             there.m_stack += amount;
+            item.m_stack -= amount;
+        }
+        else if (amount >= item.m_stack && m_inventory.Contains(item))
+        {
+            item.m_gridPos = new Vector2i(x, y);
         }
         else
         {
-            ItemDrop.ItemData placed = amount >= item.m_stack ? item : item.Clone();
+            ItemDrop.ItemData placed = item.Clone();
             placed.m_stack = amount;
             placed.m_gridPos = new Vector2i(x, y);
-            if (!m_inventory.Contains(placed)) m_inventory.Add(placed);
+            m_inventory.Add(placed);
+            item.m_stack -= amount;
         }
         if (raiseChanged) Changed();
         return true;
@@ -289,24 +292,14 @@ public partial class Inventory
     }
 
     /// <summary>
-    /// Moves <paramref name="amount"/> of a stack into cell (x, y) here: a whole stack into an empty cell moves as it
-    /// is; a part, or onto a stack of the same item, is taken off the source stack. False when the cell holds
-    /// another item or the amount does not fit.
+    /// Moves <paramref name="amount"/> of a stack into cell (x, y) here (as AddItem puts it), taking it off the
+    /// source stack, which goes once empty. False when the cell holds another item or the amount does not fit.
     /// </summary>
     public bool MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item, int amount, int x, int y)
     {
         if (fromInventory == null || item == null || !fromInventory.ContainsItem(item)) return false;
-        amount = Mathf.Min(amount, item.m_stack);
-        ItemDrop.ItemData there = GetItemAt(x, y);
-        if (there == item) return true;
-        bool whole = there == null && amount >= item.m_stack;
         if (!AddItem(item, amount, x, y, false)) return false;
-        if (whole)
-        {
-            if (fromInventory != this) fromInventory.m_inventory.Remove(item);
-        }
-        else if (amount >= item.m_stack) fromInventory.m_inventory.Remove(item);
-        else item.m_stack -= amount;
+        if (item.m_stack <= 0) fromInventory.m_inventory.Remove(item);
         fromInventory.Changed();
         if (fromInventory != this) Changed();
         return true;
