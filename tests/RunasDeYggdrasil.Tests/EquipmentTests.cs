@@ -3,7 +3,9 @@ using System;
 using System.Linq;
 using RunasDeYggdrasil.Equipment;
 using RunasDeYggdrasil.Items;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace RunasDeYggdrasil.Tests
@@ -102,6 +104,123 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(1, Inventory.GetEmptySlots());
             Assert.True(Inventory.HaveEmptySlot());
             Assert.True(Inventory.CanAddItem(ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>().m_itemData, 50));
+        }
+
+        // ---- 2. equipment window ----
+
+        /// <summary>The equipment window's object at the path (under the player's inventory window).</summary>
+        private static Transform Panel(string path = null)
+        {
+            Transform panel = InventoryGui.instance.m_player.Find("RdY_Equipamentos");
+            return path == null ? panel : panel.Find(path);
+        }
+
+        /// <summary>The equipment window's slot element (named by its layout cell).</summary>
+        private static GameObject SlotElement(int x, int y) => Panel("Element (" + x + "," + y + ")").gameObject;
+
+        /// <summary>The cell of the player's grid that shows the item.</summary>
+        private GameObject GridCell(ItemDrop.ItemData item) => InventoryGui.instance.m_playerGrid.m_elements
+            .First(e => e.Position.x == item.m_gridPos.x && e.Position.y == item.m_gridPos.y).gameObject;
+
+        [Fact]
+        public void EquipmentWindowOpensWithTheInventoryAndTakesClicks()
+        {
+            ItemDrop.ItemData helmet = Give("HelmetTrollLeather");
+            Use(Give(Belts.Lox));
+            var options = Plugin.Settings;
+            try
+            {
+                InventoryGui.instance.Show(null);
+                EngineLoop.Frame();
+                Assert.True(Panel().gameObject.activeInHierarchy);
+                Assert.Equal("0", InventoryGui.instance.m_armor.text);
+                Assert.True(InventoryGui.instance.m_armor.transform.IsChildOf(Panel("RdY_Armadura")));
+                Assert.Equal(new[] { "3", "350" }, Panel("RdY_Peso/Fracao").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+
+                // The helmet picked up from the grid and dropped on the helmet slot is worn; a right click takes it off.
+                EventSystem.Click(GridCell(helmet));
+                EventSystem.Click(SlotElement(1, 0));
+                EngineLoop.Frame();
+                Assert.Same(helmet, EquipSlots.ItemIn(Inventory, SlotKind.Helmet));
+                Assert.Same(helmet, Player.m_helmetItem);
+                Assert.Equal("6", InventoryGui.instance.m_armor.text);
+                EventSystem.Click(SlotElement(1, 0), PointerEventData.InputButton.Right);
+                Assert.Null(Player.m_helmetItem);
+                Assert.True(helmet.m_gridPos.y < Inventory.GetHeight());
+
+                // The Foods button folds the food wing (its slots go once it has slid shut) and opens it again.
+                GameObject food = SlotElement(-1, 1);
+                Assert.True(food.activeSelf);
+                EventSystem.Click(Panel("RdY_runas_eq_foods").gameObject);
+                Assert.False(options.MostrarComidas.Value);
+                EngineLoop.Run(0.5f);
+                Assert.False(food.activeSelf);
+                Assert.True(SlotElement(3, 1).activeSelf);
+                EventSystem.Click(Panel("RdY_runas_eq_potions").gameObject);
+                EngineLoop.Run(0.5f);
+                Assert.False(SlotElement(3, 1).activeSelf);
+                EventSystem.Click(Panel("RdY_runas_eq_foods").gameObject);
+                EngineLoop.Run(0.5f);
+                Assert.True(food.activeSelf);
+            }
+            finally
+            {
+                options.MostrarComidas.Value = true;
+                options.MostrarPocoes.Value = true;
+            }
+        }
+
+        // ---- 3. belt ----
+
+        /// <summary>The belt's bar on the game screen.</summary>
+        private static Transform BeltBar() => Hud.instance.m_healthPanel.Find("RdY_BarraCinto");
+
+        [Fact]
+        public void BeltHoldsFoodAndPotionsForItsShortcuts()
+        {
+            ItemDrop.ItemData belt = Give(Belts.Lox);
+            ItemDrop.ItemData berries = Give("Raspberry", 10);
+            ItemDrop.ItemData mead = Give("MeadHealthMinor", 3);
+            EngineLoop.Frame();
+            Assert.False(BeltBar().gameObject.activeSelf);
+            Use(belt);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+
+            // Dragged onto the belt's first food and potion slots, the stacks go there.
+            EventSystem.Click(GridCell(berries));
+            EventSystem.Click(SlotElement(-1, 1));
+            EventSystem.Click(GridCell(mead));
+            EventSystem.Click(SlotElement(3, 1));
+            InventoryGui.instance.Hide();
+            ItemDrop.ItemData food = EquipSlots.ItemIn(Inventory, SlotKind.Food1);
+            ItemDrop.ItemData potion = EquipSlots.ItemIn(Inventory, SlotKind.Potion1);
+            Assert.Equal(("$item_raspberries", 10), (food.m_shared.m_name, food.m_stack));
+            Assert.Equal(("$item_mead_hp_minor", 3), (potion.m_shared.m_name, potion.m_stack));
+            Assert.DoesNotContain(Inventory.GetAllItems(), i => i.m_gridPos.y < Inventory.GetHeight());
+
+            // The bar shows them; Alt+1 eats a berry, Alt+4 drinks a mead.
+            EngineLoop.Frame();
+            Assert.True(BeltBar().gameObject.activeSelf);
+            Assert.Equal(2, BeltBar().GetComponentsInChildren<InventoryElement>().Count(e => e.m_icon.enabled));
+            Input.Press(KeyCode.LeftAlt, KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Input.Press(KeyCode.LeftAlt, KeyCode.Alpha4);
+            EngineLoop.Frame();
+            Assert.Equal(9, food.m_stack);
+            Assert.Equal(2, potion.m_stack);
+            Assert.Contains(Player.GetFoods(), f => f.m_name == "Raspberry");
+            Assert.True(HasEffect("Potion_health_minor"));
+
+            // With the grid full the belt's contents have nowhere to go: it can be neither taken off nor dropped.
+            Give("Wood", 50 * 32);
+            _world.TakeOutput();
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+            EventSystem.Click(SlotElement(1, 3), PointerEventData.InputButton.Right);
+            Assert.False(Player.DropItem(Inventory, belt, 1));
+            Assert.Same(belt, EquipSlots.ItemIn(Inventory, SlotKind.Belt));
+            Assert.Equal(Enumerable.Repeat("Center: No room for the belt's food and potions. Free some space first.", 2), _world.TakeOutput());
         }
     }
 }
