@@ -63,7 +63,8 @@ public partial class World
         EngineLoop.Frame();
         var holder = new GameObject("_VanillaPrefabs");
         holder.SetActive(false);
-        Vanilla = VanillaData.Load(Path.Combine(AppContext.BaseDirectory, "vanilla.json"), holder.transform, out List<Recipe> recipes);
+        var effects = new List<StatusEffect>();
+        Vanilla = VanillaData.Load(Path.Combine(AppContext.BaseDirectory, "vanilla.json"), holder.transform, effects, out List<Recipe> recipes);
         PlayerPrefab = MakePlayerPrefab(holder.transform);
 
         ZNet = Make<ZNet>("_NetworkManager");
@@ -73,6 +74,7 @@ public partial class World
         ObjectDB = Make<ObjectDB>("_GameMain");
         ObjectDB.m_items.AddRange(Vanilla["items"]);
         ObjectDB.m_recipes.AddRange(recipes);
+        ObjectDB.m_StatusEffects.AddRange(effects);
         Make<ZoneSystem>("_ZoneSystem");
         Make<EnvMan>("_EnvMan");
         new WorldGenerator();
