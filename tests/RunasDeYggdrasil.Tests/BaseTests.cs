@@ -37,6 +37,8 @@ namespace RunasDeYggdrasil.Tests
             _player.UnequipAllItems();
             _player.GetInventory().RemoveAll();
             _player.m_hovering = null;
+            _player.SetCraftingStation(null);
+            InventoryGui.instance.Hide();
             _player.transform.position = Vector3.zero;
             _player.m_stamina = _player.m_maxStamina;
             Input.Hold(KeyCode.LeftShift, false);
@@ -233,6 +235,239 @@ namespace RunasDeYggdrasil.Tests
             EngineLoop.Run(2.1f);
             Assert.Equal(9, Count(chest.GetInventory(), "Coal"));
             Assert.True(fire.GetFuel() > fire.m_maxFuel - 1f);
+        }
+
+        // ---- 3. building and crafting from the bag and the base ----
+
+        /// <summary>The text of the build panel's requirement line <paramref name="index"/>.</summary>
+        private static string RequirementLine(int index) =>
+            Hud.instance.m_requirementItems[index].transform.Find("res_amount").GetComponent<TMPro.TMP_Text>().text;
+
+        /// <summary>Places the selected piece where its ghost is; the piece placed goes at the end.</summary>
+        private bool Build(Piece piece)
+        {
+            int before = Piece.s_allPieces.Count;
+            bool placed = _player.TryPlacePiece(piece);
+            if (Piece.s_allPieces.Count > before) _placed.Add(Piece.s_allPieces.Last().gameObject);
+            return placed;
+        }
+
+        [Fact]
+        public void BuildingAndCraftingTakeWhatTheInventoryLacksFromTheBaseChests()
+        {
+            var at = new Vector3(1300f, 0f, 0f);
+            CraftingStation bench = Place("piece_workbench", at).GetComponent<CraftingStation>();
+            Container chest = Chest(at + new Vector3(4f, 0f, 0f), ("Wood", 10), ("DeerHide", 6));
+            _player.transform.position = at + new Vector3(2f, 0f, 0f);
+            _player.GetInventory().AddItem(Item("Resin", 4));
+
+            EquipHammer();
+            Piece wall = ZNetScene.instance.GetPrefab("woodwall").GetComponent<Piece>();
+            _player.SetSelectedPiece(wall);
+            // The base's chests are looked up anew every half second.
+            EngineLoop.Run(0.6f);
+            Assert.Equal("2/10", RequirementLine(0));
+            Assert.True(Build(wall));
+            Assert.Equal(8, Count(chest.GetInventory(), "Wood"));
+
+            Assert.True(bench.Interact(_player, false, false));
+            Assert.True(InventoryGui.instance.SelectRecipe("RdY_BolsaPrado"));
+            InventoryGui.instance.OnCraftPressed();
+            EngineLoop.Run(2f);
+            Assert.Equal(1, Count(_player.GetInventory(), "RdY_BolsaPrado"));
+            Assert.Equal(0, Count(chest.GetInventory(), "DeerHide"));
+            Assert.Equal(0, Count(_player.GetInventory(), "Resin"));
+        }
+
+        [Fact]
+        public void TheCostComesFromTheInventoryThenTheBagThenTheBaseChestsOnly()
+        {
+            var at = new Vector3(1350f, 0f, 0f);
+            Place("piece_workbench", at);
+            Container chest = Chest(at + new Vector3(4f, 0f, 0f), ("FineWood", 5), ("Iron", 2));
+            Container outside = Chest(at + new Vector3(30f, 0f, 0f), ("FineWood", 20), ("Iron", 20));
+            _player.transform.position = at + new Vector3(2f, 0f, 0f);
+            Inventory inventory = _player.GetInventory();
+            ItemDrop.ItemData bagItem = Item("RdY_BolsaPrado");
+            inventory.AddItem(bagItem);
+            Assert.True(RunasDeYggdrasil.Equipment.EquipLogic.PlaceIntoSlot(_player, bagItem, inventory, RunasDeYggdrasil.Equipment.SlotKind.Bag));
+            Inventory bag = RunasDeYggdrasil.Equipment.BagStorage.Current(_player);
+            inventory.AddItem(Item("FineWood", 4));
+            bag.AddItem(Item("FineWood", 3));
+
+            EquipHammer();
+            Piece piece = ZNetScene.instance.GetPrefab("piece_chest").GetComponent<Piece>();
+            _player.SetSelectedPiece(piece);
+            EngineLoop.Run(0.6f);
+            Assert.Equal(new[] { "10/12", "2/2" }, new[] { RequirementLine(0), RequirementLine(1) });
+            Assert.True(Build(piece));
+            Assert.Equal(new[] { 0, 0, 2, 0 }, new[] { Count(inventory, "FineWood"), Count(bag, "FineWood"),
+                Count(chest.GetInventory(), "FineWood"), Count(chest.GetInventory(), "Iron") });
+            Assert.Equal(20, Count(outside.GetInventory(), "FineWood"));
+
+            Assert.False(Build(piece));
+            Assert.Equal(new[] { "Center: $msg_missingrequirement" }, _world.TakeOutput());
+        }
+
+        // ---- 4. store in the base ----
+
+        [Fact]
+        public void YStoresIntoTheChestsOfTheBaseThatHoldTheItems()
+        {
+            var at = new Vector3(1400f, 0f, 0f);
+            Place("piece_workbench", at);
+            // A second bench whose range meets the first one's: the same base.
+            Place("piece_workbench", at + new Vector3(35f, 0f, 0f));
+            Container wood = Chest(at + new Vector3(3f, 0f, 0f), ("Wood", 1));
+            Container stone = Chest(at + new Vector3(50f, 0f, 0f), ("Stone", 1));
+            _player.transform.position = at + new Vector3(2f, 0f, 0f);
+            Inventory inventory = _player.GetInventory();
+            foreach (var (prefab, amount) in new[] { ("Wood", 20), ("Stone", 10), ("Flint", 5) }) inventory.AddItem(Item(prefab, amount));
+
+            Input.Press(KeyCode.Y);
+            EngineLoop.Run(1f);
+            Assert.Equal(new[] { "Center: 30 item(s) stored in the base (2 chests)" }, _world.TakeOutput());
+            Assert.Equal(new[] { 21, 11 }, new[] { Count(wood.GetInventory(), "Wood"), Count(stone.GetInventory(), "Stone") });
+            Assert.Equal(new[] { "Flint" }, inventory.GetAllItems().Select(i => i.m_dropPrefab.name));
+        }
+
+        [Fact]
+        public void PlaceStacksUsesTheQuickStackWithTheBagAndYTellsWhyNothingMoved()
+        {
+            var at = new Vector3(1450f, 0f, 0f);
+            Container chest = Chest(at + new Vector3(3f, 0f, 0f), ("Wood", 1));
+            _player.transform.position = at;
+            Inventory inventory = _player.GetInventory();
+            ItemDrop.ItemData bagItem = Item("RdY_BolsaPrado");
+            inventory.AddItem(bagItem);
+            Assert.True(RunasDeYggdrasil.Equipment.EquipLogic.PlaceIntoSlot(_player, bagItem, inventory, RunasDeYggdrasil.Equipment.SlotKind.Bag));
+            inventory.AddItem(Item("Wood", 5));
+            RunasDeYggdrasil.Equipment.BagStorage.Current(_player).AddItem(Item("Wood", 3));
+            // A store made in the last 3 s would take this one into its summary.
+            EngineLoop.Run(3f);
+
+            Assert.True(chest.Interact(_player, false, false));
+            InventoryGui.instance.OnStackAll();
+            Assert.Equal(new[] { "Center: 8 item(s) stored" }, _world.TakeOutput());
+            Assert.Equal(9, Count(chest.GetInventory(), "Wood"));
+            InventoryGui.instance.Hide();
+
+            string PressY()
+            {
+                Input.Press(KeyCode.Y);
+                EngineLoop.Run(1f);
+                return _world.TakeOutput().Single();
+            }
+            Assert.Equal("Center: You are not in a base (near a workbench)", PressY());
+            // A bench whose range covers the player but not the chest.
+            Place("piece_workbench", at - new Vector3(18f, 0f, 0f));
+            Assert.Equal("Center: This base has no chests", PressY());
+            Place("piece_workbench", at);
+            Assert.Equal("Center: Nothing to store", PressY());
+        }
+
+        // ---- 5. chests pick up from the ground ----
+
+        [Fact]
+        public void ChestsPickUpFromTheGroundWhatTheyHoldMostOf()
+        {
+            var at = new Vector3(1500f, 0f, 0f);
+            Container few = Chest(at, ("Wood", 1));
+            Container most = Chest(at + new Vector3(2f, 0f, 0f), ("Wood", 5));
+            Chest(at + new Vector3(1f, 0f, 0f), ("Stone", 1));
+            _player.transform.position = at + new Vector3(10f, 0f, 0f);
+            ItemDrop wood = ItemDrop.DropItem(Item("Wood"), 3, at + new Vector3(4f, 0f, 0f), Quaternion.identity);
+            ItemDrop flint = ItemDrop.DropItem(Item("Flint"), 2, at + new Vector3(4f, 0f, 0f), Quaternion.identity);
+            _placed.Add(flint.gameObject);
+
+            // Something on the ground lies 3 s before a chest takes it.
+            EngineLoop.Run(2f);
+            Assert.True(wood != null);
+            EngineLoop.Run(2.5f);
+            Assert.True(wood == null);
+            Assert.Equal(new[] { 1, 8 }, new[] { Count(few.GetInventory(), "Wood"), Count(most.GetInventory(), "Wood") });
+            // No chest holds flint: it stays.
+            Assert.True(flint != null);
+        }
+
+        [Fact]
+        public void AnEmptyChestWithACellReservedTakesTheItemAndRadiusZeroTurnsPickingUpOff()
+        {
+            var at = new Vector3(1550f, 0f, 0f);
+            Chest(at);
+            Container reserved = Chest(at + new Vector3(2f, 0f, 0f));
+            ChestReservations.Toggle(reserved, new Vector2i(2, 1), Item("Flint"));
+            _player.transform.position = at + new Vector3(10f, 0f, 0f);
+            ItemDrop flint = ItemDrop.DropItem(Item("Flint"), 2, at + new Vector3(4f, 0f, 0f), Quaternion.identity);
+            EngineLoop.Run(4.5f);
+            Assert.True(flint == null);
+            Assert.Equal(new Vector2i(2, 1), reserved.GetInventory().GetAllItems().Single().m_gridPos);
+
+            float radius = Plugin.Settings.RaioColeta.Value;
+            try
+            {
+                Plugin.Settings.RaioColeta.Value = 0f;
+                flint = ItemDrop.DropItem(Item("Flint"), 2, at + new Vector3(4f, 0f, 0f), Quaternion.identity);
+                _placed.Add(flint.gameObject);
+                EngineLoop.Run(4.5f);
+                Assert.True(flint != null);
+            }
+            finally { Plugin.Settings.RaioColeta.Value = radius; }
+        }
+
+        // ---- 6. chest cell reservations ----
+
+        [Fact]
+        public void AReservedCellTakesOnlyItsItemAndIsFilledFirst()
+        {
+            var at = new Vector3(1600f, 0f, 0f);
+            Container chest = Chest(at, ("Wood", 5));
+            _player.transform.position = at + new Vector3(1f, 0f, 0f);
+            Inventory inventory = _player.GetInventory();
+            inventory.AddItem(Item("Stone", 4));
+            InventoryGui gui = InventoryGui.instance;
+            Assert.True(chest.Interact(_player, false, false));
+            try
+            {
+                RunasDeYggdrasil.UI.InventoryButtons.ReserveMode = true;
+                ItemDrop.ItemData wood = chest.GetInventory().GetAllItems().Single();
+                gui.OnSelectedItem(gui.m_containerGrid, wood, wood.m_gridPos, InventoryGrid.Modifier.Select);
+                Assert.Equal(new[] { "Center: Slot reserved for $item_wood" }, _world.TakeOutput());
+            }
+            finally { RunasDeYggdrasil.UI.InventoryButtons.ReserveMode = false; }
+            Vector2i cell = chest.GetInventory().GetAllItems().Single().m_gridPos;
+
+            // The wood taken out, the cell stays for it: stone moved in goes elsewhere, and cannot be put on it.
+            gui.OnSelectedItem(gui.m_containerGrid, chest.GetInventory().GetAllItems().Single(), cell, InventoryGrid.Modifier.Move);
+            ItemDrop.ItemData stone = inventory.GetAllItems().First(i => i.m_dropPrefab.name == "Stone");
+            gui.OnSelectedItem(gui.m_playerGrid, stone, stone.m_gridPos, InventoryGrid.Modifier.Split);
+            gui.OnSelectedItem(gui.m_containerGrid, null, cell, InventoryGrid.Modifier.Select);
+            Assert.Null(chest.GetInventory().GetItemAt(cell.x, cell.y));
+            gui.SetupDragItem(null, null, 1);
+            gui.OnSelectedItem(gui.m_playerGrid, stone, stone.m_gridPos, InventoryGrid.Modifier.Move);
+            Assert.NotEqual(cell, chest.GetInventory().GetAllItems().Single().m_gridPos);
+
+            // The wood moved back goes to its cell, not the first free one.
+            ItemDrop.ItemData back = inventory.GetAllItems().First(i => i.m_dropPrefab.name == "Wood");
+            gui.OnSelectedItem(gui.m_playerGrid, back, back.m_gridPos, InventoryGrid.Modifier.Move);
+            Assert.Equal("Wood", chest.GetInventory().GetItemAt(cell.x, cell.y)?.m_dropPrefab.name);
+            gui.Hide();
+        }
+
+        [Fact]
+        public void AFullChestStillTakesTheItemOfItsReservedEmptyCell()
+        {
+            Container chest = Place("piece_chest_private", new Vector3(1650f, 0f, 0f)).GetComponent<Container>();
+            Inventory inventory = chest.GetInventory();
+            ChestReservations.Toggle(chest, new Vector2i(0, 0), Item("Wood"));
+            // The free cells are found around the reserved one.
+            for (int i = 0; i < 5; i++) Assert.True(inventory.AddItem(Item("SwordIron")));
+            Assert.Null(inventory.GetItemAt(0, 0));
+            Assert.Equal(new Vector2i(-1, -1), inventory.FindEmptySlot(true));
+            Assert.False(inventory.AddItem(Item("Flint")));
+            Assert.True(inventory.CanAddItem(Item("Wood", 3)));
+            Assert.True(inventory.AddItem(Item("Wood", 3)));
+            Assert.Equal(3, inventory.GetItemAt(0, 0).m_stack);
         }
 
         // ---- 7. common wood only in fires ----

@@ -428,19 +428,13 @@ public partial class InventoryGui : MonoBehaviour
         player.GetInventory().MoveAll(from);
     }
 
-    /// <summary>The player's items of kinds the container already holds go into the container.</summary>
+    /// <summary>"Place stacks": the open container takes the player's items of kinds it already holds.</summary>
     public void OnStackAll()
     {
         Player player = Player.m_localPlayer;
         if (player == null || player.IsDead() || m_currentContainer == null) return;
         SetupDragItem(null, null, 1);
-        Inventory to = m_currentContainer.GetInventory();
-        Inventory own = player.GetInventory();
-        foreach (ItemDrop.ItemData item in own.GetAllItems().ToArray())
-        {
-            if (item.m_equipped || to.CountItems(item.m_shared.m_name) == 0) continue;
-            to.MoveItemToThis(own, item);
-        }
+        m_currentContainer.StackAll();
         m_moveItemEffects.Create(transform.position, Quaternion.identity);
     }
 }
