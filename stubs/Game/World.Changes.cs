@@ -1,5 +1,5 @@
 // Stands in for what the player sees change after an action: the printer the verbs share (inventory lines, items on
-// the ground, the open container, health).
+// the ground, the open container, health, eitr).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +13,8 @@ public partial class World
     {
         public float Health;
         public float MaxHealth;
+        public float Eitr;
+        public float MaxEitr;
         public bool Dead;
         public bool InventoryOpen;
         public Dictionary<ItemDrop.ItemData, string> Inventory;
@@ -30,6 +32,8 @@ public partial class World
         {
             Health = player != null ? player.GetHealth() : 0f,
             MaxHealth = player != null ? player.GetMaxHealth() : 0f,
+            Eitr = player != null ? player.GetEitr() : 0f,
+            MaxEitr = player != null ? player.GetMaxEitr() : 0f,
             Dead = player == null || player.IsDead(),
             InventoryOpen = InventoryGui.IsVisible(),
             Inventory = Lines(player != null ? player.GetInventory() : null),
@@ -47,7 +51,7 @@ public partial class World
         return lines;
     }
 
-    /// <summary>Runs an action and says what it changed: inventory, open container, items on the ground, health.</summary>
+    /// <summary>Runs an action and says what it changed: inventory, open container, items on the ground, health, eitr.</summary>
     public void Act(Action action)
     {
         Sight before = Look();
@@ -72,6 +76,8 @@ public partial class World
             if (!after.Ground.ContainsKey(pair.Key)) Say("ground - " + pair.Value);
         if (Tenths(before.Health) != Tenths(after.Health) || Tenths(before.MaxHealth) != Tenths(after.MaxHealth))
             Say("health " + Number(before.Health) + " -> " + Number(after.Health) + " (max " + Number(after.MaxHealth) + ")");
+        if (Tenths(before.Eitr) != Tenths(after.Eitr) || Tenths(before.MaxEitr) != Tenths(after.MaxEitr))
+            Say("eitr " + Number(before.Eitr) + " -> " + Number(after.Eitr) + " (max " + Number(after.MaxEitr) + ")");
         if (!before.Dead && after.Dead) Say("the player is dead");
     }
 

@@ -32,7 +32,8 @@ public partial class World
             if (Terminal.commands.ContainsKey(words[0])) global::Console.instance.TryRunCommand(line.Trim());
             else if (Verbs.TryGetValue(words[0], out Action<string[]> verb)) Run(verb, words.Skip(1).ToArray());
             else Say("unknown command: " + words[0] + " (help lists the console commands; verbs: " + string.Join(", ", Verbs.Keys) + ")");
-            EngineLoop.Frame();
+            // What the world does in the line's frame (an orb absorbed, an item picked up) is told too.
+            Act(() => EngineLoop.Frame());
         }
         return TakeOutput();
     }
