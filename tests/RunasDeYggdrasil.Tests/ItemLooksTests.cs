@@ -1,4 +1,5 @@
 // How the mod's items look in the running world: tooltips and items lying on the ground.
+using System.Collections.Generic;
 using System.Linq;
 using RunasDeYggdrasil.Items;
 using RunasDeYggdrasil.Runes;
@@ -96,6 +97,57 @@ namespace RunasDeYggdrasil.Tests
 
                 // Excluded items get no socket lines.
                 Assert.DoesNotContain("\n\n<color=", Make("Wood").GetTooltip());
+            }
+            finally { Reset(); }
+        }
+    
+        /// <summary>The texts the player's tooltip verb shows on the mod's panel under the pointer.</summary>
+        private List<string> Panel(string item)
+        {
+            return _world.Execute("tooltip " + item).Where(l => l.StartsWith("hover ") && l.Contains("/RdY_Tooltip/"))
+                .Select(l => l.Substring(l.IndexOf(": ") + 2)).ToList();
+        }
+
+        [Fact]
+        public void TooltipVerbShowsTheModsOwnTooltip()
+        {
+            try
+            {
+                ItemDrop.ItemData sword = Give("SwordIron");
+                SocketData.SetSocketCount(sword, 3);
+                Strike(sword, "Tyr", RuneTier.Comum);
+                Strike(sword, "Val", RuneTier.Menor);
+                RuneDefinition tyr = RuneCatalog.Find("Tyr");
+                List<string> lines = _world.Execute("tooltip SwordIron");
+                // The game's own text carries the socket lines too.
+                Assert.Contains("tooltip: <color=#7EA9FF>" + Texts.T("runas_tt_sockets", 3, 3) + "</color>", lines);
+                Input.Hold(KeyCode.LeftShift, true);
+                List<string> panel;
+                try { panel = Panel("SwordIron"); }
+                finally { Input.Hold(KeyCode.LeftShift, false); }
+                Assert.Equal(Texts.T("runas_word_Skalmold"), panel[0]);
+                Assert.Contains("<color=#F2F2F2>" + Texts.T("runas_tt_sockets_title", 3, 3) + "</color>", panel);
+                Assert.Contains(panel, l => l.StartsWith("<color=#5AA2FF>Tyr (" + Texts.T("runas_tier_Comum") + ")</color> | ")
+                                            && l.Contains(Texts.T(tyr.PropertyToken, tyr.Value(RuneTier.Comum).ToString("0.##"))));
+                Assert.Contains("<color=#8A8F98>" + Texts.T("runas_tt_sealed").Substring(0, 1).ToUpper() + Texts.T("runas_tt_sealed").Substring(1) + "</color>", panel);
+
+                Give(tyr.PrefabName(RuneTier.Superior));
+                Assert.Contains("<color=#C9C9C9>" + Texts.T(tyr.PropertyToken, tyr.Value(RuneTier.Superior).ToString("0.##")) + "</color>", Panel(tyr.PrefabName(RuneTier.Superior)));
+
+                Set(Plugin.Settings.AnelChanceDoisStatus, 100f);
+                ItemDrop.ItemData ring = Give(Rings.PrefabName(5, Rings.Magic));
+                panel = Panel(ring.m_dropPrefab.name);
+                Assert.Contains("<color=#C9C9C9>" + Texts.T("runas_ring_tt_2", "<color=orange>+" + Rings.DamageOf(ring).ToString("0.0") + "%</color>") + "</color>", panel);
+                foreach (Rings.Affix affix in Rings.Affixes(ring))
+                    Assert.Contains(panel, l => l.EndsWith("<color=#8A8F98>(" + Texts.T("runas_ring_tt_tier", affix.Tier) + ")</color></color>"));
+
+                Give(Belts.Lox);
+                Assert.Contains("<color=#C9C9C9>" + Texts.T("runas_belt_tt_slots", 3, 3) + "</color>", Panel(Belts.Lox));
+                Give("RdY_BolsaMontanha", quality: 5);
+                panel = Panel("RdY_BolsaMontanha");
+                Assert.Contains("<color=#C9C9C9>" + Texts.T("runas_bag_tt_slots", 48) + "</color>", panel);
+                Assert.Contains("<color=#C9C9C9>" + Texts.T("runas_bag_tt_weight", "-50%") + "</color>", panel);
+                Assert.Contains(panel, l => l.StartsWith("<color=#C9C9C9>" + Texts.T("runas_bag_passive_1") + " | ")); // its biome's passives
             }
             finally { Reset(); }
         }

@@ -79,6 +79,19 @@ namespace RunasDeYggdrasil.Tests
             foreach (string bag in Bags.Prefabs) Assert.Equal("piece_workbench", RecipeOf(bag).m_craftingStation.name);
             Piece.Requirement hide = RecipeOf("RdY_BolsaPrado").m_resources.Single(r => r.m_resItem.name == "DeerHide");
             Assert.Equal((6, 3), (hide.m_amount, hide.m_amountPerLevel));
+
+            // The player's spawn puts one of each kind into the inventory.
+            try
+            {
+                foreach (string prefab in new[] { ModItems.DvalinPrefab, Belts.Lox, "RdY_BolsaPrado", Rings.PrefabName(0, 0), Enhancements.EitrPrefab,
+                             Enhancements.PrefabOf(EnhancementKind.Mimir, false, 3), Enhancements.PrefabOf(EnhancementKind.Mimir, true),
+                             RuneCatalog.Find("Tyr").PrefabName(RuneTier.Menor), EitrOrb.PrefabName })
+                {
+                    Assert.StartsWith("inventory + " + prefab + " \"", _world.Execute("spawn " + prefab).Single());
+                    Assert.Equal(1, Inventory.GetAllItems().Count(i => i.m_dropPrefab.name == prefab));
+                }
+            }
+            finally { Reset(); }
         }
 
         [Fact]
