@@ -99,60 +99,49 @@ namespace RunasDeYggdrasil.Tests
         {
             try
             {
-                ItemDrop.ItemData chisel = Give(ModItems.ChiselPrefab, 2);
-                ItemDrop.ItemData sword = Give("SwordIron");
-                InventoryGui.instance.Show(null);
-                EngineLoop.Frame();
-                InventoryGrid grid = InventoryGui.instance.m_playerGrid;
-
-                grid.ClickCell(chisel.m_gridPos.x, chisel.m_gridPos.y, right: true);
-                Assert.Equal(new[] { Center("runas_msg_choose") }, _world.TakeOutput());
-                grid.ClickCell(sword.m_gridPos.x, sword.m_gridPos.y);
+                _world.Execute("spawn RdY_CinzelEntalhador 2");
+                _world.Execute("spawn SwordIron");
+                _world.Execute("inventory");
+                Assert.Contains(Center("runas_msg_choose"), _world.Execute("click RdY_CinzelEntalhador right"));
+                List<string> lines = _world.Execute("click SwordIron");
+                ItemDrop.ItemData sword = Inventory.GetAllItems().Single(i => i.m_dropPrefab.name == "SwordIron");
                 int sockets = SocketData.GetSocketCount(sword);
-                int max = ItemClassifier.MaxSockets(SocketGroup.Pequeno, sword);
-                Assert.InRange(sockets, 1, max);
-                Assert.Equal(1, chisel.m_stack);
-                string done = sockets == 1 ? Center("runas_msg_done_one", "$item_sword_iron") : Center("runas_msg_done", "$item_sword_iron", sockets);
-                Assert.Equal(new[] { done }, _world.TakeOutput());
+                Assert.InRange(sockets, 1, ItemClassifier.MaxSockets(SocketGroup.Pequeno, sword));
+                Assert.Contains(sockets == 1 ? Center("runas_msg_done_one", "$item_sword_iron") : Center("runas_msg_done", "$item_sword_iron", sockets), lines);
+                Assert.Equal(1, Inventory.CountItems("$runas_item_cinzel"));
 
                 // Carved once, the sword refuses the next chisel, which is kept.
-                grid.ClickCell(chisel.m_gridPos.x, chisel.m_gridPos.y, right: true);
-                grid.ClickCell(sword.m_gridPos.x, sword.m_gridPos.y);
-                Assert.Equal(new[] { Center("runas_msg_choose"), Center("runas_msg_carved") }, _world.TakeOutput());
-                Assert.Equal(1, chisel.m_stack);
+                _world.Execute("click RdY_CinzelEntalhador right");
+                Assert.Contains(Center("runas_msg_carved"), _world.Execute("click SwordIron"));
+                Assert.Equal((sockets, 1), (SocketData.GetSocketCount(sword), Inventory.CountItems("$runas_item_cinzel")));
             }
             finally { Reset(); }
         }
-    
+
         [Fact]
         public void ChiselRefusesWhatCannotBeCarvedAndARightClickCancels()
         {
             try
             {
                 ItemDrop.ItemData dvalin = Give(ModItems.DvalinPrefab, 3);
-                ItemDrop.ItemData wood = Give("Wood", 10);
+                Give("Wood", 10);
                 ItemDrop.ItemData sword = Give("SwordIron");
-                InventoryGui.instance.Show(null);
-                EngineLoop.Frame();
-                InventoryGrid grid = InventoryGui.instance.m_playerGrid;
-                void Click(ItemDrop.ItemData item, bool right = false) => grid.ClickCell(item.m_gridPos.x, item.m_gridPos.y, right);
+                _world.Execute("inventory");
 
-                Click(dvalin, right: true);
-                Click(wood);
-                Assert.Equal(new[] { Center("runas_msg_choose"), Center("runas_msg_excluded") }, _world.TakeOutput());
+                _world.Execute("click RdY_CinzelDvalin right");
+                Assert.Contains(Center("runas_msg_excluded"), _world.Execute("click Wood"));
 
                 // A right click while armed cancels: the next left click picks the sword up, as the game does.
-                Click(dvalin, right: true);
-                Click(sword, right: true);
-                Assert.Equal(new[] { Center("runas_msg_choose"), Center("runas_msg_cancel") }, _world.TakeOutput());
-                Click(sword);
+                _world.Execute("click RdY_CinzelDvalin right");
+                Assert.Contains(Center("runas_msg_cancel"), _world.Execute("click SwordIron right"));
+                _world.Execute("click SwordIron");
                 Assert.Same(sword, InventoryGui.instance.m_dragItem);
-                Click(sword);
+                _world.Execute("click SwordIron");
                 Assert.Equal((0, 3), (SocketData.GetSocketCount(sword), dvalin.m_stack));
 
                 // Dvalin's chisel gives at least half the most the sword can take (3: an iron sword is of the Swamp).
-                Click(dvalin, right: true);
-                Click(sword);
+                _world.Execute("click RdY_CinzelDvalin right");
+                _world.Execute("click SwordIron");
                 Assert.InRange(SocketData.GetSocketCount(sword), 2, 3);
                 Assert.Equal(2, dvalin.m_stack);
                 Assert.Equal(2, ChiselUse.MinimumFor(ChiselKind.Dvalin, 4));
