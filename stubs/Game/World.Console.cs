@@ -21,8 +21,8 @@ public partial class World
     }
 
     /// <summary>
-    /// Runs one input line, then a frame, and returns what changed: the lines the console printed, the messages shown
-    /// to the player, what the verb said, and the warnings and errors logged.
+    /// Runs one input line, then a frame, and returns what changed: the lines the console printed, what the verb said
+    /// and the messages shown to the player (in the order they came), and the warnings and errors logged.
     /// </summary>
     public List<string> Execute(string line)
     {
@@ -61,10 +61,9 @@ public partial class World
         var output = new List<string>();
         output.AddRange(global::Console.instance.m_chatBuffer);
         global::Console.instance.m_chatBuffer.Clear();
-        output.AddRange(MessageHud.instance.m_shownTexts);
-        MessageHud.instance.m_shownTexts.Clear();
-        output.AddRange(_said);
+        output.AddRange(_said); // with the messages shown before each line said
         _said.Clear();
+        output.AddRange(MessageHud.instance.TakeShownMessages());
         for (; _logShown < Log.Count; _logShown++)
             if (allLog || Log[_logShown].Type != LogType.Log) output.Add(Log[_logShown].ToString());
         return output;

@@ -457,12 +457,13 @@ public partial class Humanoid : Character
         if (!m_inventory.CanAddItem(item)) return false;
         ItemDrop.ItemData taken = item.Clone();
         if (taken.m_dropPrefab == null) taken.m_dropPrefab = item.m_dropPrefab;
+        int amount = taken.m_stack; // AddItem may move all of it onto stacks already held
         if (!m_inventory.AddItem(taken)) return false;
         if (autoequip && taken.IsEquipable() && m_inventory.ContainsItem(taken) && !HasItemOfTypeEquipped(taken))
             EquipItem(taken);
         m_pickupEffects.Create(transform.position, Quaternion.identity, null);
         if (this is Player player)
-            player.Message(MessageHud.MessageType.TopLeft, "$msg_added " + taken.m_shared.m_name, taken.m_stack, taken.GetIcon());
+            player.Message(MessageHud.MessageType.TopLeft, "$msg_added " + taken.m_shared.m_name, amount, taken.GetIcon());
         if (drop.m_nview != null) drop.m_nview.Destroy();
         else Destroy(go);
         return true;
