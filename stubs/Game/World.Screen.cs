@@ -241,9 +241,11 @@ public partial class World
         }
         List<GameObject> clickables = Clickables(null).OrderBy(g => PathOf(g.transform), StringComparer.Ordinal).ToList();
 
-        GameObject target = clickables.FirstOrDefault(g => Labelled(g, text) || Same(g.name, text)
-                                                           || PathOf(g.transform).EndsWith("/" + text, StringComparison.OrdinalIgnoreCase));
+        List<GameObject> named = clickables.Where(g => Labelled(g, text) || Same(g.name, text)
+                                                       || PathOf(g.transform).EndsWith("/" + text, StringComparison.OrdinalIgnoreCase)).ToList();
+        GameObject target = named.FirstOrDefault();
         string what = target != null ? "\"" + Label(target) + "\" " + PathOf(target.transform) : null;
+        if (named.Count > 1) what += " (the first by path of " + named.Count + " so called; a path's end or x,y picks another)";
         ItemDrop.ItemData item = target == null && Player.m_localPlayer != null
             ? Player.m_localPlayer.GetInventory().GetAllItems().FirstOrDefault(i => Names(i, i.m_dropPrefab, text)) : null;
         InventoryElement cell = item != null ? Hover(item) : null;

@@ -404,6 +404,7 @@ public partial class World
             var hit = new HitData { m_point = player.GetCenterPoint() };
             hit.m_damage.m_damage = player.GetMaxHealth() * 10f + 1000f;
             player.Damage(hit);
+            if (player.IsDead()) EngineLoop.Run(1f); // the world goes on a moment (open windows close) before the respawn
         });
         foreach (ZNetView view in ZNetScene.instance.m_instances.Values.Where(v => v != null && !before.Contains(v)))
         {
@@ -413,14 +414,16 @@ public partial class World
                 foreach (string line in InventoryLines(grave.GetInventory())) Say("grave + " + line);
         }
         if (!player.IsDead()) return;
-        EngineLoop.Run(1f); // the world goes on a moment (open windows close) before the respawn
         Respawn();
         Say("respawned: health " + Number(Player.GetHealth()) + "/" + Number(Player.GetMaxHealth()));
     }
 
     // ---- keys and time ----
 
-    /// <summary>key &lt;Key[+Key]&gt;: the keys (KeyCode names, digits, or the game's button names) are held for one frame.</summary>
+    /// <summary>
+    /// key &lt;Key[+Key]&gt;: the keys (KeyCode names, digits, Alt, Shift, Ctrl, or the game's button names such as
+    /// Use) are held for one frame.
+    /// </summary>
     private void Key(string[] args)
     {
         var keys = new List<KeyCode>();
@@ -433,6 +436,9 @@ public partial class World
     private static KeyCode KeyOf(string word)
     {
         if (word.Length == 1 && char.IsDigit(word[0])) return KeyCode.Alpha0 + (word[0] - '0');
+        if (Same(word, "Alt")) return KeyCode.LeftAlt;
+        if (Same(word, "Shift")) return KeyCode.LeftShift;
+        if (Same(word, "Ctrl") || Same(word, "Control")) return KeyCode.LeftControl;
         if (Enum.TryParse(word, true, out KeyCode key) && !int.TryParse(word, out _)) return key;
         string button = ZInput.m_buttons.Keys.FirstOrDefault(b => Same(b, word));
         if (button != null && ZInput.m_buttons[button] != KeyCode.None) return ZInput.m_buttons[button];
