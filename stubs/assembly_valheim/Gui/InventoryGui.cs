@@ -348,25 +348,16 @@ public partial class InventoryGui : MonoBehaviour
     }
 
     /// <summary>
-    /// Puts an amount of an item into a cell: an empty one (the item itself moves when it is the whole stack, a
-    /// part of it otherwise) or a stack of the same item. Nothing moves when it does not fit.
+    /// Puts an amount of an item into a cell: an empty one (a whole stack moving within one inventory keeps its
+    /// object, else the cell gets that amount) or a stack of the same item. Nothing moves when it does not fit.
     /// </summary>
     private static bool MoveInto(Inventory from, ItemDrop.ItemData item, int amount, Inventory to, Vector2i pos)
     {
-        ItemDrop.ItemData there = to.GetItemAt(pos.x, pos.y);
-        if (there == item) return true;
-        bool whole = amount >= item.m_stack;
-        if (from == to && there == null && whole) return to.AddItem(item, amount, pos.x, pos.y);
         if (!to.AddItem(item, amount, pos.x, pos.y)) return false;
-        if (there == null && whole)
+        if (item.m_stack <= 0)
         {
-            // The item object itself went over: it leaves the inventory it came from.
             item.m_equipped = false;
             from.RemoveItem(item);
-        }
-        else
-        {
-            from.RemoveItem(item, amount);
         }
         return true;
     }
@@ -384,12 +375,9 @@ public partial class InventoryGui : MonoBehaviour
         if (to == player.GetInventory() && player.IsItemEquiped(item)) player.UnequipItem(item, true);
         from.RemoveItem(dragged);
         to.RemoveItem(item);
-        if (!to.AddItem(dragged, dragged.m_stack, itemPos.x, itemPos.y) | !from.AddItem(item, item.m_stack, draggedPos.x, draggedPos.y))
-        {
-            // Put back anything that did not fit where it came from.
-            if (!to.ContainsItem(dragged) && !from.ContainsItem(dragged)) from.AddItem(dragged);
-            if (!from.ContainsItem(item) && !to.ContainsItem(item)) to.AddItem(item);
-        }
+        // Put back anything that did not fit where it came from.
+        if (!to.AddItem(dragged, dragged.m_stack, itemPos.x, itemPos.y)) from.AddItem(dragged);
+        if (!from.AddItem(item, item.m_stack, draggedPos.x, draggedPos.y)) to.AddItem(item);
     }
 
     /// <summary>The inventory across from the given one: the container's for the player's, the player's otherwise.</summary>
@@ -428,19 +416,13 @@ public partial class InventoryGui : MonoBehaviour
         player.GetInventory().MoveAll(from);
     }
 
-    /// <summary>The player's items of kinds the container already holds go into the container.</summary>
+    /// <summary>"Place stacks": the open container takes the player's items of kinds it already holds.</summary>
     public void OnStackAll()
     {
         Player player = Player.m_localPlayer;
         if (player == null || player.IsDead() || m_currentContainer == null) return;
         SetupDragItem(null, null, 1);
-        Inventory to = m_currentContainer.GetInventory();
-        Inventory own = player.GetInventory();
-        foreach (ItemDrop.ItemData item in own.GetAllItems().ToArray())
-        {
-            if (item.m_equipped || to.CountItems(item.m_shared.m_name) == 0) continue;
-            to.MoveItemToThis(own, item);
-        }
+        m_currentContainer.StackAll();
         m_moveItemEffects.Create(transform.position, Quaternion.identity);
     }
 }
