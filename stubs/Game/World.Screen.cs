@@ -26,6 +26,7 @@ public partial class World
         Verbs["ui"] = args => ShowScreen(null);
         Verbs["click"] = args => Act(() => Click(args));
         Verbs["menu"] = args => Act(() => Menu(args));
+        Verbs["type"] = args => Act(() => Type(args));
         Verbs["quit"] = args => Quitting = true;
     }
 
@@ -273,6 +274,17 @@ public partial class World
         }
         if (target == null)
         {
+            // A text inside something clickable: the click goes to the text, and up to what handles it.
+            TMP_Text shown = Texts(null).Keys.OrderBy(t => PathOf(t.transform), StringComparer.Ordinal)
+                .FirstOrDefault(t => Same(Plain(t.text), text) && clickables.Any(g => t.transform.IsChildOf(g.transform)));
+            if (shown != null)
+            {
+                target = shown.gameObject;
+                what = "\"" + Plain(shown.text) + "\" " + PathOf(shown.transform);
+            }
+        }
+        if (target == null)
+        {
             target = clickables.FirstOrDefault(g => Label(g).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
             if (target != null) what = "\"" + Label(target) + "\" " + PathOf(target.transform);
         }
@@ -288,6 +300,19 @@ public partial class World
         EngineLoop.Frame();
         InventoryGui gui = InventoryGui.instance;
         if (gui != null && gui.m_dragItem != null) Say("dragging " + ItemLine(gui.m_dragItem) + " amount " + gui.m_dragAmount);
+    }
+
+    /// <summary>
+    /// type &lt;text&gt;: the text field that has the keyboard (one clicked) gets the text typed after what it holds;
+    /// Enter or Escape is then <c>key Return</c> or <c>key Escape</c>.
+    /// </summary>
+    private void Type(string[] args)
+    {
+        TMP_InputField field = UnityEngine.Object.FindObjectsOfType<TMP_InputField>().FirstOrDefault(f => f.isFocused)
+                               ?? throw Fail("no text field has the keyboard (click one first)");
+        field.text += string.Join(" ", args);
+        Say("typed into " + PathOf(field.transform) + ": " + field.text);
+        EngineLoop.Frame();
     }
 
     // ---- the title screen ----
