@@ -1,5 +1,5 @@
-// Stands in for the player's eyes and pointer on the screen: the verbs inventory, tooltip, ui, click and menu, and
-// quit. What is on screen is read from the active texts, buttons and pointer handlers, and the IMGUI pass.
+// Stands in for the player's eyes, pointer and typing on the screen: the verbs inventory, tooltip, ui, click, type
+// and menu, and quit. What is on screen is read from the active texts, buttons and pointer handlers, and the IMGUI pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
