@@ -255,7 +255,7 @@ public partial class World
             target = cell.gameObject;
             what = "slot of " + ItemLine(item) + " at " + PathOf(cell.transform);
         }
-        else
+        else if (target == null)
         {
             var slot = Slots().FirstOrDefault(s => s.Item != null && Names(s.Item, s.Item.m_dropPrefab, text));
             if (slot.Element != null)

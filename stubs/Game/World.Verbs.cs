@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public partial class World
 {
@@ -218,29 +219,37 @@ public partial class World
     }
 
     /// <summary>
-    /// craft &lt;item&gt;: with the crafting window open (opened if need be), the recipe is selected and the craft
-    /// button pressed; the frames of the craft run, so InventoryGui.DoCrafting makes it.
+    /// craft &lt;item&gt; [upgrade]: with the crafting window open (opened if need be), on the craft tab (or the
+    /// upgrade tab, for the player's item so named) the recipe's row is clicked and the craft button pressed; the
+    /// frames of the craft run, so InventoryGui.DoCrafting makes it.
     /// </summary>
     private void Craft(string[] args)
     {
-        string name = Name(args);
+        bool upgrade = args.Length > 1 && Same(args[args.Length - 1], "upgrade");
+        string name = Name(upgrade ? args.Take(args.Length - 1).ToArray() : args);
         Player player = LocalPlayer();
         InventoryGui gui = InventoryGui.instance;
         bool wasOpen = InventoryGui.IsVisible();
+        bool wasUpgradeTab = gui.InUpgradeTab();
         if (!wasOpen) gui.Show(null);
         try
         {
+            if (upgrade != gui.InUpgradeTab()) EventSystem.Click((upgrade ? gui.m_tabUpgrade : gui.m_tabCraft).gameObject);
             gui.UpdateCraftingPanel();
-            if (!gui.SelectRecipe(name) && !gui.SelectRecipe("$" + name)
-                && !gui.m_availableRecipes.Any(r => Same(Localization.instance.Localize(r.Recipe.m_item.m_itemData.m_shared.m_name), name) && gui.SelectRecipe(r.Recipe.name)))
+            InventoryGui.RecipeDataPair row = gui.m_availableRecipes.FirstOrDefault(r =>
+                upgrade ? r.ItemData != null && Names(r.ItemData, r.ItemData.m_dropPrefab, name)
+                    : r.ItemData == null && Names(r.Recipe.m_item.m_itemData, r.Recipe.m_item.gameObject, name));
+            if (row.Recipe == null)
             {
                 Recipe recipe = ObjectDB.instance.m_recipes.FirstOrDefault(r => r != null && r.m_item != null && Names(r.m_item.m_itemData, r.m_item.gameObject, name));
                 if (recipe == null) throw Fail("no recipe makes " + name);
+                if (upgrade) throw Fail("no " + name + " to upgrade here (it must be in the inventory, below its top quality, at its station)");
                 CraftingStation station = player.GetCurrentCraftingStation();
                 throw Fail(name + " is made at " + (recipe.m_craftingStation != null ? recipe.m_craftingStation.name : "no station")
                            + "; the player works at " + (station != null ? Utils.GetPrefabName(station.gameObject) : "none") + " (interact with the station first)");
             }
-            UnityEngine.EventSystems.EventSystem.Click(gui.m_craftButton.gameObject);
+            EventSystem.Click(row.InterfaceElement);
+            EventSystem.Click(gui.m_craftButton.gameObject);
             if (gui.m_craftTimer < 0f)
             {
                 Say("the craft did not start" + (gui.m_craftButton.IsInteractable() ? "" : " (the craft button is greyed: requirements missing)"));
@@ -250,6 +259,7 @@ public partial class World
         }
         finally
         {
+            if (wasUpgradeTab != gui.InUpgradeTab()) EventSystem.Click((wasUpgradeTab ? gui.m_tabUpgrade : gui.m_tabCraft).gameObject);
             if (!wasOpen) gui.Hide();
         }
     }
