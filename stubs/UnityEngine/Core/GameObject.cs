@@ -89,7 +89,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             Component c = AddComponentShell(componentType);
-            c.RunAdded();
             if (activeInHierarchy) c.RunAwakeAndEnable();
             // As in the engine, a particle system comes with the renderer that draws it.
             if (componentType == typeof(ParticleSystem) && GetComponent(typeof(ParticleSystemRenderer)) == null)
