@@ -47,6 +47,13 @@ public partial class CraftingStation : MonoBehaviour, Hoverable, Interactable
         m_allStations.Remove(this);
     }
 
+    /// <summary>The station keeps its list of the extensions attached to it current.</summary>
+    public void Update()
+    {
+        if (m_nview != null && !m_nview.IsValid()) return;
+        StationExtension.FindExtensions(this, transform.position, m_attachedExtensions);
+    }
+
     public float GetStationBuildRange() => m_rangeBuild;
 
     /// <summary>1, plus one for each kind of extension attached (looked up anew unless told not to).</summary>
