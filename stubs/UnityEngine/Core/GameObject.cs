@@ -91,9 +91,6 @@ namespace UnityEngine
             Component c = AddComponentShell(componentType);
             c.RunAdded();
             if (activeInHierarchy) c.RunAwakeAndEnable();
-            // As in the engine, a particle system comes with the renderer that draws it.
-            if (componentType == typeof(ParticleSystem) && GetComponent(typeof(ParticleSystemRenderer)) == null)
-                AddComponent(typeof(ParticleSystemRenderer));
             return c;
         }
 
