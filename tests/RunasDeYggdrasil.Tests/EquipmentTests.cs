@@ -222,5 +222,70 @@ namespace RunasDeYggdrasil.Tests
             Assert.Same(belt, EquipSlots.ItemIn(Inventory, SlotKind.Belt));
             Assert.Equal(Enumerable.Repeat("Center: No room for the belt's food and potions. Free some space first.", 2), _world.TakeOutput());
         }
+
+        // ---- 5. bag window ----
+
+        /// <summary>A click on the cell of the grid showing the item, with a key held.</summary>
+        private static void ClickWith(KeyCode key, InventoryGrid grid, ItemDrop.ItemData item)
+        {
+            Input.Hold(key, true);
+            EngineLoop.Frame();
+            try { EventSystem.Click(grid.GetElement(item.m_gridPos).gameObject); }
+            finally { Input.Hold(key, false); }
+            EngineLoop.Frame();
+        }
+
+        [Fact]
+        public void BagWindowMovesItemsBetweenChestBagAndPlayer()
+        {
+            InventoryGui gui = InventoryGui.instance;
+            ItemDrop.ItemData wood = Give("Wood", 20);
+            Use(Give("RdY_BolsaFloresta"));
+            GameObject chestObject = ZNetScene.instance.CreateObject("piece_chest", new Vector3(0f, 0f, 2f), Quaternion.identity);
+            try
+            {
+                // With the inventory open the bag's grid shows: Shift-click sends the wood from the player into it.
+                gui.Show(null);
+                EngineLoop.Frame();
+                Transform window = gui.m_inventoryRoot.Find("RdY_JanelaBolsa");
+                var bagGrid = window.Find("RdY_GradeBolsa").GetComponent<InventoryGrid>();
+                Inventory bag = BagStorage.Current(Player);
+                Assert.True(window.gameObject.activeInHierarchy);
+                Assert.Same(bag, bagGrid.m_inventory);
+                ClickWith(KeyCode.LeftShift, gui.m_playerGrid, wood);
+                Assert.Equal(20, bag.CountItems("$item_wood"));
+                Assert.Equal(0, Inventory.CountItems("$item_wood"));
+
+                // With a chest open there are the two tabs and the chest shows; Alt-click sends its stone to the bag.
+                gui.Hide();
+                Inventory chest = chestObject.GetComponent<Container>().GetInventory();
+                ItemDrop stonePrefab = ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>();
+                ItemDrop.ItemData stone = stonePrefab.m_itemData.Clone();
+                stone.m_dropPrefab = stonePrefab.gameObject;
+                stone.m_stack = 5;
+                chest.AddItem(stone);
+                gui.Show(chestObject.GetComponent<Container>());
+                EngineLoop.Frame();
+                Transform tabs = gui.m_inventoryRoot.Find("RdY_AbasBauBolsa");
+                Assert.True(tabs.gameObject.activeSelf);
+                Assert.False(window.gameObject.activeSelf);
+                ClickWith(KeyCode.LeftAlt, gui.m_containerGrid, stone);
+                Assert.Equal(5, bag.CountItems("$item_stone"));
+
+                // On the bag's tab, Alt-click sends the wood to the chest and Shift-click the stone to the player.
+                EventSystem.Click(tabs.GetChild(1).gameObject);
+                EngineLoop.Frame();
+                Assert.True(window.gameObject.activeSelf);
+                ClickWith(KeyCode.LeftAlt, bagGrid, bag.GetAllItems().First(i => i.m_shared.m_name == "$item_wood"));
+                ClickWith(KeyCode.LeftShift, bagGrid, bag.GetAllItems().First(i => i.m_shared.m_name == "$item_stone"));
+                Assert.Empty(bag.GetAllItems());
+                Assert.Equal(20, chest.CountItems("$item_wood"));
+                Assert.Equal(5, Inventory.CountItems("$item_stone"));
+            }
+            finally
+            {
+                ZNetScene.instance.Destroy(chestObject);
+            }
+        }
     }
 }
