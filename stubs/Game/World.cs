@@ -86,7 +86,7 @@ public partial class World
         Gui.AddComponent<Canvas>();
         _scene.Add(Gui);
         foreach (Type type in new[] { typeof(Hud), typeof(InventoryGui), typeof(MessageHud), typeof(DamageText),
-                     typeof(EnemyHud), typeof(Chat), typeof(Console) })
+                     typeof(EnemyHud), typeof(Chat), typeof(Console), typeof(Minimap) })
         {
             var go = new GameObject(type.Name, typeof(RectTransform));
             go.transform.SetParent(Gui.transform, false);

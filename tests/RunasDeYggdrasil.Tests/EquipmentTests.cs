@@ -36,6 +36,8 @@ namespace RunasDeYggdrasil.Tests
             Player.m_foods.Clear();
             Player.GetSEMan().RemoveAllStatusEffects();
             Player.SetupEquipment();
+            Player.transform.position = Vector3.zero;
+            Player.SetHealth(Player.GetMaxHealth());
             EnvMan.instance.m_cold = EnvMan.instance.m_freezing = EnvMan.instance.m_wet = false;
             _world.TakeOutput();
         }
@@ -286,6 +288,51 @@ namespace RunasDeYggdrasil.Tests
             {
                 ZNetScene.instance.Destroy(chestObject);
             }
+        }
+
+        // ---- 6. bag passives ----
+
+        [Fact]
+        public void AshlandsBagGivesEveryPassive()
+        {
+            // Without a bag, the weather makes the player cold and wet, then freezing.
+            EnvMan.instance.m_cold = EnvMan.instance.m_wet = true;
+            EngineLoop.Frame();
+            Assert.True(HasEffect("Cold") && HasEffect("Wet"));
+            EnvMan.instance.m_freezing = true;
+            EngineLoop.Frame();
+            Assert.True(HasEffect("Freezing"));
+            Player.GetSEMan().RemoveAllStatusEffects();
+
+            // A level 5 Ashlands bag: none of the three, whatever the weather.
+            Use(Give("RdY_BolsaAshlands", 1, 5));
+            EngineLoop.Run(0.5f);
+            Assert.False(HasEffect("Cold") || HasEffect("Wet") || HasEffect("Freezing"));
+
+            // Wet wears off twice as fast; a fall of 6 m does no harm; berries give 10% more; four more comfort;
+            // 20 more armour; the map opens 10% farther (110 m instead of 100).
+            EnvMan.instance.m_cold = EnvMan.instance.m_wet = EnvMan.instance.m_freezing = false;
+            StatusEffect wet = Player.GetSEMan().AddStatusEffect("Wet".GetStableHashCode());
+            EngineLoop.Run(1f);
+            Assert.InRange(wet.m_time, 1.9f, 2.1f);
+            float health = Player.GetHealth();
+            Player.transform.position = new Vector3(12727f, 6f, 32f);
+            EngineLoop.Run(3f);
+            Assert.True(Player.IsOnGround());
+            Assert.Equal(health, Player.GetHealth());
+            Assert.True(Minimap.instance.IsExplored(new Vector3(12832f, 0f, 32f)));
+            Use(Give("Raspberry"));
+            Assert.Equal(25f + 7f * 1.1f, Player.GetMaxHealth(), 3);
+            Assert.Equal(5, Player.GetComfortLevel());
+            Assert.Equal(20f, Player.GetBodyArmor());
+        }
+
+        [Fact]
+        public void BagPassiveLevelFallsWithTheBiomesBack()
+        {
+            ItemDrop.ItemData ashlands = Give("RdY_BolsaAshlands");
+            Assert.Equal(new[] { 1, 1, 1, 2, 3, 4, 5 }, Enumerable.Range(0, 7).Select(b => Bags.PassiveLevel(ashlands, b)));
+            Assert.Equal(0, Bags.PassiveLevel(Give("RdY_BolsaPrado"), BagPassives.BlackForest));
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the game's Minimap: which parts of the world are explored, the map's mode, its pin-name field.
+// Stands in for the game's Minimap: which parts of the world are explored (around the player), the map's mode, its pin-name field.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -21,6 +21,9 @@ public partial class Minimap : MonoBehaviour
     /// <summary>World size of one explored cell.</summary>
     public float m_pixelSize = 64f;
 
+    /// <summary>How far around the local player the map is explored as it moves.</summary>
+    public float m_exploreRadius = 100f;
+
     /// <summary>The explored cells (world position divided by m_pixelSize, rounded down).</summary>
     public HashSet<(int x, int y)> m_explored = new HashSet<(int x, int y)>();
 
@@ -35,6 +38,13 @@ public partial class Minimap : MonoBehaviour
     public void OnDestroy()
     {
         if (m_instance == this) m_instance = null;
+    }
+
+    /// <summary>Each frame the map is explored around the local player.</summary>
+    public void Update()
+    {
+        Player player = Player.m_localPlayer;
+        if (player != null) Explore(player.transform.position, m_exploreRadius);
     }
 
     public static bool IsOpen() => m_instance != null && m_instance.m_mode == MapMode.Large;
