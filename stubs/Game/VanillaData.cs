@@ -1,5 +1,5 @@
 // Stands in for the game's asset files: builds the vanilla prefabs (items, stations, pieces, creatures, piece tables)
-// and status effects named in vanilla.json, with the fields it gives.
+// and recipes and status effects named in vanilla.json, with the fields it gives.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,10 +12,10 @@ using UnityEngine;
 public static class VanillaData
 {
     /// <summary>
-    /// The prefabs of each section of the file, by section name ("items", "stations", …); the status effects of its
-    /// "effects" section (each named by its entry, of the type it names) go into <paramref name="effects"/>.
+    /// The prefabs of each section of the file, by section name ("items", "stations", …), and the recipes; the status
+    /// effects of its "effects" section (each named by its entry, of the type it names) go into <paramref name="effects"/>.
     /// </summary>
-    public static Dictionary<string, List<GameObject>> Load(string path, Transform holder, List<StatusEffect> effects)
+    public static Dictionary<string, List<GameObject>> Load(string path, Transform holder, List<StatusEffect> effects, out List<Recipe> recipes)
     {
         using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path),
             new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true });
@@ -27,7 +27,7 @@ public static class VanillaData
         // First every prefab object and status effect, so fields can name any of them; under the inactive holder nothing wakes up.
         foreach (JsonProperty section in doc.RootElement.EnumerateObject())
         {
-            if (section.Value.ValueKind != JsonValueKind.Object) continue;
+            if (section.Value.ValueKind != JsonValueKind.Object || section.Name == "recipes") continue;
             if (section.Name == "effects")
             {
                 foreach (JsonProperty entry in section.Value.EnumerateObject())
@@ -54,7 +54,7 @@ public static class VanillaData
         // Then the components, then their fields (a field may name another prefab's component or a status effect).
         foreach (JsonProperty section in doc.RootElement.EnumerateObject())
         {
-            if (section.Value.ValueKind != JsonValueKind.Object || section.Name == "effects") continue;
+            if (section.Value.ValueKind != JsonValueKind.Object || section.Name == "recipes" || section.Name == "effects") continue;
             foreach (JsonProperty entry in section.Value.EnumerateObject())
             {
                 GameObject go = byName[entry.Name];
@@ -71,6 +71,19 @@ public static class VanillaData
             }
         }
         foreach (var (owner, target, json) in fills) Fill(target, json, owner, byName, effectByName);
+
+        // The recipes ("Recipe_" + the item's name), whose fields name the prefabs above.
+        recipes = new List<Recipe>();
+        if (doc.RootElement.TryGetProperty("recipes", out JsonElement recipeSection))
+        {
+            foreach (JsonProperty entry in recipeSection.EnumerateObject())
+            {
+                Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+                recipe.name = "Recipe_" + entry.Name;
+                Fill(recipe, entry.Value, holder.gameObject, byName, effectByName);
+                recipes.Add(recipe);
+            }
+        }
         return sections;
     }
 
@@ -96,7 +109,7 @@ public static class VanillaData
     }
 
     /// <summary>
-    /// A blank placeholder mesh where the game's item has its model: a "model" child for the item on the ground and,
+    /// A placeholder box where the game's item has its model: a "model" child for the item on the ground and,
     /// for what is worn on the body, an "attach" child with a skinned mesh (what VisEquipment puts on the body).
     /// </summary>
     private static void AddModel(GameObject item, JsonElement json)
@@ -104,7 +117,7 @@ public static class VanillaData
         Material material = new Material(Shader.Find("Standard")) { name = item.name };
         var model = new GameObject("model");
         model.transform.SetParent(item.transform, false);
-        model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = item.name };
+        model.AddComponent<MeshFilter>().sharedMesh = Placeholder(item.name);
         model.AddComponent<MeshRenderer>().sharedMaterial = material;
 
         string type = json.TryGetProperty("itemType", out JsonElement t) ? t.GetString() : "";
@@ -113,9 +126,19 @@ public static class VanillaData
             var attach = new GameObject("attach");
             attach.transform.SetParent(item.transform, false);
             SkinnedMeshRenderer skin = attach.AddComponent<SkinnedMeshRenderer>();
-            skin.sharedMesh = new Mesh { name = item.name };
+            skin.sharedMesh = Placeholder(item.name);
             skin.sharedMaterial = material;
         }
+    }
+
+    /// <summary>A copy of the engine's unit cube mesh under the item's name: the placeholder has a surface.</summary>
+    private static Mesh Placeholder(string name)
+    {
+        GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        Mesh mesh = UnityEngine.Object.Instantiate(cube.GetComponent<MeshFilter>().sharedMesh);
+        UnityEngine.Object.DestroyImmediate(cube);
+        mesh.name = name;
+        return mesh;
     }
 
     private static readonly JsonSerializerOptions s_options = new JsonSerializerOptions
