@@ -6,6 +6,7 @@ using RunasDeYggdrasil.Items;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RunasDeYggdrasil.Tests
@@ -333,6 +334,78 @@ namespace RunasDeYggdrasil.Tests
             ItemDrop.ItemData ashlands = Give("RdY_BolsaAshlands");
             Assert.Equal(new[] { 1, 1, 1, 2, 3, 4, 5 }, Enumerable.Range(0, 7).Select(b => Bags.PassiveLevel(ashlands, b)));
             Assert.Equal(0, Bags.PassiveLevel(Give("RdY_BolsaPrado"), BagPassives.BlackForest));
+        }
+
+        // ---- 7. bag and belt models ----
+
+        [Fact]
+        public void BagAndBeltModelsFallBackWithoutTheBundle()
+        {
+            int key = "rdy_bolsa_visual".GetStableHashCode();
+            ZDO zdo = Player.GetComponent<ZNetView>().GetZDO();
+            ItemDrop.ItemData bag = Give("RdY_BolsaPantano");
+            Use(bag);
+            Use(Give(Belts.Swamp));
+            EngineLoop.Frame();
+
+            // The bag's model name is published; with no model bundle neither model is put on the body, the
+            // game's belt stays shown, and nothing is logged as a fault.
+            Assert.Equal("Bolsa_Pantano", zdo.GetString(key, ""));
+            VisEquipment vis = Player.m_visEquipment;
+            Assert.Null(vis.transform.Find("RdY_BolsaVisual"));
+            Assert.Null(vis.transform.Find("RdY_CintoVisual"));
+            Assert.NotEmpty(vis.m_utilityItemInstances);
+            Assert.All(vis.m_utilityItemInstances.SelectMany(i => i.GetComponentsInChildren<Renderer>(true)), r => Assert.True(r.enabled));
+            Assert.Empty(_world.TakeOutput());
+
+            // Without a strap bag on the body there are no strap points to edit.
+            Assert.Equal(new[] { "Sem bolsa com alça equipada." }, _world.Execute("runas_pontos"));
+            Assert.Equal(new[] { "Janela dos pontos fechada." }, _world.Execute("runas_pontos"));
+
+            Use(bag);
+            EngineLoop.Frame();
+            Assert.Equal("", zdo.GetString(key, ""));
+        }
+
+        // ---- 4. alt hotbar ----
+
+        [Fact]
+        public void ShiftAndHotbarKeySwapsWithTheAltSlot()
+        {
+            ItemDrop.ItemData sword = Give("SwordIron");
+            ItemDrop.ItemData axe = Give("AxeIron");
+            Use(sword);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+
+            // Dropped on the first mini above the inventory's hotbar row, the axe goes to the first alt slot.
+            Transform mini = InventoryGui.instance.m_player.Find("RdY_Reservas/RdY_Reserva1");
+            EventSystem.Click(GridCell(axe));
+            EventSystem.Click(mini.gameObject);
+            Assert.Same(axe, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
+            InventoryGui.instance.Hide();
+
+            // Shift+1 swaps them, the axe coming into the hand the sword held; the minis above both bars show the sword.
+            Input.Press(KeyCode.LeftShift, KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Assert.Equal(new Vector2i(0, 0), axe.m_gridPos);
+            Assert.Same(sword, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
+            Assert.Same(axe, Player.m_rightItem);
+            Assert.False(sword.m_equipped);
+            Transform hud = Hud.instance.m_hotkeyBar.transform;
+            Assert.True(hud.Find("Slot 1/RdY_Reserva1/Icone").GetComponent<Image>().isActiveAndEnabled);
+            Assert.False(hud.Find("Slot 2/RdY_Reserva2").gameObject.activeSelf);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+            Assert.True(mini.Find("Icone").GetComponent<Image>().enabled);
+            Assert.False(mini.parent.Find("RdY_Reserva2/Icone").GetComponent<Image>().enabled);
+            InventoryGui.instance.Hide();
+
+            // Without Shift, 1 uses the axe (it is worn, so it is taken off).
+            Input.Press(KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Assert.Null(Player.m_rightItem);
+            Assert.Same(sword, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
         }
     }
 }
