@@ -45,6 +45,7 @@ public static class VanillaData
                     go.AddComponent<ZNetView>();
                     ItemDrop drop = go.AddComponent<ItemDrop>();
                     AddModel(go, entry.Value);
+                    drop.m_itemData.m_shared.m_icons = new[] { BlankIcon(entry.Name) };
                     fills.Add((go, drop.m_itemData.m_shared, entry.Value));
                     continue;
                 }
@@ -98,6 +99,14 @@ public static class VanillaData
             skin.sharedMesh = new Mesh { name = item.name };
             skin.sharedMaterial = material;
         }
+    }
+
+    /// <summary>A blank placeholder sprite where the game's item has its icon (a 1×1 texture, named after the item).</summary>
+    private static Sprite BlankIcon(string name)
+    {
+        Sprite icon = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+        icon.name = name;
+        return icon;
     }
 
     private static readonly JsonSerializerOptions s_options = new JsonSerializerOptions
