@@ -180,6 +180,81 @@ namespace RunasDeYggdrasil.Tests
             }
         }
 
+        [Fact]
+        public void FavouriteHotbarAndEquippedItemsAreNeitherStoredSortedNorRestocked()
+        {
+            Reset();
+            try
+            {
+                Inventory inventory = Local.GetInventory();
+                var chest = new Inventory("chest", null, 6, 3);
+                Give(chest, "Wood", 1, 0, 0);
+                Give(chest, "Resin", 1, 1, 0);
+                Give(chest, "SwordIron", 1, 2, 0);
+                ItemDrop.ItemData hotbar = Give(inventory, "Wood", 5, 4, 0);
+                ItemDrop.ItemData favourite = Give(inventory, "Wood", 7, 6, 2);
+                InventoryActions.ToggleFavorite(favourite);
+                ItemDrop.ItemData sword = Give(inventory, "SwordIron", 1, 7, 3);
+                Assert.True(Local.EquipItem(sword));
+                ItemDrop.ItemData resin = Give(inventory, "Resin", 4, 5, 3);
+
+                Assert.Equal(4, InventoryActions.QuickStack(chest, inventory)); // only the resin
+                Assert.Equal(new[] { hotbar, favourite, sword }, inventory.GetAllItems().Where(i => i.m_gridPos.y < 4));
+                InventoryActions.Sort(inventory, InventoryActions.SortMode.Name);
+                Assert.Equal(new Vector2i(6, 2), favourite.m_gridPos);
+                Assert.Equal(new Vector2i(7, 3), sword.m_gridPos);
+                Assert.Equal(0, InventoryActions.Restock(new[] { inventory }, chest)); // the wood stacks are protected
+
+                // The other way round: a favourite in the source is not taken, and the smallest stacks go first.
+                InventoryActions.ToggleFavorite(favourite);
+                InventoryActions.ToggleFavorite(chest.GetItemAt(0, 0));
+                Give(chest, "Wood", 50, 3, 0);
+                Give(chest, "Wood", 40, 4, 0);
+                Assert.Equal(43, InventoryActions.Restock(new[] { inventory }, chest));
+                Assert.Equal(new[] { 1, 47 }, chest.GetAllItems().Where(i => i.m_shared.m_name == "$item_wood").Select(i => i.m_stack));
+                Assert.Equal(50, favourite.m_stack);
+            }
+            finally
+            {
+                Reset();
+            }
+        }
+
+        [Fact]
+        public void AReservationClearsOnASecondClickAndChestsNotBuiltByThePlayerTakeNone()
+        {
+            Reset();
+            Container chest = null;
+            GameObject loot = null;
+            try
+            {
+                chest = OpenNewChest();
+                Give(chest.GetInventory(), "Wood", 5, 2, 1);
+                Click(ColumnButton(Gui.m_container, 0));
+                ClickCell(Gui.m_containerGrid, 2, 1);
+                ClickCell(Gui.m_containerGrid, 2, 1);
+                ClickCell(Gui.m_containerGrid, 3, 1); // an empty cell without a reservation: nothing
+                Assert.Equal(new[] { "Center: Slot reserved for $item_wood", "Center: Reservation removed" }, _world.TakeOutput());
+                Assert.False(Overlay(Gui.m_containerGrid, 2, 1, "RdY_Reserva"));
+                Assert.True(InventoryButtons.ReserveMode);
+                Gui.Hide();
+                chest.SetInUse(false);
+
+                // A dungeon's chest: no reserve button.
+                loot = ZNetScene.instance.CreateObject("TreasureChest_forestcrypt", Local.transform.position + Vector3.back, Quaternion.identity);
+                Assert.True(loot.GetComponent<Container>().Interact(Local, false, false));
+                EngineLoop.Frame();
+                Assert.False(ColumnButton(Gui.m_container, 0).activeInHierarchy);
+                Assert.True(ColumnButton(Gui.m_container, 1).activeInHierarchy);
+            }
+            finally
+            {
+                Reset();
+                if (chest != null) ZNetScene.instance.Destroy(chest.gameObject);
+                if (loot != null) ZNetScene.instance.Destroy(loot);
+            }
+        }
+
         private static bool Overlay(InventoryGrid grid, int x, int y, string name) =>
             grid.GetElement(new Vector2i(x, y)).transform.Find(name)?.gameObject.activeSelf ?? false;
 
@@ -214,10 +289,18 @@ namespace RunasDeYggdrasil.Tests
                 Assert.True(Overlay(grid, 1, 1, "RdY_X"));
                 Assert.False(Overlay(grid, 0, 1, "RdY_X"));
 
-                Click(ColumnButton(Gui.m_player, 5)); // the second click asks
-                Transform dialog = Gui.GetComponentInParent<Canvas>().rootCanvas.transform.Find("RdY_Confirmacao");
-                Assert.Equal(new[] { "Delete items", "Delete 1 item(s) forever?", "Delete", "Cancel" }, Texts(dialog));
+                // The second click asks; Cancel ends the mode and keeps everything.
+                Transform canvas = Gui.GetComponentInParent<Canvas>().rootCanvas.transform;
+                Click(ColumnButton(Gui.m_player, 5));
+                Click(ButtonLabelled(canvas.Find("RdY_Confirmacao"), "Cancel"));
+                Assert.False(InventoryButtons.TrashMode);
                 Assert.True(inventory.ContainsItem(stone));
+
+                Click(ColumnButton(Gui.m_player, 5));
+                ClickCell(grid, 1, 1);
+                Click(ColumnButton(Gui.m_player, 5));
+                Transform dialog = canvas.Find("RdY_Confirmacao");
+                Assert.Equal(new[] { "Delete items", "Delete 1 item(s) forever?", "Delete", "Cancel" }, Texts(dialog));
                 Click(ButtonLabelled(dialog, "Delete"));
                 Assert.False(inventory.ContainsItem(stone));
                 Assert.True(inventory.ContainsItem(wood));
