@@ -1,5 +1,5 @@
-// Stands in for the player's eyes and pointer on the screen: the verbs inventory, tooltip, ui, click and menu, and
-// quit. What is on screen is read from the active texts, buttons and pointer handlers, and the IMGUI pass.
+// Stands in for the player's eyes, pointer and typing on the screen: the verbs inventory, tooltip, ui, click, type
+// and menu, and quit. What is on screen is read from the active texts, buttons and pointer handlers, and the IMGUI pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +26,7 @@ public partial class World
         Verbs["ui"] = args => ShowScreen(null);
         Verbs["click"] = args => Act(() => Click(args));
         Verbs["menu"] = args => Act(() => Menu(args));
+        Verbs["type"] = args => Act(() => Type(args));
         Verbs["quit"] = args => Quitting = true;
     }
 
@@ -241,9 +242,11 @@ public partial class World
         }
         List<GameObject> clickables = Clickables(null).OrderBy(g => PathOf(g.transform), StringComparer.Ordinal).ToList();
 
-        GameObject target = clickables.FirstOrDefault(g => Labelled(g, text) || Same(g.name, text)
-                                                           || PathOf(g.transform).EndsWith("/" + text, StringComparison.OrdinalIgnoreCase));
+        List<GameObject> named = clickables.Where(g => Labelled(g, text) || Same(g.name, text)
+                                                       || PathOf(g.transform).EndsWith("/" + text, StringComparison.OrdinalIgnoreCase)).ToList();
+        GameObject target = named.FirstOrDefault();
         string what = target != null ? "\"" + Label(target) + "\" " + PathOf(target.transform) : null;
+        if (named.Count > 1) what += " (the first by path of " + named.Count + " so called; a path's end or x,y picks another)";
         ItemDrop.ItemData item = target == null && Player.m_localPlayer != null
             ? Player.m_localPlayer.GetInventory().GetAllItems().FirstOrDefault(i => Names(i, i.m_dropPrefab, text)) : null;
         InventoryElement cell = item != null ? Hover(item) : null;
@@ -252,7 +255,7 @@ public partial class World
             target = cell.gameObject;
             what = "slot of " + ItemLine(item) + " at " + PathOf(cell.transform);
         }
-        else
+        else if (target == null)
         {
             var slot = Slots().FirstOrDefault(s => s.Item != null && Names(s.Item, s.Item.m_dropPrefab, text));
             if (slot.Element != null)
@@ -271,6 +274,17 @@ public partial class World
         }
         if (target == null)
         {
+            // A text inside something clickable: the click goes to the text, and up to what handles it.
+            TMP_Text shown = Texts(null).Keys.OrderBy(t => PathOf(t.transform), StringComparer.Ordinal)
+                .FirstOrDefault(t => Same(Plain(t.text), text) && clickables.Any(g => t.transform.IsChildOf(g.transform)));
+            if (shown != null)
+            {
+                target = shown.gameObject;
+                what = "\"" + Plain(shown.text) + "\" " + PathOf(shown.transform);
+            }
+        }
+        if (target == null)
+        {
             target = clickables.FirstOrDefault(g => Label(g).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
             if (target != null) what = "\"" + Label(target) + "\" " + PathOf(target.transform);
         }
@@ -286,6 +300,19 @@ public partial class World
         EngineLoop.Frame();
         InventoryGui gui = InventoryGui.instance;
         if (gui != null && gui.m_dragItem != null) Say("dragging " + ItemLine(gui.m_dragItem) + " amount " + gui.m_dragAmount);
+    }
+
+    /// <summary>
+    /// type &lt;text&gt;: the text field that has the keyboard (one clicked) gets the text typed after what it holds;
+    /// Enter or Escape is then <c>key Return</c> or <c>key Escape</c>.
+    /// </summary>
+    private void Type(string[] args)
+    {
+        TMP_InputField field = UnityEngine.Object.FindObjectsOfType<TMP_InputField>().FirstOrDefault(f => f.isFocused)
+                               ?? throw Fail("no text field has the keyboard (click one first)");
+        field.text += string.Join(" ", args);
+        Say("typed into " + PathOf(field.transform) + ": " + field.text);
+        EngineLoop.Frame();
     }
 
     // ---- the title screen ----
