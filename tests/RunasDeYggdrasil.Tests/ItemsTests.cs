@@ -178,6 +178,23 @@ namespace RunasDeYggdrasil.Tests
         }
 
         [Fact]
+        public void EachBeltHasItsFoodAndPotionSlots()
+        {
+            try
+            {
+                (int, int) Slots() => (Equipment.BeltStorage.FoodCapacity(Player), Equipment.BeltStorage.PotionCapacity(Player));
+                Assert.Equal((0, 0), Slots());
+                foreach (var (belt, slots) in new[] { (Belts.Leather, (2, 0)), (Belts.Reinforced, (3, 0)), (Belts.Swamp, (3, 1)),
+                             (Belts.Mountain, (3, 2)), (Belts.Lox, (3, 3)), (Belts.Megingjord, (3, 3)) })
+                {
+                    Assert.True(Player.EquipItem(Give(belt)));
+                    Assert.True(slots == Slots(), belt + ": " + Slots());
+                }
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
         public void BagHoldsWhatTheFullInventoryCannotAndWeighsLess()
         {
             try
