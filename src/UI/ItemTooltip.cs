@@ -575,7 +575,7 @@ namespace RunasDeYggdrasil.UI
                 || type == ItemDrop.ItemData.ItemType.Bow || type == ItemDrop.ItemData.ItemType.Torch;
 
             if (isArmor)
-                Add(lines, $"$item_armor: <color=orange>{item.GetArmor(quality, worldLevel)}</color>" + Bonus(RunasDeYggdrasil.Items.EnhancementEffects.ArmorBonus(item, quality, worldLevel)), false);
+                Add(lines, $"$item_armor: <color=orange>{item.GetArmor(quality, worldLevel):0.#}</color>" + Bonus(RunasDeYggdrasil.Items.EnhancementEffects.ArmorBonus(item, quality, worldLevel)), false);
             else if (hasBlock)
             {
                 float baseBlockPower = item.GetBaseBlockPower(quality);
