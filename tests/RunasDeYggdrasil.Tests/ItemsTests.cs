@@ -284,6 +284,7 @@ namespace RunasDeYggdrasil.Tests
 
                 Assert.Equal(slash * 1.06f, sword.GetDamage().m_slash, 3);
                 Assert.Equal(armor * 1.04f, chest.GetArmor(), 3);
+                Assert.Contains(_world.Execute("tooltip ArmorIronChest"), l => l.EndsWith("$item_armor: <color=orange>14.6</color><color=#5AA2FF>+0.6</color></color>"));
                 Assert.Equal(block * 1.04f, shield.GetBaseBlockPower(), 3);
                 Assert.Equal(block * 1.04f * 1.5f, shield.GetBlockPower(1f), 3);
             }
