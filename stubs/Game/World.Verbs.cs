@@ -326,8 +326,8 @@ public partial class World
     }
 
     /// <summary>
-    /// hit &lt;creature&gt; [secondary]: the player goes up to the nearest such creature (one is made when there is
-    /// none), faces it and presses the attack key (the secondary one when asked); the attack's frames run.
+    /// hit &lt;creature|piece&gt; [secondary]: the player goes up to the nearest such creature or piece (one is made
+    /// when there is none), faces it and presses the attack key (the secondary one when asked); the attack's frames run.
     /// </summary>
     private void Hit(string[] args)
     {
@@ -336,9 +336,13 @@ public partial class World
         Player player = LocalPlayer();
         ItemDrop.ItemData weapon = player.GetCurrentWeapon();
         if (weapon == null) throw Fail("no weapon in hand");
-        Character target = NearestOrNew(name).GetComponent<Character>() ?? throw Fail(name + " is not a creature");
-        Approach(player, target.gameObject, 1.5f);
-        float health = target.GetHealth();
+        GameObject go = NearestOrNew(name);
+        Character target = go.GetComponent<Character>();
+        WearNTear piece = go.GetComponent<WearNTear>();
+        bool isPiece = target == null;
+        if (isPiece && piece == null) throw Fail(name + " is not a creature or a piece");
+        Approach(player, go, 1.5f);
+        float health = target != null ? target.GetHealth() : piece.GetHealth();
         Input.Press(ZInput.GetButtonKey(secondary ? "SecondaryAttack" : "Attack"));
         EngineLoop.Frame();
         if (!player.InAttack())
@@ -348,6 +352,11 @@ public partial class World
         }
         Say("attack with " + (weapon.m_dropPrefab != null ? weapon.m_dropPrefab.name : weapon.m_shared.m_name) + (secondary ? " (secondary)" : ""));
         for (float t = 0f; player.InAttack() && t < 3f; t += 0.02f) EngineLoop.Frame();
+        if (isPiece)
+        {
+            Say(name + " health " + Number(health) + " -> " + Number(piece != null ? piece.GetHealth() : 0f) + (piece == null ? " (destroyed)" : ""));
+            return;
+        }
         Say(name + " health " + Number(health) + " -> " + Number(target != null ? target.GetHealth() : 0f) + (target == null || target.IsDead() ? " (dead)" : ""));
     }
 

@@ -191,6 +191,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Contains("Automatic: <color=#6FDC5A>on</color>\n(chests within 15 m)", smelter.m_addWoodSwitch.GetHoverText());
             // One ore and one coal a second, from the chest in range only.
             EngineLoop.Run(3f);
+            Assert.Empty(_world.TakeOutput());
             int ore = Count(chest.GetInventory(), "CopperOre");
             Assert.InRange(ore, 2, 3);
             Assert.Equal(5 - ore, smelter.GetQueueSize());
@@ -214,6 +215,7 @@ namespace RunasDeYggdrasil.Tests
             // Wood goes in one piece at a time while a whole piece fits.
             float fuel = fire.GetFuel();
             EngineLoop.Run(4.1f);
+            Assert.Empty(_world.TakeOutput());
             int taken = 10 - Count(chest.GetInventory(), "Wood");
             Assert.InRange(taken, 1, 3);
             Assert.True(fire.GetFuel() > fuel);
@@ -384,6 +386,7 @@ namespace RunasDeYggdrasil.Tests
             EngineLoop.Run(2f);
             Assert.True(wood != null);
             EngineLoop.Run(2.5f);
+            Assert.Empty(_world.TakeOutput());
             Assert.True(wood == null);
             Assert.Equal(new[] { 1, 8 }, new[] { Count(few.GetInventory(), "Wood"), Count(most.GetInventory(), "Wood") });
             // No chest holds flint: it stays.

@@ -65,6 +65,9 @@ public partial class Piece : MonoBehaviour
     public ComfortGroup m_comfortGroup = ComfortGroup.None;
     public bool m_canBeRemoved = true;
 
+    /// <summary>The build tool's repair entry: using it repairs the piece looked at instead of placing one.</summary>
+    public bool m_repairPiece;
+
     [NonSerialized] public ZNetView m_nview;
     [NonSerialized] public long m_creator;
 

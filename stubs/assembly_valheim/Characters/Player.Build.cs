@@ -112,9 +112,14 @@ public partial class Player
 
     public void SetPlacementGhostValid(bool valid) => m_placementGhostValid = valid;
 
-    /// <summary>Places the selected piece where its ghost is, when the ghost's place is valid.</summary>
+    /// <summary>Places the selected piece where its ghost is, when the ghost's place is valid (the repair entry repairs).</summary>
     public bool TryPlacePiece(Piece piece)
     {
+        if (piece != null && piece.m_repairPiece)
+        {
+            Repair(m_rightItem, piece);
+            return true;
+        }
         UpdatePlacementGhost(true);
         if (m_placementGhost == null || piece == null) return false;
         if (m_placementStatus != PlacementStatus.Valid)

@@ -176,7 +176,7 @@ public partial class Attack
         attackDir = m_character.transform.forward;
     }
 
-    /// <summary>Hits every enemy within the attack's range and angle (all around for an area attack).</summary>
+    /// <summary>Hits every enemy and every piece within the attack's range and angle (all around for an area attack).</summary>
     public void DoMeleeAttack()
     {
         GetMeleeAttackDir(out Transform origin, out Vector3 dir);
@@ -187,16 +187,30 @@ public partial class Attack
         {
             if (target == null || target == m_character || target.IsDead() || !BaseAI.IsEnemy(m_character, target)) continue;
             Vector3 to = target.GetCenterPoint() - center;
-            if (to.magnitude > m_attackRange + 0.5f) continue;
-            Vector3 flat = new Vector3(to.x, 0f, to.z);
-            if (m_attackType != AttackType.Area && flat.sqrMagnitude > 0.0001f && dir.sqrMagnitude > 0.0001f
-                && Vector3.Angle(dir, flat) > m_attackAngle / 2f)
-                continue;
+            if (!InReach(to, dir)) continue;
             target.Damage(MakeHit(target.GetCenterPoint(), to.normalized));
             m_weapon?.m_shared.m_hitEffect.Create(target.GetCenterPoint(), Quaternion.identity);
             hitAny = true;
         }
+        foreach (Piece piece in Piece.s_allPieces.ToArray())
+        {
+            WearNTear wnt = piece != null ? piece.GetComponent<WearNTear>() : null;
+            if (wnt == null) continue;
+            Vector3 to = piece.transform.position - center;
+            if (!InReach(to, dir)) continue;
+            wnt.Damage(MakeHit(piece.transform.position, to.normalized));
+            hitAny = true;
+        }
         if (hitAny) OnHitSomething();
+    }
+
+    /// <summary>Whether something that far from the swing's centre is within its range and angle.</summary>
+    private bool InReach(Vector3 to, Vector3 dir)
+    {
+        if (to.magnitude > m_attackRange + 0.5f) return false;
+        Vector3 flat = new Vector3(to.x, 0f, to.z);
+        return m_attackType == AttackType.Area || flat.sqrMagnitude <= 0.0001f || dir.sqrMagnitude <= 0.0001f
+               || Vector3.Angle(dir, flat) <= m_attackAngle / 2f;
     }
 
     /// <summary>The hit this attack makes: the weapon's damage, push, backstab and skill, changed by status effects.</summary>
