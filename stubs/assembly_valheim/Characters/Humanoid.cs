@@ -427,6 +427,8 @@ public partial class Humanoid : Character
         Vector3 place = transform.position + transform.forward * 0.5f + Vector3.up;
         ItemDrop drop = ItemDrop.DropItem(item, amount, place, transform.rotation);
         if (drop == null) return false;
+        // What the player drops is not picked up again by walking over it.
+        drop.m_autoPickup = false;
         inventory.RemoveItem(item, amount);
         m_dropEffects.Create(place, Quaternion.identity, null);
         return true;
