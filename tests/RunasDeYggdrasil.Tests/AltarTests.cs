@@ -89,12 +89,29 @@ namespace RunasDeYggdrasil.Tests
         /// <summary>A piece built in the world (not by the player), at a place.</summary>
         private static GameObject Build(string prefab, Vector3 at) => ZNetScene.instance.CreateObject(prefab, at, Quaternion.identity);
 
-        /// <summary>Where a text of the window is on screen, for a click at that point ("click x,y").</summary>
+        /// <summary>The altar, built at the place in front of the player (2 m ahead of the start).</summary>
+        private static GameObject Altar() => Build(AltarPiece.Prefab, new Vector3(0f, 0f, 2f));
+
+        /// <summary>An extension of the altar, built beside it and already activated.</summary>
+        private static GameObject Extension(string prefab, GameObject altar, float side)
+        {
+            GameObject extension = Build(prefab, altar.transform.position + new Vector3(side, 0f, 0f));
+            extension.GetComponent<ZNetView>().GetZDO().Set(AltarExtensions.ActiveKey, true);
+            EngineLoop.Frame();
+            return extension;
+        }
+
+        /// <summary>Where the last shown text so written is on screen, for a click at that point ("click x,y").</summary>
         private static string At(string text)
         {
             TMPro.TMP_Text shown = UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>()
-                .Last(t => t.isActiveAndEnabled && t.text == text);
-            Vector2 p = EventSystem.ScreenCentre(shown.gameObject);
+                .Last(t => t.isActiveAndEnabled && System.Text.RegularExpressions.Regex.Replace(t.text, "<[^<>]+>", "") == text);
+            return Point(shown.gameObject);
+        }
+
+        private static string Point(GameObject go)
+        {
+            Vector2 p = EventSystem.ScreenCentre(go);
             return p.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + p.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
@@ -195,6 +212,87 @@ namespace RunasDeYggdrasil.Tests
             ZNetScene.instance.Destroy(altar);
             Run("wait 0.3");
             Assert.False(RuneTable.IsOpen);
+        }
+
+        // ---- 3. engraving ----
+
+        [Fact]
+        public void RuneIsEngravedWhereTheItemIsClickedOnThePreview()
+        {
+            Altar();
+            ItemDrop.ItemData chest = Carved("ArmorIronChest", 2);
+            Run("spawn RdY_Runa_Sur_Menor 2", "interact RdY_AltarRunico", "click $item_chest_iron", "click Sur Lesser");
+            Assert.Contains(Texts.T("runas_mesa_pick_place"), Window());
+
+            // A click on the item's model on the preview fixes the rune's place on its surface.
+            Run("click " + Point(GameObject.Find("Previa").transform.Find("Imagem").gameObject));
+            Assert.Contains(Texts.T("runas_mesa_ready_more"), Window());
+            Run("click Engrave Runes");
+            Assert.Contains("Insert Sur Lesser into socket 1 of $item_chest_iron? | Runes can never be removed.", Window());
+
+            Assert.Contains("Center: Lesser Sur Rune inserted into $item_chest_iron.", Run("click Insert", "wait 1"));
+            Assert.Equal(1, Count("RdY_Runa_Sur_Menor"));
+            Assert.Equal(new[] { "Sur:0", "" }, SocketData.GetRunes(chest));
+            Assert.True(RunePlacement.TryGet(chest, 0, out RunePlacement place));
+            // On the placeholder box's face, half a metre from its centre.
+            Assert.InRange(Mathf.Max(Mathf.Abs(place.Pos.x), Mathf.Abs(place.Pos.y), Mathf.Abs(place.Pos.z)), 0.45f, 0.55f);
+        }
+
+        [Fact]
+        public void QueuedRunesFromInventoryAndVaultCompleteARuneword()
+        {
+            GameObject altar = Altar();
+            GameObject vault = Extension(AltarExtensions.VaultPrefab, altar, 1.5f);
+            VaultStorage storage = VaultStorage.Of(altar.GetComponent<CraftingStation>());
+            storage.Add("RdY_Runa_Val_Menor", 1);
+            ItemDrop.ItemData sword = Carved("SwordIron", 2);
+            Run("spawn RdY_Runa_Tyr_Menor", "interact RdY_AltarRunico", "click $item_sword_iron", "click Tyr Lesser", "click Val Lesser",
+                "click Engrave Runes");
+            Assert.Contains("Engrave Tyr Lesser, Val Lesser on $item_sword_iron? |  | Completes the runeword Skalmöld.", Window());
+
+            Assert.Contains(Center("runas_msg_word", "Skalmöld"), Run("click Insert", "wait 1"));
+            Assert.Equal("Skalmold", RuneInsertion.GetRuneword(sword));
+            Assert.Equal(0, Count("RdY_Runa_Tyr_Menor") + Count("RdY_Runa_Val_Menor") + storage.Get("RdY_Runa_Val_Menor"));
+        }
+
+        [Fact]
+        public void EngravingRefusesAFullItemAForeignRuneAndNoRuneChosen()
+        {
+            Altar();
+            ItemDrop.ItemData sword = Carved("SwordIron", 1);
+            SocketData.SetRune(sword, 0, "Bal:0");
+            Carved("ArmorIronChest", 2);
+            Run("spawn RdY_Runa_Bal_Menor", "interact RdY_AltarRunico", "click $item_sword_iron");
+            Assert.Contains(Texts.T("runas_mesa_full"), Window());
+            Assert.Contains(Run("ui"), l => l.StartsWith("button \"Engrave Runes\"") && l.EndsWith("(not interactable)"));
+
+            Run("click All items", "click $item_chest_iron");
+            Assert.Contains("Doesn't fit this item: Weapons only.", Window());
+            Assert.Contains(Run("ui"), l => l.StartsWith("button \"Bál Lesser\"") && l.EndsWith("(not interactable)"));
+            Run("click Engrave Runes");
+            Assert.Contains(Texts.T("runas_ui_choose_rune"), Window());
+            Assert.DoesNotContain(Window(), t => t.Contains("Runes can never be removed."));
+            Assert.Equal(1, Count("RdY_Runa_Bal_Menor"));
+        }
+
+        // ---- 4. the chisel ----
+
+        [Fact]
+        public void ChiselOverlayCarvesASocketlessItemAndSpendsTheChisel()
+        {
+            Altar();
+            ItemDrop.ItemData sword = Carved("SwordIron", 0);
+            Run("spawn " + ModItems.ChiselPrefab, "interact RdY_AltarRunico", "click $item_sword_iron");
+            Assert.Contains("Carve sockets into $item_sword_iron", Window());
+
+            List<string> carved = Run("click " + At("Carve Sockets"));
+            int sockets = SocketData.GetSocketCount(sword);
+            Assert.InRange(sockets, 1, ItemClassifier.MaxSockets(ItemClassifier.Classify(sword), sword));
+            Assert.Contains(sockets == 1 ? Center("runas_msg_done_one", "$item_sword_iron") : Center("runas_msg_done", "$item_sword_iron", sockets), carved);
+            Assert.Equal(0, Count(ModItems.ChiselPrefab));
+            Run("wait 3");
+            Assert.DoesNotContain("Carve sockets into $item_sword_iron", Window());
+            Assert.Contains("Engrave Runes", Window());
         }
     }
 }
