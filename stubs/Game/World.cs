@@ -113,13 +113,16 @@ public partial class World
         return go.AddComponent<T>();
     }
 
-    /// <summary>The player's prefab: the player with its looks, a body of a blank mesh under "Visual".</summary>
+    /// <summary>The player's prefab: the player with its looks, a body of a blank mesh and its animator under "Visual".</summary>
     private static GameObject MakePlayerPrefab(Transform holder)
     {
         var go = new GameObject("Player");
         go.transform.SetParent(holder, false);
         var visual = new GameObject("Visual");
         visual.transform.SetParent(go.transform, false);
+        // The body's animator, whose events move the attacks along at its speed.
+        visual.AddComponent<Animator>();
+        visual.AddComponent<CharacterAnimEvent>();
         var body = new GameObject("body");
         body.transform.SetParent(visual.transform, false);
         SkinnedMeshRenderer skin = body.AddComponent<SkinnedMeshRenderer>();

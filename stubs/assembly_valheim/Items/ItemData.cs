@@ -171,13 +171,14 @@ public partial class ItemDrop
             return power + power * skillFactor * 0.5f;
         }
 
-        /// <summary>The block power shown in the tooltip: at the local player's blocking skill.</summary>
+        /// <summary>The block power shown in the tooltip: at the local player's blocking skill (worked out apart from GetBlockPower).</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetBlockPowerTooltip(int quality)
         {
             Player player = Player.m_localPlayer;
             float skill = player != null ? player.GetSkillFactor(Skills.SkillType.Blocking) : 0f;
-            return GetBlockPower(quality, skill);
+            float power = GetBaseBlockPower(quality);
+            return power + power * skill * 0.5f;
         }
 
         public float GetDeflectionForce(int quality)
