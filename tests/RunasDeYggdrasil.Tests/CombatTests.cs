@@ -179,5 +179,198 @@ namespace RunasDeYggdrasil.Tests
             }
             finally { Reset(); }
         }
+
+        /// <summary>How far the player walks forward in a second.</summary>
+        private static float WalkOneSecond()
+        {
+            Vector3 start = Player.transform.position;
+            Player.SetMoveDir(Vector3.forward);
+            EngineLoop.Run(1f);
+            Player.SetMoveDir(Vector3.zero);
+            return Vector3.Distance(start, Player.transform.position);
+        }
+
+        /// <summary>The health the player heals in the seconds, from 10.</summary>
+        private static float HealIn(float seconds)
+        {
+            Player.SetHealth(10f);
+            EngineLoop.Run(seconds);
+            return Player.GetHealth() - 10f;
+        }
+
+        [Fact]
+        public void PlayerRunesScaleFoodSpeedCarryStaminaHealingAndFoodTime()
+        {
+            try
+            {
+                // The food's 1 health per 10 s comes little by little (after 6 s without damage); off, in one step.
+                float walk = WalkOneSecond();
+                Run("spawn Raspberry", "use Raspberry", "wait 6");
+                Assert.InRange(HealIn(4f), 0.4f * 3.75f / 4f, 0.4f * 4.25f / 4f);
+                Set(Plugin.Settings.CuraContinuaDaComida, false);
+                Assert.Equal(0f, HealIn(4f));
+                Player.m_foodRegenTimer = 9f;
+                Assert.Equal(1f, HealIn(2f), 3);
+                Plugin.Settings.CuraContinuaDaComida.Value = true;
+
+                Runed("ArmorLeatherChest", "Lif", "Heil", "Bur");
+                Runed("ArmorTrollLeatherLegs", "Far", "Sle");
+                Runed("CapeLox", "Mun", "And");
+                Run("equip ArmorLeatherChest", "equip ArmorTrollLeatherLegs", "equip CapeLox", "wait 1");
+
+                // Lif 12.5 and And 25 scale what the food gives with the base; Bur 25 the carry weight; Far 5 the speed.
+                Player.Food food = Player.GetFoods()[0];
+                Assert.Equal((25f + food.m_health) * 1.125f, Player.GetMaxHealth(), 3);
+                Assert.Equal((50f + food.m_stamina) * 1.25f, Player.GetMaxStamina(), 3);
+                Assert.Equal(300f * 1.25f, Player.GetMaxCarryWeight(), 3);
+                Assert.Equal(walk * 1.05f, WalkOneSecond(), 2);
+
+                // Sle 12.5 takes its share off running and jumping.
+                float stamina = Player.GetStamina();
+                Player.Jump();
+                Assert.Equal(10f * 0.875f, stamina - Player.GetStamina(), 3);
+                float drain = 10f;
+                Player.GetSEMan().ModifyRunStaminaDrain(10f, ref drain, Vector3.forward);
+                Assert.Equal(10f * 0.875f, drain, 3);
+
+                // Heil heals 1 a second on top of the food, in 0.25 s pulses (a 4 s window takes 3.75 to 4.25 s of it).
+                Assert.InRange(HealIn(4f), 1.1f * 3.75f, 1.1f * 4.25f);
+
+                // Mun 25 makes the food last 1.25 times as long, and the HUD shows the longer time.
+                float left = food.m_time;
+                EngineLoop.Run(10f);
+                Assert.InRange(left - food.m_time, 9f / 1.25f, 10f / 1.25f + 0.01f);
+                Hud.instance.UpdateFood(Player);
+                Assert.Equal(Mathf.CeilToInt(food.m_time * 1.25f / 60f) + "m", Hud.instance.m_foodTime[0].text);
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
+        public void SeidScalesFoodEitrAndEitrRegen()
+        {
+            try
+            {
+                Runed("CapeLox", "Seid");
+                Run("equip CapeLox");
+                Player.m_foods.Add(new Player.Food { m_item = Plain("Raspberry").Clone(), m_eitr = 20f, m_time = 100f });
+                Player.GetTotalFoodValue(out _, out _, out float eitr);
+                Assert.Equal(20f * 1.125f, eitr, 3);
+                float regen = 1f;
+                Player.GetSEMan().ModifyEitrRegen(ref regen);
+                Assert.Equal(1.125f, regen, 3);
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
+        public void BlindedCreatureLosesItsTargetAttacksAtRandomAndShowsTheIcon()
+        {
+            try
+            {
+                RuneValue("Run", 100f);
+                Random.InitState(1); // the blind creature's swings are random
+                Runed("SwordIron", "Run");
+                Run("equip SwordIron");
+                var skeleton = (Humanoid)Spawn("Skeleton", 5);
+                var ai = skeleton.GetComponent<MonsterAI>();
+                Run("wait 0.5");
+                Assert.Equal(Player, ai.m_targetCreature);
+
+                Run("hit Skeleton");
+                Assert.True(skeleton.GetSEMan().HaveStatusEffect(BlindEffect.Hash));
+                // Blind, it swings what it carries in any direction (the player steps out of its reach).
+                skeleton.GetInventory().AddItem(Plain("Club").Clone());
+                Player.transform.position -= Player.transform.forward * 4f;
+                float start = Time.time;
+                int attacks = 0, aimed = 0;
+                Attack last = null;
+                Transform icon = null;
+                while (Time.time - start < BlindEffect.Duration - 0.5f)
+                {
+                    EngineLoop.Frame();
+                    Assert.Null(ai.m_targetCreature);
+                    if (skeleton.InAttack() && skeleton.m_currentAttack != last)
+                    {
+                        last = skeleton.m_currentAttack;
+                        attacks++;
+                        if (Vector3.Angle(skeleton.transform.forward, Player.transform.position - skeleton.transform.position) < 5f) aimed++;
+                    }
+                    icon = EnemyHud.instance.m_huds[skeleton].m_healthSlow.transform.Find("RdY_BlindIcon");
+                    Assert.True(icon != null && icon.gameObject.activeSelf);
+                    Assert.False(EnemyHud.instance.m_huds[skeleton].m_alerted.gameObject.activeSelf);
+                }
+                Assert.InRange(attacks, 4, 8);
+                Assert.True(aimed < attacks);
+
+                // When it wears off, the creature finds the player again and the icon goes.
+                Run("wait 1");
+                Assert.False(skeleton.GetSEMan().HaveStatusEffect(BlindEffect.Hash));
+                Assert.Equal(Player, ai.m_targetCreature);
+                Assert.False(icon.gameObject.activeSelf);
+            }
+            finally { Reset(); }
+        }
+
+        /// <summary>How far the creature walks forward in a second.</summary>
+        private static float Walk(Character creature)
+        {
+            creature.GetComponent<BaseAI>().enabled = false;
+            Vector3 start = creature.transform.position;
+            creature.SetMoveDir(Vector3.forward);
+            EngineLoop.Run(1f);
+            creature.SetMoveDir(Vector3.zero);
+            return Vector3.Distance(start, creature.transform.position);
+        }
+
+        [Fact]
+        public void StunFreezeWoundAndSlowAreRegisteredAndAct()
+        {
+            try
+            {
+                foreach (int hash in new[] { SE_RdYHold.StunHash, SE_RdYHold.FreezeHash, SE_RdYWound.Hash, SE_RdYSlow.Hash, BlindEffect.Hash })
+                    Assert.NotNull(ObjectDB.instance.GetStatusEffect(hash));
+
+                var skeleton = (Humanoid)Spawn("Skeleton", 3, 10f);
+                float walk = Walk(skeleton);
+                SE_RdYSlow.Apply(skeleton, 40f);
+                Assert.InRange(Walk(skeleton), walk * 0.6f, walk * 0.65f);
+                // A weaker slow does not lighten it; it fades over its 10 s.
+                SE_RdYSlow.Apply(skeleton, 10f);
+                Run("wait 5");
+                Assert.InRange(Walk(skeleton), walk * 0.78f, walk * 0.88f);
+                Run("wait 5");
+                Assert.False(skeleton.GetSEMan().HaveStatusEffect(SE_RdYSlow.Hash));
+
+                // Stunned: it neither walks nor attacks, for the seconds given.
+                var club = Plain("Club").Clone();
+                skeleton.GetInventory().AddItem(club);
+                skeleton.EquipItem(club);
+                SE_RdYHold.Apply(skeleton, false, 2f);
+                Assert.Equal(0f, Walk(skeleton));
+                Assert.False(skeleton.StartAttack(null, false));
+                Run("wait 1.1");
+                Assert.True(skeleton.StartAttack(null, false));
+
+                // Frozen: the same, and its animation stands still until it thaws.
+                var animator = skeleton.gameObject.AddComponent<Animator>();
+                animator.speed = 1.5f;
+                SE_RdYHold.Apply(skeleton, true, 1f);
+                Run("wait 0.5");
+                Assert.Equal(0f, animator.speed);
+                Assert.True(SE_RdYHold.IsFrozen(skeleton));
+                Run("wait 1");
+                Assert.Equal(1.5f, animator.speed);
+
+                // Wounded: no health comes back for its 5 s, then it heals again.
+                skeleton.SetHealth(50f);
+                SE_RdYWound.Apply(skeleton);
+                Run("wait 4.5");
+                Assert.Equal(50f, skeleton.GetHealth());
+                Run("wait 2");
+                Assert.True(skeleton.GetHealth() > 50f);
+            }
+            finally { Reset(); }
+        }
     }
 }
