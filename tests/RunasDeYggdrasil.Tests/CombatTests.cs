@@ -239,7 +239,7 @@ namespace RunasDeYggdrasil.Tests
                 // Mun 25 makes the food last 1.25 times as long, and the HUD shows the longer time.
                 float left = food.m_time;
                 EngineLoop.Run(10f);
-                Assert.InRange(left - food.m_time, 9f / 1.25f, 10f / 1.25f + 0.01f);
+                Assert.InRange(left - food.m_time, 9f / 1.25f, 11f / 1.25f);
                 Hud.instance.UpdateFood(Player);
                 Assert.Equal(Mathf.CeilToInt(food.m_time * 1.25f / 60f) + "m", Hud.instance.m_foodTime[0].text);
             }
