@@ -407,5 +407,45 @@ namespace RunasDeYggdrasil.Tests
             Assert.Null(Player.m_rightItem);
             Assert.Same(sword, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
         }
+
+        // ---- 8. death recovery ----
+
+        [Fact]
+        public void GraveKeepsSlotItemsApartAndTakingAllPutsThemBack()
+        {
+            Use(Give("HelmetTrollLeather"));
+            Use(Give(Belts.Lox));
+            Give("SwordIron");
+            ItemDrop.ItemData berries = Give("Raspberry", 10);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+            EventSystem.Click(GridCell(berries));
+            EventSystem.Click(SlotElement(-1, 1));
+            InventoryGui.instance.Hide();
+
+            // The grave (3 × 2) keeps the untagged sword in its grid and the slot items, tagged, in a row of their own.
+            var died = _world.Execute("die");
+            Assert.Equal(new[]
+            {
+                "grave + SwordIron \"$item_sword_iron\" x1 q1 (2,0)",
+                "grave + HelmetTrollLeather \"$item_helmet_trollleather\" x1 q1 (0,2) {RdY.EspacoMorte=Helmet}",
+                "grave + RdY_CintoLox \"Lox Belt\" x1 q1 (1,2) {RdY.EspacoMorte=Belt}",
+                "grave + Raspberry \"$item_raspberries\" x10 q1 (2,2) {RdY.EspacoMorte=Food1}"
+            }, died.Where(l => l.StartsWith("grave +")));
+
+            // Back at the grave, the respawned player takes all, though one cell is free: each tagged item goes back
+            // to its slot, worn, and only the sword needs the cell.
+            Give("Feathers", 50 * 31);
+            Assert.Equal(new[]
+            {
+                "Center: $piece_tombstone_recovered",
+                "inventory + HelmetTrollLeather \"$item_helmet_trollleather\" x1 q1 (0,10) equipped",
+                "inventory + RdY_CintoLox \"Lox Belt\" x1 q1 (7,10) equipped",
+                "inventory + Raspberry \"$item_raspberries\" x10 q1 (0,12)",
+                "inventory + SwordIron \"$item_sword_iron\" x1 q1 (7,0)"
+            }, _world.Execute("interact Player_tombstone").Where(l => !l.StartsWith("hover")));
+            Assert.NotNull(Player.m_helmetItem);
+            Assert.NotNull(Player.m_utilityItem);
+        }
     }
 }

@@ -562,9 +562,11 @@ public partial class Player : Humanoid
             go = new GameObject("Player_tombstone");
             go.transform.position = GetCenterPoint();
             go.AddComponent<ZNetView>();
+            // The grave's own use comes first (it takes everything back when it fits); its chest is the fallback.
+            TombStone grave = go.AddComponent<TombStone>();
             Container chest = go.AddComponent<Container>();
             chest.m_name = "$piece_tombstone";
-            go.AddComponent<TombStone>();
+            grave.m_container = chest;
         }
         Container container = go.GetComponent<Container>();
         container.GetInventory().MoveInventoryToGrave(m_inventory);
