@@ -447,5 +447,40 @@ namespace RunasDeYggdrasil.Tests
             Assert.NotNull(Player.m_helmetItem);
             Assert.NotNull(Player.m_utilityItem);
         }
+
+        // ---- 9. upgrade keeps slot and data ----
+
+        [Fact]
+        public void UpgradingTheWornBagKeepsItsSlotAndContents()
+        {
+            ItemDrop.ItemData bag = Give("RdY_BolsaPrado");
+            Use(bag);
+            bag.m_customData["RdY.Espacos"] = "1";
+            Give("DeerHide", 3);
+            Give("Resin", 2);
+            var before = new System.Collections.Generic.HashSet<ZNetView>(ZNetScene.instance.m_instances.Values);
+            try
+            {
+                foreach (string line in new[] { "spawn Stone 5", "inventory", "click Stone", "click RdY_GradeBolsa/Root/Element (0,0)",
+                             "inventory", "interact piece_workbench", "spawn piece_workbench_ext1", "click $inventory_upgradebutton" })
+                    _world.Execute(line);
+                Assert.Contains("TopLeft: $msg_crafted Deer Hide Bag x1", _world.Execute("craft RdY_BolsaPrado"));
+
+                // The new bag, of quality 2, is worn in the bag slot with the old one's sockets and the stone inside.
+                ItemDrop.ItemData upgraded = EquipSlots.ItemIn(Inventory, SlotKind.Bag);
+                Assert.NotSame(bag, upgraded);
+                Assert.False(Inventory.ContainsItem(bag));
+                Assert.Equal(2, upgraded.m_quality);
+                Assert.True(upgraded.m_equipped);
+                Assert.Equal("1", upgraded.m_customData["RdY.Espacos"]);
+                Assert.Equal(5, BagStorage.Current(Player).CountItems("$item_stone"));
+            }
+            finally
+            {
+                InventoryGui.instance.SetUpgradeTab(false);
+                foreach (ZNetView view in ZNetScene.instance.m_instances.Values.Where(v => v != null && !before.Contains(v)).ToList())
+                    ZNetScene.instance.Destroy(view.gameObject);
+            }
+        }
     }
 }
