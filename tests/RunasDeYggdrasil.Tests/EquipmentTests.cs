@@ -482,5 +482,26 @@ namespace RunasDeYggdrasil.Tests
                     ZNetScene.instance.Destroy(view.gameObject);
             }
         }
+
+        // ---- 10. runas_liberar_espacos ----
+
+        [Fact]
+        public void ReleasingSlotsSaysHowManyStayedForWantOfRoom()
+        {
+            var worn = new[] { "HelmetTrollLeather", "CapeTrollHide", "RdY_BolsaPrado", "ArmorTrollLeatherChest", "ArmorTrollLeatherLegs" }
+                .Select(p => Give(p)).ToList();
+            worn.ForEach(Use);
+            Give("Feathers", 50 * 29);
+
+            // Three cells are free: the helmet, cape and bag (the first slots) leave, taken off; chest and legs stay worn.
+            Assert.Equal(new[]
+            {
+                "3 itens levados para o inventário.",
+                "2 itens ficaram nos espaços por falta de lugar no inventário. Libere espaço e use o comando de novo."
+            }, _world.Execute("runas_liberar_espacos"));
+            Assert.All(worn.Take(3), i => Assert.True(i.m_gridPos.y < Inventory.GetHeight() && !i.m_equipped));
+            Assert.Same(worn[3], EquipSlots.ItemIn(Inventory, SlotKind.Chest));
+            Assert.Same(worn[4], Player.m_legItem);
+        }
     }
 }
