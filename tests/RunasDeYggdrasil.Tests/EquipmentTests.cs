@@ -109,6 +109,30 @@ namespace RunasDeYggdrasil.Tests
             Assert.True(Inventory.CanAddItem(ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>().m_itemData, 50));
         }
 
+        /// <summary>A trinket: an item of that type (the game's data has none), dropped as a wishbone.</summary>
+        private ItemDrop.ItemData GiveTrinket(string name)
+        {
+            ItemDrop.ItemData item = Give("Wishbone");
+            item.m_shared = new ItemDrop.ItemData.SharedData { m_name = name, m_itemType = ItemDrop.ItemData.ItemType.Trinket, m_maxStackSize = 1 };
+            return item;
+        }
+
+        [Fact]
+        public void ANewTrinketTakesTheWornTrinketsExtraSlot()
+        {
+            ItemDrop.ItemData first = GiveTrinket("first"), second = GiveTrinket("second");
+            Use(Give("Wishbone"));
+            Use(first);
+            Assert.Same(first, EquipSlots.ItemIn(Inventory, SlotKind.Extra2));
+            Assert.Same(first, Player.m_trinketItem);
+            Vector2i cell = second.m_gridPos;
+            Use(second);
+            Assert.Same(second, EquipSlots.ItemIn(Inventory, SlotKind.Extra2));
+            Assert.Same(second, Player.m_trinketItem);
+            Assert.Equal(cell, first.m_gridPos);
+            Assert.False(first.m_equipped);
+        }
+
         // ---- 2. equipment window ----
 
         /// <summary>The equipment window's object at the path (under the player's inventory window).</summary>
@@ -224,6 +248,27 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(Player.DropItem(Inventory, belt, 1));
             Assert.Same(belt, EquipSlots.ItemIn(Inventory, SlotKind.Belt));
             Assert.Equal(Enumerable.Repeat("Center: No room for the belt's food and potions. Free some space first.", 2), _world.TakeOutput());
+        }
+
+        [Fact]
+        public void ASmallerBeltSendsWhatItCannotHoldToTheGrid()
+        {
+            Use(Give(Belts.Lox));
+            ItemDrop.ItemData berries = Give("Raspberry", 5), honey = Give("Honey", 5), mead = Give("MeadHealthMinor", 2);
+            Assert.True(BeltStorage.StoreIntoSlot(Player, berries, Inventory, 5, SlotKind.Food1));
+            Assert.True(BeltStorage.StoreIntoSlot(Player, honey, Inventory, 5, SlotKind.Food3));
+            Assert.True(BeltStorage.StoreIntoSlot(Player, mead, Inventory, 2, SlotKind.Potion1));
+
+            // The leather belt has two food slots and no potion slot: the honey and the mead go to the grid.
+            Use(Give(Belts.Leather));
+            Assert.Equal(Belts.Leather, BeltStorage.Belt(Player).m_dropPrefab.name);
+            Assert.Equal("$item_raspberries", EquipSlots.ItemIn(Inventory, SlotKind.Food1).m_shared.m_name);
+            Assert.Null(EquipSlots.ItemIn(Inventory, SlotKind.Food3));
+            Assert.Null(EquipSlots.ItemIn(Inventory, SlotKind.Potion1));
+            Assert.Equal(new[] { "$item_honey", "$item_mead_hp_minor" }, Inventory.GetAllItems()
+                .Where(i => i.m_gridPos.y < Inventory.GetHeight() && i.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Consumable)
+                .Select(i => i.m_shared.m_name).OrderBy(n => n));
+            Assert.False(BeltStorage.StoreIntoSlot(Player, Inventory.GetAllItems().First(i => i.m_shared.m_name == "$item_honey"), Inventory, 5, SlotKind.Food3));
         }
 
         // ---- 5. bag window ----
@@ -406,6 +451,14 @@ namespace RunasDeYggdrasil.Tests
             EngineLoop.Frame();
             Assert.Null(Player.m_rightItem);
             Assert.Same(sword, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
+
+            // Swapped while nothing is worn, the sword comes back to the bar unworn.
+            EngineLoop.Frame();
+            Input.Press(KeyCode.LeftShift, KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Assert.Equal(new Vector2i(0, 0), sword.m_gridPos);
+            Assert.False(sword.m_equipped);
+            Assert.Null(Player.m_rightItem);
         }
 
         // ---- 8. death recovery ----
@@ -446,6 +499,25 @@ namespace RunasDeYggdrasil.Tests
             }, _world.Execute("interact Player_tombstone").Where(l => !l.StartsWith("hover")));
             Assert.NotNull(Player.m_helmetItem);
             Assert.NotNull(Player.m_utilityItem);
+        }
+
+        [Fact]
+        public void ATaggedItemWhoseSlotIsTakenOrUnusableStaysInTheGraveUntagged()
+        {
+            Use(Give("HelmetTrollLeather"));
+            var grave = new Inventory("grave", null, 4, 2);
+            ItemDrop.ItemData helmet = Give("HelmetTrollLeather"), berries = Give("Raspberry", 3);
+            foreach (var (item, slot) in new[] { (helmet, "Helmet"), (berries, "Food1") })
+            {
+                Inventory.RemoveItem(item);
+                item.m_customData[DeathRecovery.Tag] = slot;
+                grave.AddItem(item);
+            }
+
+            // The helmet slot is taken and there is no belt for the berries.
+            DeathRecovery.RestoreTagged(Player, grave);
+            Assert.Equal(new[] { helmet, berries }, grave.GetAllItems());
+            Assert.All(grave.GetAllItems(), i => Assert.False(DeathRecovery.TryGetTag(i, out _)));
         }
 
         // ---- 9. upgrade keeps slot and data ----
