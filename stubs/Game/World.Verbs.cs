@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public partial class World
 {
@@ -218,29 +219,37 @@ public partial class World
     }
 
     /// <summary>
-    /// craft &lt;item&gt;: with the crafting window open (opened if need be), the recipe is selected and the craft
-    /// button pressed; the frames of the craft run, so InventoryGui.DoCrafting makes it.
+    /// craft &lt;item&gt; [upgrade]: with the crafting window open (opened if need be), on the craft tab (or the
+    /// upgrade tab, for the player's item so named) the recipe's row is clicked and the craft button pressed; the
+    /// frames of the craft run, so InventoryGui.DoCrafting makes it.
     /// </summary>
     private void Craft(string[] args)
     {
-        string name = Name(args);
+        bool upgrade = args.Length > 1 && Same(args[args.Length - 1], "upgrade");
+        string name = Name(upgrade ? args.Take(args.Length - 1).ToArray() : args);
         Player player = LocalPlayer();
         InventoryGui gui = InventoryGui.instance;
         bool wasOpen = InventoryGui.IsVisible();
+        bool wasUpgradeTab = gui.InUpgradeTab();
         if (!wasOpen) gui.Show(null);
         try
         {
+            if (upgrade != gui.InUpgradeTab()) EventSystem.Click((upgrade ? gui.m_tabUpgrade : gui.m_tabCraft).gameObject);
             gui.UpdateCraftingPanel();
-            if (!gui.SelectRecipe(name) && !gui.SelectRecipe("$" + name)
-                && !gui.m_availableRecipes.Any(r => Same(Localization.instance.Localize(r.Recipe.m_item.m_itemData.m_shared.m_name), name) && gui.SelectRecipe(r.Recipe.name)))
+            InventoryGui.RecipeDataPair row = gui.m_availableRecipes.FirstOrDefault(r =>
+                upgrade ? r.ItemData != null && Names(r.ItemData, r.ItemData.m_dropPrefab, name)
+                    : r.ItemData == null && Names(r.Recipe.m_item.m_itemData, r.Recipe.m_item.gameObject, name));
+            if (row.Recipe == null)
             {
                 Recipe recipe = ObjectDB.instance.m_recipes.FirstOrDefault(r => r != null && r.m_item != null && Names(r.m_item.m_itemData, r.m_item.gameObject, name));
                 if (recipe == null) throw Fail("no recipe makes " + name);
+                if (upgrade) throw Fail("no " + name + " to upgrade here (it must be in the inventory, below its top quality, at its station)");
                 CraftingStation station = player.GetCurrentCraftingStation();
                 throw Fail(name + " is made at " + (recipe.m_craftingStation != null ? recipe.m_craftingStation.name : "no station")
                            + "; the player works at " + (station != null ? Utils.GetPrefabName(station.gameObject) : "none") + " (interact with the station first)");
             }
-            UnityEngine.EventSystems.EventSystem.Click(gui.m_craftButton.gameObject);
+            EventSystem.Click(row.InterfaceElement);
+            EventSystem.Click(gui.m_craftButton.gameObject);
             if (gui.m_craftTimer < 0f)
             {
                 Say("the craft did not start" + (gui.m_craftButton.IsInteractable() ? "" : " (the craft button is greyed: requirements missing)"));
@@ -250,6 +259,7 @@ public partial class World
         }
         finally
         {
+            if (wasUpgradeTab != gui.InUpgradeTab()) EventSystem.Click((wasUpgradeTab ? gui.m_tabUpgrade : gui.m_tabCraft).gameObject);
             if (!wasOpen) gui.Hide();
         }
     }
@@ -404,6 +414,7 @@ public partial class World
             var hit = new HitData { m_point = player.GetCenterPoint() };
             hit.m_damage.m_damage = player.GetMaxHealth() * 10f + 1000f;
             player.Damage(hit);
+            if (player.IsDead()) EngineLoop.Run(1f); // the world goes on a moment (open windows close) before the respawn
         });
         foreach (ZNetView view in ZNetScene.instance.m_instances.Values.Where(v => v != null && !before.Contains(v)))
         {
@@ -413,14 +424,16 @@ public partial class World
                 foreach (string line in InventoryLines(grave.GetInventory())) Say("grave + " + line);
         }
         if (!player.IsDead()) return;
-        EngineLoop.Run(1f); // the world goes on a moment (open windows close) before the respawn
         Respawn();
         Say("respawned: health " + Number(Player.GetHealth()) + "/" + Number(Player.GetMaxHealth()));
     }
 
     // ---- keys and time ----
 
-    /// <summary>key &lt;Key[+Key]&gt;: the keys (KeyCode names, digits, or the game's button names) are held for one frame.</summary>
+    /// <summary>
+    /// key &lt;Key[+Key]&gt;: the keys (KeyCode names, digits, Alt, Shift, Ctrl, or the game's button names such as
+    /// Use) are held for one frame.
+    /// </summary>
     private void Key(string[] args)
     {
         var keys = new List<KeyCode>();
@@ -433,6 +446,9 @@ public partial class World
     private static KeyCode KeyOf(string word)
     {
         if (word.Length == 1 && char.IsDigit(word[0])) return KeyCode.Alpha0 + (word[0] - '0');
+        if (Same(word, "Alt")) return KeyCode.LeftAlt;
+        if (Same(word, "Shift")) return KeyCode.LeftShift;
+        if (Same(word, "Ctrl") || Same(word, "Control")) return KeyCode.LeftControl;
         if (Enum.TryParse(word, true, out KeyCode key) && !int.TryParse(word, out _)) return key;
         string button = ZInput.m_buttons.Keys.FirstOrDefault(b => Same(b, word));
         if (button != null && ZInput.m_buttons[button] != KeyCode.None) return ZInput.m_buttons[button];
