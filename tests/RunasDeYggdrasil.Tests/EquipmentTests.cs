@@ -109,6 +109,30 @@ namespace RunasDeYggdrasil.Tests
             Assert.True(Inventory.CanAddItem(ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>().m_itemData, 50));
         }
 
+        /// <summary>A trinket: an item of that type (the game's data has none), dropped as a wishbone.</summary>
+        private ItemDrop.ItemData GiveTrinket(string name)
+        {
+            ItemDrop.ItemData item = Give("Wishbone");
+            item.m_shared = new ItemDrop.ItemData.SharedData { m_name = name, m_itemType = ItemDrop.ItemData.ItemType.Trinket, m_maxStackSize = 1 };
+            return item;
+        }
+
+        [Fact]
+        public void ANewTrinketTakesTheWornTrinketsExtraSlot()
+        {
+            ItemDrop.ItemData first = GiveTrinket("first"), second = GiveTrinket("second");
+            Use(Give("Wishbone"));
+            Use(first);
+            Assert.Same(first, EquipSlots.ItemIn(Inventory, SlotKind.Extra2));
+            Assert.Same(first, Player.m_trinketItem);
+            Vector2i cell = second.m_gridPos;
+            Use(second);
+            Assert.Same(second, EquipSlots.ItemIn(Inventory, SlotKind.Extra2));
+            Assert.Same(second, Player.m_trinketItem);
+            Assert.Equal(cell, first.m_gridPos);
+            Assert.False(first.m_equipped);
+        }
+
         // ---- 2. equipment window ----
 
         /// <summary>The equipment window's object at the path (under the player's inventory window).</summary>
@@ -224,6 +248,27 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(Player.DropItem(Inventory, belt, 1));
             Assert.Same(belt, EquipSlots.ItemIn(Inventory, SlotKind.Belt));
             Assert.Equal(Enumerable.Repeat("Center: No room for the belt's food and potions. Free some space first.", 2), _world.TakeOutput());
+        }
+
+        [Fact]
+        public void ASmallerBeltSendsWhatItCannotHoldToTheGrid()
+        {
+            Use(Give(Belts.Lox));
+            ItemDrop.ItemData berries = Give("Raspberry", 5), honey = Give("Honey", 5), mead = Give("MeadHealthMinor", 2);
+            Assert.True(BeltStorage.StoreIntoSlot(Player, berries, Inventory, 5, SlotKind.Food1));
+            Assert.True(BeltStorage.StoreIntoSlot(Player, honey, Inventory, 5, SlotKind.Food3));
+            Assert.True(BeltStorage.StoreIntoSlot(Player, mead, Inventory, 2, SlotKind.Potion1));
+
+            // The leather belt has two food slots and no potion slot: the honey and the mead go to the grid.
+            Use(Give(Belts.Leather));
+            Assert.Equal(Belts.Leather, BeltStorage.Belt(Player).m_dropPrefab.name);
+            Assert.Equal("$item_raspberries", EquipSlots.ItemIn(Inventory, SlotKind.Food1).m_shared.m_name);
+            Assert.Null(EquipSlots.ItemIn(Inventory, SlotKind.Food3));
+            Assert.Null(EquipSlots.ItemIn(Inventory, SlotKind.Potion1));
+            Assert.Equal(new[] { "$item_honey", "$item_mead_hp_minor" }, Inventory.GetAllItems()
+                .Where(i => i.m_gridPos.y < Inventory.GetHeight() && i.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Consumable)
+                .Select(i => i.m_shared.m_name).OrderBy(n => n));
+            Assert.False(BeltStorage.StoreIntoSlot(Player, Inventory.GetAllItems().First(i => i.m_shared.m_name == "$item_honey"), Inventory, 5, SlotKind.Food3));
         }
 
         // ---- 5. bag window ----
@@ -406,6 +451,129 @@ namespace RunasDeYggdrasil.Tests
             EngineLoop.Frame();
             Assert.Null(Player.m_rightItem);
             Assert.Same(sword, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
+
+            // Swapped while nothing is worn, the sword comes back to the bar unworn.
+            EngineLoop.Frame();
+            Input.Press(KeyCode.LeftShift, KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Assert.Equal(new Vector2i(0, 0), sword.m_gridPos);
+            Assert.False(sword.m_equipped);
+            Assert.Null(Player.m_rightItem);
+        }
+
+        // ---- 8. death recovery ----
+
+        [Fact]
+        public void GraveKeepsSlotItemsApartAndTakingAllPutsThemBack()
+        {
+            Use(Give("HelmetTrollLeather"));
+            Use(Give(Belts.Lox));
+            Give("SwordIron");
+            ItemDrop.ItemData berries = Give("Raspberry", 10);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+            EventSystem.Click(GridCell(berries));
+            EventSystem.Click(SlotElement(-1, 1));
+            InventoryGui.instance.Hide();
+
+            // The grave (3 × 2) keeps the untagged sword in its grid and the slot items, tagged, in a row of their own.
+            var died = _world.Execute("die");
+            Assert.Equal(new[]
+            {
+                "grave + SwordIron \"$item_sword_iron\" x1 q1 (2,0)",
+                "grave + HelmetTrollLeather \"$item_helmet_trollleather\" x1 q1 (0,2) {RdY.EspacoMorte=Helmet}",
+                "grave + RdY_CintoLox \"Lox Belt\" x1 q1 (1,2) {RdY.EspacoMorte=Belt}",
+                "grave + Raspberry \"$item_raspberries\" x10 q1 (2,2) {RdY.EspacoMorte=Food1}"
+            }, died.Where(l => l.StartsWith("grave +")));
+
+            // Back at the grave, the respawned player takes all, though one cell is free: each tagged item goes back
+            // to its slot, worn, and only the sword needs the cell.
+            Give("Feathers", 50 * 31);
+            Assert.Equal(new[]
+            {
+                "Center: $piece_tombstone_recovered",
+                "inventory + HelmetTrollLeather \"$item_helmet_trollleather\" x1 q1 (0,10) equipped",
+                "inventory + RdY_CintoLox \"Lox Belt\" x1 q1 (7,10) equipped",
+                "inventory + Raspberry \"$item_raspberries\" x10 q1 (0,12)",
+                "inventory + SwordIron \"$item_sword_iron\" x1 q1 (7,0)"
+            }, _world.Execute("interact Player_tombstone").Where(l => !l.StartsWith("hover")));
+            Assert.NotNull(Player.m_helmetItem);
+            Assert.NotNull(Player.m_utilityItem);
+        }
+
+        [Fact]
+        public void ATaggedItemWhoseSlotIsTakenOrUnusableStaysInTheGraveUntagged()
+        {
+            Use(Give("HelmetTrollLeather"));
+            var grave = new Inventory("grave", null, 4, 2);
+            ItemDrop.ItemData helmet = Give("HelmetTrollLeather"), berries = Give("Raspberry", 3);
+            foreach (var (item, slot) in new[] { (helmet, "Helmet"), (berries, "Food1") })
+            {
+                Inventory.RemoveItem(item);
+                item.m_customData[DeathRecovery.Tag] = slot;
+                grave.AddItem(item);
+            }
+
+            // The helmet slot is taken and there is no belt for the berries.
+            DeathRecovery.RestoreTagged(Player, grave);
+            Assert.Equal(new[] { helmet, berries }, grave.GetAllItems());
+            Assert.All(grave.GetAllItems(), i => Assert.False(DeathRecovery.TryGetTag(i, out _)));
+        }
+
+        // ---- 9. upgrade keeps slot and data ----
+
+        [Fact]
+        public void UpgradingTheWornBagKeepsItsSlotAndContents()
+        {
+            ItemDrop.ItemData bag = Give("RdY_BolsaPrado");
+            Use(bag);
+            bag.m_customData["RdY.Espacos"] = "1";
+            Give("DeerHide", 3);
+            Give("Resin", 2);
+            var before = new System.Collections.Generic.HashSet<ZNetView>(ZNetScene.instance.m_instances.Values);
+            try
+            {
+                foreach (string line in new[] { "spawn Stone 5", "inventory", "click Stone", "click RdY_GradeBolsa/Root/Element (0,0)",
+                             "inventory", "interact piece_workbench", "spawn piece_workbench_ext1", "click $inventory_upgradebutton" })
+                    _world.Execute(line);
+                Assert.Contains("TopLeft: $msg_crafted Deer Hide Bag x1", _world.Execute("craft RdY_BolsaPrado"));
+
+                // The new bag, of quality 2, is worn in the bag slot with the old one's sockets and the stone inside.
+                ItemDrop.ItemData upgraded = EquipSlots.ItemIn(Inventory, SlotKind.Bag);
+                Assert.NotSame(bag, upgraded);
+                Assert.False(Inventory.ContainsItem(bag));
+                Assert.Equal(2, upgraded.m_quality);
+                Assert.True(upgraded.m_equipped);
+                Assert.Equal("1", upgraded.m_customData["RdY.Espacos"]);
+                Assert.Equal(5, BagStorage.Current(Player).CountItems("$item_stone"));
+            }
+            finally
+            {
+                InventoryGui.instance.SetUpgradeTab(false);
+                foreach (ZNetView view in ZNetScene.instance.m_instances.Values.Where(v => v != null && !before.Contains(v)).ToList())
+                    ZNetScene.instance.Destroy(view.gameObject);
+            }
+        }
+
+        // ---- 10. runas_liberar_espacos ----
+
+        [Fact]
+        public void ReleasingSlotsSaysHowManyStayedForWantOfRoom()
+        {
+            var worn = new[] { "HelmetTrollLeather", "CapeTrollHide", "RdY_BolsaPrado", "ArmorTrollLeatherChest", "ArmorTrollLeatherLegs" }
+                .Select(p => Give(p)).ToList();
+            worn.ForEach(Use);
+            Give("Feathers", 50 * 29);
+
+            // Three cells are free: the helmet, cape and bag (the first slots) leave, taken off; chest and legs stay worn.
+            Assert.Equal(new[]
+            {
+                "3 itens levados para o inventário.",
+                "2 itens ficaram nos espaços por falta de lugar no inventário. Libere espaço e use o comando de novo."
+            }, _world.Execute("runas_liberar_espacos"));
+            Assert.All(worn.Take(3), i => Assert.True(i.m_gridPos.y < Inventory.GetHeight() && !i.m_equipped));
+            Assert.Same(worn[3], EquipSlots.ItemIn(Inventory, SlotKind.Chest));
+            Assert.Same(worn[4], Player.m_legItem);
         }
     }
 }
