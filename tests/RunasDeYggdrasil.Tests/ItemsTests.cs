@@ -1,4 +1,4 @@
-// The mod's items in the running world: registration, carving with a chisel, belts, bags, rings, enhancements.
+// The mod's items in the running world: registration, carving with a chisel, belts, bags, rings, enhancements, the eitr orb.
 using System.Collections.Generic;
 using System.Linq;
 using RunasDeYggdrasil.Items;
