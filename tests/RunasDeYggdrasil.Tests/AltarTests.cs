@@ -294,5 +294,95 @@ namespace RunasDeYggdrasil.Tests
             Assert.DoesNotContain("Carve sockets into $item_sword_iron", Window());
             Assert.Contains("Engrave Runes", Window());
         }
+
+        // ---- 5. enhancement ----
+
+        [Fact]
+        public void EnhancementsRaiseTheItemUpToPlusFiveForVolatileEitr()
+        {
+            Altar();
+            ItemDrop.ItemData sword = Carved("SwordIron", 1);
+            Run("spawn RdY_AprimVolund 6", "spawn " + Enhancements.EitrPrefab + " 80", "interact RdY_AltarRunico", "click $item_sword_iron",
+                "click Enhancement");
+            for (int i = 0; i < 6; i++) Run("click Völund's Whetstone");
+            // The sixth is refused: five levels at most, each costing its level times the step (5 + 10 + … + 25).
+            Assert.Contains("Völund's Whetstone ×5 → +5. Cost: 75 Volatile Eitr (you have 80).", Window());
+
+            Assert.Contains(Center("runas_mesa_enh_applied_many", "$item_sword_iron", 5, 5), Run("click Enhance", "wait 2"));
+            Assert.Equal(5, Enhancements.TotalLevel(sword));
+            Assert.Equal(5, Count(Enhancements.EitrPrefab));
+            Assert.Equal(1, Count("RdY_AprimVolund"));
+            Assert.Contains(Texts.T("runas_mesa_enh_max", 5), Window());
+            Assert.Contains(Run("ui"), l => l.StartsWith("button \"Enhance\"") && l.EndsWith("(not interactable)"));
+        }
+
+        // ---- 6. extraction ----
+
+        [Fact]
+        public void TrophiesAreExtractedIntoVolatileEitrByTheirValue()
+        {
+            Set(Plugin.Settings.AltarExtracaoChefe, 12);
+            Altar();
+            Run("spawn TrophyWolf 3", "spawn TrophyEikthyr", "interact RdY_AltarRunico", "click Extraction");
+            Run("click " + At("$item_trophy_wolf"), "click " + At("$item_trophy_wolf"), "click " + At("$item_trophy_eikthyr"));
+            // A Mountain trophy gives its biome plus one (4), a boss trophy the configured value.
+            Assert.Contains("Total: 20", Window());
+
+            Assert.Contains("Center: Extracted 20 Volatile Eitr from 3 trophies.", Run("click Extract", "wait 1"));
+            Assert.Equal(20, Count(Enhancements.EitrPrefab));
+            Assert.Equal(1, Count("TrophyWolf"));
+            Assert.Equal(0, Count("TrophyEikthyr"));
+        }
+
+        // ---- 7. restoration and combination ----
+
+        [Fact]
+        public void WornItemsAreRestoredAndThreeOfATierCombineIntoTheNext()
+        {
+            Altar();
+            Run("spawn RdY_AprimVolundDeteriorado", "spawn " + Enhancements.EitrPrefab + " 5", "spawn Flint 5", "spawn RdY_AprimVolund 2",
+                "spawn RdY_Runa_Sur_Menor 3", "interact RdY_AltarRunico", "click Restoration");
+            // The worn item comes first and the Meadows material is the one at hand.
+            Assert.Contains(Center("runas_res_done_one", "Völund's Whetstone"), Run("click Restore", "wait 1"));
+            Assert.Equal(3, Count("RdY_AprimVolund"));
+            Assert.Equal(0, Count("RdY_AprimVolundDeteriorado") + Count(Enhancements.EitrPrefab) + Count("Flint"));
+
+            // Three restored of a tier become one of the next.
+            Run("click " + At("Völund's Whetstone"));
+            Assert.Contains(Center("runas_res_done_one", Texts.T(Enhancements.NameToken(EnhancementKind.Volund, 1))), Run("click Combine", "wait 1"));
+            Assert.Equal(0, Count("RdY_AprimVolund"));
+            Assert.Equal(1, Count(Enhancements.PrefabOf(EnhancementKind.Volund, false, 1)));
+
+            // Three Lesser runes become a Common one.
+            Run("click " + At("Sur Lesser"));
+            Assert.Contains(Center("runas_res_done_one", "Sur Common"), Run("click Combine", "wait 1"));
+            Assert.Equal(0, Count("RdY_Runa_Sur_Menor"));
+            Assert.Equal(1, Count("RdY_Runa_Sur_Comum"));
+        }
+
+        // ---- 8. reforge ----
+
+        [Fact]
+        public void ReforgeWithAnActiveArkRerollsSocketsForVolatileOrRefinedEitr()
+        {
+            // The roll always gives 2 sockets to a large item.
+            Set(Plugin.Settings.PesosGrande, "0,1,0,0,0,0");
+            GameObject altar = Altar();
+            Extension(AltarExtensions.ArkPrefab, altar, 1.5f);
+            ItemDrop.ItemData chest = Carved("ArmorIronChest", 1);
+            int max = ItemClassifier.MaxSockets(ItemClassifier.Classify(chest), chest);
+            int volatileCost = Plugin.Settings.ReforjaVolatilPequeno.Value, refinedCost = Plugin.Settings.ReforjaRefinadoPequeno.Value;
+            Run("spawn " + Enhancements.EitrPrefab + " " + volatileCost, "spawn Eitr " + refinedCost, "interact RdY_AltarRunico", "click Reforge");
+            Assert.Contains(Texts.T("runas_ref_current", 1, max), Window());
+
+            Assert.Contains(Center("runas_ref_up", "$item_chest_iron", 1, 2), Run("click Reforja/Area/Botao"));
+            Assert.Equal(2, SocketData.GetSocketCount(chest));
+            Assert.Equal(0, Count(Enhancements.EitrPrefab));
+
+            // Refined Eitr, chosen in the fuel list, pays for the next.
+            Run("click Volatile Eitr", "click $item_eitr");
+            Assert.Contains(Center("runas_ref_same", "$item_chest_iron", 2), Run("click Reforja/Area/Botao"));
+            Assert.Equal(0, Count("Eitr"));
+        }
     }
 }
