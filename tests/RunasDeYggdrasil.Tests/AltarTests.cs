@@ -384,5 +384,143 @@ namespace RunasDeYggdrasil.Tests
             Assert.Contains(Center("runas_ref_same", "$item_chest_iron", 2), Run("click Reforja/Area/Botao"));
             Assert.Equal(0, Count("Eitr"));
         }
+
+        // ---- 9. storage ----
+
+        [Fact]
+        public void VaultKeepsWhatIsStoredAcrossReopeningUpToItsCapacity()
+        {
+            Set(Plugin.Settings.ArmazemCapacidade, 100);
+            GameObject altar = Altar();
+            Extension(AltarExtensions.VaultPrefab, altar, 1.5f);
+            Run("spawn TrophyWolf 102", "interact RdY_AltarRunico", "click Storage");
+            Assert.Contains(Center("runas_sto_stored", 100), Run("click Store all"));
+            Assert.Equal(2, Count("TrophyWolf"));
+            Assert.Contains(Center("runas_sto_full", "100"), Run("click Store all"));
+
+            Run("key Escape", "wait 0.3");
+            Assert.False(RuneTable.IsOpen);
+            Run("interact RdY_AltarRunico", "click Storage");
+            Assert.Contains("×100", Window());
+            // A click takes one out, a right click puts one in.
+            Run("click " + At("$item_trophy_wolf"));
+            Assert.Equal(3, Count("TrophyWolf"));
+            Run("click " + At("$item_trophy_wolf") + " right");
+            Assert.Equal(2, Count("TrophyWolf"));
+            Assert.Equal(100, VaultStorage.Of(altar.GetComponent<CraftingStation>()).Get("TrophyWolf"));
+        }
+
+        // ---- 10. the sealed vault ----
+
+        [Fact]
+        public void VaultWithContentsIsSealedCarriedRebuiltAndReactivated()
+        {
+            GameObject altar = Altar();
+            GameObject vault = Extension(AltarExtensions.VaultPrefab, altar, 1.5f);
+            CraftingStation station = altar.GetComponent<CraftingStation>();
+            VaultStorage.Of(station).Add("TrophyWolf", 3);
+            string id = vault.GetComponent<ZNetView>().GetZDO().GetString(SealedVaultGuard.ZdoIdKey, "");
+            Assert.NotEqual("", id);
+
+            // Taken down with the hammer, it leaves the sealed item with what it held.
+            Run("spawn Hammer", "equip Hammer");
+            Player.m_hovering = vault;
+            Assert.True(Player.RemovePiece());
+            Assert.Contains(Center("runas_cofre_sealed_move"), _world.TakeOutput());
+            List<string> carried = Run("interact " + SealedVault.SealedItem);
+            Assert.Contains(carried, l => l.StartsWith("inventory + RdY_CofreSeladoItem"));
+            Assert.Equal(id, Item(SealedVault.SealedItem).m_customData[SealedVaultGuard.ItemIdKey]);
+
+            List<string> placed = Run("place " + SealedVault.SealedPiece);
+            Assert.Contains(placed, l => l.StartsWith("placed RdY_CofreRunicoSelado at"));
+            Assert.Null(Item(SealedVault.SealedItem));
+
+            // Held for its ten seconds, it comes back as a working vault with everything.
+            List<string> held = Run("unequip Hammer", "interact " + SealedVault.SealedPiece + " 10.5", "wait 0.5");
+            Assert.Contains("hover: Sealed Runic Vault | [<color=yellow><b>$KEY_Use</b></color>] Hold to reactivate (10 s)", held);
+            Assert.Contains(Center("runas_cofre_reactivated"), held);
+            VaultStorage back = VaultStorage.Of(station);
+            Assert.NotNull(back);
+            Assert.Equal(3, back.Get("TrophyWolf"));
+
+            // A sealed item whose vault is still in the world is a copy: the guard takes it at the next spawn.
+            ItemDrop.ItemData copy = ObjectDB.instance.GetItemPrefab(SealedVault.SealedItem).GetComponent<ItemDrop>().m_itemData.Clone();
+            copy.m_dropPrefab = ObjectDB.instance.GetItemPrefab(SealedVault.SealedItem);
+            copy.m_customData[SealedVaultGuard.ItemIdKey] = id;
+            Assert.True(Inventory.AddItem(copy));
+            Player.OnSpawned();
+            EngineLoop.Frame();
+            Assert.Null(Item(SealedVault.SealedItem));
+        }
+
+        // ---- 11. help and texts ----
+
+        [Fact]
+        public void HelpExplainsTheViewInFrontAndTextsAreShownInBothLanguages()
+        {
+            GameObject altar = Altar();
+            Extension(AltarExtensions.ArkPrefab, altar, 1.5f);
+            Extension(AltarExtensions.VaultPrefab, altar, -1.5f);
+            Carved("SwordIron", 0);
+            Run("spawn " + ModItems.ChiselPrefab, "spawn TrophyWolf", "spawn RdY_AprimVolundDeteriorado");
+            var seen = new List<string>();
+            // Each step is a line typed, or the help button clicked (where it is when the step comes).
+            void Look(params string[] steps)
+            {
+                foreach (string step in steps) Run(step == "?" ? Help() : step);
+                seen.AddRange(Window());
+            }
+
+            Run("interact RdY_AltarRunico");
+            Run(Help());
+            Assert.Contains(Texts.T("runas_help_Items"), Window());
+            Run("key Escape");
+            Assert.DoesNotContain(Texts.T("runas_help_Items"), Window());
+            foreach (string tab in new[] { "Extraction", "Restoration", "Reforge", "Storage" })
+            {
+                Run("click " + tab);
+                Run(Help());
+                Assert.Contains(Texts.T("runas_help_" + tab), Window());
+                Run(Help());
+            }
+
+            // Every view of the window, in each language (the window is built anew in a new game session, as here).
+            _restore.Add(() => Localization.instance.SetLanguage("English"));
+            foreach (string language in new[] { "Portuguese_Brazilian", "English" })
+            {
+                while (RuneTable.IsOpen) Run("key Escape", "wait 0.3");
+                Localization.instance.SetLanguage(language);
+                UnityEngine.Object.Destroy(GameObject.Find("GUI/RdY_AltarRunico"));
+                EngineLoop.Frame();
+                Look("interact RdY_AltarRunico", "?");
+                Look("?", "click $item_sword_iron", "?");
+                Look("?", "key Escape", "click " + TabName("runas_mesa_tab_enhance"), "?");
+                foreach (string tab in new[] { "runas_mesa_tab_extract", "runas_mesa_tab_restore", "runas_mesa_tab_reforge", "runas_mesa_tab_storage" })
+                    Look("?", "click " + TabName(tab), "?");
+            }
+            Assert.Contains("Altar Rúnico · Nível 3", seen);
+            Assert.Contains("Como o altar funciona", seen);
+            Assert.Contains("Rune Altar · Level 3", seen);
+            Assert.Empty(seen.Where(t => t.Contains("runas_")).Distinct());
+        }
+
+        private static string TabName(string token) => Localization.instance.Localize("$" + token);
+
+        /// <summary>A click on the window's help button (the "?" by its close button).</summary>
+        private static string Help() => "click " + Point(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>()
+            .Single(t => t.isActiveAndEnabled && t.text == "?" && t.transform.parent.parent.name == "RdY_Lugar").gameObject);
+
+        [Fact]
+        public void EveryTextTableOfTheWindowHasBothLanguagesWithTheSameKeys()
+        {
+            var tables = new (Dictionary<string, string> En, Dictionary<string, string> Pt)[]
+            {
+                (RuneTable.TextsEn(), RuneTable.TextsPt()), (RuneTable.CategoryTextsEn(), RuneTable.CategoryTextsPt()),
+                (RuneTable.StorageTextsEn(), RuneTable.StorageTextsPt()), (RuneTable.ReforgeTextsEn(), RuneTable.ReforgeTextsPt()),
+                (RuneTable.WorkshopTextsEn(), RuneTable.WorkshopTextsPt()), (RuneTable.HelpTextsEn(), RuneTable.HelpTextsPt()),
+                (RuneTable.TabTextsEn(), RuneTable.TabTextsPt()), (RuneTable.ListTextsEn(), RuneTable.ListTextsPt()),
+            };
+            foreach (var (en, pt) in tables) Assert.Equal(en.Keys.OrderBy(k => k), pt.Keys.OrderBy(k => k));
+        }
     }
 }
