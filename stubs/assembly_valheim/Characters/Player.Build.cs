@@ -165,6 +165,14 @@ public partial class Player
         return true;
     }
 
+    /// <summary>In place mode, the Remove button (while the player takes keys) takes down the piece looked at.</summary>
+    public void UpdateRemove()
+    {
+        PlayerController controller = GetComponent<PlayerController>();
+        if (!InPlaceMode() || !TakeInput() || (controller != null && !controller.TakeInput())) return;
+        if (ZInput.GetButtonDown("Remove")) RemovePiece();
+    }
+
     /// <summary>Takes down the piece looked at; its resources drop.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool RemovePiece()

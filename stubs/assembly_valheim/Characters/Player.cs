@@ -126,7 +126,7 @@ public partial class Player : Humanoid
 
     public string GetPlayerName() => m_playerName;
 
-    /// <summary>Each frame: food, stats, weather, equipment modifiers, pickup, the Use key, placement.</summary>
+    /// <summary>Each frame: food, stats, weather, equipment modifiers, pickup, the Use key, removal, placement.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Update()
     {
@@ -139,6 +139,7 @@ public partial class Player : Humanoid
         if (this != m_localPlayer) return;
         AutoPickup();
         UpdateUse();
+        UpdateRemove();
         if (InPlaceMode()) UpdatePlacementGhost(false);
     }
 
