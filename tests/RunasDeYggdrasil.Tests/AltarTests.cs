@@ -423,10 +423,9 @@ namespace RunasDeYggdrasil.Tests
             Assert.NotEqual("", id);
 
             // Taken down with the hammer, it leaves the sealed item with what it held.
-            Run("spawn Hammer", "equip Hammer");
-            Player.m_hovering = vault;
-            Assert.True(Player.RemovePiece());
-            Assert.Contains(Center("runas_cofre_sealed_move"), _world.TakeOutput());
+            List<string> removed = Run("spawn Hammer", "equip Hammer", "interact " + AltarExtensions.VaultPrefab, "key Remove");
+            Assert.Contains(Center("runas_cofre_sealed_move"), removed);
+            Assert.Contains(removed, l => l.StartsWith("ground + RdY_CofreSeladoItem"));
             List<string> carried = Run("interact " + SealedVault.SealedItem);
             Assert.Contains(carried, l => l.StartsWith("inventory + RdY_CofreSeladoItem"));
             Assert.Equal(id, Item(SealedVault.SealedItem).m_customData[SealedVaultGuard.ItemIdKey]);
