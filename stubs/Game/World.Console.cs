@@ -21,8 +21,8 @@ public partial class World
     }
 
     /// <summary>
-    /// Runs one input line, then a frame, and returns what changed: the lines the console printed, the messages shown
-    /// to the player, what the verb said, and the warnings and errors logged.
+    /// Runs one input line, then a frame, and returns what changed: the lines the console printed, what the verb said
+    /// and the messages shown to the player (in the order they came), and the warnings and errors logged.
     /// </summary>
     public List<string> Execute(string line)
     {
@@ -32,7 +32,8 @@ public partial class World
             if (Terminal.commands.ContainsKey(words[0])) global::Console.instance.TryRunCommand(line.Trim());
             else if (Verbs.TryGetValue(words[0], out Action<string[]> verb)) Run(verb, words.Skip(1).ToArray());
             else Say("unknown command: " + words[0] + " (help lists the console commands; verbs: " + string.Join(", ", Verbs.Keys) + ")");
-            EngineLoop.Frame();
+            // What the world does in the line's frame (an orb absorbed, an item picked up) is told too.
+            Act(() => EngineLoop.Frame());
         }
         return TakeOutput();
     }
@@ -61,10 +62,9 @@ public partial class World
         var output = new List<string>();
         output.AddRange(global::Console.instance.m_chatBuffer);
         global::Console.instance.m_chatBuffer.Clear();
-        output.AddRange(MessageHud.instance.m_shownTexts);
-        MessageHud.instance.m_shownTexts.Clear();
-        output.AddRange(_said);
+        output.AddRange(_said); // with the messages shown before each line said
         _said.Clear();
+        output.AddRange(MessageHud.instance.TakeShownMessages());
         for (; _logShown < Log.Count; _logShown++)
             if (allLog || Log[_logShown].Type != LogType.Log) output.Add(Log[_logShown].ToString());
         return output;

@@ -6,6 +6,7 @@ using RunasDeYggdrasil.Items;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace RunasDeYggdrasil.Tests
@@ -36,6 +37,8 @@ namespace RunasDeYggdrasil.Tests
             Player.m_foods.Clear();
             Player.GetSEMan().RemoveAllStatusEffects();
             Player.SetupEquipment();
+            Player.transform.position = Vector3.zero;
+            Player.SetHealth(Player.GetMaxHealth());
             EnvMan.instance.m_cold = EnvMan.instance.m_freezing = EnvMan.instance.m_wet = false;
             _world.TakeOutput();
         }
@@ -104,6 +107,30 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(1, Inventory.GetEmptySlots());
             Assert.True(Inventory.HaveEmptySlot());
             Assert.True(Inventory.CanAddItem(ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>().m_itemData, 50));
+        }
+
+        /// <summary>A trinket: an item of that type (the game's data has none), dropped as a wishbone.</summary>
+        private ItemDrop.ItemData GiveTrinket(string name)
+        {
+            ItemDrop.ItemData item = Give("Wishbone");
+            item.m_shared = new ItemDrop.ItemData.SharedData { m_name = name, m_itemType = ItemDrop.ItemData.ItemType.Trinket, m_maxStackSize = 1 };
+            return item;
+        }
+
+        [Fact]
+        public void ANewTrinketTakesTheWornTrinketsExtraSlot()
+        {
+            ItemDrop.ItemData first = GiveTrinket("first"), second = GiveTrinket("second");
+            Use(Give("Wishbone"));
+            Use(first);
+            Assert.Same(first, EquipSlots.ItemIn(Inventory, SlotKind.Extra2));
+            Assert.Same(first, Player.m_trinketItem);
+            Vector2i cell = second.m_gridPos;
+            Use(second);
+            Assert.Same(second, EquipSlots.ItemIn(Inventory, SlotKind.Extra2));
+            Assert.Same(second, Player.m_trinketItem);
+            Assert.Equal(cell, first.m_gridPos);
+            Assert.False(first.m_equipped);
         }
 
         // ---- 2. equipment window ----
@@ -221,6 +248,332 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(Player.DropItem(Inventory, belt, 1));
             Assert.Same(belt, EquipSlots.ItemIn(Inventory, SlotKind.Belt));
             Assert.Equal(Enumerable.Repeat("Center: No room for the belt's food and potions. Free some space first.", 2), _world.TakeOutput());
+        }
+
+        [Fact]
+        public void ASmallerBeltSendsWhatItCannotHoldToTheGrid()
+        {
+            Use(Give(Belts.Lox));
+            ItemDrop.ItemData berries = Give("Raspberry", 5), honey = Give("Honey", 5), mead = Give("MeadHealthMinor", 2);
+            Assert.True(BeltStorage.StoreIntoSlot(Player, berries, Inventory, 5, SlotKind.Food1));
+            Assert.True(BeltStorage.StoreIntoSlot(Player, honey, Inventory, 5, SlotKind.Food3));
+            Assert.True(BeltStorage.StoreIntoSlot(Player, mead, Inventory, 2, SlotKind.Potion1));
+
+            // The leather belt has two food slots and no potion slot: the honey and the mead go to the grid.
+            Use(Give(Belts.Leather));
+            Assert.Equal(Belts.Leather, BeltStorage.Belt(Player).m_dropPrefab.name);
+            Assert.Equal("$item_raspberries", EquipSlots.ItemIn(Inventory, SlotKind.Food1).m_shared.m_name);
+            Assert.Null(EquipSlots.ItemIn(Inventory, SlotKind.Food3));
+            Assert.Null(EquipSlots.ItemIn(Inventory, SlotKind.Potion1));
+            Assert.Equal(new[] { "$item_honey", "$item_mead_hp_minor" }, Inventory.GetAllItems()
+                .Where(i => i.m_gridPos.y < Inventory.GetHeight() && i.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Consumable)
+                .Select(i => i.m_shared.m_name).OrderBy(n => n));
+            Assert.False(BeltStorage.StoreIntoSlot(Player, Inventory.GetAllItems().First(i => i.m_shared.m_name == "$item_honey"), Inventory, 5, SlotKind.Food3));
+        }
+
+        // ---- 5. bag window ----
+
+        /// <summary>A click on the cell of the grid showing the item, with a key held.</summary>
+        private static void ClickWith(KeyCode key, InventoryGrid grid, ItemDrop.ItemData item)
+        {
+            Input.Hold(key, true);
+            EngineLoop.Frame();
+            try { EventSystem.Click(grid.GetElement(item.m_gridPos).gameObject); }
+            finally { Input.Hold(key, false); }
+            EngineLoop.Frame();
+        }
+
+        [Fact]
+        public void BagWindowMovesItemsBetweenChestBagAndPlayer()
+        {
+            InventoryGui gui = InventoryGui.instance;
+            ItemDrop.ItemData wood = Give("Wood", 20);
+            Use(Give("RdY_BolsaFloresta"));
+            GameObject chestObject = ZNetScene.instance.CreateObject("piece_chest", new Vector3(0f, 0f, 2f), Quaternion.identity);
+            try
+            {
+                // With the inventory open the bag's grid shows: Shift-click sends the wood from the player into it.
+                gui.Show(null);
+                EngineLoop.Frame();
+                Transform window = gui.m_inventoryRoot.Find("RdY_JanelaBolsa");
+                var bagGrid = window.Find("RdY_GradeBolsa").GetComponent<InventoryGrid>();
+                Inventory bag = BagStorage.Current(Player);
+                Assert.True(window.gameObject.activeInHierarchy);
+                Assert.Same(bag, bagGrid.m_inventory);
+                ClickWith(KeyCode.LeftShift, gui.m_playerGrid, wood);
+                Assert.Equal(20, bag.CountItems("$item_wood"));
+                Assert.Equal(0, Inventory.CountItems("$item_wood"));
+
+                // With a chest open there are the two tabs and the chest shows; Alt-click sends its stone to the bag.
+                gui.Hide();
+                Inventory chest = chestObject.GetComponent<Container>().GetInventory();
+                ItemDrop stonePrefab = ObjectDB.instance.GetItemPrefab("Stone").GetComponent<ItemDrop>();
+                ItemDrop.ItemData stone = stonePrefab.m_itemData.Clone();
+                stone.m_dropPrefab = stonePrefab.gameObject;
+                stone.m_stack = 5;
+                chest.AddItem(stone);
+                gui.Show(chestObject.GetComponent<Container>());
+                EngineLoop.Frame();
+                Transform tabs = gui.m_inventoryRoot.Find("RdY_AbasBauBolsa");
+                Assert.True(tabs.gameObject.activeSelf);
+                Assert.False(window.gameObject.activeSelf);
+                ClickWith(KeyCode.LeftAlt, gui.m_containerGrid, stone);
+                Assert.Equal(5, bag.CountItems("$item_stone"));
+
+                // On the bag's tab, Alt-click sends the wood to the chest and Shift-click the stone to the player.
+                EventSystem.Click(tabs.GetChild(1).gameObject);
+                EngineLoop.Frame();
+                Assert.True(window.gameObject.activeSelf);
+                ClickWith(KeyCode.LeftAlt, bagGrid, bag.GetAllItems().First(i => i.m_shared.m_name == "$item_wood"));
+                ClickWith(KeyCode.LeftShift, bagGrid, bag.GetAllItems().First(i => i.m_shared.m_name == "$item_stone"));
+                Assert.Empty(bag.GetAllItems());
+                Assert.Equal(20, chest.CountItems("$item_wood"));
+                Assert.Equal(5, Inventory.CountItems("$item_stone"));
+            }
+            finally
+            {
+                ZNetScene.instance.Destroy(chestObject);
+            }
+        }
+
+        // ---- 6. bag passives ----
+
+        [Fact]
+        public void AshlandsBagGivesEveryPassive()
+        {
+            // Without a bag, the weather makes the player cold and wet, then freezing.
+            EnvMan.instance.m_cold = EnvMan.instance.m_wet = true;
+            EngineLoop.Frame();
+            Assert.True(HasEffect("Cold") && HasEffect("Wet"));
+            EnvMan.instance.m_freezing = true;
+            EngineLoop.Frame();
+            Assert.True(HasEffect("Freezing"));
+            Player.GetSEMan().RemoveAllStatusEffects();
+
+            // A level 5 Ashlands bag: none of the three, whatever the weather.
+            Use(Give("RdY_BolsaAshlands", 1, 5));
+            EngineLoop.Run(0.5f);
+            Assert.False(HasEffect("Cold") || HasEffect("Wet") || HasEffect("Freezing"));
+
+            // Wet wears off twice as fast; a fall of 6 m does no harm; berries give 10% more; four more comfort;
+            // 20 more armour; the map opens 10% farther (110 m instead of 100).
+            EnvMan.instance.m_cold = EnvMan.instance.m_wet = EnvMan.instance.m_freezing = false;
+            StatusEffect wet = Player.GetSEMan().AddStatusEffect("Wet".GetStableHashCode());
+            EngineLoop.Run(1f);
+            Assert.InRange(wet.m_time, 1.9f, 2.1f);
+            float health = Player.GetHealth();
+            Player.transform.position = new Vector3(12727f, 6f, 32f);
+            EngineLoop.Run(3f);
+            Assert.True(Player.IsOnGround());
+            Assert.Equal(health, Player.GetHealth());
+            Assert.True(Minimap.instance.IsExplored(new Vector3(12832f, 0f, 32f)));
+            Use(Give("Raspberry"));
+            Assert.Equal(25f + 7f * 1.1f, Player.GetMaxHealth(), 3);
+            Assert.Equal(5, Player.GetComfortLevel());
+            Assert.Equal(20f, Player.GetBodyArmor());
+        }
+
+        [Fact]
+        public void BagPassiveLevelFallsWithTheBiomesBack()
+        {
+            ItemDrop.ItemData ashlands = Give("RdY_BolsaAshlands");
+            Assert.Equal(new[] { 1, 1, 1, 2, 3, 4, 5 }, Enumerable.Range(0, 7).Select(b => Bags.PassiveLevel(ashlands, b)));
+            Assert.Equal(0, Bags.PassiveLevel(Give("RdY_BolsaPrado"), BagPassives.BlackForest));
+        }
+
+        // ---- 7. bag and belt models ----
+
+        [Fact]
+        public void BagAndBeltModelsFallBackWithoutTheBundle()
+        {
+            int key = "rdy_bolsa_visual".GetStableHashCode();
+            ZDO zdo = Player.GetComponent<ZNetView>().GetZDO();
+            ItemDrop.ItemData bag = Give("RdY_BolsaPantano");
+            Use(bag);
+            Use(Give(Belts.Swamp));
+            EngineLoop.Frame();
+
+            // The bag's model name is published; with no model bundle neither model is put on the body, the
+            // game's belt stays shown, and nothing is logged as a fault.
+            Assert.Equal("Bolsa_Pantano", zdo.GetString(key, ""));
+            VisEquipment vis = Player.m_visEquipment;
+            Assert.Null(vis.transform.Find("RdY_BolsaVisual"));
+            Assert.Null(vis.transform.Find("RdY_CintoVisual"));
+            Assert.NotEmpty(vis.m_utilityItemInstances);
+            Assert.All(vis.m_utilityItemInstances.SelectMany(i => i.GetComponentsInChildren<Renderer>(true)), r => Assert.True(r.enabled));
+            Assert.Empty(_world.TakeOutput());
+
+            // Without a strap bag on the body there are no strap points to edit.
+            Assert.Equal(new[] { "Sem bolsa com alça equipada." }, _world.Execute("runas_pontos"));
+            Assert.Equal(new[] { "Janela dos pontos fechada." }, _world.Execute("runas_pontos"));
+
+            Use(bag);
+            EngineLoop.Frame();
+            Assert.Equal("", zdo.GetString(key, ""));
+        }
+
+        // ---- 4. alt hotbar ----
+
+        [Fact]
+        public void ShiftAndHotbarKeySwapsWithTheAltSlot()
+        {
+            ItemDrop.ItemData sword = Give("SwordIron");
+            ItemDrop.ItemData axe = Give("AxeIron");
+            Use(sword);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+
+            // Dropped on the first mini above the inventory's hotbar row, the axe goes to the first alt slot.
+            Transform mini = InventoryGui.instance.m_player.Find("RdY_Reservas/RdY_Reserva1");
+            EventSystem.Click(GridCell(axe));
+            EventSystem.Click(mini.gameObject);
+            Assert.Same(axe, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
+            InventoryGui.instance.Hide();
+
+            // Shift+1 swaps them, the axe coming into the hand the sword held; the minis above both bars show the sword.
+            Input.Press(KeyCode.LeftShift, KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Assert.Equal(new Vector2i(0, 0), axe.m_gridPos);
+            Assert.Same(sword, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
+            Assert.Same(axe, Player.m_rightItem);
+            Assert.False(sword.m_equipped);
+            Transform hud = Hud.instance.m_hotkeyBar.transform;
+            Assert.True(hud.Find("Slot 1/RdY_Reserva1/Icone").GetComponent<Image>().isActiveAndEnabled);
+            Assert.False(hud.Find("Slot 2/RdY_Reserva2").gameObject.activeSelf);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+            Assert.True(mini.Find("Icone").GetComponent<Image>().enabled);
+            Assert.False(mini.parent.Find("RdY_Reserva2/Icone").GetComponent<Image>().enabled);
+            InventoryGui.instance.Hide();
+
+            // Without Shift, 1 uses the axe (it is worn, so it is taken off).
+            Input.Press(KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Assert.Null(Player.m_rightItem);
+            Assert.Same(sword, EquipSlots.ItemIn(Inventory, SlotKind.Alt1));
+
+            // Swapped while nothing is worn, the sword comes back to the bar unworn.
+            EngineLoop.Frame();
+            Input.Press(KeyCode.LeftShift, KeyCode.Alpha1);
+            EngineLoop.Frame();
+            Assert.Equal(new Vector2i(0, 0), sword.m_gridPos);
+            Assert.False(sword.m_equipped);
+            Assert.Null(Player.m_rightItem);
+        }
+
+        // ---- 8. death recovery ----
+
+        [Fact]
+        public void GraveKeepsSlotItemsApartAndTakingAllPutsThemBack()
+        {
+            Use(Give("HelmetTrollLeather"));
+            Use(Give(Belts.Lox));
+            Give("SwordIron");
+            ItemDrop.ItemData berries = Give("Raspberry", 10);
+            InventoryGui.instance.Show(null);
+            EngineLoop.Frame();
+            EventSystem.Click(GridCell(berries));
+            EventSystem.Click(SlotElement(-1, 1));
+            InventoryGui.instance.Hide();
+
+            // The grave (3 × 2) keeps the untagged sword in its grid and the slot items, tagged, in a row of their own.
+            var died = _world.Execute("die");
+            Assert.Equal(new[]
+            {
+                "grave + SwordIron \"$item_sword_iron\" x1 q1 (2,0)",
+                "grave + HelmetTrollLeather \"$item_helmet_trollleather\" x1 q1 (0,2) {RdY.EspacoMorte=Helmet}",
+                "grave + RdY_CintoLox \"Lox Belt\" x1 q1 (1,2) {RdY.EspacoMorte=Belt}",
+                "grave + Raspberry \"$item_raspberries\" x10 q1 (2,2) {RdY.EspacoMorte=Food1}"
+            }, died.Where(l => l.StartsWith("grave +")));
+
+            // Back at the grave, the respawned player takes all, though one cell is free: each tagged item goes back
+            // to its slot, worn, and only the sword needs the cell.
+            Give("Feathers", 50 * 31);
+            Assert.Equal(new[]
+            {
+                "Center: $piece_tombstone_recovered",
+                "inventory + HelmetTrollLeather \"$item_helmet_trollleather\" x1 q1 (0,10) equipped",
+                "inventory + RdY_CintoLox \"Lox Belt\" x1 q1 (7,10) equipped",
+                "inventory + Raspberry \"$item_raspberries\" x10 q1 (0,12)",
+                "inventory + SwordIron \"$item_sword_iron\" x1 q1 (7,0)"
+            }, _world.Execute("interact Player_tombstone").Where(l => !l.StartsWith("hover")));
+            Assert.NotNull(Player.m_helmetItem);
+            Assert.NotNull(Player.m_utilityItem);
+        }
+
+        [Fact]
+        public void ATaggedItemWhoseSlotIsTakenOrUnusableStaysInTheGraveUntagged()
+        {
+            Use(Give("HelmetTrollLeather"));
+            var grave = new Inventory("grave", null, 4, 2);
+            ItemDrop.ItemData helmet = Give("HelmetTrollLeather"), berries = Give("Raspberry", 3);
+            foreach (var (item, slot) in new[] { (helmet, "Helmet"), (berries, "Food1") })
+            {
+                Inventory.RemoveItem(item);
+                item.m_customData[DeathRecovery.Tag] = slot;
+                grave.AddItem(item);
+            }
+
+            // The helmet slot is taken and there is no belt for the berries.
+            DeathRecovery.RestoreTagged(Player, grave);
+            Assert.Equal(new[] { helmet, berries }, grave.GetAllItems());
+            Assert.All(grave.GetAllItems(), i => Assert.False(DeathRecovery.TryGetTag(i, out _)));
+        }
+
+        // ---- 9. upgrade keeps slot and data ----
+
+        [Fact]
+        public void UpgradingTheWornBagKeepsItsSlotAndContents()
+        {
+            ItemDrop.ItemData bag = Give("RdY_BolsaPrado");
+            Use(bag);
+            bag.m_customData["RdY.Espacos"] = "1";
+            Give("DeerHide", 3);
+            Give("Resin", 2);
+            var before = new System.Collections.Generic.HashSet<ZNetView>(ZNetScene.instance.m_instances.Values);
+            try
+            {
+                foreach (string line in new[] { "spawn Stone 5", "inventory", "click Stone", "click RdY_GradeBolsa/Root/Element (0,0)",
+                             "inventory", "interact piece_workbench", "spawn piece_workbench_ext1", "click $inventory_upgradebutton" })
+                    _world.Execute(line);
+                Assert.Contains("TopLeft: $msg_crafted Deer Hide Bag x1", _world.Execute("craft RdY_BolsaPrado"));
+
+                // The new bag, of quality 2, is worn in the bag slot with the old one's sockets and the stone inside.
+                ItemDrop.ItemData upgraded = EquipSlots.ItemIn(Inventory, SlotKind.Bag);
+                Assert.NotSame(bag, upgraded);
+                Assert.False(Inventory.ContainsItem(bag));
+                Assert.Equal(2, upgraded.m_quality);
+                Assert.True(upgraded.m_equipped);
+                Assert.Equal("1", upgraded.m_customData["RdY.Espacos"]);
+                Assert.Equal(5, BagStorage.Current(Player).CountItems("$item_stone"));
+            }
+            finally
+            {
+                InventoryGui.instance.SetUpgradeTab(false);
+                foreach (ZNetView view in ZNetScene.instance.m_instances.Values.Where(v => v != null && !before.Contains(v)).ToList())
+                    ZNetScene.instance.Destroy(view.gameObject);
+            }
+        }
+
+        // ---- 10. runas_liberar_espacos ----
+
+        [Fact]
+        public void ReleasingSlotsSaysHowManyStayedForWantOfRoom()
+        {
+            var worn = new[] { "HelmetTrollLeather", "CapeTrollHide", "RdY_BolsaPrado", "ArmorTrollLeatherChest", "ArmorTrollLeatherLegs" }
+                .Select(p => Give(p)).ToList();
+            worn.ForEach(Use);
+            Give("Feathers", 50 * 29);
+
+            // Three cells are free: the helmet, cape and bag (the first slots) leave, taken off; chest and legs stay worn.
+            Assert.Equal(new[]
+            {
+                "3 itens levados para o inventário.",
+                "2 itens ficaram nos espaços por falta de lugar no inventário. Libere espaço e use o comando de novo."
+            }, _world.Execute("runas_liberar_espacos"));
+            Assert.All(worn.Take(3), i => Assert.True(i.m_gridPos.y < Inventory.GetHeight() && !i.m_equipped));
+            Assert.Same(worn[3], EquipSlots.ItemIn(Inventory, SlotKind.Chest));
+            Assert.Same(worn[4], Player.m_legItem);
         }
     }
 }
