@@ -110,7 +110,8 @@ public static class VanillaData
 
     /// <summary>
     /// A placeholder box where the game's item has its model: a "model" child for the item on the ground and,
-    /// for what is worn on the body, an "attach" child with a skinned mesh (what VisEquipment puts on the body).
+    /// for what is worn on the body, an "attach" child with a skinned mesh (what VisEquipment puts on the body);
+    /// for what is held in the hands, an "attach" child with a plain mesh (what VisEquipment puts in the hand).
     /// </summary>
     private static void AddModel(GameObject item, JsonElement json)
     {
@@ -128,6 +129,13 @@ public static class VanillaData
             SkinnedMeshRenderer skin = attach.AddComponent<SkinnedMeshRenderer>();
             skin.sharedMesh = Placeholder(item.name);
             skin.sharedMaterial = material;
+        }
+        else if (type is "OneHandedWeapon" or "TwoHandedWeapon" or "TwoHandedWeaponLeft" or "Bow" or "Shield" or "Tool" or "Torch")
+        {
+            var attach = new GameObject("attach");
+            attach.transform.SetParent(item.transform, false);
+            attach.AddComponent<MeshFilter>().sharedMesh = Placeholder(item.name);
+            attach.AddComponent<MeshRenderer>().sharedMaterial = material;
         }
     }
 
