@@ -11,43 +11,10 @@ using Xunit;
 namespace RunasDeYggdrasil.Tests
 {
     [Collection("World")]
-    public class ItemsTests
+    public class ItemsTests : ItemsTestBase
     {
-        private readonly World _world;
-        private Player Player => _world.Player;
-        private Inventory Inventory => _world.Player.GetInventory();
-
-        public ItemsTests(WorldFixture fixture)
+        public ItemsTests(WorldFixture fixture) : base(fixture)
         {
-            _world = fixture.World;
-            Reset();
-            _world.TakeOutput();
-        }
-
-        private readonly List<System.Action> _restore = new List<System.Action>();
-
-        /// <summary>Sets a mod option for this test; Reset puts the old value back.</summary>
-        private void Set<T>(BepInEx.Configuration.ConfigEntry<T> option, T value)
-        {
-            T old = option.Value;
-            _restore.Add(() => option.Value = old);
-            option.Value = value;
-        }
-
-        /// <summary>The player with nothing carried or worn and the inventory window closed; the options as they were.</summary>
-        private void Reset()
-        {
-            foreach (System.Action restore in _restore) restore();
-            _restore.Clear();
-            InventoryGui.instance.Hide();
-            Player.UnequipAllItems();
-            Inventory.RemoveAll();
-            Player.SetupEquipment();
-            Player.m_foods.Clear();
-            Player.UpdateFood(0f, true);
-            Player.SetMoveDir(Vector3.zero);
-            Player.transform.position = Vector3.zero;
-            WorldGenerator.instance.m_regions.Clear();
         }
 
         /// <summary>How far the player walks forward in a second.</summary>
@@ -59,29 +26,6 @@ namespace RunasDeYggdrasil.Tests
             Player.SetMoveDir(Vector3.zero);
             return Vector3.Distance(start, Player.transform.position);
         }
-
-        /// <summary>A new item of the prefab, in no inventory.</summary>
-        private static ItemDrop.ItemData Make(string prefab, int amount = 1, int quality = 1)
-        {
-            GameObject go = ObjectDB.instance.GetItemPrefab(prefab);
-            ItemDrop.ItemData item = go.GetComponent<ItemDrop>().m_itemData.Clone();
-            item.m_dropPrefab = go;
-            item.m_stack = amount;
-            item.m_quality = quality;
-            item.m_durability = item.GetMaxDurability();
-            return item;
-        }
-
-        /// <summary>An item of the prefab put into the player's inventory, as the game adds one.</summary>
-        private ItemDrop.ItemData Give(string prefab, int amount = 1, int quality = 1)
-        {
-            ItemDrop.ItemData item = Make(prefab, amount, quality);
-            Assert.True(Inventory.AddItem(item));
-            return item;
-        }
-
-        /// <summary>A message of the mod in the middle of the screen, as the output shows it.</summary>
-        private static string Center(string token, params object[] args) => "Center: " + Texts.T(token, args);
 
         private static ItemDrop.ItemData.SharedData Shared(string prefab) =>
             ObjectDB.instance.GetItemPrefab(prefab).GetComponent<ItemDrop>().m_itemData.m_shared;
@@ -135,6 +79,19 @@ namespace RunasDeYggdrasil.Tests
             foreach (string bag in Bags.Prefabs) Assert.Equal("piece_workbench", RecipeOf(bag).m_craftingStation.name);
             Piece.Requirement hide = RecipeOf("RdY_BolsaPrado").m_resources.Single(r => r.m_resItem.name == "DeerHide");
             Assert.Equal((6, 3), (hide.m_amount, hide.m_amountPerLevel));
+
+            // The player's spawn puts one of each kind into the inventory.
+            try
+            {
+                foreach (string prefab in new[] { ModItems.DvalinPrefab, Belts.Lox, "RdY_BolsaPrado", Rings.PrefabName(0, 0), Enhancements.EitrPrefab,
+                             Enhancements.PrefabOf(EnhancementKind.Mimir, false, 3), Enhancements.PrefabOf(EnhancementKind.Mimir, true),
+                             RuneCatalog.Find("Tyr").PrefabName(RuneTier.Menor), EitrOrb.PrefabName })
+                {
+                    Assert.StartsWith("inventory + " + prefab + " \"", _world.Execute("spawn " + prefab).Single());
+                    Assert.Equal(1, Inventory.GetAllItems().Count(i => i.m_dropPrefab.name == prefab));
+                }
+            }
+            finally { Reset(); }
         }
 
         [Fact]
@@ -142,31 +99,57 @@ namespace RunasDeYggdrasil.Tests
         {
             try
             {
-                ItemDrop.ItemData chisel = Give(ModItems.ChiselPrefab, 2);
-                ItemDrop.ItemData sword = Give("SwordIron");
-                InventoryGui.instance.Show(null);
-                EngineLoop.Frame();
-                InventoryGrid grid = InventoryGui.instance.m_playerGrid;
-
-                grid.ClickCell(chisel.m_gridPos.x, chisel.m_gridPos.y, right: true);
-                Assert.Equal(new[] { Center("runas_msg_choose") }, _world.TakeOutput());
-                grid.ClickCell(sword.m_gridPos.x, sword.m_gridPos.y);
+                _world.Execute("spawn RdY_CinzelEntalhador 2");
+                _world.Execute("spawn SwordIron");
+                _world.Execute("inventory");
+                Assert.Contains(Center("runas_msg_choose"), _world.Execute("click RdY_CinzelEntalhador right"));
+                List<string> lines = _world.Execute("click SwordIron");
+                ItemDrop.ItemData sword = Inventory.GetAllItems().Single(i => i.m_dropPrefab.name == "SwordIron");
                 int sockets = SocketData.GetSocketCount(sword);
-                int max = ItemClassifier.MaxSockets(SocketGroup.Pequeno, sword);
-                Assert.InRange(sockets, 1, max);
-                Assert.Equal(1, chisel.m_stack);
-                string done = sockets == 1 ? Center("runas_msg_done_one", "$item_sword_iron") : Center("runas_msg_done", "$item_sword_iron", sockets);
-                Assert.Equal(new[] { done }, _world.TakeOutput());
+                Assert.InRange(sockets, 1, ItemClassifier.MaxSockets(SocketGroup.Pequeno, sword));
+                Assert.Contains(sockets == 1 ? Center("runas_msg_done_one", "$item_sword_iron") : Center("runas_msg_done", "$item_sword_iron", sockets), lines);
+                Assert.Equal(1, Inventory.CountItems("$runas_item_cinzel"));
 
                 // Carved once, the sword refuses the next chisel, which is kept.
-                grid.ClickCell(chisel.m_gridPos.x, chisel.m_gridPos.y, right: true);
-                grid.ClickCell(sword.m_gridPos.x, sword.m_gridPos.y);
-                Assert.Equal(new[] { Center("runas_msg_choose"), Center("runas_msg_carved") }, _world.TakeOutput());
-                Assert.Equal(1, chisel.m_stack);
+                _world.Execute("click RdY_CinzelEntalhador right");
+                Assert.Contains(Center("runas_msg_carved"), _world.Execute("click SwordIron"));
+                Assert.Equal((sockets, 1), (SocketData.GetSocketCount(sword), Inventory.CountItems("$runas_item_cinzel")));
             }
             finally { Reset(); }
         }
-    
+
+        [Fact]
+        public void ChiselRefusesWhatCannotBeCarvedAndARightClickCancels()
+        {
+            try
+            {
+                ItemDrop.ItemData dvalin = Give(ModItems.DvalinPrefab, 3);
+                Give("Wood", 10);
+                ItemDrop.ItemData sword = Give("SwordIron");
+                _world.Execute("inventory");
+
+                _world.Execute("click RdY_CinzelDvalin right");
+                Assert.Contains(Center("runas_msg_excluded"), _world.Execute("click Wood"));
+
+                // A right click while armed cancels: the next left click picks the sword up, as the game does.
+                _world.Execute("click RdY_CinzelDvalin right");
+                Assert.Contains(Center("runas_msg_cancel"), _world.Execute("click SwordIron right"));
+                _world.Execute("click SwordIron");
+                Assert.Same(sword, InventoryGui.instance.m_dragItem);
+                _world.Execute("click SwordIron");
+                Assert.Equal((0, 3), (SocketData.GetSocketCount(sword), dvalin.m_stack));
+
+                // Dvalin's chisel gives at least half the most the sword can take (3: an iron sword is of the Swamp).
+                _world.Execute("click RdY_CinzelDvalin right");
+                _world.Execute("click SwordIron");
+                Assert.InRange(SocketData.GetSocketCount(sword), 2, 3);
+                Assert.Equal(2, dvalin.m_stack);
+                Assert.Equal(2, ChiselUse.MinimumFor(ChiselKind.Dvalin, 4));
+                Assert.Equal(1, ChiselUse.MinimumFor(ChiselKind.Entalhador, 4));
+            }
+            finally { Reset(); }
+        }
+
         [Fact]
         public void EquippedBeltsGiveTheirEffects()
         {
@@ -176,7 +159,7 @@ namespace RunasDeYggdrasil.Tests
                 ItemDrop.ItemData leather = Give(Belts.Leather);
                 Assert.True(Player.EquipItem(leather));
                 Assert.Equal(walk * 1.05f, WalkOneSecond(), 3);
-                WorldGenerator.instance.m_regions.Add(new WorldGenerator.BiomeRegion { m_center = Player.transform.position, m_radius = 50f, m_biome = Heightmap.Biome.BlackForest });
+                Biome(Player.transform.position, Heightmap.Biome.BlackForest);
                 Assert.Equal(walk, WalkOneSecond(), 3);
 
                 float sneak = Player.GetSkillLevel(Skills.SkillType.Sneak);
@@ -316,6 +299,40 @@ namespace RunasDeYggdrasil.Tests
             Levels(EnhancementKind.Yggdrasil, "6");
             sword.m_shared.m_blockPower = 100f;
             Assert.Equal((100f, 110f), (sword.GetArmor(), sword.GetBaseBlockPower()));
+        }
+    
+        [Fact]
+        public void EitrOrbBesideThePlayerIsAbsorbed()
+        {
+            try
+            {
+                // With eitr of their own (a mystic ring's), the orb gives 15 of it.
+                Assert.True(Player.EquipItem(Give(Rings.PrefabName(7, Rings.Magic))));
+                Player.UpdateFood(0f, true);
+                float max = Player.GetMaxEitr();
+                GameObject orb = Spawn(EitrOrb.PrefabName, Player.transform.position + Vector3.right);
+                EngineLoop.Run(0.1f);
+                Assert.False(orb);
+                Assert.InRange(Player.GetEitr(), 15f, 15.5f); // with what came back meanwhile
+                Assert.Equal(max, Player.GetMaxEitr());
+
+                // With none, it gives an overstock of 15 (up to 50) that lasts while it is not spent.
+                Reset();
+                Assert.Equal(0f, Player.GetMaxEitr());
+                for (int i = 0; i < 4; i++)
+                {
+                    Spawn(EitrOrb.PrefabName, Player.transform.position + Vector3.right);
+                    EngineLoop.Run(1.1f);
+                }
+                Assert.Equal((50f, 50f), (Player.GetEitr(), Player.GetMaxEitr()));
+                GameObject fifth = Spawn(EitrOrb.PrefabName, Player.transform.position + Vector3.right);
+                EngineLoop.Run(0.1f);
+                Assert.True(fifth);
+                Player.UseEitr(50f);
+                EngineLoop.Run(1.1f);
+                Assert.Equal(0f, Player.GetMaxEitr());
+            }
+            finally { Reset(); }
         }
     }
 }

@@ -89,7 +89,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             Component c = AddComponentShell(componentType);
-            c.RunAdded();
             if (activeInHierarchy) c.RunAwakeAndEnable();
             return c;
         }
