@@ -534,9 +534,9 @@ namespace RunasDeYggdrasil.Tests
             try
             {
                 foreach (string line in new[] { "spawn Stone 5", "inventory", "click Stone", "click RdY_GradeBolsa/Root/Element (0,0)",
-                             "inventory", "interact piece_workbench", "spawn piece_workbench_ext1", "click $inventory_upgradebutton" })
+                             "inventory", "interact piece_workbench", "spawn piece_workbench_ext1" })
                     _world.Execute(line);
-                Assert.Contains("TopLeft: $msg_crafted Deer Hide Bag x1", _world.Execute("craft RdY_BolsaPrado"));
+                Assert.Contains("TopLeft: $msg_crafted Deer Hide Bag x1", _world.Execute("craft RdY_BolsaPrado upgrade"));
 
                 // The new bag, of quality 2, is worn in the bag slot with the old one's sockets and the stone inside.
                 ItemDrop.ItemData upgraded = EquipSlots.ItemIn(Inventory, SlotKind.Bag);
@@ -549,7 +549,6 @@ namespace RunasDeYggdrasil.Tests
             }
             finally
             {
-                InventoryGui.instance.SetUpgradeTab(false);
                 foreach (ZNetView view in ZNetScene.instance.m_instances.Values.Where(v => v != null && !before.Contains(v)).ToList())
                     ZNetScene.instance.Destroy(view.gameObject);
             }
