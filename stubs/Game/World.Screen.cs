@@ -221,12 +221,40 @@ public partial class World
     // ---- the pointer ----
 
     /// <summary>
-    /// click &lt;text&gt; [right]: a left (or right) click at a screen point "x,y"; else on the element so labelled
+    /// click [Shift+|Alt+|Ctrl+]&lt;text&gt; [right]: with those keys held, a left (or right) click at a screen point "x,y"; else on the element so labelled
     /// (by its text, or the tip it shows under the pointer), named or whose path ends so;
     /// else on the inventory slot of the item so named; else on the IMGUI button or toggle with that text; else on
     /// the element whose label has the text in it.
     /// </summary>
     private void Click(string[] args)
+    {
+        // Shift+, Alt+ or Ctrl+ before the text: those keys are held down over the click.
+        var held = new List<KeyCode>();
+        string[] mods = { "Shift+", "Alt+", "Ctrl+" };
+        KeyCode[] keys = { KeyCode.LeftShift, KeyCode.LeftAlt, KeyCode.LeftControl };
+        for (int i = 0; args.Length > 0 && i < mods.Length; i++)
+        {
+            if (!args[0].StartsWith(mods[i], StringComparison.OrdinalIgnoreCase)) continue;
+            held.Add(keys[i]);
+            string rest = args[0].Substring(mods[i].Length);
+            args = rest.Length > 0 ? args.Skip(1).Prepend(rest).ToArray() : args.Skip(1).ToArray();
+            i = -1;
+        }
+        if (held.Count == 0)
+        {
+            ClickOn(args);
+            return;
+        }
+        foreach (KeyCode key in held) Input.Hold(key, true);
+        EngineLoop.Frame();
+        try { ClickOn(args); }
+        finally
+        {
+            foreach (KeyCode key in held) Input.Hold(key, false);
+        }
+    }
+
+    private void ClickOn(string[] args)
     {
         bool right = args.Length > 1 && Same(args[args.Length - 1], "right");
         string text = Name(right ? args.Take(args.Length - 1).ToArray() : args);

@@ -37,6 +37,7 @@ public partial class World
         Verbs["key"] = args => Act(() => Key(args));
         Verbs["wait"] = args => Act(() => EngineLoop.Run(args.Length > 0 ? Float(args[0]) : 1f));
         RegisterScreenVerbs();
+        RegisterSurroundingsVerbs();
     }
 
     // ---- words ----

@@ -1,0 +1,50 @@
+// Stands in for the world around the player and what the player reads of itself: the verbs weather (the host sets
+// the weather), fall (from a height), and status (status effects, armour, comfort, the explored map).
+using System.Linq;
+using UnityEngine;
+
+public partial class World
+{
+    private void RegisterSurroundingsVerbs()
+    {
+        Verbs["weather"] = args => Act(() => Weather(args));
+        Verbs["fall"] = args => Act(() => Fall(args));
+        Verbs["status"] = args => Status();
+    }
+
+    /// <summary>weather [cold] [freezing] [wet] [night]: the weather from now on (none of them: fair); a moment passes.</summary>
+    private void Weather(string[] args)
+    {
+        EnvMan env = EnvMan.instance;
+        env.m_cold = args.Any(a => Same(a, "cold"));
+        env.m_freezing = args.Any(a => Same(a, "freezing"));
+        env.m_wet = args.Any(a => Same(a, "wet"));
+        env.m_night = args.Any(a => Same(a, "night"));
+        foreach (string word in args.Where(a => !new[] { "cold", "freezing", "wet", "night" }.Any(w => Same(a, w))))
+            throw Fail("unknown weather: " + word + " (cold, freezing, wet, night)");
+        EngineLoop.Run(0.5f);
+        Say("weather: " + (args.Length == 0 ? "fair" : string.Join(", ", args.Select(a => a.ToLowerInvariant()))));
+        Status();
+    }
+
+    /// <summary>fall &lt;metres&gt;: the player is that high above the ground and falls until it lands.</summary>
+    private void Fall(string[] args)
+    {
+        Player player = LocalPlayer();
+        float height = args.Length > 0 ? Float(args[0]) : throw Fail("a height is missing");
+        player.transform.position += Vector3.up * height;
+        for (float t = 0f; t < 10f && (t == 0f || !player.IsOnGround()); t += 0.02f) EngineLoop.Frame();
+        Say("landed after a fall of " + Number(height) + " m");
+    }
+
+    /// <summary>status: the player's status effects (with their time), armour, comfort and how many map cells are explored.</summary>
+    private void Status()
+    {
+        Player player = LocalPlayer();
+        var effects = player.GetSEMan().m_statusEffects
+            .Select(e => e.name + (e.m_ttl > 0f ? " " + Number(e.m_time) + "/" + Number(e.m_ttl) + " s" : ""));
+        Say("effects: " + (effects.Any() ? string.Join(", ", effects) : "none"));
+        Say("armour " + Number(player.GetBodyArmor()) + ", comfort " + player.GetComfortLevel()
+            + (Minimap.instance != null ? ", map cells explored " + Minimap.instance.m_explored.Count : ""));
+    }
+}
