@@ -88,7 +88,7 @@ public partial class World
         Gui.AddComponent<Canvas>();
         _scene.Add(Gui);
         foreach (Type type in new[] { typeof(Hud), typeof(InventoryGui), typeof(MessageHud), typeof(DamageText),
-                     typeof(EnemyHud), typeof(Chat), typeof(Console) })
+                     typeof(EnemyHud), typeof(Chat), typeof(Console), typeof(BuildUi) })
         {
             var go = new GameObject(type.Name, typeof(RectTransform));
             go.transform.SetParent(Gui.transform, false);

@@ -60,6 +60,14 @@ public partial class Player
         return attack != null ? attack.m_attackStamina : 0f;
     }
 
+    /// <summary>With a build tool in hand, the build menu key opens the build menu (or closes it), when no window is open.</summary>
+    public void UpdateBuildMenu()
+    {
+        if (BuildUi.instance == null || !TakeInput() || !ZInput.GetButtonDown("BuildMenu")) return;
+        if (BuildUi.IsVisible()) BuildUi.instance.CloseBuildMenu();
+        else if (!InventoryGui.IsVisible()) BuildUi.instance.OpenBuildMenu();
+    }
+
     /// <summary>Selects a piece of the build menu and makes its ghost.</summary>
     public void SetSelectedPiece(Piece piece)
     {

@@ -126,7 +126,7 @@ public partial class Player : Humanoid
 
     public string GetPlayerName() => m_playerName;
 
-    /// <summary>Each frame: food, stats, weather, equipment modifiers, pickup, the Use key, placement.</summary>
+    /// <summary>Each frame: food, stats, weather, equipment modifiers, pickup, the Use key, the build menu key, placement.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Update()
     {
@@ -139,7 +139,9 @@ public partial class Player : Humanoid
         if (this != m_localPlayer) return;
         AutoPickup();
         UpdateUse();
-        if (InPlaceMode()) UpdatePlacementGhost(false);
+        if (!InPlaceMode()) return;
+        UpdateBuildMenu();
+        UpdatePlacementGhost(false);
     }
 
     /// <summary>Picks up the items near the player that are picked up by walking by (after they have lain a moment).</summary>

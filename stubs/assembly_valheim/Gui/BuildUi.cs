@@ -50,6 +50,7 @@ public partial class BuildUi : MonoBehaviour
         GuiBuild.Place(root, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(m_columns * m_pieceSpace + 40f, 520f));
         m_root = root.gameObject;
         Image panel = GuiBuild.Image("Background", root, new Color(0.2f, 0.15f, 0.1f, 0.95f));
+        panel.sprite = GuiBuild.NamedSprite("woodpanel");
         GuiBuild.Stretch(panel.rectTransform);
 
         m_tabContainer = GuiBuild.Rect("Tabs", root);
@@ -130,6 +131,8 @@ public partial class BuildUi : MonoBehaviour
         m_root.SetActive(false);
     }
 
+    private static Sprite s_tabSprite;
+
     /// <summary>One tab per category the table has pieces of, and one tag button per usage tag they carry.</summary>
     private void UpdateTabs()
     {
@@ -139,6 +142,7 @@ public partial class BuildUi : MonoBehaviour
         {
             int index = m_tabs.Count;
             Button tab = GuiBuild.Button("Tab " + category, m_tabContainer, CategoryName(category), () => SelectPieceList(index));
+            tab.GetComponent<Image>().sprite = s_tabSprite ??= GuiBuild.NamedSprite("button_tab");
             GuiBuild.PlaceTopLeft((RectTransform)tab.transform, index * 110f, 0f, 106f, 34f);
             tab.name = "Tab " + index;
             m_tabs.Add(tab);

@@ -97,6 +97,14 @@ public static class GuiBuild
         return button;
     }
 
+    /// <summary>A blank sprite under a name (where the game's GUI has a named sprite of its art).</summary>
+    public static Sprite NamedSprite(string name)
+    {
+        Sprite sprite = Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
+        sprite.name = name;
+        return sprite;
+    }
+
     /// <summary>A panel: an image with a frame child called "Bkg" filling it.</summary>
     public static RectTransform Panel(string name, Transform parent, float width, float height)
     {

@@ -29,6 +29,9 @@ public partial class InventoryGui : MonoBehaviour
 
     public RectTransform m_infoPanel;
 
+    /// <summary>The player's skills, opened from the player's window.</summary>
+    public SkillsDialog m_skillsDialog;
+
     /// <summary>The drag icon's prefab and the icon following the pointer while an item is dragged.</summary>
     public GameObject m_dragItemPrefab;
     public GameObject m_dragGo;
@@ -91,6 +94,8 @@ public partial class InventoryGui : MonoBehaviour
         GuiBuild.PlaceTopLeft(GuiBuild.Image("armor_icon", armor, Color.white).rectTransform, 0f, 0f, 24f, 24f);
         m_armor = GuiBuild.Text("ac_text", armor, "", 16f);
         GuiBuild.PlaceTopLeft(m_armor.rectTransform, 28f, 0f, 92f, 24f);
+        Button skills = GuiBuild.Button("Skills", m_player, "$inventory_skills", OnOpenSkills);
+        GuiBuild.Place((RectTransform)skills.transform, new Vector2(1f, 1f), new Vector2(-20f, -8f), new Vector2(100f, 26f));
 
         // The open container's window, above the player's.
         m_container = GuiBuild.Panel("Container", m_inventoryRoot, 8 * m_elementSpace + 40f, 4 * m_elementSpace + 90f);
@@ -116,6 +121,11 @@ public partial class InventoryGui : MonoBehaviour
         GuiBuild.PlaceTopLeft(title, 0f, 0f, 300f, 40f);
         GuiBuild.PlaceTopLeft(GuiBuild.Image("BraidLineHorisontalMedium (1)", title, Color.white).rectTransform, 10f, 16f, 80f, 8f);
         GuiBuild.PlaceTopLeft(GuiBuild.Image("BraidLineHorisontalMedium (2)", title, Color.white).rectTransform, 210f, 16f, 80f, 8f);
+
+        RectTransform skillsDialog = GuiBuild.Rect("SkillsDialog", m_inventoryRoot);
+        GuiBuild.Stretch(skillsDialog);
+        m_skillsDialog = skillsDialog.gameObject.AddComponent<SkillsDialog>();
+        skillsDialog.gameObject.SetActive(false);
 
         BuildCrafting();
 
@@ -230,6 +240,13 @@ public partial class InventoryGui : MonoBehaviour
         m_containerGrid.UpdateInventory(inventory, null, m_dragItem);
         m_containerName.text = Localization.instance.Localize(inventory.GetName());
         m_containerWeight.text = Mathf.CeilToInt(inventory.GetTotalWeight()).ToString();
+    }
+
+    /// <summary>The skills button: the skills dialog opens with the local player's skills.</summary>
+    public void OnOpenSkills()
+    {
+        Player player = Player.m_localPlayer;
+        if (player != null && m_skillsDialog != null) m_skillsDialog.Setup(player);
     }
 
     /// <summary>Starts dragging (an amount of) an item from an inventory, or with a null item ends the drag.</summary>
