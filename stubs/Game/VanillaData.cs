@@ -132,14 +132,6 @@ public static class VanillaData
         }
     }
 
-    /// <summary>A blank placeholder sprite where the game's item has its icon (a 1×1 texture, named after the item).</summary>
-    private static Sprite BlankIcon(string name)
-    {
-        Sprite icon = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
-        icon.name = name;
-        return icon;
-    }
-
     /// <summary>A copy of the engine's unit cube mesh under the item's name: the placeholder has a surface.</summary>
     private static Mesh Placeholder(string name)
     {
@@ -148,6 +140,14 @@ public static class VanillaData
         UnityEngine.Object.DestroyImmediate(cube);
         mesh.name = name;
         return mesh;
+    }
+
+    /// <summary>A blank placeholder sprite where the game's item has its icon (a 1×1 texture, named after the item).</summary>
+    private static Sprite BlankIcon(string name)
+    {
+        Sprite icon = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+        icon.name = name;
+        return icon;
     }
 
     private static readonly JsonSerializerOptions s_options = new JsonSerializerOptions
