@@ -255,6 +255,8 @@ namespace RunasDeYggdrasil.UI
             {
                 _closing = false;
                 _root.gameObject.SetActive(false);
+                // The timed steps run as coroutines on the root's Watcher, which stop with it.
+                _installing = _enhancing = _restoring = false;
                 ClearPreview();
                 SetPreviewActive(false);
                 _station = null;
