@@ -19,6 +19,7 @@ namespace RunasDeYggdrasil.Tests
     {
         private readonly World _world;
         private readonly HashSet<ZNetView> _before;
+        private readonly int _logged;
         private readonly List<Action> _restore = new List<Action>();
         private Player Player => _world.Player;
         private Inventory Inventory => _world.Player.GetInventory();
@@ -29,11 +30,17 @@ namespace RunasDeYggdrasil.Tests
             Reset();
             _before = new HashSet<ZNetView>(ZNetScene.instance.m_instances.Values);
             _world.TakeOutput();
+            _logged = _world.Log.Count;
         }
 
-        /// <summary>The window closed, what the test made gone, the player empty-handed at the start, options back.</summary>
+        /// <summary>
+        /// The window closed, what the test made gone, the player empty-handed at the start, options back; nothing the
+        /// test did may have thrown (the engine logs what a frame's scripts throw).
+        /// </summary>
         public void Dispose()
         {
+            List<string> thrown = _world.Log.Skip(_logged).Where(e => e.Type == LogType.Exception || e.Type == LogType.Error)
+                .Select(e => e.Text + "\n" + e.StackTrace).ToList();
             if (RuneTable.IsOpen) RuneTable.Close();
             EngineLoop.Run(0.3f);
             foreach (ZNetView view in ZNetScene.instance.m_instances.Values.Where(v => v != null && !_before.Contains(v)).ToList())
@@ -42,6 +49,7 @@ namespace RunasDeYggdrasil.Tests
             Reset();
             EngineLoop.Frame();
             _world.TakeOutput();
+            Assert.True(thrown.Count == 0, string.Join("\n", thrown));
         }
 
         private void Reset()
@@ -108,6 +116,9 @@ namespace RunasDeYggdrasil.Tests
                 .Last(t => t.isActiveAndEnabled && System.Text.RegularExpressions.Regex.Replace(t.text, "<[^<>]+>", "") == text);
             return Point(shown.gameObject);
         }
+
+        /// <summary>A click in the middle of the item's preview (the model is centred there).</summary>
+        private static string Preview() => "click " + Point(GameObject.Find("Previa").transform.Find("Imagem").gameObject);
 
         private static string Point(GameObject go)
         {
@@ -214,6 +225,25 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(RuneTable.IsOpen);
         }
 
+        [Fact]
+        public void WindowClosedWhileEngravingWorksAgainWhenReopened()
+        {
+            GameObject altar = Altar();
+            Carved("ArmorIronChest", 1);
+            Run("spawn RdY_Runa_Sur_Menor", "interact RdY_AltarRunico", "click $item_chest_iron", "click Sur Lesser");
+            Run(Preview());
+            Run("click Engrave Runes", "click Insert");
+            // Carried away while the stone falls: the window closes and nothing is engraved.
+            Player.transform.position = altar.transform.position + new Vector3(6f, 0f, 0f);
+            Run("wait 0.3");
+            Assert.False(RuneTable.IsOpen);
+            Assert.Equal(1, Count("RdY_Runa_Sur_Menor"));
+
+            // Reopened, it answers Escape again.
+            Run("interact RdY_AltarRunico", "key Escape", "wait 0.3");
+            Assert.False(RuneTable.IsOpen);
+        }
+
         // ---- 3. engraving ----
 
         [Fact]
@@ -225,12 +255,12 @@ namespace RunasDeYggdrasil.Tests
             Assert.Contains(Texts.T("runas_mesa_pick_place"), Window());
 
             // A click on the item's model on the preview fixes the rune's place on its surface.
-            Run("click " + Point(GameObject.Find("Previa").transform.Find("Imagem").gameObject));
+            Run(Preview());
             Assert.Contains(Texts.T("runas_mesa_ready_more"), Window());
             Run("click Engrave Runes");
             Assert.Contains("Insert Sur Lesser into socket 1 of $item_chest_iron? | Runes can never be removed.", Window());
 
-            Assert.Contains("Center: Lesser Sur Rune inserted into $item_chest_iron.", Run("click Insert", "wait 1"));
+            Assert.Contains("Center: Lesser Sur Rune inserted into $item_chest_iron.", Run("click Insert", "wait 3"));
             Assert.Equal(1, Count("RdY_Runa_Sur_Menor"));
             Assert.Equal(new[] { "Sur:0", "" }, SocketData.GetRunes(chest));
             Assert.True(RunePlacement.TryGet(chest, 0, out RunePlacement place));
@@ -246,11 +276,15 @@ namespace RunasDeYggdrasil.Tests
             VaultStorage storage = VaultStorage.Of(altar.GetComponent<CraftingStation>());
             storage.Add("RdY_Runa_Val_Menor", 1);
             ItemDrop.ItemData sword = Carved("SwordIron", 2);
-            Run("spawn RdY_Runa_Tyr_Menor", "interact RdY_AltarRunico", "click $item_sword_iron", "click Tyr Lesser", "click Val Lesser",
-                "click Engrave Runes");
+            // Each rune is chosen and set on the sword's model; choosing the next queues the one before.
+            Run("spawn RdY_Runa_Tyr_Menor", "interact RdY_AltarRunico", "click $item_sword_iron", "click Tyr Lesser");
+            Run(Preview());
+            Run("click Val Lesser");
+            Run(Preview());
+            Run("click Engrave Runes");
             Assert.Contains("Engrave Tyr Lesser, Val Lesser on $item_sword_iron? |  | Completes the runeword Skalmöld.", Window());
 
-            Assert.Contains(Center("runas_msg_word", "Skalmöld"), Run("click Insert", "wait 1"));
+            Assert.Contains(Center("runas_msg_word", "Skalmöld"), Run("click Insert", "wait 3"));
             Assert.Equal("Skalmold", RuneInsertion.GetRuneword(sword));
             Assert.Equal(0, Count("RdY_Runa_Tyr_Menor") + Count("RdY_Runa_Val_Menor") + storage.Get("RdY_Runa_Val_Menor"));
         }
