@@ -89,9 +89,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             Component c = AddComponentShell(componentType);
-            // A particle system comes with its renderer from the moment it is added, also on an inactive object (the
-            // mod sets the renderer up before it activates the object). This is the one place that adds it then.
-            if (c is ParticleSystem && GetComponent(typeof(ParticleSystemRenderer)) == null) AddComponent(typeof(ParticleSystemRenderer));
             if (activeInHierarchy) c.RunAwakeAndEnable();
             return c;
         }
