@@ -47,6 +47,9 @@ namespace UnityEngine
 
         internal virtual void RunDisable() { }
 
+        /// <summary>Right after AddComponent puts it on its object (active or not): where it adds the components it requires.</summary>
+        internal virtual void RunAdded() { }
+
         internal void DestroyComponent(bool wasActive)
         {
             if (m_destroyed) return;

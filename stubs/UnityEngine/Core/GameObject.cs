@@ -89,6 +89,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             Component c = AddComponentShell(componentType);
+            c.RunAdded();
             if (activeInHierarchy) c.RunAwakeAndEnable();
             return c;
         }

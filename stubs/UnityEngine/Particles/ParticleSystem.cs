@@ -379,6 +379,12 @@ namespace UnityEngine
         private IEnumerable<ParticleSystem> Family(bool withChildren) =>
             withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
+        /// <summary>A particle system comes with its renderer from the moment it is added, even on an inactive object.</summary>
+        internal override void RunAdded()
+        {
+            if (m_gameObject.GetComponent<ParticleSystemRenderer>() == null) m_gameObject.AddComponent<ParticleSystemRenderer>();
+        }
+
         /// <summary>A particle system always comes with its renderer, and starts when it wakes if set to play on awake.</summary>
         internal override void RunAwakeAndEnable()
         {
