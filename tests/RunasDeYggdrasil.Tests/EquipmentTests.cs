@@ -101,7 +101,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(items[0].m_equipped);
             Assert.False(HasEffect("SetEffect_TrollArmor"));
 
-            // The grid's free cells ignore the nine items in the band: 32 cells, the helmet and the first ring.
+            // The grid's free cells ignore the eight items in the band: of 32 cells, the helmet and the first ring take two.
             Assert.Equal(30, Inventory.GetEmptySlots());
             Give("Wood", 50 * 29);
             Assert.Equal(1, Inventory.GetEmptySlots());
