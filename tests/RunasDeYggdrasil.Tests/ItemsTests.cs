@@ -178,6 +178,23 @@ namespace RunasDeYggdrasil.Tests
         }
 
         [Fact]
+        public void EachBeltHasItsFoodAndPotionSlots()
+        {
+            try
+            {
+                (int, int) Slots() => (Equipment.BeltStorage.FoodCapacity(Player), Equipment.BeltStorage.PotionCapacity(Player));
+                Assert.Equal((0, 0), Slots());
+                foreach (var (belt, slots) in new[] { (Belts.Leather, (2, 0)), (Belts.Reinforced, (3, 0)), (Belts.Swamp, (3, 1)),
+                             (Belts.Mountain, (3, 2)), (Belts.Lox, (3, 3)), (Belts.Megingjord, (3, 3)) })
+                {
+                    Assert.True(Player.EquipItem(Give(belt)));
+                    Assert.True(slots == Slots(), belt + ": " + Slots());
+                }
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
         public void BagHoldsWhatTheFullInventoryCannotAndWeighsLess()
         {
             try
@@ -267,6 +284,7 @@ namespace RunasDeYggdrasil.Tests
 
                 Assert.Equal(slash * 1.06f, sword.GetDamage().m_slash, 3);
                 Assert.Equal(armor * 1.04f, chest.GetArmor(), 3);
+                Assert.Contains(_world.Execute("tooltip ArmorIronChest"), l => l.EndsWith("$item_armor: <color=orange>14.6</color><color=#5AA2FF>+0.6</color></color>"));
                 Assert.Equal(block * 1.04f, shield.GetBaseBlockPower(), 3);
                 Assert.Equal(block * 1.04f * 1.5f, shield.GetBlockPower(1f), 3);
             }
