@@ -187,7 +187,8 @@ public partial class World
 
     /// <summary>
     /// ui: the active texts with their paths, then the clickable elements by label with their screen places
-    /// (inventory cells that hold an item by the item), then what the last IMGUI pass drew.
+    /// (inventory cells that hold an item by the item, with the marks drawn over cells), then what the last IMGUI pass
+    /// drew.
     /// </summary>
     private void ShowScreen(Transform root)
     {
@@ -202,8 +203,9 @@ public partial class World
             if (grid != null && grid.m_inventory != null)
             {
                 ItemDrop.ItemData item = grid.m_inventory.GetItemAt(cell.Position.x, cell.Position.y);
-                if (item == null) emptyCells++;
-                else Say("slot " + ItemLine(item) + " in " + PathOf(grid.transform) + " " + At(go));
+                string marks = CellMarks(cell, item);
+                if (item == null && marks.Length == 0) emptyCells++;
+                else Say("slot " + (item != null ? ItemLine(item) : "(empty)") + marks + " in " + PathOf(grid.transform) + " " + At(go));
                 continue;
             }
             Selectable selectable = go.GetComponent<Selectable>();
@@ -216,6 +218,26 @@ public partial class World
         if (root != null) return;
         foreach (GUI.Drawing d in GUI.Drawn)
             Say("imgui " + d + (d.Rect.width > 0f ? " at (" + Mathf.RoundToInt(d.Rect.center.x) + ", " + Mathf.RoundToInt(d.Rect.center.y) + ")" : ""));
+    }
+
+    /// <summary>
+    /// What a cell shows besides its item: the images drawn over it that are not the cell's own parts (by name), an
+    /// icon on a cell without an item, and the cell faded; e.g. " [RdY_Fav, faded to 22%]". Empty when none.
+    /// </summary>
+    private static string CellMarks(InventoryElement cell, ItemDrop.ItemData item)
+    {
+        var own = new HashSet<GameObject>(new Component[] { cell.m_icon, cell.m_equiped, cell.m_queued, cell.m_noteleport, cell.m_food,
+            cell.m_durability, cell.m_amount, cell.m_quality, cell.m_binding }.Where(c => c != null).Select(c => c.gameObject));
+        if (cell.m_selected != null) own.Add(cell.m_selected);
+        var marks = new List<string>();
+        foreach (Transform child in cell.transform)
+            if (!own.Contains(child.gameObject) && child.gameObject.activeSelf && child.GetComponent<Image>() is Image image && image.enabled)
+                marks.Add(child.name);
+        if (item == null && cell.m_icon != null && cell.m_icon.enabled && cell.m_icon.sprite != null)
+            marks.Add("icon " + cell.m_icon.sprite.name + " at " + Mathf.RoundToInt(cell.m_icon.color.a * 100f) + "%");
+        float alpha = cell.GetComponent<CanvasGroup>() is CanvasGroup group ? group.alpha : 1f;
+        if (alpha < 1f) marks.Add("faded to " + Mathf.RoundToInt(alpha * 100f) + "%");
+        return marks.Count > 0 ? " [" + string.Join(", ", marks) + "]" : "";
     }
 
     // ---- the pointer ----

@@ -69,6 +69,8 @@ public partial class MessageHud : MonoBehaviour
         m_biomeFoundText = GuiBuild.Text("BiomeFound", m_messageRoot, "", 40f);
         GuiBuild.Place(m_biomeFoundText.rectTransform, new Vector2(0.5f, 0.75f), Vector2.zero, new Vector2(800f, 80f));
         m_biomeFoundText.gameObject.SetActive(false);
+        // The messages are shown over the windows but do not take the pointer.
+        m_messageText.raycastTarget = m_messageCenterText.raycastTarget = m_biomeFoundText.raycastTarget = false;
     }
 
     /// <summary>Shows a message: the text is localized; it stays on screen a few seconds and is kept in m_shownMessages.</summary>
