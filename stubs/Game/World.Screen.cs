@@ -49,12 +49,16 @@ public partial class World
     }
 
     /// <summary>
-    /// tooltip &lt;item&gt;: the item's tooltip as the game writes it (GetTooltip), then what appears on screen when
-    /// the pointer goes over its slot in the open inventory (the shared tooltip, or the mod's own panel).
+    /// tooltip &lt;item&gt; [shift]: the item's tooltip as the game writes it (GetTooltip), then what appears on screen
+    /// when the pointer goes over its slot in the open inventory (the shared tooltip, or the mod's own panel); with
+    /// "shift", Shift is held meanwhile.
     /// </summary>
     private void Tooltip(string[] args)
     {
+        bool shift = args.Length > 1 && Same(args[args.Length - 1], "shift");
+        if (shift) args = args.Take(args.Length - 1).ToArray();
         ItemDrop.ItemData item = OwnItem(Name(args));
+        Input.Hold(KeyCode.LeftShift, shift);
         foreach (string line in Localization.instance.Localize(item.GetTooltip()).Split('\n')) Say("tooltip: " + line);
         bool wasOpen = InventoryGui.IsVisible();
         if (!wasOpen) InventoryGui.instance.Show(null);
@@ -74,6 +78,7 @@ public partial class World
         }
         finally
         {
+            Input.Hold(KeyCode.LeftShift, false);
             if (!wasOpen) InventoryGui.instance.Hide();
         }
     }
