@@ -266,7 +266,7 @@ public partial class ItemDrop
                     + "%</color> <color=yellow>(" + durability.ToString("0") + "/" + max.ToString("0") + ")</color>");
             }
             if (showWeight)
-                sb.Append("\n$item_weight: <color=orange>" + (s.m_weight * stack).ToString("0.0") + "</color>");
+                sb.Append("\n$item_weight: <color=orange>" + item.GetWeight(stack).ToString("0.0") + "</color>");
             if (s.m_value > 0)
                 sb.Append("\n$item_value: <color=orange>" + s.m_value * stack + "</color>");
             if (s.m_food > 0f || s.m_foodStamina > 0f || s.m_foodEitr > 0f)
@@ -285,7 +285,8 @@ public partial class ItemDrop
                 sb.Append("\n$item_armor: <color=orange>" + armor.ToString("0") + "</color>");
             float block = item.GetBaseBlockPower(qualityLevel);
             if (block > 0f)
-                sb.Append("\n$item_blockarmor: <color=orange>" + block.ToString("0") + "</color>");
+                sb.Append("\n$item_blockarmor: <color=orange>" + block.ToString("0") + "</color> <color=yellow>("
+                    + item.GetBlockPowerTooltip(qualityLevel).ToString("0") + ")</color>");
             if (!s.m_teleportable)
                 sb.Append("\n<color=orange>$item_noteleport</color>");
             if (!string.IsNullOrEmpty(item.m_crafterName))
