@@ -109,13 +109,12 @@ namespace RunasDeYggdrasil.Tests
             return extension;
         }
 
+        /// <summary>The last shown text so written (without its rich-text tags).</summary>
+        private static GameObject Shown(string text) => UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>()
+            .Last(t => t.isActiveAndEnabled && System.Text.RegularExpressions.Regex.Replace(t.text, "<[^<>]+>", "") == text).gameObject;
+
         /// <summary>Where the last shown text so written is on screen, for a click at that point ("click x,y").</summary>
-        private static string At(string text)
-        {
-            TMPro.TMP_Text shown = UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>()
-                .Last(t => t.isActiveAndEnabled && System.Text.RegularExpressions.Regex.Replace(t.text, "<[^<>]+>", "") == text);
-            return Point(shown.gameObject);
-        }
+        private static string At(string text) => Point(Shown(text));
 
         /// <summary>A click in the middle of the item's preview (the model is centred there).</summary>
         private static string Preview() => "click " + Point(GameObject.Find("Previa").transform.Find("Imagem").gameObject);
@@ -187,10 +186,15 @@ namespace RunasDeYggdrasil.Tests
         public void WindowOpensOnUseAndClosesByEscapeDistanceOrRemoval()
         {
             Carved("ArmorIronChest", 2);
-            Run("interact RdY_AltarRunico");
+            Run("spawn SwordIron", "spawn CapeLinen", "spawn Wood 5", "interact RdY_AltarRunico");
             Assert.True(RuneTable.IsOpen);
             Assert.False(InventoryGui.IsVisible());
             Assert.Contains("Rune Altar · Level 1", Window());
+            // The list: what can take runes, each under its category from the top down (the wood is left out).
+            float[] heights = new[] { "Utilities", "Capes", "$item_cape_linen", "Weapons", "$item_sword_iron", "Armor", "$item_chest_iron" }
+                .Select(t => EventSystem.ScreenCentre(Shown(t)).y).ToArray();
+            Assert.All(heights.Zip(heights.Skip(1)), pair => Assert.True(pair.First > pair.Second));
+            Assert.DoesNotContain("$item_wood", Window());
             Assert.False(Player.TakeInput());
             Assert.False(Player.GetComponent<PlayerController>().TakeInput());
 
