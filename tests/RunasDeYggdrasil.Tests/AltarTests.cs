@@ -421,6 +421,8 @@ namespace RunasDeYggdrasil.Tests
             Run("click Volatile Eitr", "click $item_eitr");
             Assert.Contains(Center("runas_ref_same", "$item_chest_iron", 2), Run("click Reforja/Area/Botao"));
             Assert.Equal(0, Count("Eitr"));
+            // The fuel chosen is kept between openings: back to the first.
+            Run("click $item_eitr", "click Volatile Eitr");
         }
 
         // ---- 9. storage ----
@@ -522,7 +524,11 @@ namespace RunasDeYggdrasil.Tests
             }
 
             // Every view of the window, in each language (the window is built anew in a new game session, as here).
-            _restore.Add(() => Localization.instance.SetLanguage("English"));
+            _restore.Add(() =>
+            {
+                Localization.instance.SetLanguage("English");
+                UnityEngine.Object.Destroy(GameObject.Find("GUI/RdY_AltarRunico"));
+            });
             foreach (string language in new[] { "Portuguese_Brazilian", "English" })
             {
                 while (RuneTable.IsOpen) Run("key Escape", "wait 0.3");
