@@ -540,6 +540,7 @@ namespace RunasDeYggdrasil.Tests
                 Look("?", "key Escape", "click " + TabName("runas_mesa_tab_enhance"), "?");
                 foreach (string tab in new[] { "runas_mesa_tab_extract", "runas_mesa_tab_restore", "runas_mesa_tab_reforge", "runas_mesa_tab_storage" })
                     Look("?", "click " + TabName(tab), "?");
+                Look("?", "click " + TabName("runas_sto_tab_materials"));
             }
             Assert.Contains("Altar Rúnico · Nível 3", seen);
             Assert.Contains("Como o altar funciona", seen);
