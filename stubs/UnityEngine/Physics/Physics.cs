@@ -1,6 +1,5 @@
 // Stand-in for Unity's physics: colliders and rigidbodies keep their shape and settings (colliders know their world
-// bounds), layers have names; there is no physics world: an overlap query finds the colliders by their boxes, rays hit
-// nothing and bodies never move by themselves.
+// bounds), layers have names; there is no physics world, so queries find nothing and bodies never move by themselves.
 using System;
 using System.Collections.Generic;
 
@@ -111,7 +110,7 @@ namespace UnityEngine
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
     }
 
-    /// <summary>Queries without a physics world: overlaps go by the colliders' boxes; rays hit nothing.</summary>
+    /// <summary>Queries against a physics world that is empty here: nothing is ever hit.</summary>
     public static partial class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
@@ -142,19 +141,8 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>The enabled colliders on the mask's layers whose box comes within the sphere.</summary>
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            var found = new List<Collider>();
-            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
-            {
-                if (!collider.enabled || (layerMask & (1 << collider.gameObject.layer)) == 0) continue;
-                if (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) continue;
-                if ((collider.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius) found.Add(collider);
-            }
-            return found.ToArray();
-        }
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<Collider>();
 
         /// <summary>Remembers that the two colliders should not collide (there are no collisions here anyway).</summary>
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
