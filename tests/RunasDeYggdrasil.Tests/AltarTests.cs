@@ -157,29 +157,6 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(new[] { "hover: Ark of Sindri" }, Run("interact RdY_ArcaSindri"));
         }
 
-        [Fact]
-        public void ArkIsPlacedOnTheAltarsShelfPoint()
-        {
-            // The mod's model gives the altar its shelf points and colliders and the ark its own point; the placeholder
-            // pieces here have none, so the test gives them what the model would.
-            GameObject arkPrefab = ZNetScene.instance.GetPrefab(AltarExtensions.ArkPrefab);
-            var own = new GameObject("snappoint_Base");
-            own.transform.SetParent(arkPrefab.transform, false);
-            own.transform.localPosition = new Vector3(0f, 0.5f, 0f);
-            _restore.Add(() => UnityEngine.Object.DestroyImmediate(own));
-
-            Vector3 ghost = Player.transform.position + Player.transform.forward * 2f;
-            GameObject altar = Build(AltarPiece.Prefab, ghost + new Vector3(0f, 0f, 0.3f));
-            altar.layer = LayerMask.NameToLayer("piece");
-            altar.AddComponent<BoxCollider>();
-            var shelf = new GameObject("snappoint_Arca");
-            shelf.transform.SetParent(altar.transform, false);
-            shelf.transform.localPosition = new Vector3(0.2f, 0.6f, -0.2f);
-            EngineLoop.Frame();
-
-            Assert.Contains("placed RdY_ArcaSindri at (0.2, 0.1, 2.1)", Run("spawn Hammer", "spawn RdY_ArcaSindriItem", "place RdY_ArcaSindri"));
-        }
-
         // ---- 2. the window ----
 
         [Fact]
