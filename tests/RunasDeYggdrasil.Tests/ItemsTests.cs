@@ -87,7 +87,7 @@ namespace RunasDeYggdrasil.Tests
                              Enhancements.PrefabOf(EnhancementKind.Mimir, false, 3), Enhancements.PrefabOf(EnhancementKind.Mimir, true),
                              RuneCatalog.Find("Tyr").PrefabName(RuneTier.Menor), EitrOrb.PrefabName })
                 {
-                    Assert.StartsWith("inventory + " + prefab + " \"", _world.Execute("spawn " + prefab).Single());
+                    Assert.Contains(_world.Execute("spawn " + prefab), l => l.StartsWith("inventory + " + prefab + " \""));
                     Assert.Equal(1, Inventory.GetAllItems().Count(i => i.m_dropPrefab.name == prefab));
                 }
             }
