@@ -96,9 +96,15 @@ namespace RunasDeYggdrasil.Tests
                 Image dot = element.Find("Server/Status").GetComponent<Image>();
                 Assert.Equal("Click to add your server", label.text);
 
-                // No address: a click opens the dialog; typed into, OK saves a bare host with the game's port.
+                // No address: a click opens the dialog; typed into, OK saves a bare host with the game's port. Its
+                // query port here is held by a socket that never answers.
+                using var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 2457));
                 _world.Execute("click Quick Login");
                 Assert.True(QuickLoginDialog.IsOpen);
+                _world.Execute("click OK"); // with no address typed the window stays and asks for one
+                Assert.True(QuickLoginDialog.IsOpen);
+                Assert.Contains(_world.Execute("ui"), l => l == "text GUI/RdY_LoginRapidoJanela/Janela/Text: Type the server address.");
+                _world.Execute("click 127.0.0.1:2456"); // the address field (its hint)
                 _world.Execute("type 127.0.0.1");
                 _world.Execute("click Leave empty to type it when joining");
                 _world.Execute("type s3cret");
@@ -109,6 +115,7 @@ namespace RunasDeYggdrasil.Tests
 
                 // Nothing answers there: offline, red.
                 FramesUntil(() => QuickLogin.Status == -1);
+                Assert.True(silent.Available > 0); // the query came
                 EngineLoop.Frame();
                 Assert.Equal("Server offline", label.text);
                 Assert.Equal(new Color(0.85f, 0.25f, 0.25f), dot.color);

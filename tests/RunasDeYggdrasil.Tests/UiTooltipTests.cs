@@ -88,5 +88,25 @@ namespace RunasDeYggdrasil.Tests
                 Reset();
             }
         }
+    
+        [Fact]
+        public void WithTheOwnTooltipOptionOffTheGamesTooltipShows()
+        {
+            Reset();
+            try
+            {
+                Plugin.Settings.TooltipPropria.Value = false;
+                Transform tooltip = Hover(Give(Local.GetInventory(), "SwordIron", 1, 2, 1));
+                Assert.Null(tooltip.Find("RdY_Tooltip"));
+                Assert.True(tooltip.Find("Bkg").gameObject.activeSelf);
+                Assert.Equal("$item_sword_iron", Texts(tooltip)[0]);
+            }
+            finally
+            {
+                Plugin.Settings.TooltipPropria.Value = true;
+                EventSystem.Exit();
+                Reset();
+            }
+        }
     }
 }
