@@ -58,7 +58,7 @@ public partial class World
         bool shift = args.Length > 1 && Same(args[args.Length - 1], "shift");
         if (shift) args = args.Take(args.Length - 1).ToArray();
         ItemDrop.ItemData item = OwnItem(Name(args));
-        Input.Hold(KeyCode.LeftShift, shift);
+        if (shift) Input.Hold(KeyCode.LeftShift, true);
         foreach (string line in Localization.instance.Localize(item.GetTooltip()).Split('\n')) Say("tooltip: " + line);
         bool wasOpen = InventoryGui.IsVisible();
         if (!wasOpen) InventoryGui.instance.Show(null);
@@ -78,7 +78,7 @@ public partial class World
         }
         finally
         {
-            Input.Hold(KeyCode.LeftShift, false);
+            if (shift) Input.Hold(KeyCode.LeftShift, false);
             if (!wasOpen) InventoryGui.instance.Hide();
         }
     }
