@@ -158,10 +158,15 @@ namespace RunasDeYggdrasil.Tests
                 Assert.True(ghost.enabled);
                 Assert.Equal(0.28f, ghost.color.a, 3);
 
-                // Quick stack: the wood goes to its reserved cell; the stone stays (neither the chest nor the bag holds stone).
+                // Quick stack: the wood goes to its reserved cell, the resin to the bag that holds resin; the stone stays
+                // (neither the chest nor the bag holds stone).
+                Give(bag, "Resin", 1, 0, 0);
+                Give(inventory, "Resin", 5, 2, 1);
+                _world.TakeOutput();
                 Click(ColumnButton(Gui.m_player, 3));
-                Assert.Equal(new[] { "Center: 25 item(s) stored" }, _world.TakeOutput());
+                Assert.Equal(new[] { "Center: 30 item(s) stored" }, _world.TakeOutput());
                 Assert.Equal(25, box.GetItemAt(0, 0).m_stack);
+                Assert.Equal(6, bag.GetItemAt(0, 0).m_stack);
                 Assert.Equal(12, inventory.GetItemAt(1, 1).m_stack);
 
                 // Take all: what does not fit the player goes into the bag.
@@ -171,7 +176,7 @@ namespace RunasDeYggdrasil.Tests
                 Click(ColumnButton(Gui.m_container, 1));
                 Assert.Empty(box.GetAllItems());
                 Assert.Equal("$item_wood", inventory.GetItemAt(7, 3).m_shared.m_name);
-                Assert.Equal(new[] { "Resin" }, bag.GetAllItems().Select(i => i.m_dropPrefab.name));
+                Assert.Equal(11, bag.CountItems("$item_resin"));
             }
             finally
             {
