@@ -9,11 +9,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write(message, LogType.Log);
-        public static void Log(object message, Object context) => Write(message, LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
-        public static void LogWarning(object message, Object context) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
-        public static void LogError(object message, Object context) => Write(message, LogType.Error);
         public static void LogException(Exception exception) => Application.Raise(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
 
         private static void Write(object message, LogType type) => Application.Raise(message?.ToString() ?? "Null", Environment.StackTrace, type);
@@ -25,8 +22,6 @@ namespace UnityEngine
 
         /// <summary>Every Debug message; with no listener, errors and exceptions go to standard error.</summary>
         public static event LogCallback logMessageReceived;
-
-        public static bool isPlaying => true;
 
         internal static void Raise(string condition, string stackTrace, LogType type)
         {

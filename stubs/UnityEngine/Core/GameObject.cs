@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)m_components[0];
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => m_activeSelf;
 
         public bool activeInHierarchy
@@ -140,14 +138,6 @@ namespace UnityEngine
                 if (!c.m_destroyed && c is T t) results.Add(t);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -155,13 +145,6 @@ namespace UnityEngine
             var list = new List<T>();
             Collect(this, includeInactive, list, true);
             return list.Count > 0 ? list[0] : default;
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            foreach (Component c in GetComponentsInChildren<Component>(includeInactive))
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
         }
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);

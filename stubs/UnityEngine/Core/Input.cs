@@ -20,8 +20,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool anyKey => s_held.Count > 0;
-        public static bool anyKeyDown => s_held.Count > s_previous.Count || !s_previous.IsSupersetOf(s_held);
 
         /// <summary>Host: these keys are held during the next frame only.</summary>
         public static void Press(params KeyCode[] keys) => s_pressed.UnionWith(keys);
@@ -32,9 +30,6 @@ namespace UnityEngine
             if (held) s_holding.Add(key);
             else s_holding.Remove(key);
         }
-
-        /// <summary>Host: the wheel turns this much in the next frame.</summary>
-        public static void Scroll(float amount) => s_pendingScroll.y += amount;
 
         internal static void BeginFrame()
         {
