@@ -199,8 +199,6 @@ namespace UnityEngine
             m_stack.Push(routine);
         }
 
-        internal bool Runs(IEnumerator routine) => m_stack.ToArray()[m_stack.Count - 1] == routine;
-
         internal void Wait(object y)
         {
             m_wait = y;

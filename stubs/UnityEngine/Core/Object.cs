@@ -8,9 +8,6 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public partial class Object
     {
         private static int s_nextId;
@@ -36,8 +33,6 @@ namespace UnityEngine
                 else m_name = value ?? "";
             }
         }
-
-        public HideFlags hideFlags { get; set; }
 
         public override int GetHashCode() => m_id;
 
