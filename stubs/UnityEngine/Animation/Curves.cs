@@ -38,18 +38,6 @@ namespace UnityEngine
         private GradientColorKey[] m_colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         private GradientAlphaKey[] m_alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])m_colorKeys.Clone();
-            set => SetKeys(value, m_alphaKeys);
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])m_alphaKeys.Clone();
-            set => SetKeys(m_colorKeys, value);
-        }
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
             if (colorKeys != null)
@@ -129,10 +117,6 @@ namespace UnityEngine
                 m_keys.Sort((a, b) => a.time.CompareTo(b.time));
             }
         }
-
-        public int length => m_keys.Count;
-
-        public Keyframe this[int index] => m_keys[index];
 
         /// <summary>A straight line from (timeStart, valueStart) to (timeEnd, valueEnd).</summary>
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)

@@ -20,15 +20,6 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Host: a bundle holding these objects under their names ("assets/" and the lower-case name).</summary>
-        public static AssetBundle Create(string name, params Object[] assets)
-        {
-            var bundle = new AssetBundle { name = name };
-            foreach (Object o in assets)
-                if (o != null) bundle.m_assets["assets/" + o.name.ToLowerInvariant()] = o;
-            return bundle;
-        }
-
         public string[] GetAllAssetNames()
         {
             var names = new string[m_assets.Count];

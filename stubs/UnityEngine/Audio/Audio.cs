@@ -23,12 +23,6 @@ namespace UnityEngine
 
         private AudioClip() { }
 
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            Create(name, lengthSamples, channels, frequency, stream, null, null);
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) =>
-            Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
-
         /// <summary>A clip of <paramref name="lengthSamples"/> samples per channel. A clip that is not streamed asks the
         /// reader for all its samples at once, from position 0; a streamed one would ask while playing, which never
         /// happens here.</summary>
@@ -65,19 +59,8 @@ namespace UnityEngine
 
         /// <summary>Seconds.</summary>
         public float length => m_frequency > 0 ? (float)m_samples / m_frequency : 0f;
-        public int samples => m_samples;
         public int channels => m_channels;
-        public int frequency => m_frequency;
 
-        /// <summary>Copies samples (interleaved by channel) from <paramref name="offsetSamples"/> on; false for a streamed clip.</summary>
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || m_stream) return false;
-            int start = offsetSamples * m_channels;
-            for (int i = 0; i < data.Length; i++)
-                data[i] = start + i < m_data.Length && start + i >= 0 ? m_data[start + i] : 0f;
-            return true;
-        }
     }
 
     public sealed partial class AudioSource : Behaviour
@@ -98,7 +81,6 @@ namespace UnityEngine
 
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
-        public float pitch { get => m_Pitch; set => m_Pitch = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
         public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public float spatialBlend { get => m_SpatialBlend; set => m_SpatialBlend = Mathf.Clamp01(value); }
@@ -109,19 +91,11 @@ namespace UnityEngine
 
         private float ClipSeconds => m_Clip == null ? 0f : m_Clip.length / Mathf.Max(0.01f, Mathf.Abs(m_Pitch));
 
-        /// <summary>True while the clip would still be sounding (for ever when looping), one-shots included.</summary>
-        public bool isPlaying =>
-            (m_playing && m_Clip != null && (m_Loop || Time.time < m_startedAt + ClipSeconds)) || Time.time < m_oneShotsUntil;
-
         public void Play()
         {
             m_playing = m_Clip != null;
             m_startedAt = Time.time;
         }
-
-        public void Stop() => m_playing = false;
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
@@ -146,15 +120,6 @@ namespace UnityEngine.Audio
         private List<AudioMixerGroup> m_groups = new List<AudioMixerGroup>();
 
         private AudioMixer() { }
-
-        /// <summary>Host: a mixer with groups of these paths ("Master", "Master/SFX"…).</summary>
-        public static AudioMixer Create(string name, params string[] groupPaths)
-        {
-            var mixer = new AudioMixer { name = name };
-            foreach (string path in groupPaths)
-                mixer.m_groups.Add(new AudioMixerGroup(mixer, path));
-            return mixer;
-        }
 
         /// <summary>The groups whose path contains <paramref name="subPath"/>.</summary>
         public AudioMixerGroup[] FindMatchingGroups(string subPath)

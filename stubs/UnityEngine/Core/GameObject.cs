@@ -150,12 +150,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            Collect(this, includeInactive, results, false);
-        }
-
         private static bool Collect<T>(GameObject go, bool includeInactive, List<T> list, bool first)
         {
             if (!includeInactive && !go.activeInHierarchy) return false;

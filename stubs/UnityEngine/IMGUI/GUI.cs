@@ -181,7 +181,6 @@ namespace UnityEngine
 
         // ---- elements at explicit places ----
 
-        public static void Label(Rect position, string text) => Record("label", text, position);
         public static void Label(Rect position, string text, GUIStyle style) => Record("label", text, position);
 
         /// <summary>Lets the player drag the window; no one drags here.</summary>
@@ -199,7 +198,6 @@ namespace UnityEngine
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Record("label", text, Rect.zero);
 
         public static bool Button(string text, params GUILayoutOption[] options) => GUI.RunButton(text, Rect.zero);
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.RunButton(text, Rect.zero);
 
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUI.RunToggle(value, text, Rect.zero);
 

@@ -8,7 +8,6 @@ namespace MagicaCloth2
 {
     public abstract partial class ColliderComponent : MonoBehaviour
     {
-        public Vector3 center;
 
         /// <summary>Set when the collider's settings changed and the cloth should take them up (nothing simulates here).</summary>
         [NonSerialized] public bool parametersChanged;

@@ -9,32 +9,20 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
 
-        public static void SetString(string key, string value) => s_values[key] = value ?? "";
-        public static void SetInt(string key, int value) => s_values[key] = value;
-        public static void SetFloat(string key, float value) => s_values[key] = value;
 
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => s_values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
 
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => s_values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => s_values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
 
-        public static bool HasKey(string key) => s_values.ContainsKey(key);
-        public static void DeleteKey(string key) => s_values.Remove(key);
 
-        /// <summary>The values live in memory for the session; there is no disk to write them to.</summary>
-        public static void Save() { }
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
 
     public static partial class Cursor
     {
-        public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
     }
 
     public static partial class ColorUtility

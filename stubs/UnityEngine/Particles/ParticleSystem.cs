@@ -59,33 +59,6 @@ namespace UnityEngine
                 m_CurveMax = curve;
             }
 
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this()
-            {
-                m_Mode = ParticleSystemCurveMode.TwoCurves;
-                m_CurveMultiplier = multiplier;
-                m_CurveMin = min;
-                m_CurveMax = max;
-            }
-
-            public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
-            public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
-            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float curveMultiplier { get => m_CurveMultiplier; set => m_CurveMultiplier = value; }
-            public AnimationCurve curve { get => m_CurveMax; set => m_CurveMax = value; }
-
-            /// <summary>The value at a point of a particle's life (0..1), <paramref name="lerpFactor"/> between the two bounds.</summary>
-            public float Evaluate(float time, float lerpFactor = 1f)
-            {
-                switch (m_Mode)
-                {
-                    case ParticleSystemCurveMode.TwoConstants: return Mathf.Lerp(m_ConstantMin, m_ConstantMax, lerpFactor);
-                    case ParticleSystemCurveMode.Curve: return (m_CurveMax?.Evaluate(time) ?? 0f) * m_CurveMultiplier;
-                    case ParticleSystemCurveMode.TwoCurves:
-                        return Mathf.Lerp(m_CurveMin?.Evaluate(time) ?? 0f, m_CurveMax?.Evaluate(time) ?? 0f, lerpFactor) * m_CurveMultiplier;
-                    default: return m_ConstantMax;
-                }
-            }
 
             /// <summary>The largest value it can take.</summary>
             internal float Max
@@ -139,33 +112,9 @@ namespace UnityEngine
                 m_GradientMax = gradient;
             }
 
-            public MinMaxGradient(Gradient min, Gradient max) : this()
-            {
-                m_Mode = ParticleSystemGradientMode.TwoGradients;
-                m_GradientMin = min;
-                m_GradientMax = max;
-            }
-
-            public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
             public Color color { get => m_ColorMax; set => m_ColorMax = value; }
-            public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
-            public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
-            public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
-
-            public Color Evaluate(float time, float lerpFactor = 1f)
-            {
-                switch (m_Mode)
-                {
-                    case ParticleSystemGradientMode.TwoColors: return Color.Lerp(m_ColorMin, m_ColorMax, lerpFactor);
-                    case ParticleSystemGradientMode.Gradient: return m_GradientMax?.Evaluate(time) ?? Color.white;
-                    case ParticleSystemGradientMode.TwoGradients:
-                        return Color.Lerp(m_GradientMin?.Evaluate(time) ?? Color.white, m_GradientMax?.Evaluate(time) ?? Color.white, lerpFactor);
-                    default: return m_ColorMax;
-                }
-            }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
         /// <summary>Particles emitted at once at a time of the system's cycle.</summary>
@@ -338,8 +287,6 @@ namespace UnityEngine
         /// plus the longest particle life after it.</summary>
         public bool isPlaying => m_playing && Now < m_liveUntil;
 
-        public bool isEmitting => isPlaying && Now < m_emitUntil;
-
         public void Play() => Play(true);
 
         public void Play(bool withChildren)
@@ -354,10 +301,6 @@ namespace UnityEngine
             m_emitUntil = m_Main.Loop ? float.MaxValue : m_startedAt + m_Main.Duration;
             m_liveUntil = m_Main.Loop ? float.MaxValue : m_emitUntil + m_Main.StartLifetime.Max;
         }
-
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
         /// <summary>Stops emitting; the particles out live on their time unless they are cleared too.</summary>
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)

@@ -37,7 +37,6 @@ namespace UnityEngine
         private Vector3 m_Center;
         private float m_Radius = 0.5f;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
 
         internal override Bounds LocalShape() => new Bounds(m_Center, Vector3.one * (2f * m_Radius));
@@ -50,12 +49,8 @@ namespace UnityEngine
         private float m_Height = 2f;
         private int m_Direction = 1;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         public float height { get => m_Height; set => m_Height = value; }
-
-        /// <summary>The axis the capsule runs along: 0 X, 1 Y, 2 Z.</summary>
-        public int direction { get => m_Direction; set => m_Direction = value; }
 
         internal override Bounds LocalShape()
         {
@@ -106,7 +101,6 @@ namespace UnityEngine
         public Vector3 point { get => m_Point; set => m_Point = value; }
         public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public Collider collider => m_Collider;
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
     }
 
@@ -118,8 +112,6 @@ namespace UnityEngine
         public const int AllLayers = ~0;
 
         private static readonly HashSet<(Collider, Collider)> s_ignored = new HashSet<(Collider, Collider)>();
-
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
@@ -160,7 +152,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => s_ignored.Contains((collider1, collider2));
     }
 
     /// <summary>A set of layers as bits; layer names come from a fixed table.</summary>
@@ -180,10 +171,6 @@ namespace UnityEngine
 
         public int value { get => m_Mask; set => m_Mask = value; }
 
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] : "";
 
         /// <summary>The layer's number, or -1 for a name no layer has.</summary>
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_names, layerName);

@@ -46,7 +46,6 @@ namespace UnityEngine
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
         public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
         public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-        public float depth { get => m_Depth; set => m_Depth = value; }
 
         /// <summary>Where the camera would draw; it never draws, so the texture keeps what it had.</summary>
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
@@ -77,10 +76,6 @@ namespace UnityEngine
             float y = p.y / (p.z * h);
             return new Vector3((x + 1f) * 0.5f, (y + 1f) * 0.5f, p.z);
         }
-
-        /// <summary>The world point at pixel (x, y) and distance z in front of the camera.</summary>
-        public Vector3 ScreenToWorldPoint(Vector3 position) =>
-            ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
 
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {

@@ -186,16 +186,10 @@ namespace UnityEngine
             if (!string.IsNullOrEmpty(keyword) && !m_keywords.Contains(keyword)) m_keywords.Add(keyword);
         }
 
-        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
-
         // ---- properties ----
 
         /// <summary>Whether the shader declares the property or the material holds a value for it.</summary>
         public bool HasProperty(string name) => name != null && (m_sheet.Has(name) || (m_shader != null && m_shader.Declares(name)));
-
-        public bool HasProperty(int nameID) => HasProperty(Shader.NameOfID(nameID));
 
         private void Learn(string name, ShaderPropertyType type) => m_shader?.Learn(name, type);
 
@@ -231,29 +225,15 @@ namespace UnityEngine
         /// <summary>Integers are kept as floats, as Unity does.</summary>
         public void SetInt(string name, int value) => SetFloat(name, value);
 
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-
-        public int GetInt(string name) => (int)GetFloat(name);
-
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-
         public void SetTexture(string name, Texture value)
         {
             m_sheet.Textures[name] = value;
             Learn(name, ShaderPropertyType.Texture);
         }
 
-        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOfID(nameID), value);
-
         public Texture GetTexture(string name) => m_sheet.Textures.TryGetValue(name, out Texture t) && t != null ? t : null;
 
-        public Texture GetTexture(int nameID) => GetTexture(Shader.NameOfID(nameID));
-
-        public void SetTextureScale(string name, Vector2 value) => m_sheet.Scales[name] = value;
-
         public Vector2 GetTextureScale(string name) => m_sheet.Scales.TryGetValue(name, out Vector2 s) ? s : Vector2.one;
-
-        public void SetTextureOffset(string name, Vector2 value) => m_sheet.Offsets[name] = value;
 
         public Vector2 GetTextureOffset(string name) => m_sheet.Offsets.TryGetValue(name, out Vector2 o) ? o : Vector2.zero;
 
@@ -275,17 +255,11 @@ namespace UnityEngine
     {
         internal PropertySheet m_sheet = new PropertySheet();
 
-        public void Clear() => m_sheet.Clear();
-
         public void SetColor(string name, Color value) => m_sheet.Colors[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.NameOfID(nameID), value);
         public Color GetColor(string name) => m_sheet.Colors.TryGetValue(name, out Color c) ? c : Color.clear;
-        public Color GetColor(int nameID) => GetColor(Shader.NameOfID(nameID));
 
         public void SetFloat(string name, float value) => m_sheet.Floats[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOfID(nameID), value);
         public float GetFloat(string name) => m_sheet.Floats.TryGetValue(name, out float f) ? f : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.NameOfID(nameID));
     }
 }
 

@@ -259,21 +259,6 @@ namespace UnityEngine
             if (deltaTangents != null) CopyDeltas(f.Tangents, deltaTangents);
         }
 
-        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
-        {
-            if (deltaVertices == null || deltaVertices.Length != m_vertices.Length)
-                throw new ArgumentException("Blend shape vertices must match the mesh's vertex count.");
-            BlendShape shape = m_blendShapes.Find(s => s.Name == shapeName);
-            if (shape == null) m_blendShapes.Add(shape = new BlendShape { Name = shapeName });
-            shape.Frames.Add(new BlendShapeFrame
-            {
-                Weight = frameWeight,
-                Vertices = (Vector3[])deltaVertices.Clone(),
-                Normals = deltaNormals == null ? new Vector3[m_vertices.Length] : (Vector3[])deltaNormals.Clone(),
-                Tangents = deltaTangents == null ? new Vector3[m_vertices.Length] : (Vector3[])deltaTangents.Clone()
-            });
-        }
-
         private BlendShape Shape(int shapeIndex)
         {
             if (shapeIndex < 0 || shapeIndex >= m_blendShapes.Count) throw new ArgumentOutOfRangeException(nameof(shapeIndex));

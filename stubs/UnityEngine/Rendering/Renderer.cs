@@ -46,12 +46,6 @@ namespace UnityEngine
             set => m_SortingOrder = value;
         }
 
-        public string sortingLayerName
-        {
-            get => m_SortingLayerName;
-            set => m_SortingLayerName = value ?? "Default";
-        }
-
         public Material sharedMaterial
         {
             get => m_Materials.Length > 0 ? m_Materials[0] : null;
@@ -229,8 +223,6 @@ namespace UnityEngine
             return Carry(localBounds, space.localToWorldMatrix);
         }
 
-        public void BakeMesh(Mesh mesh) => BakeMesh(mesh, false);
-
         /// <summary>Puts the mesh as it stands now (blend shapes applied, skinned by the bones' current poses) into
         /// <paramref name="mesh"/>, in this renderer's space; <paramref name="useScale"/> keeps its scale in the result.</summary>
         public void BakeMesh(Mesh mesh, bool useScale)
@@ -316,18 +308,6 @@ namespace UnityEngine
             set => m_Color = value;
         }
 
-        public bool flipX
-        {
-            get => m_FlipX;
-            set => m_FlipX = value;
-        }
-
-        public bool flipY
-        {
-            get => m_FlipY;
-            set => m_FlipY = value;
-        }
-
         internal override Bounds WorldBounds() =>
             m_Sprite == null ? base.WorldBounds() : Carry(m_Sprite.bounds, transform.localToWorldMatrix);
     }
@@ -396,12 +376,9 @@ namespace UnityEngine
         public float time { get => m_Time; set => m_Time = value; }
         public float minVertexDistance { get => m_MinVertexDistance; set => m_MinVertexDistance = value; }
         public bool emitting { get => m_Emitting; set => m_Emitting = value; }
-        public float widthMultiplier { get => m_WidthMultiplier; set => m_WidthMultiplier = value; }
         public AnimationCurve widthCurve { get => m_WidthCurve; set => m_WidthCurve = value ?? new AnimationCurve(new Keyframe(0f, 1f)); }
         public Gradient colorGradient { get => m_ColorGradient; set => m_ColorGradient = value ?? new Gradient(); }
         public LineAlignment alignment { get => m_Alignment; set => m_Alignment = value; }
-        public LineTextureMode textureMode { get => m_TextureMode; set => m_TextureMode = value; }
-        public int numCapVertices { get => m_NumCapVertices; set => m_NumCapVertices = Math.Max(0, value); }
     }
 
     /// <summary>One level of detail: from which screen height on it shows, and its renderers.</summary>
@@ -441,13 +418,6 @@ namespace UnityEngine
             return copy;
         }
 
-        public void SetLODs(LOD[] lods)
-        {
-            m_LODs = new List<Level>();
-            if (lods == null) return;
-            foreach (LOD l in lods)
-                m_LODs.Add(new Level { Height = l.screenRelativeTransitionHeight, Fade = l.fadeTransitionWidth, Renderers = l.renderers == null ? Array.Empty<Renderer>() : (Renderer[])l.renderers.Clone() });
-        }
     }
 }
 

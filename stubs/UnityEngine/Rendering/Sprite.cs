@@ -20,10 +20,6 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-
         /// <summary>A sprite over <paramref name="rect"/> of the texture; <paramref name="pivot"/> is relative (0..1) to the rect.
         /// Null (with an error, as Unity does) when the rect does not fit in the texture.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
@@ -56,9 +52,6 @@ namespace UnityEngine
 
         /// <summary>Where the sprite sits in its texture (the whole rect: sprites are not packed here).</summary>
         public Rect textureRect => m_rect;
-
-        /// <summary>The pivot in pixels from the rect's lower-left corner.</summary>
-        public Vector2 pivot => m_pivot;
 
         public float pixelsPerUnit => m_pixelsPerUnit;
 

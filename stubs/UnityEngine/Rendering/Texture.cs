@@ -39,9 +39,6 @@ namespace UnityEngine
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
-        /// <summary>Whether scripts may read the pixels (false after Apply(makeNoLongerReadable: true)).</summary>
-        public virtual bool isReadable => true;
-
         internal void Allocate(int w, int h)
         {
             if (w < 0 || h < 0) throw new ArgumentException("Texture size can't be negative.");
@@ -115,7 +112,7 @@ namespace UnityEngine
 
         public TextureFormat format => m_format;
 
-        public override bool isReadable => m_readable;
+        public bool isReadable => m_readable;
 
         private static Texture2D s_white;
 
@@ -162,12 +159,6 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            CheckReadable();
-            return Texel(x, y);
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             CheckReadable();
@@ -191,32 +182,12 @@ namespace UnityEngine
             return (Color[])m_pixels.Clone();
         }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            CheckReadable();
-            CheckBlock(x, y, blockWidth, blockHeight);
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                Array.Copy(m_pixels, (y + j) * width + x, result, j * blockWidth, blockWidth);
-            return result;
-        }
-
         public void SetPixels(Color[] colors)
         {
             CheckReadable();
             if (colors == null || colors.Length != m_pixels.Length)
                 throw new ArgumentException("Array size must be at least width*height.");
             for (int i = 0; i < colors.Length; i++) m_pixels[i] = Store(colors[i]);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            CheckReadable();
-            CheckBlock(x, y, blockWidth, blockHeight);
-            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height.");
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    m_pixels[(y + j) * width + x + i] = Store(colors[j * blockWidth + i]);
         }
 
         public Color32[] GetPixels32()
@@ -299,17 +270,8 @@ namespace UnityEngine
             m_format = format;
         }
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-            : this(width, height, depth, format) { }
-
         /// <summary>The render texture ReadPixels reads from; null for the screen.</summary>
         public static RenderTexture active { get; set; }
-
-        public int depth
-        {
-            get => m_depth;
-            set => m_depth = value;
-        }
 
         public RenderTextureFormat format
         {
