@@ -20,6 +20,8 @@ namespace RunasDeYggdrasil.Tests
         protected ItemsTestBase(WorldFixture fixture)
         {
             _world = fixture.World;
+            // The rolls (ring powers, drops) start from the same seed in every test, whatever ran before.
+            UnityEngine.Random.InitState(1);
             Reset();
             _dropsBefore = new HashSet<ItemDrop>(ItemDrop.s_instances);
             _world.TakeOutput();
