@@ -181,23 +181,7 @@ namespace RunasDeYggdrasil.UI
             CloseChisel();
             _carving = item;
 
-            var go = new GameObject("RdY_Cinzel", typeof(RectTransform), typeof(Image));
-            _chisel = (RectTransform)go.transform;
-            _chisel.SetParent(_window, false);
-            Stretch(_chisel);
-            go.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.5f); // dims the window behind it
-
-            var boxGo = new GameObject("Caixa", typeof(RectTransform), typeof(Image));
-            var box = (RectTransform)boxGo.transform;
-            box.SetParent(_chisel, false);
-            box.anchorMin = box.anchorMax = new Vector2(0.5f, 0.5f);
-            box.sizeDelta = new Vector2(600f, 350f);
-            var image = boxGo.GetComponent<Image>();
-            image.sprite = EquipmentPanel.RoundedSprite();
-            image.type = Image.Type.Sliced;
-            image.color = ItemTooltip.Background;
-            ItemTooltip.AddCorners(box);
-            Pop.Add(go, box).Play(true);
+            var box = Dialog("RdY_Cinzel", new Vector2(600f, 350f), out _chisel);
 
             var title = EquipmentPanel.NewText(box, Texts("runas_mesa_chisel_title", NameOf(item)), 22f, Gold,
                 TextAlignmentOptions.Center, "Alegreya.ttf");

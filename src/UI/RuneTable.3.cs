@@ -242,6 +242,33 @@ namespace RunasDeYggdrasil.UI
             _centerHint.text = _item == null ? Texts("runas_ui_noitems")
                 : !HasModel ? Texts("runas_mesa_no_model") : "";
         }
+
+        /// <summary>
+        /// A dialog over the window: a dark layer that dims it, with a rounded box of
+        /// <paramref name="size"/> in the middle, which is returned.
+        /// </summary>
+        private static RectTransform Dialog(string name, Vector2 size, out RectTransform overlay)
+        {
+            var go = new GameObject(name, typeof(RectTransform), typeof(Image));
+            overlay = (RectTransform)go.transform;
+            overlay.SetParent(_window, false);
+            Stretch(overlay);
+            go.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.5f); // dims the window behind it
+
+            var boxGo = new GameObject("Caixa", typeof(RectTransform), typeof(Image));
+            var box = (RectTransform)boxGo.transform;
+            box.SetParent(overlay, false);
+            box.anchorMin = box.anchorMax = new Vector2(0.5f, 0.5f);
+            box.sizeDelta = size;
+            var image = boxGo.GetComponent<Image>();
+            image.sprite = EquipmentPanel.RoundedSprite();
+            image.type = Image.Type.Sliced;
+            image.color = ItemTooltip.Background;
+            ItemTooltip.AddCorners(box);
+            Pop.Add(go, box).Play(true, null);
+            return box;
+        }
+
         /// <summary>Asks for confirmation, naming every queued rune.</summary>
         private static void AskInstall()
         {
@@ -283,23 +310,7 @@ namespace RunasDeYggdrasil.UI
 
             // Any earlier dialog is removed first, so confirmations never stack.
             CloseConfirm();
-            var go = new GameObject("RdY_Confirmar", typeof(RectTransform), typeof(Image));
-            _confirm = (RectTransform)go.transform;
-            _confirm.SetParent(_window, false);
-            Stretch(_confirm);
-            go.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.5f); // dims the window behind it
-
-            var boxGo = new GameObject("Caixa", typeof(RectTransform), typeof(Image));
-            var box = (RectTransform)boxGo.transform;
-            box.SetParent(_confirm, false);
-            box.anchorMin = box.anchorMax = new Vector2(0.5f, 0.5f);
-            box.sizeDelta = new Vector2(560f, 230f);
-            var image = boxGo.GetComponent<Image>();
-            image.sprite = EquipmentPanel.RoundedSprite();
-            image.type = Image.Type.Sliced;
-            image.color = ItemTooltip.Background;
-            ItemTooltip.AddCorners(box);
-            Pop.Add(go, box).Play(true, null);
+            var box = Dialog("RdY_Confirmar", new Vector2(560f, 230f), out _confirm);
 
             string question = list.Count == 1
                 ? Texts("runas_ui_confirm", Label(list[0]), index + 1, NameOf(_item))
