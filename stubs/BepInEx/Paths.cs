@@ -15,8 +15,5 @@ namespace BepInEx
 
         /// <summary>Where plugins keep files they can rebuild.</summary>
         public static string CachePath => Path.Combine(BepInExRootPath, "cache");
-
-        /// <summary>Host API: roots the loader's folders somewhere else (null goes back to the working directory).</summary>
-        public static void SetRootPath(string path) => s_root = path == null ? null : Path.GetFullPath(path);
     }
 }

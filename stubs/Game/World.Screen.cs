@@ -214,8 +214,7 @@ public partial class World
                 continue;
             }
             Selectable selectable = go.GetComponent<Selectable>();
-            string kind = go.GetComponent<Toggle>() is Toggle toggle ? "toggle (" + (toggle.isOn ? "on" : "off") + ")"
-                : go.GetComponent<Button>() != null ? "button" : "clickable";
+            string kind = go.GetComponent<Button>() != null ? "button" : "clickable";
             Say(kind + " \"" + Label(go) + "\" " + PathOf(go.transform) + " " + At(go)
                 + (selectable != null && !selectable.IsInteractable() ? " (not interactable)" : ""));
         }

@@ -6,7 +6,6 @@ namespace Jotunn
     public static class Main
     {
         public const string ModGuid = "com.jotunn.jotunn";
-        public const string ModName = "Jotunn";
 
         private static GameObject s_root;
         private static GameObject s_prefabContainer;

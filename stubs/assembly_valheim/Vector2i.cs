@@ -4,8 +4,6 @@ using System;
 [Serializable]
 public partial struct Vector2i : IEquatable<Vector2i>
 {
-    public static readonly Vector2i zero = new Vector2i(0, 0);
-
     public int x;
     public int y;
 
@@ -20,10 +18,6 @@ public partial struct Vector2i : IEquatable<Vector2i>
     public override bool Equals(object obj) => obj is Vector2i other && Equals(other);
 
     public override int GetHashCode() => unchecked(x * 73856093 ^ y * 19349663);
-
-    public static bool operator ==(Vector2i a, Vector2i b) => a.Equals(b);
-
-    public static bool operator !=(Vector2i a, Vector2i b) => !a.Equals(b);
 
     public override string ToString() => "(" + x + ", " + y + ")";
 }

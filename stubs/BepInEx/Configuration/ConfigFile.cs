@@ -38,16 +38,6 @@ namespace BepInEx.Configuration
         /// <summary>Raised after any bound setting of this file changes value.</summary>
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
 
-        public ConfigEntryBase this[ConfigDefinition key]
-        {
-            get { lock (_ioLock) return _entries[key]; }
-        }
-
-        public bool ContainsKey(ConfigDefinition key)
-        {
-            lock (_ioLock) return _entries.ContainsKey(key);
-        }
-
         public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator()
         {
             List<KeyValuePair<ConfigDefinition, ConfigEntryBase>> copy;

@@ -63,8 +63,5 @@ namespace BepInEx.Configuration
             foreach (KeyCode k in Modifiers) hash = hash * 31 + (int)k;
             return hash;
         }
-
-        public static bool operator ==(KeyboardShortcut a, KeyboardShortcut b) => a.Equals(b);
-        public static bool operator !=(KeyboardShortcut a, KeyboardShortcut b) => !a.Equals(b);
     }
 }

@@ -47,16 +47,6 @@ namespace UnityEngine
         // A trigger stays set until reset: no state machine consumes it here.
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => m_params.Triggers.Add(id);
-        public void ResetTrigger(int id) => m_params.Triggers.Remove(id);
-
-        public void SetBool(int id, bool value) => m_params.Bools[id] = value;
-        public bool GetBool(int id) => m_params.Bools.TryGetValue(id, out bool b) ? b : m_params.Triggers.Contains(id);
-
-        public void SetFloat(int id, float value) => m_params.Floats[id] = value;
-        public float GetFloat(int id) => m_params.Floats.TryGetValue(id, out float f) ? f : 0f;
-
-        public void SetInteger(int id, int value) => m_params.Ints[id] = value;
-        public int GetInteger(int id) => m_params.Ints.TryGetValue(id, out int i) ? i : 0;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;
 

@@ -52,13 +52,6 @@ namespace UnityEngine
             }
         }
 
-        public Color Evaluate(float time)
-        {
-            Color c = Blend(m_colorKeys.Length, i => m_colorKeys[i].time, i => m_colorKeys[i].color, time, Color.white);
-            c.a = Blend(m_alphaKeys.Length, i => m_alphaKeys[i].time, i => new Color(0f, 0f, 0f, m_alphaKeys[i].alpha), time, Color.white).a;
-            return c;
-        }
-
         private Color Blend(int count, Func<int, float> timeOf, Func<int, Color> valueOf, float t, Color none)
         {
             if (count == 0) return none;
@@ -124,21 +117,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public float Evaluate(float time)
-        {
-            if (m_keys.Count == 0) return 0f;
-            if (time <= m_keys[0].time) return m_keys[0].value;
-            Keyframe last = m_keys[m_keys.Count - 1];
-            if (time >= last.time) return last.value;
-            int i = m_keys.FindIndex(k => k.time >= time);
-            Keyframe a = m_keys[i - 1], b = m_keys[i];
-            float dt = b.time - a.time;
-            if (dt <= 0f) return b.value;
-            float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
-            return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * dt * a.outTangent
-                + (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * dt * b.inTangent;
         }
     }
 }

@@ -60,7 +60,6 @@ namespace UnityEngine
         /// <summary>Seconds.</summary>
         public float length => m_frequency > 0 ? (float)m_samples / m_frequency : 0f;
         public int channels => m_channels;
-
     }
 
     public sealed partial class AudioSource : Behaviour
@@ -88,8 +87,6 @@ namespace UnityEngine
         public float maxDistance { get => m_MaxDistance; set => m_MaxDistance = Mathf.Max(m_MinDistance, value); }
         public AudioRolloffMode rolloffMode { get => m_RolloffMode; set => m_RolloffMode = value; }
         public AudioMixerGroup outputAudioMixerGroup { get => m_OutputAudioMixerGroup; set => m_OutputAudioMixerGroup = value; }
-
-        private float ClipSeconds => m_Clip == null ? 0f : m_Clip.length / Mathf.Max(0.01f, Mathf.Abs(m_Pitch));
 
         public void Play()
         {
@@ -137,14 +134,5 @@ namespace UnityEngine.Audio
         private AudioMixer m_mixer;
 
         private AudioMixerGroup() { }
-
-        internal AudioMixerGroup(AudioMixer mixer, string path)
-        {
-            m_mixer = mixer;
-            m_path = path;
-            int slash = path.LastIndexOf('/');
-            name = slash >= 0 ? path.Substring(slash + 1) : path;
-        }
-
     }
 }

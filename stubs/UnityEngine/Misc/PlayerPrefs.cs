@@ -1,5 +1,5 @@
-// Stand-in for Unity's PlayerPrefs, Cursor and ColorUtility: preferences kept in memory for the session, the cursor's
-// lock and visibility as set, and colours to and from HTML hex strings.
+// Stand-in for Unity's PlayerPrefs, the cursor lock modes and ColorUtility: preferences kept in memory for the session
+// (the game here saves none), and colours as HTML hex strings.
 using System;
 using System.Collections.Generic;
 
@@ -9,21 +9,10 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
 
-
         public static string GetString(string key, string defaultValue) => s_values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-
-        public static int GetInt(string key, int defaultValue) => s_values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-
-        public static float GetFloat(string key, float defaultValue) => s_values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-
-
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-
-    public static partial class Cursor
-    {
-    }
 
     public static partial class ColorUtility
     {

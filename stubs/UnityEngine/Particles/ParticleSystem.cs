@@ -59,7 +59,6 @@ namespace UnityEngine
                 m_CurveMax = curve;
             }
 
-
             /// <summary>The largest value it can take.</summary>
             internal float Max
             {
@@ -90,7 +89,6 @@ namespace UnityEngine
             private ParticleSystemGradientMode m_Mode;
             private Color m_ColorMin;
             private Color m_ColorMax;
-            private Gradient m_GradientMin;
             private Gradient m_GradientMax;
 
             public MinMaxGradient(Color color) : this()
@@ -282,10 +280,6 @@ namespace UnityEngine
         // ---- playing ----
 
         private float Now => m_Main.UseUnscaledTime ? Time.unscaledTime : Time.time;
-
-        /// <summary>Playing from Play until its particles would be gone: for ever when looping, otherwise the cycle's length
-        /// plus the longest particle life after it.</summary>
-        public bool isPlaying => m_playing && Now < m_liveUntil;
 
         public void Play() => Play(true);
 

@@ -21,7 +21,6 @@ namespace UnityEngine
         private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
         private Color m_BackgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
         private RenderTexture m_TargetTexture;
-        private float m_Depth;
 
         /// <summary>The first enabled camera tagged MainCamera in an active object.</summary>
         public static Camera main

@@ -94,15 +94,6 @@ namespace UnityEngine
             Scales = new Dictionary<string, Vector2>(Scales),
             Offsets = new Dictionary<string, Vector2>(Offsets)
         };
-
-        public void Clear()
-        {
-            Colors.Clear();
-            Floats.Clear();
-            Textures.Clear();
-            Scales.Clear();
-            Offsets.Clear();
-        }
     }
 
     public partial class Material : Object
@@ -220,8 +211,6 @@ namespace UnityEngine
 
         public float GetFloat(string name) => m_sheet.Floats.TryGetValue(name, out float f) ? f : 0f;
 
-        public float GetFloat(int nameID) => GetFloat(Shader.NameOfID(nameID));
-
         /// <summary>Integers are kept as floats, as Unity does.</summary>
         public void SetInt(string name, int value) => SetFloat(name, value);
 
@@ -256,10 +245,6 @@ namespace UnityEngine
         internal PropertySheet m_sheet = new PropertySheet();
 
         public void SetColor(string name, Color value) => m_sheet.Colors[name] = value;
-        public Color GetColor(string name) => m_sheet.Colors.TryGetValue(name, out Color c) ? c : Color.clear;
-
-        public void SetFloat(string name, float value) => m_sheet.Floats[name] = value;
-        public float GetFloat(string name) => m_sheet.Floats.TryGetValue(name, out float f) ? f : 0f;
     }
 }
 

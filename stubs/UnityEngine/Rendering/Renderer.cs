@@ -18,7 +18,6 @@ namespace UnityEngine
         private ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
         private bool m_ReceiveShadows = true;
         private int m_SortingOrder;
-        private string m_SortingLayerName = "Default";
         [NonSerialized] private MaterialPropertyBlock m_block;
         [NonSerialized] private HashSet<Material> m_instances;
 
@@ -286,8 +285,6 @@ namespace UnityEngine
 
         private Sprite m_Sprite;
         private Color m_Color = Color.white;
-        private bool m_FlipX;
-        private bool m_FlipY;
 
         /// <summary>A new sprite renderer draws with the default sprite material, as in Unity.</summary>
         public SpriteRenderer()
@@ -365,12 +362,9 @@ namespace UnityEngine
         private float m_Time = 5f;
         private float m_MinVertexDistance = 0.1f;
         private bool m_Emitting = true;
-        private float m_WidthMultiplier = 1f;
         private AnimationCurve m_WidthCurve = new AnimationCurve(new Keyframe(0f, 1f));
         private Gradient m_ColorGradient = new Gradient();
         private LineAlignment m_Alignment = LineAlignment.View;
-        private LineTextureMode m_TextureMode = LineTextureMode.Stretch;
-        private int m_NumCapVertices;
 
         /// <summary>How long a point of the trail lasts, in seconds.</summary>
         public float time { get => m_Time; set => m_Time = value; }
@@ -417,7 +411,6 @@ namespace UnityEngine
                 copy[i] = new LOD(m_LODs[i].Height, (Renderer[])m_LODs[i].Renderers.Clone()) { fadeTransitionWidth = m_LODs[i].Fade };
             return copy;
         }
-
     }
 }
 

@@ -206,12 +206,6 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++) m_pixels[i] = Store(colors[i]);
         }
 
-        private void CheckBlock(int x, int y, int w, int h)
-        {
-            if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > width || y + h > height)
-                throw new ArgumentException("Texture rectangle is out of bounds (" + x + "," + y + " " + w + "x" + h + " in " + width + "x" + height + ").");
-        }
-
         /// <summary>Copies a rectangle of the active render texture into this texture at (destX, destY).
         /// With no active render texture the screen is read, and nothing is ever drawn on it here.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)

@@ -26,30 +26,10 @@ namespace UnityEngine
             set { m_Camera = value; Drive(); }
         }
 
-        /// <summary>How far in front of its camera a screen-space camera canvas stands.</summary>
-        public float planeDistance
-        {
-            get => m_PlaneDistance;
-            set { m_PlaneDistance = value; Drive(); }
-        }
-
         public float scaleFactor
         {
             get => m_ScaleFactor;
             set { m_ScaleFactor = value > 0f ? value : 1f; Drive(); }
-        }
-
-        public int sortingOrder
-        {
-            get => m_SortingOrder;
-            set => m_SortingOrder = value;
-        }
-
-        /// <summary>Only a nested canvas uses it: with it, the canvas sorts by its own order instead of its parent's.</summary>
-        public bool overrideSorting
-        {
-            get => m_OverrideSorting;
-            set => m_OverrideSorting = value;
         }
 
         private bool IsRoot => ParentCanvas(this) == null;

@@ -33,12 +33,6 @@ namespace UnityEngine.UI
             set => m_PreserveAspect = value;
         }
 
-        public FillMethod fillMethod
-        {
-            get => m_FillMethod;
-            set => m_FillMethod = value;
-        }
-
         public float fillAmount
         {
             get => m_FillAmount;

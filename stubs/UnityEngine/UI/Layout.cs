@@ -27,7 +27,6 @@ namespace UnityEngine.UI
         public float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
         public float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
         public float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
-        public float flexibleHeight { get => m_FlexibleHeight; set => m_FlexibleHeight = value; }
 
         internal float Min(int axis) => axis == 0 ? m_MinWidth : m_MinHeight;
         internal float Preferred(int axis) => axis == 0 ? m_PreferredWidth : m_PreferredHeight;
@@ -284,7 +283,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_AspectRatio = 1f;
 
         public AspectMode aspectMode { get => m_AspectMode; set => m_AspectMode = value; }
-        public float aspectRatio { get => m_AspectRatio; set => m_AspectRatio = Mathf.Max(0.001f, value); }
 
         internal void Fit(int axis)
         {

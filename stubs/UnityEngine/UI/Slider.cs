@@ -33,12 +33,6 @@ namespace UnityEngine.UI
             set { m_HandleRect = value; UpdateVisuals(); }
         }
 
-        public Direction direction
-        {
-            get => m_Direction;
-            set { m_Direction = value; UpdateVisuals(); }
-        }
-
         public float minValue
         {
             get => m_MinValue;
@@ -49,12 +43,6 @@ namespace UnityEngine.UI
         {
             get => m_MaxValue;
             set { m_MaxValue = value; Set(m_Value, true); }
-        }
-
-        public bool wholeNumbers
-        {
-            get => m_WholeNumbers;
-            set { m_WholeNumbers = value; Set(m_Value, true); }
         }
 
         public SliderEvent onValueChanged

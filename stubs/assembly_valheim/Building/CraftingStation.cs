@@ -10,7 +10,6 @@ public partial class CraftingStation : MonoBehaviour, Hoverable, Interactable
     public static List<CraftingStation> m_allStations = new List<CraftingStation>();
 
     public string m_name = "";
-    public Sprite m_icon;
 
     /// <summary>How far from the station pieces that need it can be built.</summary>
     public float m_rangeBuild = 20f;

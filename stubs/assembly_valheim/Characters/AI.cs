@@ -31,9 +31,6 @@ public partial class BaseAI : MonoBehaviour
 
     public bool IsAlerted() => m_alerted;
 
-    /// <summary>Whether the creature has someone to go after.</summary>
-    public virtual bool HaveTarget() => false;
-
     public void SetAlerted(bool alerted) => m_alerted = alerted;
 
     /// <summary>Whether two characters fight: different factions, and neither a harmless animal nor a tamed friend of players.</summary>
@@ -85,7 +82,7 @@ public partial class MonsterAI : BaseAI
     [NonSerialized] public Character m_targetCreature;
     [NonSerialized] public GameObject m_follow;
 
-    public override bool HaveTarget() => m_targetCreature != null;
+    public bool HaveTarget() => m_targetCreature != null;
 
     /// <summary>Keeps close to what it follows (a tamed creature its player).</summary>
     public void SetFollowTarget(GameObject go) => m_follow = go;

@@ -195,9 +195,6 @@ public partial class Character : MonoBehaviour
 
     // ---- identity ----
 
-    /// <summary>The name shown over the character.</summary>
-    public string GetHoverName() => m_name;
-
     public ZDOID GetZDOID() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
 
     public SEMan GetSEMan() => m_seman;

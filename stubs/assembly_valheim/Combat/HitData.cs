@@ -163,7 +163,6 @@ public partial class HitData
     public Vector3 m_dir = Vector3.zero;
     public ZDOID m_attacker = ZDOID.None;
     public Skills.SkillType m_skill;
-    public float m_skillLevel;
 
     public float GetTotalDamage() => m_damage.GetTotalDamage();
 

@@ -9,7 +9,6 @@ public partial class AudioMan : MonoBehaviour
     public static AudioMan instance => m_instance;
 
     public AudioMixer m_masterMixer;
-    public AudioMixerGroup m_ambientMixer;
     public AudioMixerGroup m_guiMixer;
 
     public void Awake()

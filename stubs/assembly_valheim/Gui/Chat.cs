@@ -17,6 +17,4 @@ public partial class Chat : Terminal
         if (m_instance == this) m_instance = null;
     }
 
-    /// <summary>Gives or takes the keyboard focus (the player typing a chat line).</summary>
-    public void SetFocus(bool focused) => m_focused = focused;
 }

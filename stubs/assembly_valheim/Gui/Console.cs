@@ -30,13 +30,6 @@ public partial class Console : Terminal
 
     public static bool IsVisible() => m_instance != null && m_instance.m_visible;
 
-    public void SetVisible(bool visible)
-    {
-        m_visible = visible;
-        m_focused = visible;
-        if (m_chatWindow != null) m_chatWindow.SetActive(visible);
-    }
-
     /// <summary>Appends a line to the console's output.</summary>
     public void Print(string text) => AddString(text);
 }

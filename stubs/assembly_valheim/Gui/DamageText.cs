@@ -34,7 +34,6 @@ public partial class DamageText : MonoBehaviour
     public static DamageText instance => m_instance;
 
     public float m_textDuration = 1.5f;
-    public float m_maxWorldTextDistance = 30f;
     public float m_riseSpeed = 1f;
     public GameObject m_worldTextBase;
 

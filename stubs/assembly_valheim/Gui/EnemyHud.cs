@@ -29,7 +29,6 @@ public partial class EnemyHud : MonoBehaviour
     public GameObject m_baseHud;
     public RectTransform m_hudRoot;
     public float m_maxShowDistance = 30f;
-    public float m_hoverShowDuration = 60f;
 
     public Dictionary<Character, HudData> m_huds = new Dictionary<Character, HudData>();
 
@@ -99,13 +98,6 @@ public partial class EnemyHud : MonoBehaviour
             m_aware = (RectTransform)gui.transform.Find("Aware"),
         };
         m_huds[c] = hud;
-    }
-
-    public void HideHud(Character c)
-    {
-        if (c is null || !m_huds.TryGetValue(c, out HudData hud)) return;
-        if (hud.m_gui != null) Destroy(hud.m_gui);
-        m_huds.Remove(c);
     }
 
     public void LateUpdate()

@@ -130,8 +130,6 @@ public partial class Hud : MonoBehaviour
         return bar;
     }
 
-    public static bool IsVisible() => m_instance != null && m_instance.m_rootObject != null && m_instance.m_rootObject.activeSelf;
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Update()
     {

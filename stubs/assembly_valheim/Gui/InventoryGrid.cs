@@ -47,7 +47,6 @@ public partial class InventoryGrid : MonoBehaviour
     // Not copied with the grid: a copy lays its own cells out (and hooks them) on its first update.
     private bool m_built;
 
-
     public void Awake()
     {
         if (m_gridRoot == null)
@@ -189,22 +188,12 @@ public partial class InventoryGrid : MonoBehaviour
         tooltip.Set(item.m_shared.m_name, item.GetTooltip(), m_tooltipAnchor);
     }
 
-    public InventoryElement GetElement(int x, int y, int width)
-    {
-        int index = y * width + x;
-        if (x < 0 || y < 0 || x >= width || index >= m_elements.Count) return null;
-        return m_elements[index];
-    }
-
     public InventoryElement GetElement(Vector2i pos)
     {
         foreach (InventoryElement e in m_elements)
             if (e != null && e.Position.x == pos.x && e.Position.y == pos.y) return e;
         return null;
     }
-
-    /// <summary>The cell showing the item, or null.</summary>
-    public InventoryElement GetElement(ItemDrop.ItemData item) => item == null ? null : GetElement(item.m_gridPos);
 
     /// <summary>Scrolls back to the first row.</summary>
     public void ResetView()

@@ -167,8 +167,6 @@ public partial class InventoryGui
         return GuiBuild.AsPrefab(root.gameObject);
     }
 
-    public bool InCraftTab() => !m_upgradeTab;
-
     public bool InUpgradeTab() => m_upgradeTab;
 
     public void SetUpgradeTab(bool upgrade)

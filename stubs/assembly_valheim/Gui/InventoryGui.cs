@@ -157,8 +157,6 @@ public partial class InventoryGui : MonoBehaviour
     public static bool IsVisible() => m_instance != null && m_instance.m_inventoryRoot != null
                                       && m_instance.m_inventoryRoot.gameObject.activeSelf;
 
-    public bool IsContainerOpen() => m_currentContainer != null;
-
     /// <summary>Opens the window, with a container beside the player's grid when one is given.</summary>
     public void Show(Container container, int activeGroup = 1)
     {

@@ -5,8 +5,6 @@ public partial class Menu : MonoBehaviour
 {
     private static Menu m_instance;
 
-    public static Menu instance => m_instance;
-
     public GameObject m_root;
 
     public void Awake()

@@ -44,7 +44,6 @@ public partial class MessageHud : MonoBehaviour
     public TMP_Text m_messageText;
     public TMP_Text m_messageCenterText;
     public TMP_Text m_biomeFoundText;
-    public GameObject m_biomeFoundPrefab;
     public RectTransform m_messageRoot;
 
     public void Awake()
@@ -107,20 +106,6 @@ public partial class MessageHud : MonoBehaviour
             }
         }
         UpdateTexts();
-    }
-
-    /// <summary>The banner shown when the player enters a biome for the first time.</summary>
-    public void ShowBiomeFoundMsg(string text, bool playStinger)
-    {
-        var msg = new MsgData { m_type = MessageType.Center, m_text = Localization.instance.Localize(text), m_time = Time.time };
-        m_shownMessages.Add(msg);
-        m_shownTexts.Add(msg.ToString());
-        if (m_biomeFoundText != null)
-        {
-            m_biomeFoundText.text = msg.m_text;
-            m_biomeFoundText.gameObject.SetActive(true);
-        }
-        m_biomeShownAt = Time.time;
     }
 
     private float m_biomeShownAt = -100f;

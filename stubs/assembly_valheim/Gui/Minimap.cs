@@ -52,12 +52,6 @@ public partial class Minimap : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool InTextInput() => m_instance != null && m_instance.m_mode == MapMode.Large && m_instance.m_nameInputActive;
 
-    public void SetMapMode(MapMode mode)
-    {
-        m_mode = mode;
-        if (mode != MapMode.Large) m_nameInputActive = false;
-    }
-
     /// <summary>Marks the point's cell and every cell whose centre is within the radius as explored; true when any was new.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool Explore(Vector3 p, float radius)

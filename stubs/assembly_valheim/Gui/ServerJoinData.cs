@@ -42,17 +42,7 @@ public partial class ServerJoinDataDedicated
         }
     }
 
-    public ServerJoinDataDedicated(string host, ushort port)
-    {
-        m_host = host ?? "";
-        m_port = port;
-    }
-
     public bool IsValid() => !string.IsNullOrEmpty(m_host);
-
-    public string GetHost() => m_host;
-
-    public ushort GetPort() => m_port;
 
     public override string ToString() => m_host + ":" + m_port;
 

@@ -5,8 +5,6 @@ public partial class StoreGui : MonoBehaviour
 {
     private static StoreGui m_instance;
 
-    public static StoreGui instance => m_instance;
-
     public GameObject m_rootPanel;
 
     public Trader m_trader;

@@ -122,5 +122,4 @@ public partial class Terminal : MonoBehaviour
         }
     }
 
-    public static bool IsCheatsEnabled() => m_cheat;
 }

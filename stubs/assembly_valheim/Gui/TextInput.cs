@@ -6,8 +6,6 @@ public partial class TextInput : MonoBehaviour
 {
     private static TextInput m_instance;
 
-    public static TextInput instance => m_instance;
-
     public GameObject m_panel;
 
     /// <summary>What to do with the text when the player accepts it.</summary>
@@ -31,21 +29,6 @@ public partial class TextInput : MonoBehaviour
     }
 
     public static bool IsVisible() => m_instance != null && m_instance.m_panel != null && m_instance.m_panel.activeSelf;
-
-    public void RequestText(string topic, Action<string> onAccept)
-    {
-        m_topic = topic ?? "";
-        m_onAccept = onAccept;
-        m_panel.SetActive(true);
-    }
-
-    /// <summary>The player accepts the text: it goes to the requester and the dialog closes.</summary>
-    public void Accept(string text)
-    {
-        Action<string> accept = m_onAccept;
-        Hide();
-        accept?.Invoke(text);
-    }
 
     public void Hide()
     {

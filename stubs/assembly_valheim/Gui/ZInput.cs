@@ -55,8 +55,6 @@ public static partial class ZInput
     /// <summary>When false (a text field has the keyboard), buttons and keys read as not pressed.</summary>
     public static bool m_inputEnabled = true;
 
-    public static void SetButton(string name, KeyCode key) => m_buttons[name] = key;
-
     public static KeyCode GetButtonKey(string name) =>
         m_buttons.TryGetValue(name, out KeyCode key) ? key : KeyCode.None;
 
@@ -89,12 +87,6 @@ public static partial class ZInput
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool GetKeyUp(KeyCode key, bool logWarning = true) => m_inputEnabled && Input.GetKeyUp(key);
-
-    public static bool GetMouseButton(int button) => m_inputEnabled && Input.GetMouseButton(button);
-
-    public static bool GetMouseButtonDown(int button) => m_inputEnabled && Input.GetMouseButtonDown(button);
-
-    public static bool GetMouseButtonUp(int button) => m_inputEnabled && Input.GetMouseButtonUp(button);
 
     /// <summary>The wheel's turn this frame.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -291,20 +291,6 @@ public partial class Inventory
         return added;
     }
 
-    /// <summary>
-    /// Moves <paramref name="amount"/> of a stack into cell (x, y) here (as AddItem puts it), taking it off the
-    /// source stack, which goes once empty. False when the cell holds another item or the amount does not fit.
-    /// </summary>
-    public bool MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item, int amount, int x, int y)
-    {
-        if (fromInventory == null || item == null || !fromInventory.ContainsItem(item)) return false;
-        if (!AddItem(item, amount, x, y, false)) return false;
-        if (item.m_stack <= 0) fromInventory.m_inventory.Remove(item);
-        fromInventory.Changed();
-        if (fromInventory != this) Changed();
-        return true;
-    }
-
     /// <summary>Moves every stack here from another inventory; what does not fit stays there.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void MoveAll(Inventory fromInventory)

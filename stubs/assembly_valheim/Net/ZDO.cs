@@ -50,7 +50,6 @@ public partial class ZDO
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
     public int GetPrefab() => m_prefab;
     public void SetPrefab(int prefab) => m_prefab = prefab;
-    public Vector3 GetPosition() => m_position;
     public void SetPosition(Vector3 pos) => m_position = pos;
 
     // ---- values by name hash ----
@@ -69,7 +68,6 @@ public partial class ZDO
     public string GetString(int hash, string defaultValue = "") => Get(hash, defaultValue);
     public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
     public Vector3 GetVec3(int hash, Vector3 defaultValue) => Get(hash, defaultValue);
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => GetVec3(name.GetStableHashCode(), defaultValue);
 
     public byte[] GetByteArray(int hash, byte[] defaultValue = null)
     {

@@ -28,10 +28,6 @@ public partial class ZNet : MonoBehaviour
 
     public bool IsServer() => m_isServer;
 
-    public bool IsDedicated() => m_isDedicated;
-
-    public long GetUID() => ZDOMan.GetSessionID();
-
     /// <summary>Whether the local player may use admin commands: here the player is the host.</summary>
     public bool LocalPlayerIsAdminOrHost() => m_isServer;
 

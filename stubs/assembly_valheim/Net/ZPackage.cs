@@ -28,13 +28,6 @@ public partial class ZPackage
     public void Write(bool data) => m_writer.Write(data);
     public void Write(string data) => m_writer.Write(data ?? "");
 
-    public void Write(byte[] array)
-    {
-        array = array ?? new byte[0];
-        m_writer.Write(array.Length);
-        m_writer.Write(array);
-    }
-
     public void Write(Vector3 v3)
     {
         m_writer.Write(v3.x);
@@ -53,12 +46,6 @@ public partial class ZPackage
     public float ReadSingle() => m_reader.ReadSingle();
     public bool ReadBool() => m_reader.ReadBoolean();
     public string ReadString() => m_reader.ReadString();
-
-    public byte[] ReadByteArray()
-    {
-        int count = m_reader.ReadInt32();
-        return m_reader.ReadBytes(count);
-    }
 
     public Vector3 ReadVector3() => new Vector3(m_reader.ReadSingle(), m_reader.ReadSingle(), m_reader.ReadSingle());
 

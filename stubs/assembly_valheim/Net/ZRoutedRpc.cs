@@ -16,11 +16,7 @@ public partial class ZRoutedRpc
         instance = this;
     }
 
-    public void Register(string name, Action<long> f) => Add(name, f);
-
     public void Register<T>(string name, Action<long, T> f) => Add(name, f);
-
-    public void Register<T, U>(string name, Action<long, T, U> f) => Add(name, f);
 
     public void Register<T, U, V>(string name, Action<long, T, U, V> f) => Add(name, f);
 

@@ -44,7 +44,6 @@ public partial class Trader : MonoBehaviour
     public partial class TradeItem
     {
         public ItemDrop m_prefab;
-        public int m_stack = 1;
     }
 
     public List<TradeItem> m_items = new List<TradeItem>();

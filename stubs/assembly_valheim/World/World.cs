@@ -131,9 +131,7 @@ public partial class ZoneSystem : MonoBehaviour
 
     public bool GetGlobalKey(GlobalKeys key) => m_globalKeys.Contains(key.ToString().ToLowerInvariant());
 
-    public void SetGlobalKey(GlobalKeys key) => m_globalKeys.Add(key.ToString().ToLowerInvariant());
 }
-
 
 /// <summary>A ward: inside its radius only its builder and the players it permits may build, open and take.</summary>
 public partial class PrivateArea : MonoBehaviour

@@ -161,16 +161,6 @@ namespace UnityEngine.EventSystems
             return target;
         }
 
-        /// <summary>Host: the wheel turns over an object (positive: away from the user, up the list).</summary>
-        public static void Scroll(GameObject target, float amount)
-        {
-            if (target == null) return;
-            if (s_Hovered != target) Enter(target);
-            PointerEventData data = NewData(target, PointerEventData.InputButton.Left);
-            data.scrollDelta = new Vector2(0f, amount);
-            ExecuteHierarchy<IScrollHandler>(target, data, (h, d) => h.OnScroll(d));
-        }
-
         /// <summary>Host: drags over an object by a screen-pixel delta with a button held.</summary>
         public static void Drag(GameObject target, Vector2 delta, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
         {

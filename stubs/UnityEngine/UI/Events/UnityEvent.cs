@@ -34,9 +34,6 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
         }
 
-        /// <summary>Removes the runtime listeners (saved ones stay, as in Unity).</summary>
-        public void RemoveAllListeners() => m_Calls.Clear();
-
         protected void AddCall(Delegate call)
         {
             if (call == null) throw new ArgumentNullException(nameof(call));
@@ -85,7 +82,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
         public void Invoke()
         {
             InvokePersistent(Array.Empty<object>());
@@ -97,7 +93,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
         public void Invoke(T0 arg0)
         {
             InvokePersistent(new object[] { arg0 });
