@@ -21,9 +21,6 @@ namespace UnityEngine
         [Serializable]
         internal sealed class Parameters
         {
-            public Dictionary<int, float> Floats = new Dictionary<int, float>();
-            public Dictionary<int, int> Ints = new Dictionary<int, int>();
-            public Dictionary<int, bool> Bools = new Dictionary<int, bool>();
             public HashSet<int> Triggers = new HashSet<int>();
         }
 

@@ -51,21 +51,6 @@ namespace UnityEngine
                 Array.Sort(m_alphaKeys, (a, b) => a.time.CompareTo(b.time));
             }
         }
-
-        private Color Blend(int count, Func<int, float> timeOf, Func<int, Color> valueOf, float t, Color none)
-        {
-            if (count == 0) return none;
-            if (t <= timeOf(0)) return valueOf(0);
-            for (int i = 1; i < count; i++)
-            {
-                if (t > timeOf(i)) continue;
-                float span = timeOf(i) - timeOf(i - 1);
-                float f = span <= 0f ? 1f : (t - timeOf(i - 1)) / span;
-                Color a = valueOf(i - 1), b = valueOf(i);
-                return a + (b - a) * f;
-            }
-            return valueOf(count - 1);
-        }
     }
 
     [Serializable]

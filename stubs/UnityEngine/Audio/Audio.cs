@@ -131,7 +131,6 @@ namespace UnityEngine.Audio
     public partial class AudioMixerGroup : Object
     {
         internal string m_path;
-        private AudioMixer m_mixer;
 
         private AudioMixerGroup() { }
     }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => !s_held.Contains(key) && s_previous.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         /// <summary>Host: these keys are held during the next frame only.</summary>
         public static void Press(params KeyCode[] keys) => s_pressed.UnionWith(keys);

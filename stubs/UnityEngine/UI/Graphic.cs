@@ -79,6 +79,5 @@ namespace UnityEngine.UI
 
     public abstract partial class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
     }
 }

@@ -82,8 +82,6 @@ public partial class MonsterAI : BaseAI
     [NonSerialized] public Character m_targetCreature;
     [NonSerialized] public GameObject m_follow;
 
-    public bool HaveTarget() => m_targetCreature != null;
-
     /// <summary>Keeps close to what it follows (a tamed creature its player).</summary>
     public void SetFollowTarget(GameObject go) => m_follow = go;
 

@@ -30,15 +30,6 @@ public partial class Localization
     /// <summary>The words of the current language.</summary>
     public Dictionary<string, string> m_translations => Words(m_language);
 
-    public string GetSelectedLanguage() => m_language;
-
-    public List<string> GetLanguages()
-    {
-        var list = new List<string>(m_languages.Keys);
-        if (!list.Contains(DefaultLanguage)) list.Insert(0, DefaultLanguage);
-        return list;
-    }
-
     public void SetLanguage(string language)
     {
         if (string.IsNullOrEmpty(language) || language == m_language) return;
@@ -47,17 +38,12 @@ public partial class Localization
         OnLanguageChanged?.Invoke(language);
     }
 
-    /// <summary>Adds or replaces a word of the current language.</summary>
-    public void AddWord(string key, string text) => AddWord(m_language, key, text);
-
     /// <summary>Adds or replaces a word of the given language.</summary>
     public void AddWord(string language, string key, string text)
     {
         if (string.IsNullOrEmpty(key)) return;
         Words(string.IsNullOrEmpty(language) ? DefaultLanguage : language)[Key(key)] = text ?? "";
     }
-
-    public bool TryTranslate(string key, out string text) => m_translations.TryGetValue(Key(key), out text);
 
     /// <summary>
     /// Replaces every $token of the text with its word in the current language. A token with no word stays as it is

@@ -11,8 +11,6 @@ public partial class TextInput : MonoBehaviour
     /// <summary>What to do with the text when the player accepts it.</summary>
     public Action<string> m_onAccept;
 
-    public string m_topic = "";
-
     public void Awake()
     {
         m_instance = this;

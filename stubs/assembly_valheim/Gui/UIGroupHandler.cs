@@ -1,9 +1,6 @@
-// Stands in for the game's UIGroupHandler: a group of GUI elements that has the (gamepad) focus or not.
+// Stands in for the game's UIGroupHandler: a component on a group of GUI elements (the mod only removes it from copies).
 using UnityEngine;
 
 public partial class UIGroupHandler : MonoBehaviour
 {
-    public GameObject m_enableWhenActiveAndGamepad;
-    public bool m_active;
-
 }

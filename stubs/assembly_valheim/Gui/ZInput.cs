@@ -95,5 +95,4 @@ public static partial class ZInput
     /// <summary>The pointer's place on the screen.</summary>
     public static Vector2 pointerPosition => new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 
-    public static bool IsGamepadActive() => false;
 }

@@ -8,9 +8,6 @@ public partial class ZNet : MonoBehaviour
     /// <summary>Whether this process is the server; the host may set it before starting the world.</summary>
     public bool m_isServer = true;
 
-    /// <summary>Whether this process is a server without a local player.</summary>
-    public bool m_isDedicated;
-
     /// <summary>Seconds of world time at the start of this run (added to the frame clock).</summary>
     public double m_netTime;
 

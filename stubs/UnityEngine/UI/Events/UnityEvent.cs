@@ -40,12 +40,6 @@ namespace UnityEngine.Events
             m_Calls.Add(call);
         }
 
-        protected void RemoveCall(Delegate call)
-        {
-            // Removes every registration of this delegate, as Unity does.
-            m_Calls.RemoveAll(d => Equals(d, call));
-        }
-
         /// <summary>The runtime listeners as they are now, so a listener may change the list while it runs.</summary>
         protected Delegate[] Snapshot() => m_Calls.ToArray();
 
