@@ -530,18 +530,5 @@ namespace RunasDeYggdrasil.Tests
         /// <summary>A click on the window's help button (the "?" by its close button).</summary>
         private static string Help() => "click " + Point(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>()
             .Single(t => t.isActiveAndEnabled && t.text == "?" && t.transform.parent.parent.name == "RdY_Lugar").gameObject);
-
-        [Fact]
-        public void EveryTextTableOfTheWindowHasBothLanguagesWithTheSameKeys()
-        {
-            var tables = new (Dictionary<string, string> En, Dictionary<string, string> Pt)[]
-            {
-                (RuneTable.TextsEn(), RuneTable.TextsPt()), (RuneTable.CategoryTextsEn(), RuneTable.CategoryTextsPt()),
-                (RuneTable.StorageTextsEn(), RuneTable.StorageTextsPt()), (RuneTable.ReforgeTextsEn(), RuneTable.ReforgeTextsPt()),
-                (RuneTable.WorkshopTextsEn(), RuneTable.WorkshopTextsPt()), (RuneTable.HelpTextsEn(), RuneTable.HelpTextsPt()),
-                (RuneTable.TabTextsEn(), RuneTable.TabTextsPt()), (RuneTable.ListTextsEn(), RuneTable.ListTextsPt()),
-            };
-            foreach (var (en, pt) in tables) Assert.Equal(en.Keys.OrderBy(k => k), pt.Keys.OrderBy(k => k));
-        }
     }
 }

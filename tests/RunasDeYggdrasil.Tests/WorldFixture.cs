@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RunasDeYggdrasil.Tests
 {
-    public sealed class WorldFixture
+    public sealed class WorldFixture : IDisposable
     {
         public WorldFixture()
         {
@@ -20,6 +20,14 @@ namespace RunasDeYggdrasil.Tests
 
         public string Folder { get; }
         public World World { get; }
+
+        /// <summary>The folder goes when the tests are done.</summary>
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try { Directory.Delete(Folder, true); }
+            catch (IOException) { }
+        }
     }
 
     [CollectionDefinition("World")]

@@ -1,0 +1,94 @@
+// The options, their old names and the server's sync; the rune and runeword tables; the texts in both languages.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BepInEx.Configuration;
+using Jotunn.Managers;
+using RunasDeYggdrasil.Runes;
+using RunasDeYggdrasil.Text;
+using Xunit;
+
+namespace RunasDeYggdrasil.Tests
+{
+    [Collection("World")]
+    public class ConfigTests
+    {
+        private readonly WorldFixture _fixture;
+
+        public ConfigTests(WorldFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void ServerSyncSetsTheServersValuesAndTheFlag()
+        {
+            ModConfig settings = Plugin.Settings;
+            try
+            {
+                SynchronizationManager.Instance.SynchronizeConfiguration(true,
+                    new Dictionary<ConfigDefinition, string> { [settings.ValorMenor.Definition] = "7" });
+                Assert.True(settings.RecebidaDoServidor);
+                List<string> lines = _fixture.World.Execute("runas");
+                Assert.Contains("configuração: servidor", lines[0]);
+                Assert.Equal("Forças: Menor +7% | Comum +10% | Superior +25%", lines[1]);
+            }
+            finally
+            {
+                settings.ValorMenor.Value = 5f;
+                typeof(ModConfig).GetProperty(nameof(ModConfig.RecebidaDoServidor)).SetValue(settings, false);
+            }
+        }
+
+        [Fact]
+        public void OldOptionNamesAreCarriedOverAndOptionsThatAreGoneLeaveTheFile()
+        {
+            string path = Path.Combine(_fixture.Folder, "old.cfg");
+            File.WriteAllText(path, "[1 - Runas]\nValorMenor = 7\n\n[09 - Interface]\nLarguraTooltip = 500\n\n[99 - Velho]\nSumiu = 1\n");
+            var settings = new ModConfig(new ConfigFile(path, true));
+
+            Assert.Equal(7f, settings.ValorMenor.Value);
+            Assert.Equal(500f, settings.LarguraTooltip.Value);
+            string saved = File.ReadAllText(path);
+            Assert.Contains("MinorValue = 7", saved);
+            Assert.DoesNotContain("Runas]", saved);
+            Assert.DoesNotContain("Sumiu", saved);
+        }
+
+        [Fact]
+        public void TheServersTablesReplaceTheLocalOnesAndAnEmptyOneBringsBackTheCatalogue()
+        {
+            RuneDefinition bal = RuneCatalog.All.First(r => r.Id == "Bal");
+            RunewordDefinition word = RunewordCatalog.All.First();
+            try
+            {
+                RuneYaml.ApplyFromServer("- Id: Bal\n  Enabled: false\n  DropWeight: 3\n  CustomValues: [1, 2, 3]\n");
+                RunewordYaml.ApplyFromServer("- Id: " + word.Id + "\n  Enabled: false\n");
+                Assert.Equal((false, 3f), (bal.Enabled, bal.DropWeight));
+                Assert.Equal(new[] { 1f, 2f, 3f }, bal.CustomValues);
+                Assert.False(word.Enabled);
+            }
+            finally
+            {
+                RuneYaml.ApplyFromServer("");
+                RunewordYaml.ApplyFromServer("");
+            }
+            Assert.Equal((true, 1f, null), (bal.Enabled, bal.DropWeight, bal.CustomValues));
+            Assert.True(word.Enabled);
+        }
+
+        [Fact]
+        public void EveryTextHasBothLanguages()
+        {
+            Localization localization = Localization.instance;
+            Dictionary<string, string> en = localization.m_languages["English"];
+            Dictionary<string, string> pt = localization.m_languages["Portuguese_Brazilian"];
+            Assert.Equal(en.Keys.OrderBy(k => k), pt.Keys.OrderBy(k => k));
+            try
+            {
+                localization.SetLanguage("Portuguese_Brazilian");
+                Assert.Equal(pt["runas_msg_excluded"], Texts.T("runas_msg_excluded"));
+            }
+            finally { localization.SetLanguage("English"); }
+            Assert.Equal(en["runas_msg_excluded"], Texts.T("runas_msg_excluded"));
+            Assert.NotEqual(en["runas_msg_excluded"], pt["runas_msg_excluded"]);
+        }
+    }
+}
