@@ -88,7 +88,7 @@ public static class VanillaData
         return sections;
     }
 
-    /// <summary>Adds the components the object names (by type), and its "children" with theirs, to fill later.</summary>
+    /// <summary>Adds the components the object names (by type, the game's or the engine's), and its "children" with theirs, to fill later.</summary>
     private static void AddComponents(GameObject owner, GameObject go, JsonElement json, List<(GameObject, object, JsonElement)> fills)
     {
         foreach (JsonProperty component in json.EnumerateObject())
@@ -103,7 +103,7 @@ public static class VanillaData
                 }
                 continue;
             }
-            Type type = typeof(Character).Assembly.GetType(component.Name)
+            Type type = typeof(Character).Assembly.GetType(component.Name) ?? typeof(Collider).Assembly.GetType("UnityEngine." + component.Name)
                 ?? throw new InvalidDataException(go.name + ": no component type " + component.Name);
             fills.Add((owner, go.AddComponent(type), component.Value));
         }

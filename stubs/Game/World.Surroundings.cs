@@ -1,5 +1,5 @@
 // Stands in for the world around the player and what the player reads of itself: the verbs weather (the host sets
-// the weather), fall (from a height), and status (status effects, armour, comfort, the explored map).
+// the weather), fall (from a height), and status (place, status effects, armour, comfort, the explored map).
 using System.Linq;
 using UnityEngine;
 
@@ -37,10 +37,15 @@ public partial class World
         Say("landed after a fall of " + Number(height) + " m");
     }
 
-    /// <summary>status: the player's status effects (with their time), armour, comfort and how many map cells are explored.</summary>
+    /// <summary>
+    /// status: the player's place (on the ground or in the air, and its emote), status effects (with their time),
+    /// armour, comfort and how many map cells are explored.
+    /// </summary>
     private void Status()
     {
         Player player = LocalPlayer();
+        Say("at " + Place(player.transform.position) + (player.IsOnGround() ? " on the ground" : " in the air")
+            + (player.InEmote() ? ", " + player.m_emote : ""));
         var effects = player.GetSEMan().m_statusEffects
             .Select(e => e.name + (e.m_ttl > 0f ? " " + Number(e.m_time) + "/" + Number(e.m_ttl) + " s" : ""));
         Say("effects: " + (effects.Any() ? string.Join(", ", effects) : "none"));

@@ -113,7 +113,7 @@ public partial class World
         return go.AddComponent<T>();
     }
 
-    /// <summary>The player's prefab: the player with its looks, a body of a blank mesh and its animator under "Visual".</summary>
+    /// <summary>The player's prefab: the player with its rigid body and looks, a body of a blank mesh and its animator under "Visual".</summary>
     private static GameObject MakePlayerPrefab(Transform holder)
     {
         var go = new GameObject("Player");
@@ -129,6 +129,8 @@ public partial class World
         skin.sharedMesh = new Mesh { name = "body" };
         skin.sharedMaterial = new Material(Shader.Find("Standard")) { name = "PlayerSkin" };
         go.AddComponent<ZNetView>();
+        // The body the game moves the player by (as heavy as a body-less character counts).
+        go.AddComponent<Rigidbody>().mass = 50f;
         go.AddComponent<Player>();
         go.AddComponent<PlayerController>();
         VisEquipment vis = go.AddComponent<VisEquipment>();

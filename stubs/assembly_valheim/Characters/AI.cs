@@ -121,7 +121,8 @@ public partial class MonsterAI : BaseAI
         m_character.SetLookDir(to);
         Humanoid humanoid = m_character as Humanoid;
         ItemDrop.ItemData weapon = humanoid != null ? humanoid.GetCurrentWeapon() : null;
-        float reach = weapon != null ? weapon.m_shared.m_aiAttackRange : 2f;
+        // It closes in until its swing reaches (the AI's range or the attack's own, whichever is shorter).
+        float reach = weapon != null ? Mathf.Min(weapon.m_shared.m_aiAttackRange, weapon.m_shared.m_attack.m_attackRange) : 2f;
         if (to.magnitude > reach)
         {
             m_character.m_moveDir = to.normalized;
