@@ -1,9 +1,11 @@
 // Runewords in play: completing one, their hit effects, kill rewards and secondary abilities, the ticker and the effect
-// RPCs; attack speed; the player's looks and the weapon glyphs.
+// RPCs; movement, the spear and the summons; attack speed; the player's looks and the weapon glyphs.
+using System.Collections.Generic;
 using System.Linq;
 using RunasDeYggdrasil.Items;
 using RunasDeYggdrasil.Runes;
 using RunasDeYggdrasil.Sockets;
+using RunasDeYggdrasil.Text;
 using UnityEngine;
 using Xunit;
 
@@ -125,6 +127,179 @@ namespace RunasDeYggdrasil.Tests
                 // Back in hand, it can be thrown again.
                 Run("wait 0.5");
                 Assert.Contains("attack with Club (secondary)", Run("hit Skeleton secondary"));
+            }
+            finally { Reset(); }
+        }
+
+        /// <summary>The player's key of the game's button pressed (with full stamina), then that many seconds of frames.</summary>
+        private static void Press(string button, float seconds)
+        {
+            Player.m_stamina = Player.GetMaxStamina();
+            Input.Press(ZInput.GetButtonKey(button));
+            EngineLoop.Run(seconds);
+        }
+
+        /// <summary>How far the player stands from the creature, on the ground's plane.</summary>
+        private static float Apart(Character c) => Vector3.ProjectOnPlane(Player.transform.position - c.transform.position, Vector3.up).magnitude;
+
+        [Fact]
+        public void JotunbanisSwingInTheAirClingsToTheEnemyForThreeBlowsThenLeapsOff()
+        {
+            try
+            {
+                ItemDrop.ItemData club = Runed("Club", "Jor", "Mjo", "Rok", "Vig");
+                Run("equip Club");
+                Character skeleton = Spawn("Skeleton", 10, 2.5f);
+                float blow = club.GetDamage().GetTotalDamage();
+                // A jump, then the attack key in the air, 2.5 m short of the skeleton: the player clings to its side
+                // (half its width and 0.35 m away) and stays there for three blows, the last of double damage.
+                Press("Jump", 0.2f);
+                Shown();
+                Press("Attack", 0.7f);
+                Assert.InRange(Apart(skeleton), 0.8f, 0.9f);
+                Press("Attack", 0.7f);
+                Press("Attack", 0.6f);
+                Assert.InRange(Apart(skeleton), 0.8f, 0.9f);
+                Assert.Equal(new[] { blow, blow, 2f * blow }.Select(d => "Normal: " + Mathf.CeilToInt(d)), Shown());
+                // Then it springs off up and away, and lands clear of it.
+                float top = 0f;
+                for (int i = 0; i < 75; i++)
+                {
+                    EngineLoop.Frame();
+                    top = Mathf.Max(top, Player.transform.position.y);
+                }
+                Assert.True(top > 1f && Player.IsOnGround());
+                Assert.InRange(Apart(skeleton), 1.5f, 2f);
+                // Once used, the word waits a minute from when it let go.
+                Press("Jump", 0.2f);
+                Press("Attack", 0f);
+                Assert.Contains("TopLeft: Jötunbani: ready in 59 s", Run("wait 1"));
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
+        public void LaevateinnsRealmLeapsBehindTheEnemyForAStabPerDaggerThenHopsBackToKneel()
+        {
+            try
+            {
+                RuneValue("Run", 0f);
+                Random.InitState(1); // the daggers' critical hits
+                Runed("KnifeSkollAndHati", "Nid", "Run", "Odd", "Hra");
+                Run("equip KnifeSkollAndHati");
+                Character skeleton = Spawn("Skeleton", 20);
+                // The realm needs daggers; each attack that hits gathers one.
+                Assert.Contains("TopLeft: " + Texts.T("runas_msg_no_daggers"), Run("hit Skeleton secondary"));
+                Run("hit Skeleton", "hit Skeleton");
+                Assert.Equal(2, Player.m_nview.GetZDO().GetInt(RunewordEffects.KeyDaggers, 0));
+                Assert.Contains("TopLeft: " + Texts.T("runas_msg_realm_on"), Run("hit Skeleton secondary"));
+                Assert.False(skeleton.GetComponent<BaseAI>().CanSeeTarget(Player));
+
+                // A stab in the realm: the player flips over to the skeleton, clings to it and stabs once more per
+                // dagger, spending them.
+                Press("Attack", 0f);
+                float top = 0f;
+                for (int i = 0; i < 100 && Player.m_nview.GetZDO().GetInt(RunewordEffects.KeyDaggers, 0) > 0; i++)
+                {
+                    EngineLoop.Frame();
+                    top = Mathf.Max(top, Player.transform.position.y);
+                }
+                Assert.True(top > 1.5f);
+                Assert.True(Apart(skeleton) < 1.2f);
+                // Then the realm ends, and the player hops 3 m back from the skeleton's edge to kneel a moment.
+                Vector3 from = skeleton.transform.position;
+                for (int i = 0; i < 100 && !Player.InEmote(); i++)
+                {
+                    if (Player.m_nview.GetZDO().GetBool(RunewordEffects.KeyShadow)) from = skeleton.transform.position;
+                    EngineLoop.Frame();
+                }
+                Assert.Equal("kneel", Player.m_emote);
+                Assert.InRange(Vector3.ProjectOnPlane(Player.transform.position - from, Vector3.up).magnitude, 3.3f, 3.7f);
+                Assert.Contains("TopLeft: " + Texts.T("runas_msg_realm_off"), Run("wait 1.3"));
+                Assert.False(Player.InEmote());
+                Assert.True(skeleton.GetComponent<BaseAI>().CanSeeTarget(Player));
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
+        public void GeirskogulsThrownSpearPiercesTheTwoBehindAndComesBackToHand()
+        {
+            try
+            {
+                ItemDrop.ItemData spear = Runed("SpearFlint", "Geir", "Gung");
+                Run("equip SpearFlint");
+                Character[] line = { Spawn("Skeleton", 10, 3f), Spawn("Skeleton", 10, 5f), Spawn("Skeleton", 10, 7f) };
+                GameObject hand = Player.m_visEquipment.m_rightItemInstance;
+                Shown();
+                // The throw: the spear leaves the hand (it is kept, not spent) and strikes the first skeleton; the two
+                // behind it on its line take the same.
+                Press("SecondaryAttack", 0.5f);
+                Assert.False(hand.activeSelf);
+                Assert.True(Player.IsItemEquiped(spear));
+                Run("wait 0.5");
+                string strike = "Normal: " + Mathf.CeilToInt(spear.GetDamage().GetTotalDamage());
+                Assert.Equal(new[] { strike, strike, strike }, Shown());
+                // It flew back to the hand; none lies on the ground.
+                Assert.True(hand.activeSelf);
+                Assert.DoesNotContain(ItemDrop.s_instances, d => d != null && d.m_itemData.m_shared.m_name == spear.m_shared.m_name);
+            }
+            finally { Reset(); }
+        }
+
+        /// <summary>The live summons of the prefab.</summary>
+        private static List<Character> Summoned(string prefab) =>
+            Character.GetAllCharacters().Where(c => c != null && Utils.GetPrefabName(c.gameObject) == prefab).ToList();
+
+        [Fact]
+        public void UlfhedinnsWolfAndNiflhelsSkeletonsFightForThePlayerAndGoInTime()
+        {
+            try
+            {
+                // Úlfheðinn: the tenth hit in a row calls a spectral wolf at the player's back, on its side.
+                ItemDrop.ItemData axe = Runed("AxeIron", "Ulf", "Heil", "Hra");
+                Run("equip AxeIron");
+                Character enemy = Spawn("Skeleton", 50);
+                for (int i = 0; i < 10; i++)
+                {
+                    Assert.Empty(Summoned(Summons.Wolf));
+                    Player.m_stamina = Player.GetMaxStamina();
+                    Run("hit Skeleton");
+                }
+                Character wolf = Summoned(Summons.Wolf).Single();
+                Assert.True(wolf.IsTamed());
+                Assert.True(Vector3.Dot(wolf.transform.position - Player.transform.position, Player.transform.forward) < 0f);
+                // It goes for the enemy, and its bite deals half the axe's damage.
+                Run("wait 0.1");
+                Assert.Same(enemy, wolf.GetComponent<MonsterAI>().m_targetCreature);
+                var bite = new HitData { m_point = enemy.GetCenterPoint() };
+                bite.m_damage.m_slash = 100f;
+                bite.SetAttacker(wolf);
+                float health = enemy.GetHealth();
+                enemy.Damage(bite);
+                Assert.Equal(axe.GetDamage().GetTotalDamage() * 0.5f, health - enemy.GetHealth(), 2);
+
+                // Niflhel: the secondary raises three black skeletons around the player, on its side and following it;
+                // they fight the enemy with what they carry (a club, 12 a blow) and drink the life they take.
+                Runed("StaffSkeleton", "Ond", "Eit", "Ulf", "Seid", "Run", "Vig");
+                Run("equip StaffSkeleton");
+                Player.m_maxEitr = Player.m_eitr = 50f;
+                Press("SecondaryAttack", 0.5f);
+                List<Character> skeletons = Summoned(Summons.Skeleton);
+                Assert.Equal(3, skeletons.Count);
+                Assert.All(skeletons, s => Assert.True(s.IsTamed() && s.GetComponent<MonsterAI>().m_follow == Player.gameObject));
+                skeletons[0].SetHealth(10f);
+                health = enemy.GetHealth();
+                Run("wait 2");
+                Assert.True(enemy.GetHealth() < health);
+                Assert.True(skeletons[0].GetHealth() > 10f + 12f);
+
+                // The wolf is gone after its 10 s, the skeletons after their 30.
+                Run("wait 8");
+                Assert.Empty(Summoned(Summons.Wolf));
+                Assert.Equal(3, Summoned(Summons.Skeleton).Count);
+                Run("wait 20.5");
+                Assert.Empty(Summoned(Summons.Skeleton));
             }
             finally { Reset(); }
         }
