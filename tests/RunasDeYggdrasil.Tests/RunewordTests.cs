@@ -259,7 +259,7 @@ namespace RunasDeYggdrasil.Tests
                 // Úlfheðinn: the tenth hit in a row calls a spectral wolf at the player's back, on its side.
                 ItemDrop.ItemData axe = Runed("AxeIron", "Ulf", "Heil", "Hra");
                 Run("equip AxeIron");
-                Character enemy = Spawn("Skeleton", 50);
+                Character enemy = Spawn("Skeleton", 30);
                 for (int i = 0; i < 10; i++)
                 {
                     Assert.Empty(Summoned(Summons.Wolf));
