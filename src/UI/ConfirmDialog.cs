@@ -33,16 +33,7 @@ namespace RunasDeYggdrasil.UI
             // The dimmed full-screen image takes the clicks meant for the inventory behind it.
             _root.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.45f);
 
-            var panelGo = new GameObject("Janela", typeof(RectTransform), typeof(Image));
-            var panel = (RectTransform)panelGo.transform;
-            panel.SetParent(overlay, false);
-            panel.pivot = panel.anchorMin = panel.anchorMax = new Vector2(0.5f, 0.5f);
-            panel.sizeDelta = new Vector2(440f, 220f);
-            Image panelImg = panelGo.GetComponent<Image>();
-            panelImg.sprite = EquipmentPanel.RoundedSprite();
-            panelImg.type = Image.Type.Sliced;
-            panelImg.color = new Color(ItemTooltip.Background.r, ItemTooltip.Background.g, ItemTooltip.Background.b, 1f);
-            ItemTooltip.AddCorners(panel);
+            RectTransform panel = QuickLoginDialog.Panel(overlay, new Vector2(440f, 220f));
 
             TMP_Text titleText = EquipmentPanel.NewText(panel, title, 24f, Gold, TextAlignmentOptions.Center, ModFonts.Title);
             QuickLoginDialog.Place(titleText.rectTransform, new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(24f, -56f), new Vector2(-24f, -16f));

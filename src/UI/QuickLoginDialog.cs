@@ -41,19 +41,7 @@ namespace RunasDeYggdrasil.UI
 
             // The window: rounded panel with the gold corner braids, title, two fields
             // and the two buttons.
-            var panelGo = new GameObject("Janela", typeof(RectTransform), typeof(Image));
-            var panel = (RectTransform)panelGo.transform;
-            panel.SetParent(overlay, false);
-            panel.pivot = panel.anchorMin = panel.anchorMax = new Vector2(0.5f, 0.5f);
-            panel.sizeDelta = new Vector2(480f, 300f);
-            Image panelImg = panelGo.GetComponent<Image>();
-            panelImg.sprite = EquipmentPanel.RoundedSprite();
-            panelImg.type = Image.Type.Sliced;
-            // Opaque panel with the same dark tone the Apps window uses, so the game's
-            // main menu doesn't show through behind the window or behind the buttons'
-            // rounded corners.
-            panelImg.color = new Color(ItemTooltip.Background.r, ItemTooltip.Background.g, ItemTooltip.Background.b, 1f);
-            ItemTooltip.AddCorners(panel);
+            RectTransform panel = Panel(overlay, new Vector2(480f, 300f));
 
             // The title carries the Apps window's gold braids.
             TMP_Text title = EquipmentPanel.NewText(panel, Texts.T("runas_ql_title"), 28f, Gold, TextAlignmentOptions.Center, "Alegreya.ttf");
@@ -220,6 +208,25 @@ namespace RunasDeYggdrasil.UI
             TMP_Text label = EquipmentPanel.NewText(rt, text, 18f, Gold, TextAlignmentOptions.Center, "Alegreya.ttf");
             Fill(label.rectTransform);
             return rt;
+        }
+
+        /// <summary>The window's rounded panel, centred on the overlay, with the gold corner braids.</summary>
+        internal static RectTransform Panel(RectTransform overlay, Vector2 size)
+        {
+            var panelGo = new GameObject("Janela", typeof(RectTransform), typeof(Image));
+            var panel = (RectTransform)panelGo.transform;
+            panel.SetParent(overlay, false);
+            panel.pivot = panel.anchorMin = panel.anchorMax = new Vector2(0.5f, 0.5f);
+            panel.sizeDelta = size;
+            Image panelImg = panelGo.GetComponent<Image>();
+            panelImg.sprite = EquipmentPanel.RoundedSprite();
+            panelImg.type = Image.Type.Sliced;
+            // Opaque panel with the same dark tone the Apps window uses, so the game's
+            // main menu doesn't show through behind the window or behind the buttons'
+            // rounded corners.
+            panelImg.color = new Color(ItemTooltip.Background.r, ItemTooltip.Background.g, ItemTooltip.Background.b, 1f);
+            ItemTooltip.AddCorners(panel);
+            return panel;
         }
 
         internal static void Fill(RectTransform rt)
