@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Jotunn.Managers;
 using RunasDeYggdrasil.Altar;
 using RunasDeYggdrasil.Base;
@@ -51,15 +50,8 @@ namespace RunasDeYggdrasil.Text
             RegisterSource(loc, en, pt, RuneTable.HelpTextsEn(), RuneTable.HelpTextsPt());
             RegisterSource(loc, en, pt, RuneTable.TabTextsEn(), RuneTable.TabTextsPt());
             RegisterSource(loc, en, pt, RuneTable.ListTextsEn(), RuneTable.ListTextsPt());
-            RegisterSource(loc, en, pt, Filled(RunewordCatalog.TextsEn()), Filled(RunewordCatalog.TextsPt()));
+            RegisterSource(loc, en, pt, RunewordCatalog.TextsEn(), RunewordCatalog.TextsPt());
         }
-
-        /// <summary>
-        /// The localization may refuse an empty text, and the runeword table keeps a missing name
-        /// as null and a missing quote as "": those tokens are left out.
-        /// </summary>
-        private static Dictionary<string, string> Filled(Dictionary<string, string> texts) =>
-            texts.Where(kv => !string.IsNullOrEmpty(kv.Value)).ToDictionary(kv => kv.Key, kv => kv.Value);
 
         /// <summary>
         /// en and pt arrive by value. The ref passed to AddTranslation therefore points at these

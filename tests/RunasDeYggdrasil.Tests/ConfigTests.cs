@@ -1,7 +1,9 @@
 // The options, their old names and the server's sync; the rune and runeword tables; the texts in both languages.
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx.Configuration;
 using Jotunn.Managers;
 using RunasDeYggdrasil.Runes;
@@ -53,25 +55,32 @@ namespace RunasDeYggdrasil.Tests
         }
 
         [Fact]
-        public void TheServersTablesReplaceTheLocalOnesAndAnEmptyOneBringsBackTheCatalogue()
+        public void TheServersTablesReachTheClientAndEmptyOnesBringBackTheCatalogue()
         {
             RuneDefinition bal = RuneCatalog.All.First(r => r.Id == "Bal");
             RunewordDefinition word = RunewordCatalog.All.First();
+            // The server's handler answers this process, the client, whose handler applies the tables.
+            void ServerAnswers(string runes, string words)
+            {
+                typeof(RuneYaml).GetProperty("LocalText").SetValue(null, runes);
+                typeof(RunewordYaml).GetProperty("LocalText").SetValue(null, words);
+                ((IEnumerator)typeof(RuneSync).GetMethod("ServerReceive", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { ZRoutedRpc.Everybody, new ZPackage() })).MoveNext();
+            }
+            ZNet.instance.m_isServer = false;
             try
             {
-                RuneYaml.ApplyFromServer("- Id: Bal\n  Enabled: false\n  DropWeight: 3\n  CustomValues: [1, 2, 3]\n");
-                RunewordYaml.ApplyFromServer("- Id: " + word.Id + "\n  Enabled: false\n");
-                Assert.Equal((false, 3f), (bal.Enabled, bal.DropWeight));
-                Assert.Equal(new[] { 1f, 2f, 3f }, bal.CustomValues);
-                Assert.False(word.Enabled);
+                ServerAnswers("- Id: Bal\n  Enabled: false\n  DropWeight: 3\n  CustomValues: [1, 2, 3]\n", "- Id: " + word.Id + "\n  Enabled: false\n");
+                Assert.Equal((false, 3f, 3f, false), (bal.Enabled, bal.DropWeight, bal.CustomValues[2], word.Enabled));
+                ServerAnswers(null, null);
+                Assert.Equal((true, 1f, null, true), (bal.Enabled, bal.DropWeight, bal.CustomValues, word.Enabled));
             }
             finally
             {
-                RuneYaml.ApplyFromServer("");
-                RunewordYaml.ApplyFromServer("");
+                ZNet.instance.m_isServer = true;
+                RuneYaml.LoadLocal();
+                RunewordYaml.LoadLocal();
             }
-            Assert.Equal((true, 1f, null), (bal.Enabled, bal.DropWeight, bal.CustomValues));
-            Assert.True(word.Enabled);
         }
 
         [Fact]

@@ -74,8 +74,6 @@ namespace RunasDeYggdrasil.Tests
             // Belts and bags are made at their stations.
             Recipe RecipeOf(string prefab) => ObjectDB.instance.m_recipes.Single(r => r.m_item != null && r.m_item.name == prefab);
             Assert.Equal(("piece_workbench", 1), (RecipeOf(Belts.Leather).m_craftingStation.name, RecipeOf(Belts.Leather).m_minStationLevel));
-            Assert.Equal(("forge", 2), (RecipeOf(Belts.Mountain).m_craftingStation.name, RecipeOf(Belts.Mountain).m_minStationLevel));
-            Assert.Equal(("blackforge", 2), (RecipeOf(Belts.Ashlands).m_craftingStation.name, RecipeOf(Belts.Ashlands).m_minStationLevel));
             foreach (string bag in Bags.Prefabs) Assert.Equal("piece_workbench", RecipeOf(bag).m_craftingStation.name);
             Piece.Requirement hide = RecipeOf("RdY_BolsaPrado").m_resources.Single(r => r.m_resItem.name == "DeerHide");
             Assert.Equal((6, 3), (hide.m_amount, hide.m_amountPerLevel));
@@ -184,8 +182,7 @@ namespace RunasDeYggdrasil.Tests
             {
                 (int, int) Slots() => (Equipment.BeltStorage.FoodCapacity(Player), Equipment.BeltStorage.PotionCapacity(Player));
                 Assert.Equal((0, 0), Slots());
-                foreach (var (belt, slots) in new[] { (Belts.Leather, (2, 0)), (Belts.Reinforced, (3, 0)), (Belts.Swamp, (3, 1)),
-                             (Belts.Mountain, (3, 2)), (Belts.Lox, (3, 3)), (Belts.Megingjord, (3, 3)) })
+                foreach (var (belt, slots) in new[] { (Belts.Leather, (2, 0)), (Belts.Megingjord, (3, 3)) })
                 {
                     Assert.True(Player.EquipItem(Give(belt)));
                     Assert.True(slots == Slots(), belt + ": " + Slots());

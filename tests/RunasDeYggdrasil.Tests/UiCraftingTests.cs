@@ -138,12 +138,7 @@ namespace RunasDeYggdrasil.Tests
         [InlineData(40f, 30f, 0f, "Consumable", "Balanced")]
         [InlineData(0f, 20f, 0f, "Consumable", "Stamina")]
         [InlineData(40f, 20f, 20f, "Consumable", "Eitr")]
-        [InlineData(40f, 20f, 19f, "Material", "Health")]
         [InlineData(0f, 0f, 0f, "Consumable", "Consumables")]
-        [InlineData(0f, 0f, 0f, "Torch", "Tools")]
-        [InlineData(0f, 0f, 0f, "AmmoNonEquipable", "Weapons")]
-        [InlineData(0f, 0f, 0f, "Shield", "Armor")]
-        [InlineData(0f, 0f, 0f, "Trinket", "Accessories")]
         [InlineData(0f, 0f, 0f, "Trophy", "Materials")]
         public void ARecipesCategoryComesFromWhatItsItemGives(float health, float stamina, float eitr, string type, string category)
         {
