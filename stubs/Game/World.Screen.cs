@@ -225,8 +225,9 @@ public partial class World
     }
 
     /// <summary>
-    /// What a cell shows besides its item: the images drawn over it that are not the cell's own parts (by name), an
-    /// icon on a cell without an item, and the cell faded; e.g. " [RdY_Fav, faded to 22%]". Empty when none.
+    /// What a cell shows besides its item: the images drawn over it that are not the cell's own parts (by name, with
+    /// their tint), a picture on its equipped image, an icon on a cell without an item, and the cell faded; e.g.
+    /// " [RdY_Fav, faded to 22%]". Empty when none.
     /// </summary>
     private static string CellMarks(InventoryElement cell, ItemDrop.ItemData item)
     {
@@ -236,7 +237,8 @@ public partial class World
         var marks = new List<string>();
         foreach (Transform child in cell.transform)
             if (!own.Contains(child.gameObject) && child.gameObject.activeSelf && child.GetComponent<Image>() is Image image && image.enabled)
-                marks.Add(child.name);
+                marks.Add(child.name + (image.color != Color.white ? " #" + ColorUtility.ToHtmlStringRGB(image.color) : ""));
+        if (cell.m_equiped != null && cell.m_equiped.enabled && cell.m_equiped.sprite != null) marks.Add("equipped frame");
         if (item == null && cell.m_icon != null && cell.m_icon.enabled && cell.m_icon.sprite != null)
             marks.Add("icon " + cell.m_icon.sprite.name + " at " + Mathf.RoundToInt(cell.m_icon.color.a * 100f) + "%");
         float alpha = cell.GetComponent<CanvasGroup>() is CanvasGroup group ? group.alpha : 1f;

@@ -67,6 +67,34 @@ namespace RunasDeYggdrasil.Tests
         }
 
         [Fact]
+        public void InventoryCellsMarkRunewordsRunesRingsAndTheWornItem()
+        {
+            try
+            {
+                ItemDrop.ItemData empty = Give("SwordIron"), runed = Give("SwordIron"), word = Give("SwordIron");
+                SocketData.SetSocketCount(empty, 2);
+                SocketData.SetSocketCount(runed, 2);
+                SocketData.SetSocketCount(word, 2);
+                Strike(runed, "Tyr", RuneTier.Comum);
+                Strike(word, "Tyr", RuneTier.Comum);
+                Strike(word, "Val", RuneTier.Menor);
+                ItemDrop.ItemData ring = Give(Rings.PrefabName(0, 0)), worn = Give("Club");
+                Assert.True(Player.EquipItem(worn));
+                _world.Execute("inventory");
+                List<string> slots = _world.Execute("ui").Where(l => l.StartsWith("slot ")).ToList();
+                string Marks(ItemDrop.ItemData item)
+                {
+                    string line = slots.Single(l => l.Contains(" (" + item.m_gridPos.x + "," + item.m_gridPos.y + ")"));
+                    return line.Contains(" [") ? line.Substring(line.IndexOf(" [")).Split("] in ")[0] + "]" : "";
+                }
+                Assert.Equal(("", " [RdY_PalavraRunica]", " [equipped frame]"), (Marks(empty), Marks(word), Marks(worn)));
+                Assert.Equal(" [RdY_PalavraRunica #" + ColorUtility.ToHtmlStringRGB(RuneColors.Of(RuneElement.None)) + "]", Marks(runed));
+                Assert.Equal(" [RdY_PalavraRunica #294CD9]", Marks(ring));
+            }
+            finally { Reset(); }
+        }
+
+        [Fact]
         public void GameTooltipShowsTheSocketsAndRunes()
         {
             try
