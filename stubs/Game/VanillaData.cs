@@ -1,4 +1,4 @@
-// Stands in for the game's asset files: builds the vanilla prefabs (items, stations, pieces, creatures, piece tables)
+// Stands in for the game's asset files: builds the vanilla prefabs (items, stations, pieces, creatures, sounds, piece tables)
 // and recipes and status effects named in vanilla.json, with the fields it gives.
 using System;
 using System.Collections;
@@ -67,7 +67,7 @@ public static class VanillaData
                     fills.Add((go, drop.m_itemData.m_shared, entry.Value));
                     continue;
                 }
-                if (section.Name != "tables") go.AddComponent<ZNetView>();
+                if (section.Name != "tables" && section.Name != "sounds") go.AddComponent<ZNetView>();
                 AddComponents(go, go, entry.Value, fills);
             }
         }

@@ -530,5 +530,18 @@ namespace RunasDeYggdrasil.Tests
         /// <summary>A click on the window's help button (the "?" by its close button).</summary>
         private static string Help() => "click " + Point(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>()
             .Single(t => t.isActiveAndEnabled && t.text == "?" && t.transform.parent.parent.name == "RdY_Lugar").gameObject);
+
+        // ---- 12. sounds ----
+
+        [Fact]
+        public void AnAltarActionMakesItsSoundAtTheAltar()
+        {
+            GameObject altar = Altar();
+            Run("spawn TrophyWolf", "interact RdY_AltarRunico", "click Extraction");
+            Run("click " + At("$item_trophy_wolf"), "click Extract");
+            // Extraction sounds as the mage table's crafting does, where the altar stands.
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<ZSFX>(),
+                s => s.name == "sfx_gui_craftitem_magetable(Clone)" && s.transform.position == altar.transform.position);
+        }
     }
 }
