@@ -97,8 +97,8 @@ namespace RunasDeYggdrasil.Tests
             try
             {
                 forge = UseStation("forge");
-                string[] all = { "# Black Forest", "Runic Vault", "# Swamp", "$item_sword_iron", "$item_chest_iron", "Darkened Leather Belt",
-                    "Ark of Sindri", "# Mountain", "Wolf Pelt Belt", "# Plains", "Lox Belt" };
+                string[] all = { "# Black Forest", "Runic Vault", "# Swamp", "$item_sword_iron", "$item_chest_iron", "$item_sledge_iron",
+                    "Darkened Leather Belt", "Ark of Sindri", "# Mountain", "Wolf Pelt Belt", "# Plains", "Lox Belt" };
                 Assert.Equal(all, List());
 
                 Click(Header("Swamp"));
@@ -110,7 +110,7 @@ namespace RunasDeYggdrasil.Tests
                 // Weapons, Armor, Accessories and Materials here: the column shows All and them; Weapons filters.
                 Assert.Equal(1f, ColumnAlpha);
                 Click(Category(1));
-                Assert.Equal(new[] { "# Swamp", "$item_sword_iron" }, List());
+                Assert.Equal(new[] { "# Swamp", "$item_sword_iron", "$item_sledge_iron" }, List());
 
                 // The workbench keeps its own filter, and with its one category (the bags) no column shows.
                 Gui.Hide();
@@ -121,7 +121,7 @@ namespace RunasDeYggdrasil.Tests
                 Gui.Hide();
                 Assert.True(forge.GetComponent<CraftingStation>().Interact(Local, false, false));
                 EngineLoop.Frame();
-                Assert.Equal(new[] { "# Swamp", "$item_sword_iron" }, List());
+                Assert.Equal(new[] { "# Swamp", "$item_sword_iron", "$item_sledge_iron" }, List());
                 Click(Category(0));
                 Assert.Equal(all, List());
             }
