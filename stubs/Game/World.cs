@@ -66,6 +66,9 @@ public partial class World
         var effects = new List<StatusEffect>();
         Vanilla = VanillaData.Load(Path.Combine(AppContext.BaseDirectory, "vanilla.json"), holder.transform, effects, out List<Recipe> recipes);
         PlayerPrefab = MakePlayerPrefab(holder.transform);
+        // Each creature's body animator under "Visual", as the player's.
+        foreach (GameObject creature in Vanilla["creatures"])
+            new GameObject("Visual", typeof(Animator)).transform.SetParent(creature.transform, false);
 
         ZNet = Make<ZNet>("_NetworkManager");
         Scene = Make<ZNetScene>("_NetScene");

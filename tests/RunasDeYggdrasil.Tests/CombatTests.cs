@@ -353,7 +353,7 @@ namespace RunasDeYggdrasil.Tests
                 Assert.True(skeleton.StartAttack(null, false));
 
                 // Frozen: the same, and its animation stands still until it thaws.
-                var animator = skeleton.gameObject.AddComponent<Animator>();
+                var animator = skeleton.GetComponentInChildren<Animator>();
                 animator.speed = 1.5f;
                 SE_RdYHold.Apply(skeleton, true, 1f);
                 Run("wait 0.5");
