@@ -1,5 +1,7 @@
 // Stands in for the world around the player and what the player reads of itself: the verbs weather (the host sets
-// the weather), fall (from a height), and status (place, status effects, armour, comfort, the explored map).
+// the weather), biome (of the ground around the player), fall (from a height), and status (place and biome, status
+// effects, armour, comfort, the explored map).
+using System;
 using System.Linq;
 using UnityEngine;
 
@@ -8,6 +10,7 @@ public partial class World
     private void RegisterSurroundingsVerbs()
     {
         Verbs["weather"] = args => Act(() => Weather(args));
+        Verbs["biome"] = args => Act(() => Biome(args));
         Verbs["fall"] = args => Act(() => Fall(args));
         Verbs["status"] = args => Status();
     }
@@ -27,6 +30,20 @@ public partial class World
         Status();
     }
 
+    /// <summary>
+    /// biome &lt;biome&gt;: the ground 10 m around where the player stands is of the biome (so is what is spawned in
+    /// front of it), over any biome given before.
+    /// </summary>
+    private void Biome(string[] args)
+    {
+        string name = args.Length > 0 ? args[0] : throw Fail("a biome is missing");
+        if (!Enum.TryParse(name, true, out Heightmap.Biome biome) || int.TryParse(name, out _))
+            throw Fail("unknown biome: " + name + " (" + string.Join(", ", Enum.GetNames(typeof(Heightmap.Biome)).Skip(1)) + ")");
+        WorldGenerator.instance.m_regions.Insert(0, new WorldGenerator.BiomeRegion
+            { m_center = LocalPlayer().transform.position, m_radius = 10f, m_biome = biome });
+        Say("the ground around " + Place(LocalPlayer().transform.position) + " is " + biome);
+    }
+
     /// <summary>fall &lt;metres&gt;: the player is that high above the ground and falls until it lands.</summary>
     private void Fall(string[] args)
     {
@@ -38,14 +55,14 @@ public partial class World
     }
 
     /// <summary>
-    /// status: the player's place (on the ground or in the air, and its emote), status effects (with their time),
-    /// armour, comfort and how many map cells are explored.
+    /// status: the player's place (its biome, on the ground or in the air, and its emote), status effects (with their
+    /// time), armour, comfort and how many map cells are explored.
     /// </summary>
     private void Status()
     {
         Player player = LocalPlayer();
-        Say("at " + Place(player.transform.position) + (player.IsOnGround() ? " on the ground" : " in the air")
-            + (player.InEmote() ? ", " + player.m_emote : ""));
+        Say("at " + Place(player.transform.position) + " in " + player.GetCurrentBiome()
+            + (player.IsOnGround() ? " on the ground" : " in the air") + (player.InEmote() ? ", " + player.m_emote : ""));
         var effects = player.GetSEMan().m_statusEffects
             .Select(e => e.name + (e.m_ttl > 0f ? " " + Number(e.m_time) + "/" + Number(e.m_ttl) + " s" : ""));
         Say("effects: " + (effects.Any() ? string.Join(", ", effects) : "none"));

@@ -56,8 +56,8 @@ namespace RunasDeYggdrasil.Tests
             try
             {
                 CertainDrops();
-                var forest = new Vector3(30f, 0f, 0f);
-                Biome(forest, Heightmap.Biome.BlackForest);
+                _world.Execute("biome BlackForest"); // the ground around the player, at the origin
+                var forest = new Vector3(3f, 0f, 0f);
 
                 // Two stars in the Black Forest: its row's rune (×2.5 makes it certain), a chisel, a ring of the
                 // forest (2 × 50%), a worn enhancement.

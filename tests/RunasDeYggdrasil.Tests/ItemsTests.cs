@@ -159,7 +159,7 @@ namespace RunasDeYggdrasil.Tests
                 ItemDrop.ItemData leather = Give(Belts.Leather);
                 Assert.True(Player.EquipItem(leather));
                 Assert.Equal(walk * 1.05f, WalkOneSecond(), 3);
-                Biome(Player.transform.position, Heightmap.Biome.BlackForest);
+                _world.Execute("biome BlackForest");
                 Assert.Equal(walk, WalkOneSecond(), 3);
 
                 float sneak = Player.GetSkillLevel(Skills.SkillType.Sneak);
