@@ -1,5 +1,7 @@
 // The options, their old names and the server's sync; the rune and runeword tables; the texts in both languages.
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BepInEx.Configuration;
@@ -89,6 +91,33 @@ namespace RunasDeYggdrasil.Tests
             finally { localization.SetLanguage("English"); }
             Assert.Equal(en["runas_msg_excluded"], Texts.T("runas_msg_excluded"));
             Assert.NotEqual(en["runas_msg_excluded"], pt["runas_msg_excluded"]);
+        }
+
+        /// <summary>The game program started in Portuguese: item names, messages and option texts are Portuguese.</summary>
+        [Fact]
+        public void AGameStartedInPortugueseShowsPortugueseTexts()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "rdy-pt-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var start = new ProcessStartInfo("dotnet")
+                { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.ArgumentList.Add(typeof(World).Assembly.Location);
+            start.ArgumentList.Add("Portuguese_Brazilian");
+            try
+            {
+                using Process game = Process.Start(start);
+                game.StandardInput.Write("spawn RdY_CinzelEntalhador\ninventory\nclick RdY_CinzelEntalhador right\nquit\n");
+                game.StandardInput.Close();
+                string output = game.StandardOutput.ReadToEnd();
+                Assert.True(game.WaitForExit(30000));
+                Dictionary<string, string> pt = Localization.instance.m_languages["Portuguese_Brazilian"];
+                Assert.Contains("RdY_CinzelEntalhador \"" + pt["runas_item_cinzel"] + "\"", output);
+                Assert.Contains("Center: " + pt["runas_msg_choose"], output);
+                string options = File.ReadAllText(Path.Combine(folder, "BepInEx", "config", "zenlatix.runasdeyggdrasil.cfg"));
+                Assert.Contains("[Definido pelo servidor]", options);
+                Assert.DoesNotContain("[Set by the server]", options);
+            }
+            finally { Directory.Delete(folder, true); }
         }
     }
 }

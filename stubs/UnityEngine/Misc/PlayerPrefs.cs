@@ -10,6 +10,8 @@ namespace UnityEngine
         private static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
 
         public static string GetString(string key, string defaultValue) => s_values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+
+        public static void SetString(string key, string value) => s_values[key] = value;
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }

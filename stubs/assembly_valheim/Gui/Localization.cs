@@ -22,7 +22,8 @@ public partial class Localization
     public Dictionary<string, Dictionary<string, string>> m_languages =
         new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
-    public string m_language = DefaultLanguage;
+    /// <summary>The language the game keeps in its preferences ("language"), English when none is saved.</summary>
+    public string m_language = UnityEngine.PlayerPrefs.GetString("language", DefaultLanguage);
 
     /// <summary>Raised after SetLanguage changed the language.</summary>
     public event Action<string> OnLanguageChanged;
