@@ -35,6 +35,7 @@ namespace RunasDeYggdrasil.Tests
             foreach (ItemDrop.ItemData item in Inventory.GetAllItems()) item.m_equipped = false;
             Inventory.RemoveAll();
             Player.m_foods.Clear();
+            Player.UpdateFood(0f, true);
             Player.GetSEMan().RemoveAllStatusEffects();
             Player.SetupEquipment();
             Player.transform.position = Vector3.zero;

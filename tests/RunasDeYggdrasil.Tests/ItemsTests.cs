@@ -343,6 +343,7 @@ namespace RunasDeYggdrasil.Tests
                 GameObject fifth = Spawn(EitrOrb.PrefabName, Player.transform.position + Vector3.right);
                 EngineLoop.Run(0.1f);
                 Assert.True(fifth);
+                ZNetScene.instance.Destroy(fifth);
                 Player.UseEitr(50f);
                 EngineLoop.Run(1.1f);
                 Assert.Equal(0f, Player.GetMaxEitr());
