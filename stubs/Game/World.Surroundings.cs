@@ -39,10 +39,13 @@ public partial class World
         string name = args.Length > 0 ? args[0] : throw Fail("a biome is missing");
         if (!Enum.TryParse(name, true, out Heightmap.Biome biome) || int.TryParse(name, out _))
             throw Fail("unknown biome: " + name + " (" + string.Join(", ", Enum.GetNames(typeof(Heightmap.Biome)).Skip(1)) + ")");
-        WorldGenerator.instance.m_regions.Insert(0, new WorldGenerator.BiomeRegion
-            { m_center = LocalPlayer().transform.position, m_radius = 10f, m_biome = biome });
+        MakeBiome(LocalPlayer().transform.position, biome);
         Say("the ground around " + Place(LocalPlayer().transform.position) + " is " + biome);
     }
+
+    /// <summary>The ground 10 m around <paramref name="at"/> is of the biome, over any biome given there before.</summary>
+    public static void MakeBiome(Vector3 at, Heightmap.Biome biome) =>
+        WorldGenerator.instance.m_regions.Insert(0, new WorldGenerator.BiomeRegion { m_center = at, m_radius = 10f, m_biome = biome });
 
     /// <summary>fall &lt;metres&gt;: the player is that high above the ground and falls until it lands.</summary>
     private void Fall(string[] args)

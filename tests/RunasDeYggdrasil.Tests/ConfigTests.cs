@@ -108,13 +108,9 @@ namespace RunasDeYggdrasil.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "rdy-pt-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            var start = new ProcessStartInfo("dotnet")
-                { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true };
-            start.ArgumentList.Add(typeof(World).Assembly.Location);
-            start.ArgumentList.Add("Portuguese_Brazilian");
             try
             {
-                using Process game = Process.Start(start);
+                using Process game = WorldFixture.StartProgram(folder, "Portuguese_Brazilian");
                 game.StandardInput.Write("spawn RdY_CinzelEntalhador\ninventory\nclick RdY_CinzelEntalhador right\nquit\n");
                 game.StandardInput.Close();
                 string output = game.StandardOutput.ReadToEnd();

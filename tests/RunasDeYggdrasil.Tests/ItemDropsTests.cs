@@ -106,7 +106,7 @@ namespace RunasDeYggdrasil.Tests
                 Set(c.AnelChanceBau, 100f);
                 Set(c.AprimChanceBau, 100f);
                 var crypt = new Vector3(0f, 0f, 30f);
-                Biome(crypt, Heightmap.Biome.Swamp);
+                World.MakeBiome(crypt, Heightmap.Biome.Swamp);
                 Inventory loot = Spawn("TreasureChest_sunkencrypt", crypt).GetComponent<Container>().GetInventory();
                 List<ItemDrop.ItemData> items = loot.GetAllItems();
                 Assert.Single(items, i => i.m_dropPrefab.name == ModItems.ChiselPrefab);

@@ -68,10 +68,6 @@ namespace RunasDeYggdrasil.Tests
             return go;
         }
 
-        /// <summary>Makes the part of the world around <paramref name="at"/> of the biome.</summary>
-        protected static void Biome(Vector3 at, Heightmap.Biome biome) =>
-            WorldGenerator.instance.m_regions.Add(new WorldGenerator.BiomeRegion { m_center = at, m_radius = 10f, m_biome = biome });
-
         /// <summary>A new item of the prefab, in no inventory.</summary>
         protected static ItemDrop.ItemData Make(string prefab, int amount = 1, int quality = 1)
         {

@@ -165,16 +165,7 @@ namespace RunasDeYggdrasil.Tests
             Directory.CreateDirectory(Path.Combine(folder, "BepInEx", "config"));
             File.WriteAllText(Path.Combine(folder, "BepInEx", "config", "zenlatix.runasdeyggdrasil.cfg"),
                 "[10 - Quick login]\nAddress = " + server.GameAddress + "\n");
-            var start = new ProcessStartInfo("dotnet")
-            {
-                WorkingDirectory = folder,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false
-            };
-            start.ArgumentList.Add(typeof(World).Assembly.Location);
-            start.ArgumentList.Add("-rdy-autologin");
-            using Process game = Process.Start(start);
+            using Process game = WorldFixture.StartProgram(folder, "-rdy-autologin");
             try
             {
                 game.StandardInput.WriteLine("menu");
