@@ -526,6 +526,7 @@ internal static class SealedVaultGuard
     /// </summary>
     private static void OnDuplicates(long sender, ZPackage pkg)
     {
+        if (ZRoutedRpc.instance == null || sender != ZRoutedRpc.instance.GetServerPeerID()) return;
         Player player = Player.m_localPlayer;
         if (player == null) return;
 
