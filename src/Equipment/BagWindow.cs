@@ -727,7 +727,7 @@ namespace RunasDeYggdrasil.Equipment
                         // The click is still consumed, so a quest item moves nowhere.
                         return false;
                     }
-                    if (player.IsItemEquiped(item))
+                    if (player.IsItemEquiped(item) && bag.CanAddItem(item, 1))
                     {
                         // Unequipped first, so the item leaves the player's inventory without
                         // staying equipped.
