@@ -229,6 +229,7 @@ namespace RunasDeYggdrasil.Equipment
                 catch (System.Exception e)
                 {
                     Jotunn.Logger.LogWarning("Barra do cinto: " + e.Message);
+                    if (_bar != null) Object.Destroy(_bar.gameObject);
                     _bar = null; // tries to rebuild on the next frame
                 }
             }
