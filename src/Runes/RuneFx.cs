@@ -668,7 +668,9 @@ namespace RunasDeYggdrasil.Runes
             var wet = WetEffect();
             if (wet != null)
             {
-                drip = UnityEngine.Object.Instantiate(wet, target.transform.position, target.transform.rotation, target.transform);
+                ZNetView.m_forceDisableInit = true;
+                try { drip = UnityEngine.Object.Instantiate(wet, target.transform.position, target.transform.rotation, target.transform); }
+                finally { ZNetView.m_forceDisableInit = false; }
                 drip.name = "RdY_Sangue";
                 foreach (var ps in drip.GetComponentsInChildren<ParticleSystem>(true))
                 {
