@@ -14,10 +14,10 @@ namespace RunasDeYggdrasil.UI
     {
         static readonly Color Gold = new Color(0.85f, 0.66f, 0.36f);
         /// <summary>
-        /// Set before the one-time steps run. If one of them throws, they are still not retried on
-        /// later opens.
+        /// The menu the one-time steps ran on, set before they run. If one of them throws, they are
+        /// still not retried on that menu's later opens; a new menu is styled again.
         /// </summary>
-        static bool _styled = false;
+        static BuildUi _styled = null;
 
         /// <summary>Roda depois do OpenBuildMenu/SelectPieceList do vanilla.</summary>
         [HarmonyPatch(typeof(BuildUi), "OpenBuildMenu")]
@@ -45,9 +45,9 @@ namespace RunasDeYggdrasil.UI
         {
             try
             {
-                if (!_styled)
+                if (_styled != ui)
                 {
-                    _styled = true;
+                    _styled = ui;
                     RestyleBackground(ui);
                     RestyleTabs(ui);
                     RestyleScrollbars(ui);
