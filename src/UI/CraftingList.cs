@@ -171,7 +171,8 @@ namespace RunasDeYggdrasil.UI
             }
             // Hides headers left over from a longer list.
             for (int index = headerCount; index < CraftingList.Headers.Count; ++index)
-                ((UnityEngine.Component)CraftingList.Headers[index].Root).gameObject.SetActive(false);
+                if ((UnityEngine.Object)CraftingList.Headers[index].Root != (UnityEngine.Object)null)
+                    ((UnityEngine.Component)CraftingList.Headers[index].Root).gameObject.SetActive(false);
             // Never smaller than the game's base size, so a short list keeps the base height.
             gui.m_recipeListRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Mathf.Max(gui.m_recipeListBaseSize, y));
             CraftingList.UpdateCategories(gui);
