@@ -550,9 +550,9 @@ namespace RunasDeYggdrasil.Equipment
         private static class ContainerNamePatch
         {
             /// <summary>
-            /// Static, so the plate is styled once for the whole session.
+            /// The plate last styled, so each window's plate is styled once.
             /// </summary>
-            private static bool _styled;
+            private static TMP_Text _styled;
 
             private static void Postfix(InventoryGui __instance)
             {
@@ -561,9 +561,9 @@ namespace RunasDeYggdrasil.Equipment
                 {
                     return;
                 }
-                if (!_styled)
+                if (_styled != label)
                 {
-                    _styled = true;
+                    _styled = label;
                     TitleBraids.Attach(label);
                     label.font = ModFonts.Get("Alegreya.ttf", label.font);
                     label.fontStyle = FontStyles.Normal;
