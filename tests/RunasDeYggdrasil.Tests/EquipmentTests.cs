@@ -330,6 +330,22 @@ namespace RunasDeYggdrasil.Tests
                 Assert.Empty(bag.GetAllItems());
                 Assert.Equal(20, chest.CountItems("$item_wood"));
                 Assert.Equal(5, Inventory.CountItems("$item_stone"));
+
+                // With the bag full, Shift-click on the worn sword moves nothing and leaves it worn.
+                gui.Hide();
+                ItemDrop.ItemData sword = Give("SwordIron");
+                Use(sword);
+                while (bag.CanAddItem(sword, 1))
+                {
+                    ItemDrop.ItemData full = stone.Clone();
+                    full.m_stack = stone.m_shared.m_maxStackSize;
+                    bag.AddItem(full);
+                }
+                gui.Show(null);
+                EngineLoop.Frame();
+                ClickWith(KeyCode.LeftShift, gui.m_playerGrid, sword);
+                Assert.True(Inventory.ContainsItem(sword));
+                Assert.True(Player.IsItemEquiped(sword));
             }
             finally
             {
