@@ -189,7 +189,7 @@ namespace RunasDeYggdrasil.Equipment
             ItemDrop.ItemData dragItem)
         {
             bool filled = item != null;
-            ((Component)mini.Root).gameObject.SetActive(filled || showEmpty);
+            mini.Root.gameObject.SetActive(filled || showEmpty);
             if (!filled && !showEmpty)
                 return;
 
@@ -203,8 +203,8 @@ namespace RunasDeYggdrasil.Equipment
                 && mini.Runeword.sprite != null
                 && RuneInsertion.GetRuneword(item) != null;
             // Toggled only when the state differs, to avoid reactivating every update.
-            if (((Component)mini.Runeword).gameObject.activeSelf != shouldShowRunewordIcon)
-                ((Component)mini.Runeword).gameObject.SetActive(shouldShowRunewordIcon);
+            if (mini.Runeword.gameObject.activeSelf != shouldShowRunewordIcon)
+                mini.Runeword.gameObject.SetActive(shouldShowRunewordIcon);
             if (filled)
             {
                 mini.Icon.sprite = item.GetIcon();

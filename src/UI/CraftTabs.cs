@@ -19,43 +19,42 @@ namespace RunasDeYggdrasil.UI
         public static void Style(UnityEngine.UI.Button tab)
         {
             // Skips tabs already styled, so a second call has no effect.
-            if ((UnityEngine.Object)tab == (UnityEngine.Object)null || (UnityEngine.Object)((UnityEngine.Component)tab).GetComponent<CraftTabs>() != (UnityEngine.Object)null)
+            if (tab == null || tab.GetComponent<CraftTabs>() != null)
                 return;
-            Image tabImage = ((Component)tab).GetComponent<Image>();
-            if ((UnityEngine.Object)tabImage != (UnityEngine.Object)null)
+            Image tabImage = tab.GetComponent<Image>();
+            if (tabImage != null)
             {
                 tabImage.sprite = CraftTabs.TabSprite();
                 tabImage.type = Image.Type.Sliced;
                 // A multiplier of 2 draws the sliced borders at half their pixel size.
                 tabImage.pixelsPerUnitMultiplier = 2f;
-                ((UnityEngine.UI.Graphic)tabImage).color = Color.white;
-                ((UnityEngine.UI.Graphic)tabImage).material = (Material)null;
+                tabImage.color = Color.white;
+                tabImage.material = null;
             }
-            ((Selectable)tab).transition = Selectable.Transition.None;
+            tab.transition = Selectable.Transition.None;
             // With no transition, the game's tint does not recolour the tab. The Selected
             // highlight is hidden here, and again in LateUpdate if it turns back on.
             Transform child = tab.transform.Find("Selected");
-            if ((UnityEngine.Object)child != (UnityEngine.Object)null)
-                ((Component)child).gameObject.SetActive(false);
-            CraftTabs craftTabs = ((Component)tab).gameObject.AddComponent<CraftTabs>();
+            if (child != null)
+                child.gameObject.SetActive(false);
+            CraftTabs craftTabs = tab.gameObject.AddComponent<CraftTabs>();
             craftTabs._button = tab;
-            craftTabs._text = ((Component)tab).GetComponentInChildren<TMPro.TMP_Text>(true);
+            craftTabs._text = tab.GetComponentInChildren<TMPro.TMP_Text>(true);
             // Without a text the component stays, and its LateUpdate does nothing.
-            if ((UnityEngine.Object)craftTabs._text == (UnityEngine.Object)null)
+            if (craftTabs._text == null)
                 return;
             InventoryRestyle.TitleFont(craftTabs._text);
-            TMPro.TMP_Text text = craftTabs._text;
             // Adds uppercase on top of whatever style the text already has.
-            text.fontStyle = text.fontStyle | TMPro.FontStyles.UpperCase;
+            craftTabs._text.fontStyle |= TMPro.FontStyles.UpperCase;
         }
 
         /// <summary>Troca a borda da lista de receitas por uma linha dourada de pontas esmaecidas.</summary>
         public static void ReplaceBorder(Image border)
         {
             // A child named RdY_Linha marks a border that was already replaced.
-            if ((UnityEngine.Object)border == (UnityEngine.Object)null || (UnityEngine.Object)((UnityEngine.Component)border).transform.Find("RdY_Linha") != (UnityEngine.Object)null)
+            if (border == null || border.transform.Find("RdY_Linha") != null)
                 return;
-            ((Behaviour)border).enabled = false;
+            border.enabled = false;
             // Only the Image is disabled, so the object stays active and the new line under it
             // still shows.
             GameObject gameObject = new GameObject("RdY_Linha", new System.Type[2]
@@ -64,7 +63,7 @@ namespace RunasDeYggdrasil.UI
                 typeof (Image)
             });
             RectTransform transform = (RectTransform)gameObject.transform;
-            transform.SetParent((Transform)((UnityEngine.UI.Graphic)border).rectTransform, false);
+            transform.SetParent(border.rectTransform, false);
             transform.anchorMin = new Vector2(0.0f, 0.5f);
             transform.anchorMax = new Vector2(1f, 0.5f);
             // 2 px tall, just below the border's middle, reaching 4 px past each end.
@@ -80,14 +79,14 @@ namespace RunasDeYggdrasil.UI
         /// <summary>Faixa branca, tingida de dourado no uso, cujas pontas somem numa rampa de 15 pixels.</summary>
         private static Sprite FadedLine()
         {
-            if ((UnityEngine.Object)CraftTabs._faded != (UnityEngine.Object)null)
+            if (CraftTabs._faded != null)
                 return CraftTabs._faded;
             Texture2D tex = new Texture2D(32, 4, TextureFormat.RGBA32, false);
             for (int index = 0; index < 32; ++index)
             {
                 // Columns 0–14 ramp up and 17–31 ramp down symmetrically, e.g. 0.5/15 ≈ 0.03 at
                 // both outer columns. Columns 15 and 16 are full.
-                float alpha = index < 15 ? ((float)index + 0.5f) / 15f : (index >= 17 ? (32 - index - 0.5f) / 15f : 1f);
+                float alpha = index < 15 ? (index + 0.5f) / 15f : (index >= 17 ? (32 - index - 0.5f) / 15f : 1f);
                 for (int y = 0; y < 4; ++y)
                     tex.SetPixel(index, y, new Color(1f, 1f, 1f, alpha));
             }
@@ -102,7 +101,7 @@ namespace RunasDeYggdrasil.UI
         /// <summary>Escura com o topo do contorno arredondado, o jeito igual da coluna da esquerda.</summary>
         private static Sprite TabSprite()
         {
-            if ((UnityEngine.Object)CraftTabs._sprite != (UnityEngine.Object)null)
+            if (CraftTabs._sprite != null)
                 return CraftTabs._sprite;
             Color a = new Color(0.086f, 0.086f, 0.106f, 1f);
             Texture2D tex = new Texture2D(32, 32, TextureFormat.RGBA32, false);
@@ -110,8 +109,8 @@ namespace RunasDeYggdrasil.UI
             {
                 for (int x = 0; x < 32; ++x)
                 {
-                    float px = (float)x + 0.5f;
-                    float py = (float)y + 0.5f;
+                    float px = x + 0.5f;
+                    float py = y + 0.5f;
                     float outer = TopRounded(px, py, 32, 10f, 0.0f);
                     // The inner shape is inset 4 px on the sides and top but not at the bottom, so
                     // the rim has no bottom edge.
@@ -136,7 +135,7 @@ namespace RunasDeYggdrasil.UI
         private static float TopRounded(float px, float py, int size, float r, float inset, bool openBottom = false)
         {
             float low = inset;
-            float high = (float)size - inset;
+            float high = size - inset;
             float bottom = openBottom ? -1f : 0.0f;
             if (px < low || px > high || py < bottom || py > high)
                 return 0.0f;
@@ -156,13 +155,13 @@ namespace RunasDeYggdrasil.UI
 
         private void LateUpdate()
         {
-            if ((UnityEngine.Object)this._text == (UnityEngine.Object)null || (UnityEngine.Object)this._button == (UnityEngine.Object)null)
+            if (this._text == null || this._button == null)
                 return;
-            ((UnityEngine.UI.Graphic)this._text).color = ((Selectable)this._button).interactable ? Color.white : CraftTabs.Gold;
-            Transform child = ((Component)this).transform.Find("Selected");
-            if ((UnityEngine.Object)child == (UnityEngine.Object)null || !((Component)child).gameObject.activeSelf)
+            this._text.color = this._button.interactable ? Color.white : CraftTabs.Gold;
+            Transform child = this.transform.Find("Selected");
+            if (child == null || !child.gameObject.activeSelf)
                 return;
-            ((Component)child).gameObject.SetActive(false);
+            child.gameObject.SetActive(false);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace RunasDeYggdrasil.UI
         internal static CraftingList.Category CategoryOf(Recipe recipe)
         {
             // A null recipe, or an item with no shared data, falls into Materials.
-            ItemDrop.ItemData.SharedData shared = (UnityEngine.Object)recipe != (UnityEngine.Object)null ? recipe.m_item?.m_itemData?.m_shared : (ItemDrop.ItemData.SharedData)null;
+            ItemDrop.ItemData.SharedData shared = recipe != null ? recipe.m_item?.m_itemData?.m_shared : null;
             if (shared == null)
                 return CraftingList.Category.Materials;
             float food = shared.m_food;
@@ -110,7 +110,7 @@ namespace RunasDeYggdrasil.UI
             // No station, or no local player, gives the same key, so crafting without a station
             // keeps one filter of its own.
             CraftingStation currentCraftingStation = Player.m_localPlayer?.GetCurrentCraftingStation();
-            return (UnityEngine.Object)currentCraftingStation != (UnityEngine.Object)null ? currentCraftingStation.m_name : "";
+            return currentCraftingStation != null ? currentCraftingStation.m_name : "";
         }
 
         /// <summary>Filtro do posto: a fornalha e a bancada guardam o seu próprio.</summary>
@@ -142,7 +142,7 @@ namespace RunasDeYggdrasil.UI
                 .Select(x => x.pair)
                 .ToList();
             availableRecipes.Clear();
-            availableRecipes.AddRange((IEnumerable<InventoryGui.RecipeDataPair>)list);
+            availableRecipes.AddRange(list);
             float m_recipeListSpace = gui.m_recipeListSpace;
             float y = 0.0f;
             // Every header and every open recipe takes one m_recipeListSpace. With three biomes,
@@ -171,8 +171,8 @@ namespace RunasDeYggdrasil.UI
             }
             // Hides headers left over from a longer list.
             for (int index = headerCount; index < CraftingList.Headers.Count; ++index)
-                if ((UnityEngine.Object)CraftingList.Headers[index].Root != (UnityEngine.Object)null)
-                    ((UnityEngine.Component)CraftingList.Headers[index].Root).gameObject.SetActive(false);
+                if (CraftingList.Headers[index].Root != null)
+                    CraftingList.Headers[index].Root.gameObject.SetActive(false);
             // Never smaller than the game's base size, so a short list keeps the base height.
             gui.m_recipeListRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Mathf.Max(gui.m_recipeListBaseSize, y));
             CraftingList.UpdateCategories(gui);
@@ -182,7 +182,7 @@ namespace RunasDeYggdrasil.UI
         {
             InventoryGui instance = InventoryGui.instance;
             // Nothing to redraw while the inventory GUI does not exist.
-            if (!((UnityEngine.Object)instance != (UnityEngine.Object)null))
+            if (instance == null)
                 return;
             // Runs after a fold or filter change so the panel is rebuilt with the new state.
             instance.UpdateCraftingPanel(false);
@@ -194,7 +194,7 @@ namespace RunasDeYggdrasil.UI
                 CraftingList.Headers.Add(CraftingList.CreateHeader(gui));
             // An entry whose object Unity destroyed compares equal to null. It is replaced in
             // place so indices stay aligned with biome order.
-            if ((UnityEngine.Object)CraftingList.Headers[index].Root == (UnityEngine.Object)null)
+            if (CraftingList.Headers[index].Root == null)
                 CraftingList.Headers[index] = CraftingList.CreateHeader(gui);
             return CraftingList.Headers[index];
         }
@@ -209,7 +209,7 @@ namespace RunasDeYggdrasil.UI
                 typeof (Button)
             });
             RectTransform root = (RectTransform)headerObject.transform;
-            root.SetParent((Transform)gui.m_recipeListRoot, false);
+            root.SetParent(gui.m_recipeListRoot, false);
             // Copies the recipe element's anchors, pivot and size so a header takes exactly one
             // recipe row.
             root.anchorMin = prefab.anchorMin;
@@ -235,7 +235,7 @@ namespace RunasDeYggdrasil.UI
                 typeof (Image)
             });
             header.Arrow = (RectTransform)arrowObject.transform;
-            header.Arrow.SetParent((Transform)root, false);
+            header.Arrow.SetParent(root, false);
             // The arrow is 12 px wide and centred 14 px from the left, spanning 8 to 20. The name
             // starts at NameX, 28, clear of it.
             header.Arrow.anchorMin = header.Arrow.anchorMax = new Vector2(0.0f, 0.5f);
@@ -262,7 +262,7 @@ namespace RunasDeYggdrasil.UI
                 typeof (Image)
             });
             header.Line = (RectTransform)lineObject.transform;
-            header.Line.SetParent((Transform)root, false);
+            header.Line.SetParent(root, false);
             header.Line.anchorMin = new Vector2(0.0f, 0.5f);
             header.Line.anchorMax = new Vector2(1f, 0.5f);
             Image lineImage = lineObject.GetComponent<Image>();
@@ -281,7 +281,7 @@ namespace RunasDeYggdrasil.UI
         /// <summary>Triângulo apontando para baixo, branco, pintado uma vez e depois compartilhado.</summary>
         internal static Sprite TriangleSprite()
         {
-            if ((UnityEngine.Object)CraftingList._triangle != (UnityEngine.Object)null)
+            if (CraftingList._triangle != null)
                 return CraftingList._triangle;
             // Texture y grows upward, so rows widen toward the top and the point sits at the
             // bottom, making the triangle point down. The 90° in Header.Set turns it to point
@@ -291,9 +291,9 @@ namespace RunasDeYggdrasil.UI
             {
                 for (int x = 0; x < 32; ++x)
                 {
-                    float v = ((float)y + 0.5f) / 32f;
+                    float v = (y + 0.5f) / 32f;
                     float halfWidth = v * 0.5f;
-                    float dx = Mathf.Abs((((float)x + 0.5f) / 32f) - 0.5f);
+                    float dx = Mathf.Abs(((x + 0.5f) / 32f) - 0.5f);
                     // Edge coverage measured in pixels gives a one-pixel antialiased slope. Rows
                     // from v 0.92 up fade so the flat top edge is soft too: the last row, v ≈
                     // 0.984, gets 0.75.
@@ -349,9 +349,9 @@ namespace RunasDeYggdrasil.UI
         {
             // Creation fails while the repair button or the crafting parent is missing, and is
             // retried on every layout.
-            if ((UnityEngine.Object)CraftingList._categoryRoot == (UnityEngine.Object)null)
+            if (CraftingList._categoryRoot == null)
                 CraftingList.CreateCategoryRoot(gui);
-            if ((UnityEngine.Object)CraftingList._categoryRoot == (UnityEngine.Object)null)
+            if (CraftingList._categoryRoot == null)
                 return;
             CraftingList.Shown.Clear();
             // All always comes first, then the categories present, in enum order.
@@ -369,13 +369,13 @@ namespace RunasDeYggdrasil.UI
             {
                 int index = CraftingList.Squares.Count;
                 // Created with the All icon, which the loop below replaces.
-                InventoryButtons.SquareButton squareButton = InventoryButtons.CreateButton(CraftingList._categoryRoot, CraftingList.IconOf(CraftingList.Category.All), (Func<string>)(() => index < CraftingList.Shown.Count ? CraftingList.NameOf(CraftingList.Shown[index]) : ""), (Action)(() =>
+                InventoryButtons.SquareButton squareButton = InventoryButtons.CreateButton(CraftingList._categoryRoot, CraftingList.IconOf(CraftingList.Category.All), () => index < CraftingList.Shown.Count ? CraftingList.NameOf(CraftingList.Shown[index]) : "", () =>
                 {
                     if (index >= CraftingList.Shown.Count)
                         return;
                     CraftingList.Selected = CraftingList.Shown[index];
                     CraftingList.Refresh();
-                }), (Func<bool>)(() => index < CraftingList.Shown.Count && CraftingList.Shown[index] == CraftingList.Selected));
+                }, () => index < CraftingList.Shown.Count && CraftingList.Shown[index] == CraftingList.Selected);
                 squareButton.TipLeft = true;
                 CraftingList.Squares.Add(squareButton);
             }
@@ -385,7 +385,7 @@ namespace RunasDeYggdrasil.UI
                 InventoryButtons.SquareButton square = CraftingList.Squares[index];
                 // Spare buttons from a longer list are hidden.
                 bool visible = index < CraftingList.Shown.Count;
-                ((UnityEngine.Component)square.Rect).gameObject.SetActive(visible);
+                square.Rect.gameObject.SetActive(visible);
                 if (visible)
                 {
                     square.Icon.sprite = CraftingList.IconOf(CraftingList.Shown[index]);
@@ -401,7 +401,7 @@ namespace RunasDeYggdrasil.UI
         /// </summary>
         private static void CreateCategoryRoot(InventoryGui gui)
         {
-            if ((UnityEngine.Object)gui.m_repairButton == (UnityEngine.Object)null || (UnityEngine.Object)((UnityEngine.Transform)gui.m_crafting).parent == (UnityEngine.Object)null)
+            if (gui.m_repairButton == null || gui.m_crafting.parent == null)
                 return;
             GameObject rootObject = new GameObject("RdY_Categorias", new Type[2]
             {
@@ -409,9 +409,9 @@ namespace RunasDeYggdrasil.UI
                 typeof (CanvasGroup)
             });
             CraftingList._categoryRoot = (RectTransform)rootObject.transform;
-            CraftingList._categoryRoot.SetParent(((UnityEngine.Transform)gui.m_crafting).parent, false);
+            CraftingList._categoryRoot.SetParent(gui.m_crafting.parent, false);
             // Placed as the next sibling after the crafting panel so the column draws over it.
-            CraftingList._categoryRoot.SetSiblingIndex(((UnityEngine.Transform)gui.m_crafting).GetSiblingIndex() + 1);
+            CraftingList._categoryRoot.SetSiblingIndex(gui.m_crafting.GetSiblingIndex() + 1);
             // Anchored at the parent's centre, which PlaceCategoryRoot accounts for.
             CraftingList._categoryRoot.anchorMax = CraftingList._categoryRoot.anchorMin = new Vector2(0.5f, 0.5f);
             CraftingList._categoryRoot.pivot = new Vector2(0.0f, 1f);
@@ -427,8 +427,8 @@ namespace RunasDeYggdrasil.UI
         /// <summary>Abaixo do botão Reparar, centrada nele, no topo da coluna de categorias.</summary>
         private static void PlaceCategoryRoot(InventoryGui gui)
         {
-            RectTransform parent = (RectTransform)((UnityEngine.Transform)CraftingList._categoryRoot).parent;
-            ((RectTransform)((UnityEngine.Component)gui.m_repairButton).transform).GetWorldCorners(CraftingList.Corners);
+            RectTransform parent = (RectTransform)CraftingList._categoryRoot.parent;
+            ((RectTransform)gui.m_repairButton.transform).GetWorldCorners(CraftingList.Corners);
             // World corners come as bottom-left, top-left, top-right, bottom-right, so 0 and 3 are
             // the bottom edge.
             Vector3 bottomLeft = parent.InverseTransformPoint(CraftingList.Corners[0]);
@@ -453,18 +453,18 @@ namespace RunasDeYggdrasil.UI
                 // matching recipes get headers, but before folding so folded biomes keep theirs.
                 CraftingList.CategoriesInList.Clear();
                 CraftingList.BiomesInList.Clear();
-                foreach (CraftingList.Category category in recipes.Select<Recipe, CraftingList.Category>((Func<Recipe, CraftingList.Category>)(r => CraftingList.CategoryOf(r))).Distinct().OrderBy<CraftingList.Category, int>((Func<CraftingList.Category, int>)(c => (int)c)))
+                foreach (CraftingList.Category category in recipes.Select(r => CraftingList.CategoryOf(r)).Distinct().OrderBy(c => (int)c))
                     CraftingList.CategoriesInList.Add(category);
                 CraftingList.Category selected = CraftingList.Selected;
                 // A stored filter this station no longer offers falls back to All.
                 if (selected != CraftingList.Category.All && !CraftingList.CategoriesInList.Contains(selected))
                     CraftingList.Selected = selected = CraftingList.Category.All;
                 if (selected != CraftingList.Category.All)
-                    recipes.RemoveAll((Predicate<Recipe>)(r => CraftingList.CategoryOf(r) != selected));
-                foreach (int biome in recipes.Select<Recipe, int>((Func<Recipe, int>)(r => ItemBiome.Of(r))).Distinct().OrderBy<int, int>((Func<int, int>)(b => b)))
+                    recipes.RemoveAll(r => CraftingList.CategoryOf(r) != selected);
+                foreach (int biome in recipes.Select(r => ItemBiome.Of(r)).Distinct().OrderBy(b => b))
                     CraftingList.BiomesInList.Add(biome);
                 // Trims the game's recipe list in place, so folded biomes get no recipe rows.
-                recipes.RemoveAll((Predicate<Recipe>)(r => CraftingList.Collapsed.Contains(ItemBiome.Of(r))));
+                recipes.RemoveAll(r => CraftingList.Collapsed.Contains(ItemBiome.Of(r)));
             }
 
             private static void Postfix(InventoryGui __instance)
@@ -517,9 +517,9 @@ namespace RunasDeYggdrasil.UI
             public void Set(int biome, bool open)
             {
                 this.Biome = biome;
-                ((UnityEngine.Component)this.Root).gameObject.SetActive(true);
+                this.Root.gameObject.SetActive(true);
                 this.Name.text = RunasDeYggdrasil.Text.Texts.T("runas_biome_" + biome.ToString());
-                ((UnityEngine.Transform)this.Arrow).localEulerAngles = new Vector3(0.0f, 0.0f, open ? 0.0f : 90f);
+                this.Arrow.localEulerAngles = new Vector3(0.0f, 0.0f, open ? 0.0f : 90f);
             }
         }
 
@@ -531,7 +531,7 @@ namespace RunasDeYggdrasil.UI
 
             private void LateUpdate()
             {
-                if ((UnityEngine.Object)this.Name == (UnityEngine.Object)null || (UnityEngine.Object)this.Line == (UnityEngine.Object)null)
+                if (this.Name == null || this.Line == null)
                     return;
                 // The line starts 8 px after the text, so a 100 px name puts it at 28 + 100 + 8 =
                 // 136.
@@ -557,9 +557,9 @@ namespace RunasDeYggdrasil.UI
             /// </summary>
             private void LateUpdate()
             {
-                if ((UnityEngine.Object)this.Gui == (UnityEngine.Object)null)
+                if (this.Gui == null)
                     return;
-                bool visible = this.Wanted && (UnityEngine.Object)this.Gui.m_crafting != (UnityEngine.Object)null && ((UnityEngine.Component)this.Gui.m_crafting).gameObject.activeInHierarchy;
+                bool visible = this.Wanted && this.Gui.m_crafting != null && this.Gui.m_crafting.gameObject.activeInHierarchy;
                 this.Group.alpha = visible ? 1f : 0.0f;
                 this.Group.blocksRaycasts = this.Group.interactable = visible;
                 // Repositioned on every visible frame so the column follows the repair button.
