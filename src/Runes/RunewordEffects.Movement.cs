@@ -71,7 +71,7 @@ namespace RunasDeYggdrasil.Runes
         // Durante saltos guiados e com a lança de Geirskogul no ar nenhum ataque começa; cada
         // ataque iniciado alimenta a âncora.
         [HarmonyPatch(typeof(Humanoid), nameof(Humanoid.StartAttack))]
-        static class Block6AttackPatch
+        static class MovementAttackPatch
         {
             static bool Prefix(Humanoid __instance)
             {
@@ -934,7 +934,7 @@ namespace RunasDeYggdrasil.Runes
             return ambient.r * 0.3f + ambient.g * 0.59f + ambient.b * 0.11f < 0.22f;
         }
 
-        private static void TickBlock6(float now)
+        private static void TickMovement(float now)
         {
             Player player = Player.m_localPlayer;
             if (player == null)

@@ -228,9 +228,9 @@ namespace RunasDeYggdrasil.Runes
                 state.Skegg = 0;
             }
 
-            // OnHitBlock6 runs before the word switch. It flags an anchored attack as connected
+            // OnHitMovement runs before the word switch. It flags an anchored attack as connected
             // and counts Lævateinn daggers even for words not handled below.
-            OnHitBlock6(player, word, target);
+            OnHitMovement(player, word, target);
             switch (word)
             {
                 case "Skalmold":
@@ -325,10 +325,10 @@ namespace RunasDeYggdrasil.Runes
                     break;
             }
 
-            // Word and LastHit are written only after the handlers above and in OnHitBlock3. The
+            // Word and LastHit are written only after the handlers above and in OnHitWords. The
             // chain checks for Skegg, Brokkr, Gramr and Skadi therefore still see the time of the
             // previous hit on this target.
-            OnHitBlock3(player, weapon, word, target, hit, state, now);
+            OnHitWords(player, weapon, word, target, hit, state, now);
             state.Word = word;
             state.LastHit = now;
         }
@@ -341,7 +341,7 @@ namespace RunasDeYggdrasil.Runes
                 return;
             }
 
-            AfterHitBlock3(word, target, hit);
+            AfterHitWords(word, target, hit);
             // Tyrfing pays 10% of the damage dealt out of the player's own health, floored at 1 so
             // the cost never kills. The damage also accumulates for the kill heal: 200 damage
             // dealt to a target returns 100 health when it dies.
@@ -638,9 +638,9 @@ namespace RunasDeYggdrasil.Runes
         {
             Player player = Player.m_localPlayer;
             float now = Time.time;
-            TickBlock3(now);
+            TickHitWords(now);
             TickKvasir(now);
-            TickBlock6(now);
+            TickMovement(now);
             EitrOrb.Tick();
             // Decays here as well, so the aura goes out even without a new hit.
             if (_varg > 0 && now - _vargLast > VargDecay)

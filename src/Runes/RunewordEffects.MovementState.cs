@@ -135,7 +135,7 @@ namespace RunasDeYggdrasil.Runes
             return target.position + side * (width * (middle ? 0.3f : 0.5f) + 0.35f) + Vector3.up * lift;
         }
 
-        private static void OnHitBlock6(Player player, string word, Character target)
+        private static void OnHitMovement(Player player, string word, Character target)
         {
             float now = Time.time;
             // Marks the anchored attack as connected so AnchorHitPatch adds no damage of its own.

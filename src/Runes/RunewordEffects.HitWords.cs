@@ -130,7 +130,7 @@ namespace RunasDeYggdrasil.Runes
             }
         }
 
-        private static void OnHitBlock3(Player player, ItemDrop.ItemData weapon, string word, Character target, HitData hit, TargetState state, float now)
+        private static void OnHitWords(Player player, ItemDrop.ItemData weapon, string word, Character target, HitData hit, TargetState state, float now)
         {
             switch (word)
             {
@@ -310,7 +310,7 @@ namespace RunasDeYggdrasil.Runes
             }
         }
 
-        private static void AfterHitBlock3(string word, Character target, HitData hit)
+        private static void AfterHitWords(string word, Character target, HitData hit)
         {
             if (word != "Gungnir")
             {
@@ -490,7 +490,7 @@ namespace RunasDeYggdrasil.Runes
             Auras.Add(new Aura { Center = center, Until = now + duration, Next = now + interval, Interval = interval, Pulse = pulse });
         }
 
-        private static void TickBlock3(float now)
+        private static void TickHitWords(float now)
         {
             // Loops backwards so RemoveAt is safe. Due delayed actions join Pending and run in
             // this same tick.
