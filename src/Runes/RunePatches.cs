@@ -105,8 +105,8 @@ namespace RunasDeYggdrasil.Runes
                 if (hit.m_skill == Skills.SkillType.Spears && (weapon == null || weapon.m_shared.m_skillType != Skills.SkillType.Spears))
                 {
                     // Only within 10 s of the last throw; later hits use whatever is in hand.
-                    if (Time.time - Block4Patches.LastThrownTime < 10f && Block4Patches.LastThrownItem != null)
-                        weapon = Block4Patches.LastThrownItem;
+                    if (Time.time - ItemStatPatches.LastThrownTime < 10f && ItemStatPatches.LastThrownItem != null)
+                        weapon = ItemStatPatches.LastThrownItem;
                 }
                 // Alvo lento: Geir (só para golpes de lança).
                 if (hit.m_skill == Skills.SkillType.Spears)
@@ -115,7 +115,7 @@ namespace RunasDeYggdrasil.Runes
                     // slows the target when the hand holds no weapon or a socketless one.
                     float geirSlow = (weapon != null && weapon.m_shared.m_skillType == Skills.SkillType.Spears)
                         ? V(weapon, "Geir")
-                        : (Time.time - Block4Patches.LastThrownTime < 10f ? Block4Patches.LastThrownGeir : 0f);
+                        : (Time.time - ItemStatPatches.LastThrownTime < 10f ? ItemStatPatches.LastThrownGeir : 0f);
                     SE_RdYSlow.Apply(__instance, geirSlow);
                 }
 

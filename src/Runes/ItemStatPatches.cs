@@ -6,10 +6,10 @@ using UnityEngine;
 namespace RunasDeYggdrasil.Runes
 {
     /// <summary>
-    /// O bloco 4 acrescenta isto ao que já existia: a velocidade de ataque, o alcance e a força do
+    /// Acrescenta isto ao que já existia: a velocidade de ataque, o alcance e a força do
     /// golpe, o peso do item e a sua durabilidade.
     /// </summary>
-    internal static class Block4Patches
+    internal static class ItemStatPatches
     {
         /// <summary>O bônus de Geir do último arremesso.</summary>
         public static float LastThrownGeir;
