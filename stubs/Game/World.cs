@@ -36,7 +36,7 @@ public partial class World
     public GameObject Gui;
     public readonly List<BaseUnityPlugin> Plugins = new List<BaseUnityPlugin>();
 
-    // The game's objects made in step 1, woken in step 3 in the game's order.
+    // The game's objects made by Build, woken by RaiseStartMoments in the game's order.
     private readonly List<GameObject> _scene = new List<GameObject>();
 
     /// <summary>
@@ -55,7 +55,7 @@ public partial class World
         return world;
     }
 
-    /// <summary>Step 1: the engine loop, the server, the prefabs and item database from the data file, the GUI.</summary>
+    /// <summary>The engine loop, the server, the prefabs and item database from the data file, the GUI.</summary>
     private void Build()
     {
         // The game runs as a client with a graphics device (nothing is drawn here), not as a headless server.
@@ -107,7 +107,7 @@ public partial class World
         new GameObject("EventSystem").AddComponent<EventSystem>();
     }
 
-    /// <summary>An inactive scene object with the component: it wakes when step 3 activates it.</summary>
+    /// <summary>An inactive scene object with the component: it wakes when RaiseStartMoments activates it.</summary>
     private T Make<T>(string name) where T : Component
     {
         var go = new GameObject(name);
@@ -144,7 +144,7 @@ public partial class World
     }
 
     /// <summary>
-    /// Step 2, as BepInEx does: each BaseUnityPlugin type with [BepInPlugin] is listed in Chainloader.PluginInfos and
+    /// As BepInEx does: each BaseUnityPlugin type with [BepInPlugin] is listed in Chainloader.PluginInfos and
     /// added to the loader's object, which runs its Awake.
     /// </summary>
     private void LoadPlugins(Assembly assembly)
@@ -162,7 +162,7 @@ public partial class World
     }
 
     /// <summary>
-    /// Step 3, the game's moments in its order: the network (the mod's RPCs join its routed RPCs), the scene's prefabs
+    /// The game's moments in its order: the network (the mod's RPCs join its routed RPCs), the scene's prefabs
     /// (ZNetScene.Awake), the item database (ObjectDB.Awake), the "vanilla prefabs available" moment (the mod's
     /// content goes into both and into the piece tables), the rest of the scene and its GUI (Hud.Awake,
     /// InventoryGui.Awake…), the first frame (Game.Start), then the local player (Player.Awake, Player.OnSpawned).

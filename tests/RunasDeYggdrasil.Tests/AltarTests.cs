@@ -125,7 +125,7 @@ namespace RunasDeYggdrasil.Tests
             return p.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + p.y.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // ---- 1. pieces ----
+        // ---- pieces ----
 
         [Fact]
         public void AltarAndExtensionsAreBuiltAndCountOnceActivated()
@@ -157,7 +157,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(new[] { "hover: Ark of Sindri" }, Run("interact RdY_ArcaSindri"));
         }
 
-        // ---- 2. the window ----
+        // ---- the window ----
 
         [Fact]
         public void WindowOpensOnUseAndClosesByEscapeDistanceOrRemoval()
@@ -225,7 +225,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(RuneTable.IsOpen);
         }
 
-        // ---- 3. engraving ----
+        // ---- engraving ----
 
         [Fact]
         public void RuneIsEngravedWhereTheItemIsClickedOnThePreview()
@@ -290,7 +290,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(1, Count("RdY_Runa_Bal_Menor"));
         }
 
-        // ---- 4. the chisel ----
+        // ---- the chisel ----
 
         [Fact]
         public void ChiselOverlayCarvesASocketlessItemAndSpendsTheChisel()
@@ -310,7 +310,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Contains("Engrave Runes", Window());
         }
 
-        // ---- 5. enhancement ----
+        // ---- enhancement ----
 
         [Fact]
         public void EnhancementsRaiseTheItemUpToPlusFiveForVolatileEitr()
@@ -331,7 +331,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Contains(Run("ui"), l => l.StartsWith("button \"Enhance\"") && l.EndsWith("(not interactable)"));
         }
 
-        // ---- 6. extraction ----
+        // ---- extraction ----
 
         [Fact]
         public void TrophiesAreExtractedIntoVolatileEitrByTheirValue()
@@ -349,7 +349,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(0, Count("TrophyEikthyr"));
         }
 
-        // ---- 7. restoration and combination ----
+        // ---- restoration and combination ----
 
         [Fact]
         public void WornItemsAreRestoredAndThreeOfATierCombineIntoTheNext()
@@ -375,7 +375,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(1, Count("RdY_Runa_Sur_Comum"));
         }
 
-        // ---- 8. reforge ----
+        // ---- reforge ----
 
         [Fact]
         public void ReforgeWithAnActiveArkRerollsSocketsForVolatileOrRefinedEitr()
@@ -402,7 +402,7 @@ namespace RunasDeYggdrasil.Tests
             Run("click $item_eitr", "click Volatile Eitr");
         }
 
-        // ---- 9. storage ----
+        // ---- storage ----
 
         [Fact]
         public void VaultKeepsWhatIsStoredAcrossReopeningUpToItsCapacity()
@@ -427,7 +427,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(100, VaultStorage.Of(altar.GetComponent<CraftingStation>()).Get("TrophyWolf"));
         }
 
-        // ---- 10. the sealed vault ----
+        // ---- the sealed vault ----
 
         [Fact]
         public void VaultWithContentsIsSealedCarriedRebuiltAndReactivated()
@@ -469,7 +469,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Null(Item(SealedVault.SealedItem));
         }
 
-        // ---- 11. help and texts ----
+        // ---- help and texts ----
 
         [Fact]
         public void HelpExplainsTheViewInFrontAndTextsAreShownInBothLanguages()
@@ -531,7 +531,7 @@ namespace RunasDeYggdrasil.Tests
         private static string Help() => "click " + Point(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>()
             .Single(t => t.isActiveAndEnabled && t.text == "?" && t.transform.parent.parent.name == "RdY_Lugar").gameObject);
 
-        // ---- 12. sounds ----
+        // ---- sounds ----
 
         [Fact]
         public void AnAltarActionMakesItsSoundAtTheAltar()

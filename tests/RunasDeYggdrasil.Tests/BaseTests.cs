@@ -102,7 +102,7 @@ namespace RunasDeYggdrasil.Tests
 
         private static bool Whole(WearNTear wnt) => wnt.GetHealth() >= wnt.m_health;
 
-        // ---- 1. area repair ----
+        // ---- area repair ----
 
         [Fact]
         public void RepairingAPieceRepairsTheDamagedOnesAround()
@@ -169,7 +169,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(new[] { "TopLeft: $piece_woodwall $msg_doesnotneedrepair" }, _world.TakeOutput());
         }
 
-        // ---- 2. automatic production ----
+        // ---- automatic production ----
 
         [Fact]
         public void ShiftUTogglesAutomaticProductionFedFromChests()
@@ -239,7 +239,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.True(fire.GetFuel() > fire.m_maxFuel - 1f);
         }
 
-        // ---- 3. building and crafting from the bag and the base ----
+        // ---- building and crafting from the bag and the base ----
 
         /// <summary>The text of the build panel's requirement line <paramref name="index"/>.</summary>
         private static string RequirementLine(int index) =>
@@ -311,7 +311,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(new[] { "Center: $msg_missingrequirement" }, _world.TakeOutput());
         }
 
-        // ---- 4. store in the base ----
+        // ---- store in the base ----
 
         [Fact]
         public void YStoresIntoTheChestsOfTheBaseThatHoldTheItems()
@@ -368,7 +368,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal("Center: Nothing to store", PressY());
         }
 
-        // ---- 5. chests pick up from the ground ----
+        // ---- chests pick up from the ground ----
 
         [Fact]
         public void ChestsPickUpFromTheGroundWhatTheyHoldMostOf()
@@ -418,7 +418,7 @@ namespace RunasDeYggdrasil.Tests
             finally { Plugin.Settings.RaioColeta.Value = radius; }
         }
 
-        // ---- 6. chest cell reservations ----
+        // ---- chest cell reservations ----
 
         [Fact]
         public void AReservedCellTakesOnlyItsItemAndIsFilledFirst()
@@ -473,7 +473,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(3, inventory.GetItemAt(0, 0).m_stack);
         }
 
-        // ---- 7. common wood only in fires ----
+        // ---- common wood only in fires ----
 
         [Fact]
         public void KilnsTakeNoNobleWoodAfterThePrefabsLoad()
@@ -525,7 +525,7 @@ namespace RunasDeYggdrasil.Tests
             }
         }
 
-        // ---- 8. runas_areas and the production radius ----
+        // ---- runas_areas and the production radius ----
 
         [Fact]
         public void RunasAreasShowsTheRadiusOfASmelterOnAutomatic()

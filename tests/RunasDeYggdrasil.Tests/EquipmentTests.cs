@@ -62,7 +62,7 @@ namespace RunasDeYggdrasil.Tests
 
         private bool HasEffect(string name) => Player.GetSEMan().HaveStatusEffect(name.GetStableHashCode());
 
-        // ---- 1. slot band and routing ----
+        // ---- slot band and routing ----
 
         [Fact]
         public void EquippingRoutesEachItemToItsSlot()
@@ -134,7 +134,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(first.m_equipped);
         }
 
-        // ---- 2. equipment window ----
+        // ---- equipment window ----
 
         /// <summary>The equipment window's object at the path (under the player's inventory window).</summary>
         private static Transform Panel(string path = null)
@@ -198,7 +198,7 @@ namespace RunasDeYggdrasil.Tests
             }
         }
 
-        // ---- 3. belt ----
+        // ---- belt ----
 
         /// <summary>The belt's bar on the game screen.</summary>
         private static Transform BeltBar() => Hud.instance.m_healthPanel.Find("RdY_BarraCinto");
@@ -272,7 +272,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.False(BeltStorage.StoreIntoSlot(Player, Inventory.GetAllItems().First(i => i.m_shared.m_name == "$item_honey"), Inventory, 5, SlotKind.Food3));
         }
 
-        // ---- 5. bag window ----
+        // ---- bag window ----
 
         /// <summary>A click on the cell of the grid showing the item, with a key held.</summary>
         private static void ClickWith(KeyCode key, InventoryGrid grid, ItemDrop.ItemData item)
@@ -353,7 +353,7 @@ namespace RunasDeYggdrasil.Tests
             }
         }
 
-        // ---- 6. bag passives ----
+        // ---- bag passives ----
 
         [Fact]
         public void AshlandsBagGivesEveryPassive()
@@ -398,7 +398,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal(0, Bags.PassiveLevel(Give("RdY_BolsaPrado"), BagPassives.BlackForest));
         }
 
-        // ---- 7. bag and belt models ----
+        // ---- bag and belt models ----
 
         [Fact]
         public void BagAndBeltModelsFallBackWithoutTheBundle()
@@ -429,7 +429,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Equal("", zdo.GetString(key, ""));
         }
 
-        // ---- 4. alt hotbar ----
+        // ---- alt hotbar ----
 
         [Fact]
         public void ShiftAndHotbarKeySwapsWithTheAltSlot()
@@ -478,7 +478,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.Null(Player.m_rightItem);
         }
 
-        // ---- 8. death recovery ----
+        // ---- death recovery ----
 
         [Fact]
         public void GraveKeepsSlotItemsApartAndTakingAllPutsThemBack()
@@ -537,7 +537,7 @@ namespace RunasDeYggdrasil.Tests
             Assert.All(grave.GetAllItems(), i => Assert.False(DeathRecovery.TryGetTag(i, out _)));
         }
 
-        // ---- 9. upgrade keeps slot and data ----
+        // ---- upgrade keeps slot and data ----
 
         [Fact]
         public void UpgradingTheWornBagKeepsItsSlotAndContents()
@@ -571,7 +571,7 @@ namespace RunasDeYggdrasil.Tests
             }
         }
 
-        // ---- 10. runas_liberar_espacos ----
+        // ---- runas_liberar_espacos ----
 
         [Fact]
         public void ReleasingSlotsSaysHowManyStayedForWantOfRoom()
