@@ -78,7 +78,7 @@ namespace RunasDeYggdrasil.Runes
                 attack.m_attackType = Attack.AttackType.None;
                 // Draugr costs 20 eitr and Niflhel 40. Every other cost is zeroed, so eitr is the
                 // only resource spent.
-                attack.m_attackEitr = word == "Draugr" ? 20f : 40f;
+                attack.m_attackEitr = word == "Draugr" ? DraugrEitr : NiflEitr;
                 attack.m_attackHealth = attack.m_attackHealthPercentage = 0f;
                 attack.m_attackHealthLowBlockUse = false;
                 attack.m_attackStamina = attack.m_attackAdrenaline = 0f;
@@ -97,7 +97,7 @@ namespace RunasDeYggdrasil.Runes
 
             attack.m_attackAnimation = animation;
             attack.m_attackType = Attack.AttackType.None;
-            attack.m_attackStamina = word == "Mjollnir" ? 20f : 15f;
+            attack.m_attackStamina = word == "Mjollnir" ? MjolStamina : LokiStamina;
             return attack;
         }
 
@@ -179,7 +179,7 @@ namespace RunasDeYggdrasil.Runes
             List<Character> targets = EnemiesNear(player.transform.position, LokiRange, null)
                 .Where(c => Vector3.Angle(Vector3.ProjectOnPlane(dir, Vector3.up),
                     Vector3.ProjectOnPlane(c.transform.position - player.transform.position, Vector3.up)) <= 60f)
-                .OrderBy(c => (c.transform.position - player.transform.position).sqrMagnitude).Take(3).ToList();
+                .OrderBy(c => (c.transform.position - player.transform.position).sqrMagnitude).Take(LokiKnives).ToList();
 
             string prefab = PrefabOf(weapon);
             HitData.DamageTypes damage = weapon.GetDamage();
@@ -446,7 +446,7 @@ namespace RunasDeYggdrasil.Runes
                 }
                 else if (Is(word, "Volundr"))
                 {
-                    __result *= 2f;
+                    __result *= VolundrReload;
                 }
             }
         }

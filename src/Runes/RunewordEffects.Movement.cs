@@ -421,7 +421,7 @@ namespace RunasDeYggdrasil.Runes
                 _anchor.CurrentHit = false;
                 if (_anchor.Word == "Jotunbani" && _anchor.Attacks == _anchor.Max && player.m_currentAttack != null)
                 {
-                    player.m_currentAttack.m_damageMultiplier *= 2f;
+                    player.m_currentAttack.m_damageMultiplier *= JotunLast;
                 }
                 if (_anchor.Word == "Laevateinn" && Daggers.Count > 0)
                 {

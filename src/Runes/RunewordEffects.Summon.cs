@@ -94,7 +94,7 @@ namespace RunasDeYggdrasil.Runes
                 // Presses within 0.3 s of the previous one are ignored. Each other press toggles
                 // the aura, and the first drain happens at once. Returning false cancels the
                 // attack.
-                bool notify = now - _kvasirLastCall > 0.3f;
+                bool notify = now - _kvasirLastCall > KvasirPress;
                 _kvasirLastCall = now;
                 if (!notify)
                 {

@@ -42,7 +42,7 @@ namespace RunasDeYggdrasil.UI
         /// -1 means no material was picked yet, so ResolveTier chooses one.
         /// </summary>
         private static int _tierChoice = -1;
-        private static float _size = 0.25f;
+        private static float _size = RunePlacement.DefaultSize;
         private static List<ItemDrop.ItemData> _items = new List<ItemDrop.ItemData>();
         private static float _zoom = 1f;
         private static float _radius = 1f;

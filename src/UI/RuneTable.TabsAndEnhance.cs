@@ -142,7 +142,7 @@ namespace RunasDeYggdrasil.UI
                 created?.Add(tab);
                 RectTransform rect = (RectTransform)tab.transform; rect.SetParent(box, false);
                 LayoutElement sizing = tab.GetComponent<LayoutElement>();
-                sizing.preferredWidth = TabWidth; sizing.preferredHeight = 34f;
+                sizing.preferredWidth = TabWidth; sizing.preferredHeight = TabHeight;
                 Image back = tab.GetComponent<Image>();
                 // The rounded corners go on the side opposite the gold line.
                 back.sprite = HalfRounded(!lineOnTop);

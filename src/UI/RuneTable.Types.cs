@@ -402,7 +402,7 @@ internal static partial class RuneTable
             if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))
             {
                 // Each notch rotates 5 degrees.
-                SetRotation(_rotation + step * 5f);
+                SetRotation(_rotation + step * RotationStep);
                 return;
             }
 

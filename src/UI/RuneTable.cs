@@ -461,7 +461,7 @@ namespace RunasDeYggdrasil.UI
             // Size goes from 0.1 to 0.4 with 0.25 as reset. Rotation goes from -180° to 180° with
             // 0 as reset. The rows sit at y 70 and 28, each 300 wide.
             _refreshSize = SliderRow(new Vector2(previewLeft, 70f), 300f,
-                "runas_mesa_size", "runas_mesa_size_reset", 0.1f, 0.4f, v => v.ToString("0.00"), () => _size, SetSize, 0.25f);
+                "runas_mesa_size", "runas_mesa_size_reset", 0.1f, 0.4f, v => v.ToString("0.00"), () => _size, SetSize, RunePlacement.DefaultSize);
             _refreshRotation = SliderRow(new Vector2(previewLeft, Margin), 300f,
                 "runas_mesa_rotation", "runas_mesa_rotation_reset", -180f, 180f, v => v.ToString("0") + "°", () => _rotation, SetRotation, 0f);
             _status = EquipmentPanel.NewText(_installView, "", 14f,
