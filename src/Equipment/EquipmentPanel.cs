@@ -442,13 +442,13 @@ namespace RunasDeYggdrasil.Equipment
             figure.SetParent(root, false);
             figure.anchorMin = figure.anchorMax = new Vector2(0f, 0.5f);
             figure.pivot = new Vector2(0f, 0.5f);
-            var image2 = drawing.GetComponent<Image>();
-            image2.sprite = icon;
-            image2.color = new Color(0.85f, 0.66f, 0.36f);
-            image2.preserveAspect = true;
-            image2.raycastTarget = false;
+            var iconImage = drawing.GetComponent<Image>();
+            iconImage.sprite = icon;
+            iconImage.color = new Color(0.85f, 0.66f, 0.36f);
+            iconImage.preserveAspect = true;
+            iconImage.raycastTarget = false;
             // With no image found, the icon is drawn off.
-            image2.enabled = icon != null;
+            iconImage.enabled = icon != null;
 
             // The reading moves out of its tab into the window, with its own images off.
             text.transform.SetParent(root, false);
