@@ -119,12 +119,13 @@ namespace RunasDeYggdrasil.Commands
                         MeshReader.Data md;
                         try { md = MeshReader.Read(mf.sharedMesh); } catch (System.Exception e) { Log.Add(label + "/" + mf.name + ": " + e.GetType().Name + " " + e.Message); continue; }
 
-                        int mark = sb.Length; bool wasFirst = first;
+                        int mark = sb.Length;
                         if (!first) sb.Append(',');
-                        first = false;
                         int start = sb.Length;
                         WriteRigid(sb, mf, md, label);
-                        if (sb.Length == start) { sb.Length = mark; first = wasFirst; continue; }
+                        // A piece outside the skeleton writes nothing: its separator goes too.
+                        if (sb.Length == start) { sb.Length = mark; continue; }
+                        first = false;
                         count++;
                     }
                 }

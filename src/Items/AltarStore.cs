@@ -151,8 +151,7 @@ namespace RunasDeYggdrasil.Items
             // Only containers that can be claimed count toward the amount, so nothing is drained
             // unless the whole amount can be taken.
             int available = Sources().Where(s => s.GetAllItems().Any(match) && Claim(s))
-                .SelectMany(s => s.GetAllItems()).Where(match).Sum(i => i.m_stack)
-                + Stored().Where(match).Sum(i => i.m_stack);
+                .SelectMany(s => s.GetAllItems()).Concat(Stored()).Where(match).Sum(i => i.m_stack);
             if (available < amount)
             {
                 return false;
